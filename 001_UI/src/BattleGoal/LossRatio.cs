@@ -1,0 +1,88 @@
+using System.Collections.Generic;
+using GOAP;
+using I2.Loc;
+using UnityEngine;
+
+namespace BattleGoal
+{
+	public sealed class LossRatio : Base
+	{
+		[Tooltip ("Check if currentHP/maxHP [MORE,LESS] ratio. Has value 1 if maxHP <= 0f")]
+		[SerializeField]
+		private float requiredLossRate;
+
+		[SerializeField]
+		private ECondition condition;
+
+		public override bool State
+		{
+			get
+			{
+				// num is the player's current HP and num2 is the player's full HP. Captured
+				// non-player units also add their MaxHP to num2.
+				float num = 0f;
+				float num2 = 0f;
+				int num3 = MonoBehaviourSingleton<UnitManager>.instance.aliveAndDeadsCount;
+				UnitModel[] aliveAndDeads = MonoBehaviourSingleton<UnitManager>.instance.aliveAndDeads;
+				for (int i = 0; i < num3; i++)
+				{
+					UnitModel unitModel = aliveAndDeads[i];
+					if (unitModel.IsCaptured)
+					{
+						if (unitModel.Side != RuntimeVars.playerSide)
+						{
+							num2 += unitModel.MaxHP;
+						}
+					}
+					else if (unitModel.Side == RuntimeVars.playerSide)
+					{
+						num += unitModel.HP;
+						num2 += unitModel.MaxHP;
+					}
+				}
+				// Adds units spawned during the battle. Ids still in the unit manager were counted
+				// above and are skipped.
+				List<BattleUnit> units = BattleController.instance.Units;
+				for (int j = units.Count - 1; j >= 0; j--)
+				{
+					BattleUnit battleUnit = units[j];
+					if (!battleUnit.isSpawnedInBattle)
+					{
+						continue;
+					}
+					UnitModelInitData initData = battleUnit.initData;
+					if (MonoBehaviourSingleton<UnitManager>.instance.GetContainsUnit(initData.id) != null)
+					{
+						continue;
+					}
+					if (initData.IsCaptured)
+					{
+						if (initData.Side != RuntimeVars.playerSide)
+						{
+							num2 += initData.MaxHP;
+						}
+					}
+					else if (initData.Side == RuntimeVars.playerSide)
+					{
+						num += initData.HP;
+						num2 += initData.MaxHP;
+					}
+				}
+				// Fraction of player HP left, e.g. 750 of 1000 gives 0.75. With nothing counted it
+				// is 1.
+				float num4 = (num2 > 0f) ? (num / num2) : 1f;
+				return EConditionUtil.Compare(condition, num4, requiredLossRate);
+			}
+		}
+
+		public override string Message
+		{
+			get
+			{
+				string text = ((condition == ECondition.LessOrEquals) ? ScriptLocalization.Get("BattleGoal/LossRatio/MessageLessOrEquals") : ScriptLocalization.Get("BattleGoal/LossRatio/MessageMoreOrEquals"));
+				// Shows 1 - requiredLossRate as a percentage, e.g. 0.6 gives "40".
+				return text.Replace("{[VALUE]}", Mathf.RoundToInt(Mathf.Abs(1f - requiredLossRate) * 100f).ToString());
+			}
+		}
+	}
+}

@@ -1,0 +1,52 @@
+using UnityEngine;
+using GOAP.Action;
+
+namespace GOAP.Precondition
+{
+    /// <summary>
+    /// Ships only fire, never move. Retreating targets and supply units are skipped.
+    /// </summary>
+    public class ShipIdle : ObjectsPool<ShipIdle>, IPrecondition
+    {
+        ShipModel unit;
+
+        public ShipIdle()
+        {
+        }
+
+        public static ShipIdle Create(ShipModel u)
+        {
+            var p = ObjectsPool<ShipIdle>.Allocate();
+            p.unit = u;
+            return p;
+        }
+
+        public IAction NextAction
+        {
+            get
+            {
+                // Target is refreshed every tick before it is read.
+                unit.UpdateTarget();
+                var target = unit.Target;
+                if (target != null
+                    && !target.flags[(int) EUnitFlags.IsRetreat]
+                    && target.kind != EUnitKind.Supply)
+                {
+                    bool inRange = unit.InArea(target, ERange.InRangeAttackArea);
+                    if (inRange && unit.flags[(int) EUnitFlags.Fire])
+                    {
+                        return unit.RangeAttackAction(target);
+                    }
+                }
+
+                return null;
+            }
+        }
+
+        public override void Release()
+        {
+            unit = null;
+            base.Release();
+        }
+    }
+}

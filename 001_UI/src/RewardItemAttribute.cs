@@ -1,0 +1,13 @@
+using UnityEngine;
+
+
+/// <summary>
+/// Marker attribute with no data. It only tags a field for custom inspector drawing.
+/// </summary>
+public class RewardItemAttribute : PropertyAttribute
+{
+
+    public RewardItemAttribute()
+    {
+    }
+}

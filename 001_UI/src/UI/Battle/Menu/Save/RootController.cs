@@ -1,0 +1,17 @@
+using JetBrains.Annotations;
+using UnityEngine;
+
+namespace UI.Battle.Menu.Save {
+	[UsedImplicitly]
+	public class RootController : MonoBehaviour {
+		public void Show() {
+			// Rebuilds the shared save-game view each time the Save page opens.
+			GetComponentInChildren<global::UI.Shared.SaveGame.RootController>().Init();
+		}
+
+		[UsedImplicitly]
+		public void OnBackClick() {
+			MonoBehaviourSingleton<BattleUIController>.instance.windows.menu.State = global::UI.Battle.Menu.RootController.EState.Normal;
+		}
+	}
+}

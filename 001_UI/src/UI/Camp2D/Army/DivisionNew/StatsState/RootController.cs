@@ -1,0 +1,23 @@
+namespace UI.Camp2D.Army.DivisionNew.StatsState
+{
+  using UnityEngine;
+  using UnityEngine.UI;
+
+  /// <summary>
+  /// Cleanup goes to the create panel to remove its gold subscription.
+  /// </summary>
+  public class RootController : MonoBehaviour
+  {
+    public OfficerPanel officerPanel;
+
+    public CreatePanel createPanel;
+
+
+    // ----- Clean -----
+
+    public void Destroy()
+    {
+      this.createPanel.Destroy();
+    }
+  }
+}
