@@ -106,6 +106,30 @@ namespace UnityEngine
 			return LookRotation(forward, Vector3.up);
 		}
 
+		public static Quaternion AngleAxis(float angle, Vector3 axis)
+		{
+			Vector3 n = axis.normalized;
+			double half = angle * Math.PI / 360.0;
+			float sin = (float)Math.Sin(half);
+			return new Quaternion(n.x * sin, n.y * sin, n.z * sin, (float)Math.Cos(half));
+		}
+
+		/// <summary>The shortest rotation that turns fromDirection onto toDirection.</summary>
+		public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
+		{
+			Vector3 axis = Vector3.Cross(fromDirection, toDirection);
+			float angle = Vector3.Angle(fromDirection, toDirection);
+			if (axis.sqrMagnitude < 1e-12f)
+			{
+				if (angle < 90f)
+				{
+					return identity;
+				}
+				axis = Vector3.Cross(fromDirection, Math.Abs(fromDirection.x) < 0.9f ? Vector3.right : Vector3.up);
+			}
+			return AngleAxis(angle, axis);
+		}
+
 		public static Quaternion Inverse(Quaternion rotation)
 		{
 			return new Quaternion(-rotation.x, -rotation.y, -rotation.z, rotation.w);

@@ -64,6 +64,27 @@ namespace UnityEngine
 			return x * x + y * y;
 		}
 
+		public float this[int index]
+		{
+			get { return index == 0 ? x : y; }
+			set
+			{
+				if (index == 0)
+				{
+					x = value;
+				}
+				else
+				{
+					y = value;
+				}
+			}
+		}
+
+		public static Vector2 Scale(Vector2 a, Vector2 b)
+		{
+			return new Vector2(a.x * b.x, a.y * b.y);
+		}
+
 		public void Set(float newX, float newY)
 		{
 			x = newX;
@@ -285,6 +306,11 @@ namespace UnityEngine
 		public void Normalize()
 		{
 			this = NormalizeOf(this);
+		}
+
+		public static Vector3 Scale(Vector3 a, Vector3 b)
+		{
+			return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 		}
 
 		static Vector3 NormalizeOf(Vector3 value)

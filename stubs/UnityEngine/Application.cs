@@ -1,0 +1,367 @@
+// Stand-in for the Unity engine's Time, Application, Debug and PlayerPrefs. The data folder is set by the start or a test.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+
+namespace UnityEngine
+{
+	public static class Time
+	{
+		public static float time { get; private set; }
+		public static float deltaTime { get; private set; }
+		public static float unscaledTime { get; private set; }
+		public static float unscaledDeltaTime { get; private set; }
+		public static float realtimeSinceStartup { get; private set; }
+		public static float timeSinceLevelLoad { get; internal set; }
+		public static int frameCount { get; private set; }
+		public static float timeScale { get; set; } = 1f;
+		public static float fixedDeltaTime { get; set; } = 0.02f;
+		public static float fixedTime { get; internal set; }
+
+		public static float smoothDeltaTime
+		{
+			get { return deltaTime; }
+		}
+
+		internal static void Advance(float dt)
+		{
+			frameCount++;
+			unscaledDeltaTime = dt;
+			unscaledTime += dt;
+			realtimeSinceStartup += dt;
+			deltaTime = dt * timeScale;
+			time += deltaTime;
+			timeSinceLevelLoad += deltaTime;
+		}
+
+		internal static void Reset()
+		{
+			time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = timeSinceLevelLoad = fixedTime = 0f;
+			frameCount = 0;
+			timeScale = 1f;
+			fixedDeltaTime = 0.02f;
+		}
+	}
+
+	public enum RuntimePlatform
+	{
+		OSXEditor = 0,
+		OSXPlayer = 1,
+		WindowsPlayer = 2,
+		WindowsEditor = 7,
+		LinuxPlayer = 13,
+		LinuxEditor = 16
+	}
+
+	public enum SystemLanguage
+	{
+		Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese,
+		Finnish, French, German, Greek, Hebrew, Hungarian = 18, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian,
+		Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish,
+		Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
+	}
+
+	public static class Application
+	{
+		static string folder;
+
+		/// <summary>The folder that holds the game's data, persistent data and cache; the start or a test sets it.</summary>
+		public static string dataFolder
+		{
+			get { return folder ?? (folder = Path.Combine(Path.GetTempPath(), "UnityEngineStandIn")); }
+			set { folder = value; PlayerPrefs.Unload(); }
+		}
+
+		static string Under(string sub)
+		{
+			string path = Path.Combine(dataFolder, sub);
+			Directory.CreateDirectory(path);
+			return path.Replace('\\', '/');
+		}
+
+		public static string dataPath
+		{
+			get { return Under("Game_Data"); }
+		}
+
+		public static string persistentDataPath
+		{
+			get { return Under("persistent"); }
+		}
+
+		public static string temporaryCachePath
+		{
+			get { return Under("temp"); }
+		}
+
+		public static string streamingAssetsPath
+		{
+			get { return dataPath + "/StreamingAssets"; }
+		}
+
+		public static bool isPlaying
+		{
+			get { return true; }
+		}
+
+		public static bool isEditor
+		{
+			get { return false; }
+		}
+
+		public static RuntimePlatform platform
+		{
+			get { return RuntimePlatform.WindowsPlayer; }
+		}
+
+		public static string version { get; set; } = "1.0";
+		public static string unityVersion { get; } = "5.6.0f3";
+		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
+		public static bool runInBackground { get; set; }
+		public static int targetFrameRate { get; set; } = -1;
+
+		/// <summary>True once the game has called Quit.</summary>
+		public static bool isQuitting { get; private set; }
+
+		public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+		public static event LogCallback logMessageReceived;
+
+		public static event Action quitting;
+
+		public static void Quit()
+		{
+			if (isQuitting)
+			{
+				return;
+			}
+			isQuitting = true;
+			FrameLoop.Broadcast("OnApplicationQuit");
+			quitting?.Invoke();
+		}
+
+		/// <summary>Clears the quit flag, for a test that starts the game again.</summary>
+		public static void ResetQuit()
+		{
+			isQuitting = false;
+		}
+
+		public static void OpenURL(string url)
+		{
+			Debug.Log("OpenURL: " + url);
+		}
+
+		/// <summary>There is no renderer: the screenshot is a blank file.</summary>
+		public static void CaptureScreenshot(string filename)
+		{
+			File.WriteAllBytes(Path.IsPathRooted(filename) ? filename : Path.Combine(dataFolder, filename), new byte[0]);
+		}
+
+		internal static void RaiseLog(string condition, string stackTrace, LogType type)
+		{
+			logMessageReceived?.Invoke(condition, stackTrace, type);
+		}
+	}
+
+	public static class Debug
+	{
+		/// <summary>Where the log is written; the console unless the start or a test sets another writer.</summary>
+		public static TextWriter logWriter = Console.Out;
+
+		public static bool isDebugBuild
+		{
+			get { return false; }
+		}
+
+		static void Write(LogType type, object message, string stackTrace = "")
+		{
+			string text = message == null ? "Null" : message.ToString();
+			string prefix = type == LogType.Log ? "" : type + ": ";
+			lock (logWriter)
+			{
+				logWriter.WriteLine(prefix + text);
+			}
+			Application.RaiseLog(text, stackTrace, type);
+		}
+
+		public static void Log(object message)
+		{
+			Write(LogType.Log, message);
+		}
+
+		public static void Log(object message, Object context)
+		{
+			Write(LogType.Log, message);
+		}
+
+		public static void LogFormat(string format, params object[] args)
+		{
+			Write(LogType.Log, string.Format(format, args));
+		}
+
+		public static void LogWarning(object message)
+		{
+			Write(LogType.Warning, message);
+		}
+
+		public static void LogWarning(object message, Object context)
+		{
+			Write(LogType.Warning, message);
+		}
+
+		public static void LogWarningFormat(string format, params object[] args)
+		{
+			Write(LogType.Warning, string.Format(format, args));
+		}
+
+		public static void LogError(object message)
+		{
+			Write(LogType.Error, message);
+		}
+
+		public static void LogError(object message, Object context)
+		{
+			Write(LogType.Error, message);
+		}
+
+		public static void LogErrorFormat(string format, params object[] args)
+		{
+			Write(LogType.Error, string.Format(format, args));
+		}
+
+		public static void LogException(Exception exception)
+		{
+			Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
+		}
+
+		public static void LogException(Exception exception, Object context)
+		{
+			LogException(exception);
+		}
+
+		public static void Assert(bool condition)
+		{
+			if (!condition)
+			{
+				Write(LogType.Assert, "Assertion failed");
+			}
+		}
+
+		public static void Assert(bool condition, object message)
+		{
+			if (!condition)
+			{
+				Write(LogType.Assert, message);
+			}
+		}
+
+		public static void DrawLine(Vector3 start, Vector3 end)
+		{
+		}
+
+		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true)
+		{
+		}
+
+		public static void DrawRay(Vector3 start, Vector3 dir)
+		{
+		}
+
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true)
+		{
+		}
+
+		public static void Break()
+		{
+		}
+	}
+
+	/// <summary>Kept in PlayerPrefs.json in the persistent data folder.</summary>
+	public static class PlayerPrefs
+	{
+		static Dictionary<string, object> values;
+
+		static string FilePath
+		{
+			get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); }
+		}
+
+		static Dictionary<string, object> Values
+		{
+			get
+			{
+				if (values == null)
+				{
+					values = File.Exists(FilePath)
+						? JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(FilePath)) ?? new Dictionary<string, object>()
+						: new Dictionary<string, object>();
+				}
+				return values;
+			}
+		}
+
+		internal static void Unload()
+		{
+			values = null;
+		}
+
+		static void Set(string key, object value)
+		{
+			Values[key] = value;
+			Save();
+		}
+
+		public static void SetInt(string key, int value)
+		{
+			Set(key, value);
+		}
+
+		public static void SetFloat(string key, float value)
+		{
+			Set(key, value);
+		}
+
+		public static void SetString(string key, string value)
+		{
+			Set(key, value);
+		}
+
+		public static int GetInt(string key, int defaultValue = 0)
+		{
+			return Values.TryGetValue(key, out object v) && (v is long || v is int) ? Convert.ToInt32(v) : defaultValue;
+		}
+
+		public static float GetFloat(string key, float defaultValue = 0f)
+		{
+			return Values.TryGetValue(key, out object v) && (v is double || v is float) ? Convert.ToSingle(v) : defaultValue;
+		}
+
+		public static string GetString(string key, string defaultValue = "")
+		{
+			return Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
+		}
+
+		public static bool HasKey(string key)
+		{
+			return Values.ContainsKey(key);
+		}
+
+		public static void DeleteKey(string key)
+		{
+			Values.Remove(key);
+			Save();
+		}
+
+		public static void DeleteAll()
+		{
+			Values.Clear();
+			Save();
+		}
+
+		public static void Save()
+		{
+			File.WriteAllText(FilePath, JsonConvert.SerializeObject(Values));
+		}
+	}
+}
