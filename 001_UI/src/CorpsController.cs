@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using UI;
-using UI.Page;
 
 /// <summary>
 /// A corps is its commander's brigade, the brigades attached straight to the corps, and its

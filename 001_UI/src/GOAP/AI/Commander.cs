@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using GOAP.Target;
 using MapPoint;
-using UI.Carousel;
 using UnityEngine;
 
 namespace GOAP.AI
