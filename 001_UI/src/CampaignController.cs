@@ -1126,7 +1126,7 @@ public class CampaignController
 		for( var i = 0; i < rewardCount; ++i )
 		{
 			var battleReward = data.delayedReward.staticReward[ i ];
-			if( battleReward.item.Type == ERewardItem.Prestige )
+			if( battleReward.item.Type == ERewardType.CommanderPoints )
 				prestige += battleReward.Count;
 		}
 

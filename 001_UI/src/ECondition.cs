@@ -1,0 +1,9 @@
+public enum ECondition
+{
+    MoreOrEquals,
+    LessOrEquals,
+    More,
+    Less,
+    Equals,
+    NotEqual,
+}

@@ -1,0 +1,5 @@
+public enum EInputScheme
+{
+    Old,
+    New,
+}

@@ -1,0 +1,12 @@
+public enum ERewardType
+{
+    Gold,
+    Recruits,
+    Reputation,
+    CommanderPoints,
+    Brigade,
+    Officer,
+    Weapon,
+    Medal,
+    Notification,
+}
