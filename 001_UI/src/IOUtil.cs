@@ -1,4 +1,5 @@
 using System.IO;
+using FS = System.IO.Directory;
 using UnityEngine;
 
 public static class IOUtil

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.IO;
+using FS = System.IO.Directory;
 using System.Text;
 using System.Collections.Generic;
 using System;

@@ -2,8 +2,6 @@ namespace UI.Camp2D.Army.CorpsNew
 {
   using System;
   using UnityEngine;
-  using StatsState = UI.Camp2D.Army.CorpsNew.StatsState;
-  using OfficerState = UI.Camp2D.Army.CorpsNew.OfficerState;
 
   /// <summary>
   /// Screen for forming a new corps. It holds a draft corps and its commander until the player

@@ -2,8 +2,6 @@ namespace UI.Camp2D.Army.DivisionInfo
 {
   using System;
   using UnityEngine;
-  using StatsState = UI.Camp2D.Army.DivisionInfo.StatsState;
-  using OfficerState = UI.Camp2D.Army.DivisionInfo.OfficerState;
 
   /// <summary>
   /// Info screen for an existing division. Init must set the division before the screen is enabled,

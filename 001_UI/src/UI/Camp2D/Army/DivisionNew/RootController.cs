@@ -2,8 +2,6 @@ namespace UI.Camp2D.Army.DivisionNew
 {
   using System;
   using UnityEngine;
-  using StatsState = UI.Camp2D.Army.DivisionNew.StatsState;
-  using OfficerState = UI.Camp2D.Army.DivisionNew.OfficerState;
 
   /// <summary>
   /// Screen for adding a new division to the selected corps. The draft division lives here until

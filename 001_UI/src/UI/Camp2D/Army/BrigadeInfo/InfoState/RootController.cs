@@ -65,7 +65,7 @@ namespace UI.Camp2D.Army.BrigadeInfo.InfoState
             this.emptyGo.SetActive(activeBattleElementsCount == 0);
         }
 
-        private void ProcessBattle(Battle battle)
+        private void ProcessBattle(Campaign.Battle battle)
         {
             // Battles with no result yet are skipped.
             if (battle.result == EBattleResult.None)
