@@ -61,7 +61,7 @@ public class UnityBugReporter : MonoBehaviour
     /// </summary>
     private void OnReportComplete(bool result, string issueKey)
     {
-        reportResultDescription = result ? "Bug report sent: " + issueKey : "Bug report could not be sent. " + reporter.GetStatus();
+        reportResultDescription = result ? "Bug report sent: " + issueKey : "Bug report could not be sent.";
         notification = true;
     }
 
