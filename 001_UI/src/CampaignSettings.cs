@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 
-using Interval;
 
 using UnityEngine;
 

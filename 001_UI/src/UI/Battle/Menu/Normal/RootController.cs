@@ -1,10 +1,8 @@
 using I2.Loc;
 using JetBrains.Annotations;
 using System.Diagnostics.CodeAnalysis;
-using Systems.SharedState;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using VoxelBusters.RuntimeSerialization;
 
 namespace UI.Battle.Menu.Normal {
 	[UsedImplicitly]

@@ -1,4 +1,3 @@
-using Commons.Swarm;
 using GOAP;
 using I2.Loc;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Commons.Swarm;
 using I2.Loc;
 using System;
 using System.Collections.Generic;
