@@ -159,7 +159,7 @@ public class Camp2DUIController : UI.Controller<Camp2DUIController>
 		// The camera is focused only when the stage's marker exists.
 		if (marker != null)
 		{
-			MonoBehaviourSingleton<CameraController>.instance.Focus(marker.transform.position);
+			MonoBehaviourSingleton<GlobalMap.CameraController>.instance.Focus(marker.transform.position);
 		}
 		Campaign.DelayedReward delayedReward = CampaignController.instance.delayedReward;
 		// With a pending reward, the medal window opens only if its Init returns true, then the

@@ -143,7 +143,7 @@ public class MainMenuUIController : UI.Controller<MainMenuUIController>
 		base.Start();
 		CurrentPage = startPage;
 		startPage = EPage.None;
-		MonoBehaviourSingleton<CameraController>.instance.particles.Play();
+		MonoBehaviourSingleton<GlobalMap.CameraController>.instance.particles.Play();
 		// This overwrites whatever text the scene holds for the revision label.
 		revision.text = "1.0 rev.20111";
 	}

@@ -95,7 +95,7 @@ namespace UI.Battle.General.Actions
 			}
 
 			if (target != null && unit.IsChargeAvailable(target))
-				Planner.instance.ManualCharge(unit, target);
+				Planner.instance.ManualCharge(unit, target, true);
 		}
 
 		public void OnLimberingClick()

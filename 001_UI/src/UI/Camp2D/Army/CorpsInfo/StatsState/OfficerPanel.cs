@@ -53,7 +53,7 @@ namespace UI.Camp2D.Army.CorpsInfo.StatsState
 		{
 			if (eventData.button == PointerEventData.InputButton.Left)
 			{
-				Camp2DUIController.instance.pages.army.corpsInfo.State = RootController.EState.Officer;
+				Camp2DUIController.instance.pages.army.corpsInfo.State = CorpsInfo.RootController.EState.Officer;
 
 				if (CampSound.instance != null)
 					CampSound.instance.Click();

@@ -65,7 +65,7 @@ namespace UI.Camp2D.Army.CorpsNew.StatsState
 
 
       // Change state
-      Camp2DUIController.instance.pages.army.corpsNew.State = RootController.EState.Officer;
+      Camp2DUIController.instance.pages.army.corpsNew.State = CorpsNew.RootController.EState.Officer;
 
 
       // Play sound
