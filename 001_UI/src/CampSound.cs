@@ -7,6 +7,26 @@ public class CampSound : MonoBehaviour
 {
     public static CampSound instance;
 
+    /// <summary>
+    /// Camp pages by the id that GlobalSoundManager.SetCampState takes.
+    /// </summary>
+    public enum State
+    {
+        ARMY,
+        ARMORY,
+        BARACKS,
+        CAREER,
+        MAP,
+    }
+
+    /// <summary>
+    /// The music state of the campaign's end screens: SetCampState's end-game music.
+    /// </summary>
+    public static class Campaign_military_01_state
+    {
+        public const int camp_basic = 5;
+    }
+
     private void Awake()
     {
         if (instance == null) instance = this;
