@@ -1,4 +1,3 @@
-using Commons.Swarm;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.EventSystems;
