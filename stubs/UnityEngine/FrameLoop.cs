@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's player loop: one Step runs one frame (Start, FixedUpdate, Update, coroutines,
-// Invoke, LateUpdate, end of frame, pending destroys) and advances Time. The start and the tests drive it.
+// Invoke, LateUpdate, camera renders, end of frame, pending destroys) and advances Time. The start and the tests drive it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -47,6 +47,7 @@ namespace UnityEngine
 			RunInvokes();
 			ResumeCoroutines(false);
 			CallAll("LateUpdate");
+			Camera.RenderAll();
 			ResumeCoroutines(true);
 			RunDestroys();
 		}
@@ -69,6 +70,8 @@ namespace UnityEngine
 			destroyQueue.Clear();
 			Time.Reset();
 			SceneManager.Reset();
+			Input.Reset();
+			Resources.ClearCache();
 		}
 
 		static IEnumerable<MonoBehaviour> Live()
