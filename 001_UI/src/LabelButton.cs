@@ -25,7 +25,7 @@ public class LabelButton : UIButton {
 	private void ReplaceLabel(UIObject obj, string newLabel) {
 		if (obj is UIContainer) {
 			List<UIObject> children = (obj as UIContainer).children;
-			var i = 0, mi = children.Count;
+			int i = 0, mi = children.Count;
 			while (i < mi) {
 				if (children[i] is UIText) {
 					(children[i] as UIText).text = newLabel;
