@@ -39,7 +39,8 @@ public class UILibraryTests : EngineTest
 		stage.AddChild(panel);
 
 		int buttonMoves = 0, stageMoves = 0;
-		button.AddEventListener((int)MouseEventType.MOUSE_MOVE, e => { buttonMoves++; Assert.Same(button, e.target); });
+		UIObject target = null;
+		button.AddEventListener((int)MouseEventType.MOUSE_MOVE, e => { buttonMoves++; target = e.target; });
 		stage.AddEventListener((int)MouseEventType.MOUSE_MOVE, e => stageMoves++);
 
 		// Screen y counts up from the bottom. Moving the panel afterwards puts the button at
@@ -51,6 +52,7 @@ public class UILibraryTests : EngineTest
 		Input.mousePosition = new Vector3(130, stage.stageHeight - 70, 0);
 		Frames(1);
 		Assert.Equal(1, buttonMoves);
+		Assert.Same(button, target);
 		Assert.Equal(2, stageMoves);
 		Assert.Equal(EButtonState.Over, button.state);
 
