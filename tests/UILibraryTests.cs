@@ -45,11 +45,11 @@ public class UILibraryTests : EngineTest
 
 		// Screen y counts up from the bottom. Moving the panel afterwards puts the button at
 		// stage x 120..160, y 60..80.
-		Input.mousePosition = new Vector3(10, stage.stageHeight - 10, 0);
+		Input.SetMousePosition(new Vector3(10, stage.stageHeight - 10, 0));
 		Frames(1);
 		Assert.Equal(0, buttonMoves);
 		panel.position = new Vector2(100, 50);
-		Input.mousePosition = new Vector3(130, stage.stageHeight - 70, 0);
+		Input.SetMousePosition(new Vector3(130, stage.stageHeight - 70, 0));
 		Frames(1);
 		Assert.Equal(1, buttonMoves);
 		Assert.Same(button, target);
