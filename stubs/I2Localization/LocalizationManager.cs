@@ -1,0 +1,196 @@
+// Stand-in for I2 Localization's LocalizationManager. Languages and terms come from one TextAsset,
+// Resources/Localization.json, a JSON object:
+//   { "languages": [ "English", "German" ],
+//     "terms": { "Shared/Brigade": [ "Brigade", "Brigade" ], ... } }
+// Each term holds one text per language, in the order of "languages". A term that is missing, or has no text in
+// the current language, translates to an empty string with a warning. Parameters are written {[NAME]} in a text.
+// Right-to-left text is returned as written: there is no Arabic shaping here.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Threading;
+using Newtonsoft.Json;
+using UnityEngine;
+
+namespace I2.Loc
+{
+	public static class LocalizationManager
+	{
+		class Source
+		{
+			public List<string> languages = new List<string>();
+			public Dictionary<string, string[]> terms = new Dictionary<string, string[]>();
+		}
+
+		public delegate void OnLocalizeCallback();
+
+		public static event OnLocalizeCallback OnLocalizeEvent;
+
+		public static List<ILocalizationParamsManager> ParamManagers = new List<ILocalizationParamsManager>();
+
+		const string languagePref = "I2 Language";
+		static readonly string[] rightToLeftLanguages = { "Arabic", "Hebrew", "Persian", "Urdu" };
+
+		static Source source;
+		static string currentLanguage;
+		static bool changeCultureInfo;
+
+		static Source Data
+		{
+			get
+			{
+				if (source == null)
+				{
+					TextAsset asset = Resources.Load<TextAsset>("Localization");
+					if (asset == null)
+						Debug.LogError("I2 Localization: Resources/Localization not found");
+					source = (asset == null ? null : JsonConvert.DeserializeObject<Source>(asset.text)) ?? new Source();
+				}
+				return source;
+			}
+		}
+
+		/// <summary>
+		/// At first the saved choice, else the system language, else the first language of the
+		/// source; empty when the source has no languages.
+		/// </summary>
+		public static string CurrentLanguage
+		{
+			get
+			{
+				if (currentLanguage == null)
+					currentLanguage = FindLanguage(PlayerPrefs.GetString(languagePref), false)
+						?? FindLanguage(Application.systemLanguage.ToString(), true)
+						?? (Data.languages.Count > 0 ? Data.languages[0] : string.Empty);
+				return currentLanguage;
+			}
+			set
+			{
+				string language = FindLanguage(value, true);
+				if (language == null)
+				{
+					Debug.LogWarning("I2 Localization: no language " + value);
+					return;
+				}
+				if (language == CurrentLanguage)
+					return;
+				currentLanguage = language;
+				PlayerPrefs.SetString(languagePref, language);
+				SetCultureInfo();
+				LocalizeAll();
+			}
+		}
+
+		public static bool IsRight2Left
+		{
+			get { return Array.IndexOf(rightToLeftLanguages, WithoutRegion(CurrentLanguage)) >= 0; }
+		}
+
+		public static List<string> GetAllLanguages()
+		{
+			return new List<string>(Data.languages);
+		}
+
+		/// <summary>
+		/// With AllowDiscartingRegion, "English (Canada)" is found as "English" and the other way
+		/// round. Without Initialize, only an already loaded source is asked.
+		/// </summary>
+		public static bool HasLanguage(string Language, bool AllowDiscartingRegion = true, bool Initialize = true)
+		{
+			if (!Initialize && source == null)
+				return false;
+			return FindLanguage(Language, AllowDiscartingRegion) != null;
+		}
+
+		public static string GetTermTranslation(string Term, bool FixForRTL = true, int maxLineLengthForRTL = 0, bool ignoreRTLnumbers = true)
+		{
+			string[] texts;
+			int index = Data.languages.IndexOf(CurrentLanguage);
+			if (Term != null && Data.terms.TryGetValue(Term, out texts) && index >= 0 && index < texts.Length && !string.IsNullOrEmpty(texts[index]))
+				return texts[index];
+			Debug.LogWarning("I2 Localization: missing term " + Term + " in " + CurrentLanguage);
+			return string.Empty;
+		}
+
+		/// <summary>
+		/// Replaces each {[NAME]} by the value that localParams gives, else the first registered
+		/// ParamManager that knows it. Unknown parameters stay as written.
+		/// </summary>
+		public static void ApplyLocalizationParams(ref string translation, ILocalizationParamsManager localParams)
+		{
+			if (string.IsNullOrEmpty(translation))
+				return;
+			int start = 0;
+			while ((start = translation.IndexOf("{[", start, StringComparison.Ordinal)) >= 0)
+			{
+				int end = translation.IndexOf("]}", start + 2, StringComparison.Ordinal);
+				if (end < 0)
+					break;
+				string name = translation.Substring(start + 2, end - start - 2);
+				string value = localParams == null ? null : localParams.GetParameterValue(name);
+				for (int i = 0; value == null && i < ParamManagers.Count; i++)
+					value = ParamManagers[i].GetParameterValue(name);
+				if (value == null)
+				{
+					start = end + 2;
+					continue;
+				}
+				translation = translation.Substring(0, start) + value + translation.Substring(end + 2);
+				start += value.Length;
+			}
+		}
+
+		public static void LocalizeAll(bool Force = false)
+		{
+			foreach (Localize localize in UnityEngine.Object.FindObjectsOfType<Localize>())
+				localize.OnLocalize(Force);
+			if (OnLocalizeEvent != null)
+				OnLocalizeEvent();
+		}
+
+		/// <summary>
+		/// While enabled, the thread's culture follows the current language, where one has its
+		/// English name.
+		/// </summary>
+		public static void EnableChangingCultureInfo(bool bEnable)
+		{
+			changeCultureInfo = bEnable;
+			SetCultureInfo();
+		}
+
+		static void SetCultureInfo()
+		{
+			if (!changeCultureInfo)
+				return;
+			string language = WithoutRegion(CurrentLanguage);
+			foreach (CultureInfo culture in CultureInfo.GetCultures(CultureTypes.NeutralCultures))
+			{
+				if (culture.EnglishName == language)
+				{
+					Thread.CurrentThread.CurrentCulture = culture;
+					return;
+				}
+			}
+		}
+
+		static string FindLanguage(string language, bool allowDiscartingRegion)
+		{
+			if (string.IsNullOrEmpty(language))
+				return null;
+			List<string> languages = Data.languages;
+			if (languages.Contains(language))
+				return language;
+			if (allowDiscartingRegion)
+				foreach (string known in languages)
+					if (WithoutRegion(known) == WithoutRegion(language))
+						return known;
+			return null;
+		}
+
+		static string WithoutRegion(string language)
+		{
+			int index = language.IndexOf(" (", StringComparison.Ordinal);
+			return index < 0 ? language : language.Substring(0, index);
+		}
+	}
+}
