@@ -1,5 +1,3 @@
-using GameLogic;
-
 [System.Serializable]
 public class Advice
 {

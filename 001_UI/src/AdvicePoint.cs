@@ -1,7 +1,5 @@
 using UnityEngine;
 using GOAP;
-using GameLogic;
-using DatabaseHelper;
 
 /// <summary>
 /// Battlefield trigger that posts its advice once, when a unit of the advice's side comes close

@@ -1,6 +1,5 @@
 using UI;
 using UI.Battle;
-using ArabicSupport;
 using UnityEngine;
 
 /// <summary>

@@ -1,4 +1,3 @@
-using Services;
 using GOAP;
 using I2.Loc;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Services;
 using GOAP;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using Joystick;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,3 @@
-using Assets.Scripts;
-
 namespace GOAP
 {
 	namespace PlannerAction

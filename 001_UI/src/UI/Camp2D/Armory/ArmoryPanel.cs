@@ -8,7 +8,6 @@ using I2.Loc;
 
 using GOAP;
 using Newtonsoft.Json;
-using ArabicSupport;
 
 //
 //

@@ -6,7 +6,6 @@ using System;
 using System.Linq;
 using I2.Loc;
 using GOAP;
-using ArabicSupport;
 
 //
 //

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using GOAP;
 using I2.Loc;
-using ArabicSupport;
 
 //
 //

@@ -1,4 +1,3 @@
-using Commons.Swarm;
 using System;
 using System.Collections.Generic;
 using System.Linq;

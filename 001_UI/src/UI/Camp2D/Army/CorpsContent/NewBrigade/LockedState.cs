@@ -1,5 +1,4 @@
 using System.Linq;
-using Tacticsoft;
 using UI.Camp2D.Army.CorpsContent.NewBrigade;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,4 +1,3 @@
-using Tacticsoft;
 using UI.Camp2D.Army.CorpsContent.NewBrigade;
 using UnityEngine;
 using UnityEngine.EventSystems;
