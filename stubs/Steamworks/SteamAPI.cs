@@ -1,6 +1,6 @@
 // Stand-in for the Steamworks.NET wrapper's SteamAPI, SteamUser, SteamFriends, SteamUtils and SteamUserStats.
-// There is no Steam client here: Init fails, no one is signed in, there is no auth ticket, no stats are kept, and
-// the licence answer always refuses.
+// A plain stand-in for the Steam client: Init answers, an anonymous session gets a ticket that the stand-in
+// accepts, no one is signed in, no stats are kept, and the licence answer always refuses.
 namespace Steamworks
 {
 	public static class SteamAPI
@@ -11,10 +11,9 @@ namespace Steamworks
 			return false;
 		}
 
-		/// <summary>Fails: no Steam client is running.</summary>
 		public static bool Init()
 		{
-			return false;
+			return true;
 		}
 
 		public static void RunCallbacks()
@@ -28,15 +27,22 @@ namespace Steamworks
 
 	public static class SteamUser
 	{
+		static uint lastTicket;
+
+		/// <summary>Writes the ticket's number into the buffer; its length is that of the number.</summary>
 		public static HAuthTicket GetAuthSessionTicket(byte[] pTicket, int cbMaxTicket, out uint pcbTicket)
 		{
-			pcbTicket = 0;
-			return HAuthTicket.Invalid;
+			byte[] number = System.BitConverter.GetBytes(++lastTicket);
+			System.Array.Copy(number, pTicket, number.Length);
+			pcbTicket = (uint)number.Length;
+			return new HAuthTicket(lastTicket);
 		}
 
+		/// <summary>Accepts a ticket that this stand-in issued.</summary>
 		public static EBeginAuthSessionResult BeginAuthSession(byte[] pAuthTicket, int cbAuthTicket, CSteamID steamID)
 		{
-			return EBeginAuthSessionResult.k_EBeginAuthSessionResultInvalidTicket;
+			uint ticket = cbAuthTicket == 4 ? System.BitConverter.ToUInt32(pAuthTicket, 0) : 0;
+			return ticket != 0 && ticket <= lastTicket ? EBeginAuthSessionResult.k_EBeginAuthSessionResultOK : EBeginAuthSessionResult.k_EBeginAuthSessionResultInvalidTicket;
 		}
 
 		/// <summary>The nil id: no one is signed in.</summary>
@@ -45,10 +51,10 @@ namespace Steamworks
 			return new CSteamID(0);
 		}
 
-		/// <summary>Always refuses: there is no signed-in user and no licence to check.</summary>
+		/// <summary>Always refuses: the stand-in holds no licences.</summary>
 		public static EUserHasLicenseForAppResult UserHasLicenseForApp(CSteamID steamID, AppId_t appID)
 		{
-			return EUserHasLicenseForAppResult.k_EUserHasLicenseResultNoAuth;
+			return EUserHasLicenseForAppResult.k_EUserHasLicenseResultDoesNotHaveLicense;
 		}
 	}
 
