@@ -7,6 +7,7 @@ using GOAP.Condition;
 using GOAP.Precondition;
 using GOAP.Target;
 using Debug = UnityEngine.Debug;
+using Idle = GOAP.Action.Idle;
 using UnityEngine;
 
 namespace GOAP
@@ -343,7 +344,7 @@ namespace GOAP
 			unit.attackCancelTime = Single.MaxValue;
 		}
 
-		public IAction AiCharge (UnitModel unit, UnitModel target, OnActionCompleteDelegate d)
+		public IAction AiCharge (UnitModel unit, UnitModel target, OnActionCompleteDelegate d = null)
 		{
 			List<IAction> actions = ActionsByUnit (unit);
 			

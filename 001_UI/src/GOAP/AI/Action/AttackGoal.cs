@@ -31,7 +31,7 @@ namespace GOAP.AI.Action
 		/// The dictionaries are cleared because a pooled instance may still hold units from its
 		/// previous goal.
 		/// </summary>
-		public static AttackGoal Create(Goal g, Precondition.IPrecondition p, Condition.ICondition c)
+		public static AttackGoal Create(Goal g, GOAP.Precondition.IPrecondition p, GOAP.Condition.ICondition c)
 		{
 			AttackGoal attackGoal = ObjectsPool<AttackGoal>.Allocate();
 			attackGoal.InitAction(p, c);
@@ -76,7 +76,7 @@ namespace GOAP.AI.Action
         /// otherwise true if any ally got a target or was already chasing.
         /// </summary>
         public static bool IsPossibleToChase(Goal goal, Dictionary<UnitModel, UnitModel> targets,
-                    Dictionary<UnitModel, bool> chaseProgress, Dictionary<UnitModel, bool> moveProgress)
+                    Dictionary<UnitModel, bool> chaseProgress = null, Dictionary<UnitModel, bool> moveProgress = null)
         {
             UnitModel[] allies = goal.allies;
             UnitModel[] enemies = goal.enemies;
@@ -260,7 +260,7 @@ namespace GOAP.AI.Action
 
                 if (key.CanCharge(value))
                 {
-                    var chargeFinish = Condition.ChargeFinish.Create(key, value);
+                    var chargeFinish = GOAP.Condition.ChargeFinish.Create(key, value);
                     // The charge condition is already met, so the pooled condition is released and
                     // no order is given.
                     if (chargeFinish.IsComplete())
@@ -352,7 +352,7 @@ namespace GOAP.AI.Action
 							}
 							else
 							{
-								Condition.EnemyEnterArea condition = Condition.EnemyEnterArea.Create(unitModel2, ERange.InRangeAttackArea);
+								GOAP.Condition.EnemyEnterArea condition = GOAP.Condition.EnemyEnterArea.Create(unitModel2, ERange.InRangeAttackArea);
 								Target.NavMeshPath navMeshPath = Target.NavMeshPath.Create(unitModel2, goal.goalObject.Position);
 								Planner.instance.MoveToTargetWithFire(unitModel2, navMeshPath, OnRangeAttackCompleteDelegate3, condition);
 								chaseProgress[unitModel2] = true;
@@ -370,7 +370,7 @@ namespace GOAP.AI.Action
 							// finished, it walks into melee contact instead.
 							if (unitModel2.InArea(unitModel3, ERange.InChargeArea))
 							{
-								Condition.ChargeFinish chargeFinish = Condition.ChargeFinish.Create(unitModel2, unitModel3);
+								GOAP.Condition.ChargeFinish chargeFinish = GOAP.Condition.ChargeFinish.Create(unitModel2, unitModel3);
 								if (!chargeFinish.IsComplete())
 								{
 									Planner.instance.AiCharge(unitModel2, unitModel3);
@@ -380,13 +380,13 @@ namespace GOAP.AI.Action
 									chargeFinish.Release();
 									Target.Unit wherePrecondition = Target.Unit.Create(unitModel2, unitModel3);
 									unitModel2.Target = unitModel3;
-									Condition.EnterAreaOrDeadOrBlocked enterAreaOrDeadOrBlocked = Condition.EnterAreaOrDeadOrBlocked.Create(unitModel2, unitModel3, ERange.InMeleeAttackArea);
+									GOAP.Condition.EnterAreaOrDeadOrBlocked enterAreaOrDeadOrBlocked = GOAP.Condition.EnterAreaOrDeadOrBlocked.Create(unitModel2, unitModel3, ERange.InMeleeAttackArea);
 									Planner.instance.MoveToTarget(unitModel2, wherePrecondition, enterAreaOrDeadOrBlocked);
 								}
 							}
 							else
 							{
-								Condition.EnterAreaOrDeadOrBlocked condition = Condition.EnterAreaOrDeadOrBlocked.Create(unitModel2, unitModel3, ERange.InChargeArea);
+								GOAP.Condition.EnterAreaOrDeadOrBlocked condition = GOAP.Condition.EnterAreaOrDeadOrBlocked.Create(unitModel2, unitModel3, ERange.InChargeArea);
 								Target.Unit wherePrecondition = Target.Unit.Create(unitModel2, unitModel3);
 								unitModel2.Target = unitModel3;
 								Planner.instance.MoveToTarget(unitModel2, wherePrecondition, condition);
@@ -429,7 +429,7 @@ namespace GOAP.AI.Action
 						}
 						else
 						{
-							Condition.EnemyEnterArea condition2 = Condition.EnemyEnterArea.Create(unitModel2, ERange.InRangeAttackArea);
+							GOAP.Condition.EnemyEnterArea condition2 = GOAP.Condition.EnemyEnterArea.Create(unitModel2, ERange.InRangeAttackArea);
 							Target.NavMeshPath navMeshPath3 = Target.NavMeshPath.Create(unitModel2, goal.goalObject.Position);
 							Planner.instance.MoveToTargetWithFire(unitModel2, navMeshPath3, OnRangeAttackCompleteDelegate5, condition2);
 							chaseProgress[unitModel2] = true;

@@ -10,7 +10,7 @@ namespace GOAP.AI.Action
 	{
 		private Goal goal;
 
-		public static Capture Create(Goal g, Precondition.IPrecondition p, Condition.ICondition c)
+		public static Capture Create(Goal g, GOAP.Precondition.IPrecondition p, GOAP.Condition.ICondition c)
 		{
 			Capture capture = ObjectsPool<Capture>.Allocate();
 			capture.InitAction(p, c);

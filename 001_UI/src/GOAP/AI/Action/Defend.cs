@@ -7,7 +7,7 @@ namespace GOAP.AI.Action
 	{
 		private Goal goal;
 
-		public static Defend Create(Goal g, Precondition.IPrecondition p, Condition.ICondition c)
+		public static Defend Create(Goal g, GOAP.Precondition.IPrecondition p, GOAP.Condition.ICondition c = null)
 		{
 			Defend defend = ObjectsPool<Defend>.Allocate();
 			defend.InitAction(p, c);

@@ -4,7 +4,7 @@ namespace GOAP.AI.Action
 	{
 		private Goal goal;
 
-		public static Fallback Create(Goal g, Precondition.IPrecondition p, Condition.ICondition c)
+		public static Fallback Create(Goal g, GOAP.Precondition.IPrecondition p, GOAP.Condition.ICondition c)
 		{
 			Fallback fallback = ObjectsPool<Fallback>.Allocate();
 			fallback.InitAction(p, c);

@@ -4,7 +4,7 @@ namespace GOAP.AI.Action
 	{
 		private Goal goal;
 
-		public static HoldAttack Create(Goal g, Precondition.IPrecondition p, Condition.ICondition c)
+		public static HoldAttack Create(Goal g, GOAP.Precondition.IPrecondition p, GOAP.Condition.ICondition c)
 		{
 			HoldAttack holdAttack = ObjectsPool<HoldAttack>.Allocate();
 			holdAttack.InitAction(p, c);

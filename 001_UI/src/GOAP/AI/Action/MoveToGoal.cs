@@ -10,7 +10,7 @@ namespace GOAP.AI.Action
 
 		private bool commandHasBeenGiven;
 
-		public static MoveToGoal Create(Goal g, Precondition.IPrecondition p, Condition.ICondition c)
+		public static MoveToGoal Create(Goal g, GOAP.Precondition.IPrecondition p, GOAP.Condition.ICondition c)
 		{
 			MoveToGoal moveToGoal = ObjectsPool<MoveToGoal>.Allocate();
 			moveToGoal.InitAction(p, c);

@@ -22,7 +22,7 @@ namespace GOAP.AI.Action
 		/// <summary>
 		/// Create does not clear moveProgress.
 		/// </summary>
-		public static MoveToRallyPoint Create(Goal g, Precondition.IPrecondition p, Condition.ICondition c, float dist, bool inAttackRange, bool tryToUseFormationLine = false)
+		public static MoveToRallyPoint Create(Goal g, GOAP.Precondition.IPrecondition p, GOAP.Condition.ICondition c, float dist, bool inAttackRange, bool tryToUseFormationLine = false)
 		{
 			MoveToRallyPoint obj = ObjectsPool<MoveToRallyPoint>.Allocate();
 			obj.InitAction(p, c);
