@@ -5,7 +5,6 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.UI;
-using GOAP.Events;
 using GOAP;
 
 /// <summary>
@@ -571,7 +570,7 @@ public class Reinforcement
         Vector3 pos = position.ConvertPos();
         TerrainController.instance.AdjustHeight(ref pos);
         unit.Position = pos;
-        unit.regimentModifier.InitDotPositions(Modifier.Regiment.EOffset.Idle);
+        unit.regimentModifier.InitDotPositions(GOAP.Modifier.Regiment.EOffset.Idle);
     }
 
     private void InitUnitTarget(IUnitDataProvider unitData, Vector2 position, Vector2 direction)

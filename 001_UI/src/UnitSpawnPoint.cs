@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using GOAP;
-using GOAP.Modifier.Regiment;
+using static GOAP.Modifier.Regiment;
 using I2.Loc;
 using UnityEngine;
 

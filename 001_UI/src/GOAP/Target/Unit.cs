@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
-using GOAP.Regiment;
 using GOAP.Modifier;
-using GOAP.Reaction;
 
 namespace GOAP.Target
 {
