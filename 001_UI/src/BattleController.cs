@@ -253,7 +253,7 @@ public class BattleController
                 for (int i = tempUnits.Count - 1; i >= 0; i--)
                 {
                     var unit = tempUnits[i];
-                    if (unit.kind != UnitKind.Brigade)
+                    if (unit.kind != EUnitKind.Infantry)
                     {
                         if (isAddedInNew)
                             newUnits.Add(unit);
@@ -264,7 +264,7 @@ public class BattleController
                 }
                 int tempCount = tempUnits.Count;
                 // Any entries left in tempUnits are cast to brigade data here, so only
-                // UnitKind.Brigade entries may reach this point. Two or more are merged into one
+                // EUnitKind.Infantry entries may reach this point. Two or more are merged into one
                 // new division; a single one is added alone.
                 if (tempCount > 1)
                 {
@@ -349,7 +349,7 @@ public class BattleController
                     for (int i = tempUnits.Count - 1; i >= 0; i--)
                     {
                         var unit = tempUnits[i];
-                        if (unit.kind != UnitKind.Brigade)
+                        if (unit.kind != EUnitKind.Infantry)
                         {
                             units.Add(unit);
                             tempUnits.RemoveAt(i);

@@ -50,7 +50,7 @@ public class EnemyArmyController
 			{
 				var campaignData = campaign.campaignControllerData;
 				var difficulty = Config.gameSettings.GetDifficultySettings(summaryInfo.difficulty);
-				var settings = summaryInfo.side == eSides.D_NORTH ? difficulty.aiArmySettingsNorth : difficulty.aiArmySettingsSouth;
+				var settings = summaryInfo.side == ESide.North ? difficulty.aiArmySettingsNorth : difficulty.aiArmySettingsSouth;
 
 				var pastBattles = campaignData.playedBattles;
 				if (pastBattles.Count > 0)

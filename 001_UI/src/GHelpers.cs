@@ -19,7 +19,8 @@ public class GHelpers
         SideBehind,
         SideBetween,
         SideOrigin,
-        SideDestination
+        SideDestination,
+        SideOnEdge = SideLeft
     }
 
     public enum PointInPoly

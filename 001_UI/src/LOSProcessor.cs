@@ -20,19 +20,19 @@ public class LOSProcessor {
 		{
 			switch (tData[i])
 			{
-				case (byte)TerrainType.Wheatfield: 
+				case (byte)ETerrain.Wheatfield: 
 					heightData[i] = (byte) UnityEngine.Mathf.Min(255, hData[i] + los.wheatfieldOffset); 
 					break;
-				case (byte)TerrainType.Scrub:
+				case (byte)ETerrain.Scrub:
 					heightData[i] = (byte) UnityEngine.Mathf.Min(255, hData[i] + los.scrubOffset);
 					break;
-				case (byte)TerrainType.Forest: 
+				case (byte)ETerrain.Forest: 
 					heightData[i] = (byte) UnityEngine.Mathf.Min(255, hData[i] + los.forestOffset); 
 					break;
-				case (byte)TerrainType.Fortifications: 
+				case (byte)ETerrain.Fortifications: 
 					heightData[i] = (byte) UnityEngine.Mathf.Min(255, hData[i] + los.fortificationsOffset); 
 					break;
-				case (byte)TerrainType.DenseForest: 
+				case (byte)ETerrain.DenseForest: 
 					heightData[i] = (byte) UnityEngine.Mathf.Min(255, hData[i] + los.denseForestOffset); 
 					break;
 			}

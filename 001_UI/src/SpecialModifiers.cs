@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
 
-using EAttackSide = SoldierController.EAttackSide;
-
 /// <summary>
 /// Global tuning values. Values saved in the inspector replace these defaults.
 /// </summary>

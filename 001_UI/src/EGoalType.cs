@@ -1,0 +1,6 @@
+public enum EGoalType
+{
+    Unit = 0,
+    Objective = 1,
+    BoostPoint = 2,
+}
