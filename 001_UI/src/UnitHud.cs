@@ -181,7 +181,7 @@ public class UnitHud : BaseHud, iMouseHint
     /// </summary>
     public void SupplyArtilleryFlag()
     {
-        if (unit.flags[(int) UnitFlag.SupplyInfantry])
+        if (unit.flags[(int) EUnitState.SupplyInfantry])
         {
             supplyIcon.gameObject.SetActive(false);
             return;
@@ -192,7 +192,7 @@ public class UnitHud : BaseHud, iMouseHint
 
     public void SupplyInfantryFlag()
     {
-        if (unit.flags[(int) UnitFlag.SupplyBattalion])
+        if (unit.flags[(int) EUnitState.SupplyArtillery])
         {
             supplyIcon.gameObject.SetActive(false);
             return;
@@ -222,7 +222,7 @@ public class UnitHud : BaseHud, iMouseHint
     /// </summary>
     public void CancelSupplyArtillery()
     {
-        if (unit.flags[(int) UnitFlag.SupplyInfantry])
+        if (unit.flags[(int) EUnitState.SupplyInfantry])
         {
             supplyIcon.gameObject.SetActive(true);
             supplyIcon.sprite = supplyMode[1];
@@ -233,7 +233,7 @@ public class UnitHud : BaseHud, iMouseHint
 
     public void CancelSupplyInfantry()
     {
-        if (unit.flags[(int) UnitFlag.SupplyBattalion])
+        if (unit.flags[(int) EUnitState.SupplyArtillery])
         {
             supplyIcon.gameObject.SetActive(true);
             supplyIcon.sprite = supplyMode[0];
@@ -406,8 +406,8 @@ public class UnitHud : BaseHud, iMouseHint
         base.Update();
         if (unit.side == RuntimeVars.playerSide)
         {
-            var newHidden = !unit.flags[(int) UnitFlag.IsHidden] &&
-                            unit.flags[(int) UnitFlag.KnowState];
+            var newHidden = !unit.flags[(int) EUnitState.VisibleToAI] &&
+                            unit.flags[(int) EUnitState.VisibleToEnemy];
             if (unit.Fortification != null)
             {
                 hiddenObject.SetActive(false);

@@ -55,26 +55,26 @@ namespace FlagEffect
             // Priority: retreat, then wavering (morale at or below the wavering threshold, or
             // regroup-fleeing), then charge, then melee. The first match wins. The delay is the
             // hold at peak alpha, and the cycle repeats while the condition lasts.
-            if (unit.flags[UnitFlags.Retreat])
+            if (unit.flags[(int)EUnitState.Retreating])
             {
                 colorTime = retreatColorDelay;
                 maxColorAlpha = retreatColorMaxAlpha;
                 color = retreatColor;
             }
             else if (unit.morale <= MonoBehaviourSingleton<UnitPreference>.instance.moraleThreshold.wavering ||
-                unit.flags[UnitFlags.RegroupFleeing])
+                unit.flags[(int)EUnitState.WaveringFallback])
             {
                 colorTime = waveringColorDelay;
                 maxColorAlpha = waveringColorMaxAlpha;
                 color = waveringColor;
             }
-            else if (unit.flags[UnitFlags.Charge])
+            else if (unit.flags[(int)EUnitState.Charging])
             {
                 colorTime = chargingColorDelay;
                 maxColorAlpha = chargingColorMaxAlpha;
                 color = chargingColor;
             }
-            else if (unit.flags[UnitFlags.Melee])
+            else if (unit.flags[(int)EUnitState.MeleeCombat])
             {
                 colorTime = meleeColorDelay;
                 maxColorAlpha = meleeColorMaxAlpha;

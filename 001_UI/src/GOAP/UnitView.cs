@@ -122,7 +122,7 @@ public class UnitView {
 	public static float GetAltitudeOffset(UnitModel unit) {
 		switch (unit.kind) {
 			case EUnitKind.Skirmish:
-				return unit.flags[(int) EUnitFlag.DragoonSkirmish] ? MonoBehaviourSingleton<UnitPreference>.instance.infantryAltitudeOffset : MonoBehaviourSingleton<UnitPreference>.instance.cavalryAltitudeOffset;
+				return unit.flags[(int) EUnitState.Dismounted] ? MonoBehaviourSingleton<UnitPreference>.instance.infantryAltitudeOffset : MonoBehaviourSingleton<UnitPreference>.instance.cavalryAltitudeOffset;
 			case EUnitKind.Cavalry:
 			case EUnitKind.General:
 				return MonoBehaviourSingleton<UnitPreference>.instance.cavalryAltitudeOffset;
@@ -474,9 +474,9 @@ public class UnitView {
 
 		var isEnemy = data.side != RuntimeVars.playerSide;
 
-		var outOfPlay = data.flags[(int) EUnitFlag.Artillery] || data.flags[(int) EUnitFlag.Supply];
+		var outOfPlay = data.flags[(int) EUnitState.Limbered] || data.flags[(int) EUnitState.Limbering];
 
-		var isCaptive = data.flags[(int) EUnitFlag.DragoonSkirmish] || data.flags[(int) EUnitFlag.Skirmish];
+		var isCaptive = data.flags[(int) EUnitState.Dismounted] || data.flags[(int) EUnitState.Dismounting];
 
 		amountOfVisible = 0;
 		amountOfVisibleHighlights = 0;
@@ -740,7 +740,8 @@ public class UnitView {
 
 			var dotAltitude = dot.altitude + altitudeOffset;
 
-			// Running artillery or supply and captive skirmishers use the secondary sprite size.
+			// Running limbered or limbering guns and dismounted or dismounting captives use the
+			// secondary sprite size.
 			var useSecondarySprites = (outOfPlay && dot.animation == EAnimation.Run)
 			                          || (isCaptive &&
 			                              (dot.animation == EAnimation.Captive || dot.animation == EAnimation.CaptiveIdle));

@@ -167,7 +167,7 @@ namespace GOAP.Action {
 				* UnitPreference.instance.coverCurve.Evaluate(rangeAttackTarget.cover);
 
 			// A locked target ends the volley before any damage and returns all of dt.
-			if(rangeAttackTarget.flags[EUnitFlag.Locked]) {
+			if(rangeAttackTarget.flags[(int)EUnitState.Surrendered]) {
 				AbortRangeAttack();
 				return dt;
 			}
@@ -179,7 +179,7 @@ namespace GOAP.Action {
 				for(int i = 0, imax = targetsCount; i < imax; ++i) {
 					RangeAttack.CollateralRec unitDmgModifierRec = rangeAttackCollateralUnits[i];
 					UnitModel collateralUnit = unitDmgModifierRec.unit;
-					if(collateralUnit.flags[EUnitFlag.Locked]) {
+					if(collateralUnit.flags[(int)EUnitState.Surrendered]) {
 						continue;
 					}
 

@@ -326,11 +326,11 @@ namespace UI.Battle.General.Actions
 			holdFireButton.Visible = IsHoldFireButtonVisible();
 			// These highlights mirror the first unit's flags even when other selected units
 			// differ.
-			holdFireButton.Highlight = unit.flags[StateFlag.HOLD_FIRE];
+			holdFireButton.Highlight = unit.flags[(int)EUnitState.HoldingFire];
 
 			supplyOthers.Visible = supplyArty.Visible = IsSupplyButtonVisible();
-			supplyArty.Highlight = unit.flags[StateFlag.PRIORITY_ARTILLERY];
-			supplyOthers.Highlight = unit.flags[StateFlag.PRIORITY_INFANTRY];
+			supplyArty.Highlight = unit.flags[(int)EUnitState.SupplyArtillery];
+			supplyOthers.Highlight = unit.flags[(int)EUnitState.SupplyInfantry];
 
 			movementModeButton.Highlight = unit.movementMode == EMovementMode.Run;
 
@@ -404,7 +404,7 @@ namespace UI.Battle.General.Actions
 				if (holdFireButton.Locked)
 					holdFireButton.Highlight = false;
 				else
-					holdFireButton.Highlight = unit.flags[StateFlag.HOLD_FIRE];
+					holdFireButton.Highlight = unit.flags[(int)EUnitState.HoldingFire];
 			}
 
 			if (supplyArty.Visible && supplyOthers.Visible)
@@ -414,8 +414,8 @@ namespace UI.Battle.General.Actions
 					supplyOthers.Highlight = supplyArty.Highlight = false;
 				else
 				{
-					supplyArty.Highlight = unit.flags[StateFlag.PRIORITY_ARTILLERY];
-					supplyOthers.Highlight = unit.flags[StateFlag.PRIORITY_INFANTRY];
+					supplyArty.Highlight = unit.flags[(int)EUnitState.SupplyArtillery];
+					supplyOthers.Highlight = unit.flags[(int)EUnitState.SupplyInfantry];
 				}
 			}
 

@@ -143,13 +143,13 @@ namespace UI.Battle.General.TopPanel {
       }
       if (unit.Kind == EUnitKind.Artillery) {
         // Captured or routed units still count in the initial totals but not in the current ones.
-        if (!unit.IsCaptured && !unit.flags[(int)EStatus.Routed]) {
+        if (!unit.IsCaptured && !unit.flags[(int)EUnitState.Retreating]) {
           guns += unit.WeaponCount;
         }
         initialGuns += unit.Weapon.CountForHP(unit.MaxHP);
       }
       else {
-        if (!unit.IsCaptured && !unit.flags[(int)EStatus.Routed]) {
+        if (!unit.IsCaptured && !unit.flags[(int)EUnitState.Retreating]) {
           hp += unit.IntHP;
         }
         initialHp += Mathf.CeilToInt(unit.MaxHP);
