@@ -1,0 +1,17 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class PreloaderTests : EngineTest
+{
+	[Fact]
+	public void QuitsWithoutALicenceAndNeverLoadsTheGame()
+	{
+		new GameObject("Preloader").AddComponent<Preloader>();
+		Frames(3);
+
+		Assert.True(Application.isQuitting);
+		Assert.Equal("Preloader", SceneManager.GetActiveScene().name);
+		Assert.Equal(0UL, Preloader.steamUserID);
+	}
+}
