@@ -108,7 +108,7 @@ public static class StringUtil
 
 	public static TextGenerator sharedTextGenerator = new TextGenerator(4096);
 
-	public static void FillWithOfficerName(Text textField, string officerName)
+	public static void FillWithOfficerName(this Text textField, string officerName)
 	{
 		var r = sharedTextGenerator;
 		var w = textField.rectTransform.rect.width;

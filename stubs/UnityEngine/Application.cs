@@ -153,7 +153,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>There is no renderer: the screenshot is a blank file.</summary>
-		public static void CaptureScreenshot(string filename)
+		public static void CaptureScreenshot(string filename, int superSize = 0)
 		{
 			File.WriteAllBytes(Path.IsPathRooted(filename) ? filename : Path.Combine(dataFolder, filename), new byte[0]);
 		}

@@ -61,6 +61,11 @@ namespace UnityEngine
 		}
 
 		/// <summary>Component-wise product.</summary>
+		public static Color operator +(Color a, Color b)
+		{
+			return new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
+		}
+
 		public static Color operator *(Color a, Color b)
 		{
 			return new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);

@@ -20,7 +20,7 @@ namespace UnityEngine.EventSystems
                 return;
 
             // Walks up from the hit object to the first one that handles the event.
-            ExecuteEvents.ExecuteHierarchy(pointer.pointerCurrentRaycast.gameObject, pointer, (x, y) => SendPointerMove(x, y));
+            ExecuteEvents.ExecuteHierarchy<iPointerMoveHandler>(pointer.pointerCurrentRaycast.gameObject, pointer, (x, y) => SendPointerMove(x, y));
         }
 
         public GameObject ObjectUnderPointer

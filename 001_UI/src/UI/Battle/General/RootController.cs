@@ -24,7 +24,7 @@ namespace UI.Battle.General {
     public UI.Battle.General.ArmyOrder.RootController armyOrder;
     public UIPage_Battle_General_NotificationsPanel notificationPanel;
     public UI.Battle.General.Deployment.RootController deployment;
-    public Button startBattleButton;
+    public UnityEngine.UI.Button startBattleButton;
 
     EMode mode;
 
