@@ -240,20 +240,20 @@ public abstract class UnitModelInitData : IUnitDataProvider
                 if (BattleController.instance != null) {
                     var unit = GOAP.UnitManager.instance.GetUnit(corps.id);
                     if (unit != null) { 
-                        if (unit.IsAlive) general = unit;
+                        if (unit.IsAlive) general = (IGeneralDataProvider)unit;
                     } else {
                         var battleUnit = BattleController.instance.GetUnit(corps.id);
-                        if (battleUnit != null && battleUnit.isAlive) general = battleUnit.initData;
+                        if (battleUnit != null && battleUnit.isAlive) general = (IGeneralDataProvider)battleUnit.initData;
                     }
                 } else if(MultiDayController.instance != null) {
                     var battleUnit = MultiDayController.instance.GetUnit(corps.id);
                     if (battleUnit.isAlive) {
-                        general = battleUnit.initData;
+                        general = (IGeneralDataProvider)battleUnit.initData;
                     }
                 } else {
                     // Outside battle and multi-day play, the general is the player's brigade with
                     // the corps id.
-                    general = PlayerController.instance.GetBrigade(corps.id);
+                    general = (IGeneralDataProvider)PlayerController.instance.GetBrigade(corps.id);
                 }
             }
         }

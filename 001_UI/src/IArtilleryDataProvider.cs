@@ -1,0 +1,6 @@
+/// <summary>
+/// Unit data of an artillery brigade.
+/// </summary>
+public interface IArtilleryDataProvider : IBrigadeDataProvider
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Unit data of a cavalry brigade.
+/// </summary>
+public interface ICavalryDataProvider : IBrigadeDataProvider
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Unit data of an infantry brigade.
+/// </summary>
+public interface IInfantryDataProvider : IBrigadeDataProvider
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Unit data of a scout detached from a brigade.
+/// </summary>
+public interface IScoutDataProvider : IUnitDataProvider
+{
+}

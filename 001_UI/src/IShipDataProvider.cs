@@ -1,0 +1,6 @@
+/// <summary>
+/// Unit data of a ship.
+/// </summary>
+public interface IShipDataProvider : IUnitDataProvider
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Unit data of a skirmisher brigade.
+/// </summary>
+public interface ISkirmisherDataProvider : IBrigadeDataProvider
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Unit data of a train.
+/// </summary>
+public interface ITrainDataProvider : IUnitDataProvider
+{
+}
