@@ -95,8 +95,8 @@ namespace Save.Unit {
             reloadTime = r.ReadSingle();
             reloadDuration = r.ReadSingle();
             shootType = (EShootType)r.ReadInt32();
-            maxSpeed = r.ReadSingle();
             chargeTime = r.ReadSingle();
+            maxSpeed = r.ReadSingle();
         }
 
         /// <summary>
