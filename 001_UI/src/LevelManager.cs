@@ -338,11 +338,11 @@ public static class LevelManager {
 		SoundSystem.instance.Destroy();
 		FrontLinesHolder.instance.Destroy();
 		DeadDotsRenderer.Destroy();
-		BordersRenderer.Destroy();
-		UnitSprites.Destroy();
-		TreeBillboard.Destroy();
-		TexturedDots.Destroy();
-		EffectSprites.Destroy();
+		RenderManager<BordersRenderer>.Destroy();
+		RenderManager<UnitSprites>.Destroy();
+		RenderManager<TreeBillboard>.Destroy();
+		RenderManager<TexturedDots>.Destroy();
+		RenderManager<EffectSprites>.Destroy();
 		RenderObjectsPool.instance.Destroy();
 		ObjectsPoolManager.Destroy();
 		CameraController.instance.Destroy();

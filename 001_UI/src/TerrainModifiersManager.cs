@@ -776,7 +776,7 @@ public class TerrainModifiersManager : MonoBehaviourSingleton<TerrainModifiersMa
 		for (int i = 0; i < losGridsCount; i++)
 		{
 			GOAP.UnitModel.LOSGrid losGrid = losGrids[i];
-			LOSData data = los.data[(int)losGrid.index];
+			LOS.Data data = los.data[(int)losGrid.index];
 			foreach (var visIndex in data.visibleIndexes)
 			{
 				losTable[visIndex] = true;
