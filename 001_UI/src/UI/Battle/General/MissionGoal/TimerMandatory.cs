@@ -1,0 +1,10 @@
+namespace UI.Battle.General.MissionGoal
+{
+    public class TimerMandatory : TimerBase
+    {
+        public static TimerMandatory Create(global::MissionGoal.TimerMandatory goal)
+        {
+            return Create<TimerMandatory>("TimerMandatory", goal);
+        }
+    }
+}
