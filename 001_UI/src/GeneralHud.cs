@@ -34,7 +34,7 @@ public class GeneralHud : BaseHud
     {
         if (notificationTimeout >= 0)
         {
-            Timer.RemoveTimeout(notificationTimeout);
+            UnityTimer.Timer.RemoveTimeout(notificationTimeout);
             notificationTimeout = -1;
         }
         base.Destroy();
@@ -64,12 +64,12 @@ public class GeneralHud : BaseHud
     {
         if (notificationTimeout >= 0)
         {
-            Timer.RemoveTimeout(notificationTimeout);
+            UnityTimer.Timer.RemoveTimeout(notificationTimeout);
             currentNotification.SetActive(false);
         }
         currentNotification = notification;
         currentNotification.SetActive(true);
-        notificationTimeout = Timer.SetTimeout(DeactivateNotification, 2f);
+        notificationTimeout = UnityTimer.Timer.SetTimeout(DeactivateNotification, 2f);
     }
 
     private void DeactivateNotification()

@@ -30,7 +30,7 @@ public class LoadingScreen : MonoBehaviour
         if (++counter == 2)
         {
             enabled = false;
-            Timer.SetTimeout(Hide, showMinTime);
+            UnityTimer.Timer.SetTimeout(Hide, showMinTime);
             if (callback != null)
             {
                 callback();

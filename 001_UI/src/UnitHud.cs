@@ -377,12 +377,12 @@ public class UnitHud : BaseHud, iMouseHint
     {
         if (notificationTimeout >= 0)
         {
-            Timer.RemoveTimeout(notificationTimeout);
+            UnityTimer.Timer.RemoveTimeout(notificationTimeout);
             currentNotification.SetActive(false);
         }
         currentNotification = notification;
         currentNotification.SetActive(true);
-        notificationTimeout = Timer.SetTimeout(DeactivateNotification, 2f);
+        notificationTimeout = UnityTimer.Timer.SetTimeout(DeactivateNotification, 2f);
     }
 
     private void DeactivateNotification()
@@ -435,7 +435,7 @@ public class UnitHud : BaseHud, iMouseHint
         unit.OnIntHPChanged -= OnIntHPChanged;
         if (notificationTimeout >= 0)
         {
-            Timer.RemoveTimeout(notificationTimeout);
+            UnityTimer.Timer.RemoveTimeout(notificationTimeout);
             notificationTimeout = -1;
         }
         base.Destroy();

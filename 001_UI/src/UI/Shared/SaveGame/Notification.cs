@@ -19,8 +19,8 @@ namespace UI.Shared.SaveGame
       this.backOnFinish = backOnFinish;
       // Cancels the earlier timer so it cannot hide the new message early.
       if (timeout >= 0)
-        Timer.RemoveTimeout(timeout);
-      timeout = Timer.SetTimeout(OnTimeout, delay);
+        UnityTimer.Timer.RemoveTimeout(timeout);
+      timeout = UnityTimer.Timer.SetTimeout(OnTimeout, delay);
       gameObject.SetActive(true);
     }
 
@@ -37,7 +37,7 @@ namespace UI.Shared.SaveGame
     {
       if (timeout >= 0)
       {
-        Timer.RemoveTimeout(timeout);
+        UnityTimer.Timer.RemoveTimeout(timeout);
         timeout = -1;
       }
       gameObject.SetActive(false);
@@ -50,7 +50,7 @@ namespace UI.Shared.SaveGame
     {
       if (timeout >= 0)
       {
-        Timer.RemoveTimeout(timeout);
+        UnityTimer.Timer.RemoveTimeout(timeout);
         timeout = -1;
       }
     }
