@@ -11,7 +11,8 @@ public class Arrow
     {
         Arrow,
         SelectionLine,
-        FrontLine
+        FrontLine,
+        SelectionLineAI
     };
 
     private Vector2 pathOffset;
@@ -72,6 +73,7 @@ public class Arrow
                 normalTexture = (Texture2D) Resources.Load("Textures/Arrows/MoveArrow" + sideSuffix);
                 break;
             case EType.SelectionLine:
+            case EType.SelectionLineAI:
                 normalTexture = (Texture2D) Resources.Load("Textures/Arrows/SelectionArrow");
                 break;
             case EType.FrontLine:

@@ -171,7 +171,7 @@ public class BattleController
             AddBrigade(corps.units[i], oldUnits, newUnits);
     }
 
-    public void CreateCorps(CorpsController corps, List<UnitModelInitData> units, bool tryCreateDivisions)
+    public void CreateCorps(CorpsController corps, List<UnitModelInitData> units, bool tryCreateDivisions = true)
     {
         CreateBrigade(corps.id, units);
 

@@ -188,7 +188,7 @@ public class BattleLogic : MonoBehaviour
 		BattleResult = result;
 		missionManager.Deactivate();
 
-		if (RuntimeVars.startMode == EStartMode.CampaignBattle && CampaignController.instance.CurrentBattleType == EBattleType.Primary)
+		if (RuntimeVars.startMode == EStartMode.CampaignBattle && CampaignController.instance.CurrentBattleType == EBattleType.Main)
 		{
 			PlayerController.instance.HealOfficers();
 		}

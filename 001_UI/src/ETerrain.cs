@@ -17,4 +17,6 @@ public enum ETerrain : byte
     Bridge = 10,
     Ford = 11,
     MaxSize = 12,
+    Rubble = 13,
+    DeadForest = 14,
 }

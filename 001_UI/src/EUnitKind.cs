@@ -11,4 +11,8 @@ public enum EUnitKind
     General = 4,
     Supply = 5,
     MaxSize = 6,
+    /// <summary>
+    /// No kind; below Any so it stays out of the array range as well.
+    /// </summary>
+    None = -2,
 }

@@ -57,7 +57,7 @@ public class EnemyArmyController
 				{
 					var currBattleIndex = pastBattles[pastBattles.Count - 1];
 					var currStage = campaignData.stages[currBattleIndex.stageIndex];
-					var currBattle = currBattleIndex.battleType == Campaign.eBatleType.MAIN ? currStage.mainBattle : currStage.secondaryBattles[currBattleIndex.battleIndex];
+					var currBattle = currBattleIndex.battleType == Campaign.EBattleType.Main ? currStage.mainBattle : currStage.secondaryBattles[currBattleIndex.battleIndex];
 					long dateAsLong = currBattle.battleSettings.BattleDate.GetDateTime.Ticks;
 					var campSettings = campaignData.campSettings.shopSettings;
 					long zeroAsLong = campSettings.zeroTime.GetDateTime.Ticks;

@@ -318,7 +318,7 @@ public class GameInputController : MonoBehaviourSingleton<GameInputController>
 				{
 					var other = units[i];
 					if (other.DivisionId != divisionId || !other.IsValid 
-						|| other.id == unit.id || other.kind != EUnitKind.Line) 
+						|| other.id == unit.id || other.kind != EUnitKind.Infantry) 
 					{
 						continue;
 					}
@@ -375,7 +375,7 @@ public class GameInputController : MonoBehaviourSingleton<GameInputController>
 		{
 			var other = units[i];
 			if (other.DivisionId != divisionId || !other.IsValid 
-				|| other.id == unit.id || other.kind != EUnitKind.Line) 
+				|| other.id == unit.id || other.kind != EUnitKind.Infantry) 
 			{
 				continue;
 			}
@@ -1136,7 +1136,7 @@ public class GameInputController : MonoBehaviourSingleton<GameInputController>
 
 						showFriendlyNotification = true;
 
-						var isBrigade = playerUnit.kind == EUnitKind.Line && playerUnit.groupFormation != null;
+						var isBrigade = playerUnit.kind == EUnitKind.Infantry && playerUnit.groupFormation != null;
 						// Melee-only units, and any unit targeting artillery, chase or charge and
 						// never fire at range. A charge needs a double-click, an available charge
 						// and chargeOnRDC.

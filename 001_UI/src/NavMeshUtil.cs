@@ -21,7 +21,7 @@ public static class NavMeshUtil
         return false;
     }
 
-    public static bool IsWalkable(Vector3 position, int area)
+    public static bool IsWalkable(Vector3 position, int area = -1)
     {
         position.y = 0f;
         if (!NavMesh.SamplePosition(position, out tmpHit, accuracy, area))

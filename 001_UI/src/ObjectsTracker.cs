@@ -15,7 +15,7 @@ public class ObjectsTracker
 
     private List<Record> links = new List<Record>();
 
-    public void AddTrackedObject(object obj, string errorMessage)
+    public void AddTrackedObject(object obj, string errorMessage = "")
     {
         Record r;
         r.link = new WeakReference(obj);

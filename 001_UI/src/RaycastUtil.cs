@@ -58,7 +58,7 @@ public static class RaycastUtil
     /// When the terrain is missed, the ray is met with the plane y = 13 and the point's height is
     /// set to 0. Clipping needs a live TerrainModifiersManager.
     /// </summary>
-    public static Vector2 GetPosFromMouse(bool clipToBounds)
+    public static Vector2 GetPosFromMouse(bool clipToBounds = false)
     {
         var point = new Vector3();
         RaycastHit hit;

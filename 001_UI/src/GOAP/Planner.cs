@@ -343,7 +343,7 @@ namespace GOAP
 			unit.attackCancelTime = Single.MaxValue;
 		}
 
-		public IAction AiCharge (UnitModel unit, UnitModel target, OnActionCompleteDelegate d)
+		public IAction AiCharge (UnitModel unit, UnitModel target, OnActionCompleteDelegate d = null)
 		{
 			List<IAction> actions = ActionsByUnit (unit);
 			
@@ -416,7 +416,7 @@ namespace GOAP
 
 			// Completes through HoldCondition. OnHoldFinish cancels the hold on both completion
 			// and cancellation.
-			Idle action = Idle.Create (unit, Hold.Create (unit), HoldCondition.Create (unit));
+			Action.Idle action = Action.Idle.Create (unit, Hold.Create (unit), HoldCondition.Create (unit));
 			action.onActionComplete += OnHoldFinish;
 			
 			unit.HoldFlag ();
@@ -439,7 +439,7 @@ namespace GOAP
 		{
 			List<IAction> actions = ActionsByUnit (unit);
 			
-			Idle action = Idle.Create (unit, GOAP.Precondition.HoldPlaceholderIdle.Create (unit), HoldPlaceholderCondition.Create (unit));
+			Action.Idle action = Action.Idle.Create (unit, GOAP.Precondition.HoldPlaceholderIdle.Create (unit), HoldPlaceholderCondition.Create (unit));
 			
 			unit.SetState (EUnitState.ReturningToPlaceholder, true);
 			action.onActionComplete += OnHoldPlaceholderComplete;

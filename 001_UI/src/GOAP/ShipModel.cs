@@ -116,9 +116,9 @@ namespace GOAP
             // For example, 10 + 2 = 12, and ×1.5 gives 18. Threat, fallback and charge ranges are
             // scaled from the final value, so they must be computed after the multiplier.
             this.spottingRange = (float)this.entity.spottingRange + this.skillData.spotting;
-            if (MonoBehaviourSingleton<BattleLogic>.instance != null)
+            if (BattleLogic.instance != null)
             {
-                this.spottingRange *= MonoBehaviourSingleton<BattleLogic>.instance.spottingRangeMultiplier;
+                this.spottingRange *= BattleLogic.instance.spottingRangeMultiplier;
             }
             this.threatRange = this.spottingRange * this.entProps.rangeSettings.threatRangeModifier;
             this.fallbackRange = this.spottingRange * this.entProps.rangeSettings.fallbackRangeModifier;

@@ -117,9 +117,9 @@ namespace GOAP
             // Spotting is base plus skill, scaled by the battle multiplier if a BattleLogic
             // exists. The other three ranges derive from the final value.
             this.spottingRange = (float)this.entity.spottingRange + this.skillData.spotting;
-            if (MonoBehaviourSingleton<BattleLogic>.instance != null)
+            if (BattleLogic.instance != null)
             {
-                this.spottingRange *= MonoBehaviourSingleton<BattleLogic>.instance.spottingRangeMultiplier;
+                this.spottingRange *= BattleLogic.instance.spottingRangeMultiplier;
             }
             this.threatRange = this.spottingRange * this.entProps.rangeSettings.threatRangeModifier;
             this.fallbackRange = this.spottingRange * this.entProps.rangeSettings.fallbackRangeModifier;

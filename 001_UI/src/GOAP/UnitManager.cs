@@ -2039,7 +2039,7 @@ namespace GOAP
 			return neighbor.friendlyFireModifier;
 		}
 
-		public UnitModel AnyNearestEnemy(UnitModel unit, bool skipCaptive)
+		public UnitModel AnyNearestEnemy(UnitModel unit, bool skipCaptive = false)
 		{
 			return AnyNearestUnit(unit.Position, unit.side, skipCaptive, true);
 		}
@@ -2105,7 +2105,7 @@ namespace GOAP
 			return nearestModel;
 		}
 
-		public UnitModel AnyNearestUnit(Vector3 position, ESide sideToSkip, bool skipCaptive, bool checkVisibility)
+		public UnitModel AnyNearestUnit(Vector3 position, ESide sideToSkip, bool skipCaptive, bool checkVisibility = false)
 		{
 			UnitModel nearestModel = null;
 			float minDistance = 0.0f;
@@ -2591,7 +2591,7 @@ namespace GOAP
 		/// line at dist ahead. The far half-width is radius * 0.5. Only enemies ahead of the unit
 		/// can block it.
 		/// </summary>
-		public bool HasEnemiesOnPath(UnitModel unit, Vector3 dir, float dist, float radius, UnitModel unitToSkip, bool skipMeleeCheck)
+		public bool HasEnemiesOnPath(UnitModel unit, Vector3 dir, float dist, float radius, UnitModel unitToSkip, bool skipMeleeCheck = false)
 		{
 			const float width = 0.5f;
 

@@ -2028,7 +2028,7 @@ namespace GOAP
             this.CleanupArrow();
         }
 
-        public void SetArrowData(List<Vector2> points, Vector2 offset, bool autoFadeout = true, bool isAttack = false, bool interpolate = false)
+        public void SetArrowData(List<Vector2> points, Vector2 offset = default, bool autoFadeout = true, bool isAttack = false, bool interpolate = false)
         {
             this.enableArrow = true;
             this.isAttackArrow = isAttack;
@@ -3579,7 +3579,7 @@ namespace GOAP
             }
         }
 
-        public bool AssignToPlaceholder(bool runAction, float goalPriority)
+        public bool AssignToPlaceholder(bool runAction = true, float goalPriority = 0f)
         {
             // Everything is gated on useFrontLines. A front-line slot is tried first, with the
             // priority the found fortification would offer; the fortification is only claimed when
@@ -3894,6 +3894,14 @@ namespace GOAP
             return num * num + num2 * num2;
         }
 
+        /// <summary>
+        /// On the XZ plane, strictly closer than radius.
+        /// </summary>
+        public bool InRange(Vector3 point, float radius)
+        {
+            return this.SqrDistance(point) < radius * radius;
+        }
+
         public Neighbor[] EnemiesInArea(ERange area)
         {
             return this.EnemiesInArea(area, true);
@@ -4015,7 +4023,7 @@ namespace GOAP
             return this.HasUnitsInArea(area, isEnemy, false);
         }
 
-        public bool HasUnitsInArea(ERange area, bool isEnemy, bool skipCaptive)
+        public bool HasUnitsInArea(ERange area, bool isEnemy = true, bool skipCaptive = false)
         {
             for (int i = 0; i < this.neighborsCount; i++)
             {
@@ -4032,7 +4040,7 @@ namespace GOAP
             return false;
         }
 
-        public bool HasUnitsInRadius(float rangeRadius, bool isEnemy, bool skipCaptive)
+        public bool HasUnitsInRadius(float rangeRadius, bool isEnemy = true, bool skipCaptive = false)
         {
             for (int i = 0; i < this.neighborsCount; i++)
             {
@@ -4113,7 +4121,7 @@ namespace GOAP
             return -1;
         }
 
-        public Neighbor NearestEnemyInArea(ERange area, bool excludeBlocked)
+        public Neighbor NearestEnemyInArea(ERange area, bool excludeBlocked = false)
         {
             Neighbor neighbor = null;
             for (int i = 0; i < this.neighborsCount; i++)

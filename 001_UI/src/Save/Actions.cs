@@ -721,7 +721,7 @@ namespace Save
         }
 
         /// <summary>
-        /// Reissues every stored order with shortPath false. Lists are walked from the end, so
+        /// Reissues every stored order with restoreOnLoad false. Lists are walked from the end, so
         /// within each type orders are issued in reverse of insertion order, and types are issued
         /// in the fixed order fortification, retreat, point move, chase, charge, range attack,
         /// hold.
@@ -744,7 +744,7 @@ namespace Save
                 }
                 // Entries stay in the list after being reissued. Only the fortification-not-found
                 // case removes anything in Apply.
-                Planner.instance.TakeFortification(fortification, unit, shortPath: false);
+                Planner.instance.TakeFortification(fortification, unit, restoreOnLoad: false);
             }
 
             // Move to retreat area.
@@ -752,7 +752,7 @@ namespace Save
             {
                 var action = moveToRetreatArea[i];
                 var unit = UnitManager.instance.GetUnit(action.unitId);
-                Planner.instance.MoveToRetreatArea(unit, action.targetPosition, shortPath: false);
+                Planner.instance.MoveToRetreatArea(unit, action.targetPosition, restoreOnLoad: false);
             }
 
             // Move on point.
@@ -760,7 +760,7 @@ namespace Save
             {
                 var action = pointMove[i];
                 var unit = UnitManager.instance.GetUnit(action.unitId);
-                GameInputController.instance.MoveUnitWithFire(unit, action.targetPosition, action.direction, onActionComplete: unit.OnMoveCompleted);
+                GameInputController.instance.MoveUnitWithFire(unit, action.targetPosition, action.direction, restoreOnLoad: false, d: unit.OnMoveCompleted);
             }
 
             // Chase agroTarget.
@@ -769,7 +769,7 @@ namespace Save
                 var action = chaseTarget[i];
                 var unit = UnitManager.instance.GetUnit(action.unitId);
                 var tagret = UnitManager.instance.GetUnit(action.targetId);
-                Planner.instance.ManualChaseTarget(unit, tagret, shortPath: false);
+                Planner.instance.ManualChaseTarget(unit, tagret, restoreOnLoad: false);
             }
 
             // Charge.
@@ -778,7 +778,7 @@ namespace Save
                 var action = charge[i];
                 var unit = UnitManager.instance.GetUnit(action.unitId);
                 var tagret = UnitManager.instance.GetUnit(action.targetId);
-                Planner.instance.ManualCharge(unit, tagret, shortPath: false);
+                Planner.instance.ManualCharge(unit, tagret, restoreOnLoad: false);
             }
 
             // Player range attack
@@ -787,7 +787,7 @@ namespace Save
                 var action = playerRangeAttack[i];
                 var unit = UnitManager.instance.GetUnit(action.unitId);
                 var tagret = UnitManager.instance.GetUnit(action.targetId);
-                Planner.instance.PlayerRangeAttack(unit, tagret, shortPath: false);
+                Planner.instance.PlayerRangeAttack(unit, tagret, restoreOnLoad: false);
             }
 
             // Hold position.
@@ -795,14 +795,14 @@ namespace Save
             {
                 var action = holdPosition[i];
                 var unit = UnitManager.instance.GetUnit(action.unitId);
-                Planner.instance.HoldPosition(unit, shortPath: false);
+                Planner.instance.HoldPosition(unit, restoreOnLoad: false);
             }
         }
 
         /// <summary>
-        /// Reissues orders with shortPath true, checking each order's preconditions (unit present,
-        /// fortification active, target alive, point in bounds, charge available) first. Entries
-        /// are also pruned from the lists as described below.
+        /// Reissues orders with restoreOnLoad true, checking each order's preconditions (unit
+        /// present, fortification active, target alive, point in bounds, charge available) first.
+        /// Entries are also pruned from the lists as described below.
         /// </summary>
         public void TryToRestore()
         {
@@ -832,7 +832,7 @@ namespace Save
                 {
                     continue;
                 }
-                Planner.instance.TakeFortification(fortification, unit, shortPath: true);
+                Planner.instance.TakeFortification(fortification, unit, restoreOnLoad: true);
             }
 
             // Move to retreat area.
@@ -856,7 +856,7 @@ namespace Save
                     // new position only persists if the entry is still held elsewhere.
                     action.targetPosition = TerrainModifiersManager.instance.RetreatAreaTarget(unit);
                 }
-                Planner.instance.MoveToRetreatArea(unit, action.targetPosition, shortPath: true);
+                Planner.instance.MoveToRetreatArea(unit, action.targetPosition, restoreOnLoad: true);
             }
 
             // Move on point.
@@ -880,7 +880,7 @@ namespace Save
                     continue;
                 }
 
-                GameInputController.instance.MoveUnitWithFire(unit, action.targetPosition, action.direction, shortPath: true, onActionComplete: unit.OnMoveCompleted);
+                GameInputController.instance.MoveUnitWithFire(unit, action.targetPosition, action.direction, restoreOnLoad: true, d: unit.OnMoveCompleted);
             }
 
             // Chase agroTarget.
@@ -902,7 +902,7 @@ namespace Save
                 {
                     continue;
                 }
-                Planner.instance.ManualChaseTarget(unit, tagret, shortPath: true);
+                Planner.instance.ManualChaseTarget(unit, tagret, restoreOnLoad: true);
             }
 
             // Charge.
@@ -925,7 +925,7 @@ namespace Save
                 {
                     continue;
                 }
-                Planner.instance.ManualCharge(unit, tagret, shortPath: true);
+                Planner.instance.ManualCharge(unit, tagret, restoreOnLoad: true);
             }
 
             // Player range attack
@@ -946,7 +946,7 @@ namespace Save
                 {
                     continue;
                 }
-                Planner.instance.PlayerRangeAttack(unit, tagret, shortPath: true);
+                Planner.instance.PlayerRangeAttack(unit, tagret, restoreOnLoad: true);
             }
 
             // Hold position.
@@ -962,7 +962,7 @@ namespace Save
                 {
                     continue;
                 }
-                Planner.instance.HoldPosition(unit, shortPath: true);
+                Planner.instance.HoldPosition(unit, restoreOnLoad: true);
             }
         }
 

@@ -31,9 +31,9 @@ namespace GOAP.Action {
 		public static Move Create(
 			UnitModel u,
 			ITarget p,
-			OnActionCompleteDelegate d,
-			ICondition c,
-			IPrecondition pc,
+			OnActionCompleteDelegate d = null,
+			ICondition c = null,
+			IPrecondition pc = null,
 			bool continuesMove = false,
 			EMovementMode movementMode = EMovementMode.Default,
 			EFormation formation = EFormation.Default

@@ -174,7 +174,7 @@ namespace GOAP.Action {
 
 			var point0=GHelpers.ClassifyPoint(targetRect.points[(targetRect.frontIndex+2)&3],attackerPos,targetPos);
 			var point1=GHelpers.ClassifyPoint(targetRect.points[(targetRect.frontIndex+3)&3],attackerPos,targetPos);
-			if ( point0 == GHelpers.ESide.SideRight && point1 == GHelpers.ESide.SideOnEdge ) {
+			if ( point0 == GHelpers.ESide.SideRight && point1 == GHelpers.ESide.SideLeft ) {
 				return EAttackSide.AttackedInRear;
 			}
 
@@ -188,7 +188,7 @@ namespace GOAP.Action {
 			}
 
 			var point3=GHelpers.ClassifyPoint(targetRect.points[targetRect.frontIndex&3],attackerPos,targetPos);
-			if ( point3 == GHelpers.ESide.SideOnEdge ) {
+			if ( point3 == GHelpers.ESide.SideLeft ) {
 				return EAttackSide.AttackedInFlankLeft;
 			}
 

@@ -10,7 +10,7 @@ namespace GOAP.Condition
         {
         }
 
-        public static EnemyIsDeadOrChargeIsOver Create(UnitModel u, UnitModel e, bool checkChargingState)
+        public static EnemyIsDeadOrChargeIsOver Create(UnitModel u, UnitModel e, bool checkChargingState = false)
         {
             EnemyIsDeadOrChargeIsOver condition = Allocate();
 

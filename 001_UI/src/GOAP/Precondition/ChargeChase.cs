@@ -37,7 +37,7 @@ namespace GOAP.Precondition {
                         unit.Target = target;
                         unit.StartCharging();
 
-                        iCondition = EnemyIsDeadOrChargeIsOver.Create(unit, target, isSticking: true);
+                        iCondition = EnemyIsDeadOrChargeIsOver.Create(unit, target, checkChargingState: true);
                         iTarget = Unit.Create(unit, target);
 
                         return Move.Create(unit, iTarget, OnChargeFinished, iCondition, null, true, EMovementMode.Run, EFormation.Line);

@@ -58,7 +58,7 @@ namespace GOAP.Precondition {
                     if (isInRangeAttackArea && !isInRangeAttackSector) {
                         // Player units already moving are not turned; AI units turn either way.
                         if (!unit.flags[(int)EUnitState.InMove] || unit.IsUnderAIControl) {
-                            var condition = IdleRotateToEnemyCancel.Create(unit, target, isHold: true);
+                            var condition = IdleRotateToEnemyCancel.Create(unit, target, checkAttackRegion: true);
                             // An already satisfied rotate condition is released at once, since no
                             // Move takes it over.
                             if (!condition.IsComplete()) {

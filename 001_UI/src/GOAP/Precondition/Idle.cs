@@ -93,7 +93,7 @@ namespace GOAP.Precondition {
                 // The turn is issued even without Aggress. The callback marks the collider dirty
                 // however the move ends.
                 var targetDir = UnitDirection.Create(unit, target);
-                var condition = IdleRotateToEnemyCancel.Create(unit, target, isHold: true);
+                var condition = IdleRotateToEnemyCancel.Create(unit, target, checkAttackRegion: true);
 
                 return Move.Create(unit, targetDir, (model, b) => model.isColliderDirty = true, condition, null);
             }

@@ -76,7 +76,7 @@ namespace GOAP.AI.Action
         /// otherwise true if any ally got a target or was already chasing.
         /// </summary>
         public static bool IsPossibleToChase(Goal goal, Dictionary<UnitModel, UnitModel> targets,
-                    Dictionary<UnitModel, bool> chaseProgress, Dictionary<UnitModel, bool> moveProgress)
+                    Dictionary<UnitModel, bool> chaseProgress = null, Dictionary<UnitModel, bool> moveProgress = null)
         {
             UnitModel[] allies = goal.allies;
             UnitModel[] enemies = goal.enemies;
@@ -149,7 +149,7 @@ namespace GOAP.AI.Action
                             continue;
                         }
                     }
-                    else if (unitModel.HasUnitsInArea(ERange.InMeleeAttackArea, includeReload: true))
+                    else if (unitModel.HasUnitsInArea(ERange.InMeleeAttackArea, skipCaptive: true))
                     {
                         ++num5;
                         continue;
@@ -342,7 +342,7 @@ namespace GOAP.AI.Action
 							// With enemies already in range, only units that are neither Shooter
 							// nor Swordsman are idled. Otherwise the unit advances with fire until
 							// an enemy enters its range.
-							if (unitModel2.HasUnitsInArea(ERange.InRangeAttackArea, includeReload: true))
+							if (unitModel2.HasUnitsInArea(ERange.InRangeAttackArea, skipCaptive: true))
 							{
                                 if (!unitModel2.flags[(int)EStatusFlags.Shooter] && !unitModel2.flags[(int)EStatusFlags.Swordsman])
                                 {
@@ -392,7 +392,7 @@ namespace GOAP.AI.Action
 								Planner.instance.MoveToTarget(unitModel2, wherePrecondition, condition);
 							}
 						}
-						else if (!unitModel2.HasUnitsInRadius(unitModel2.threatRange * 1.1f, includeReload: true))
+						else if (!unitModel2.HasUnitsInRadius(unitModel2.threatRange * 1.1f, skipCaptive: true))
 						{
 							Target.NavMeshPath navMeshPath2 = Target.NavMeshPath.Create(unitModel2, goal.goalObject.Position);
 							Planner.instance.MeleeMoveToTarget(unitModel2, navMeshPath2, OnRangeAttackCompleteDelegate4);
@@ -411,7 +411,7 @@ namespace GOAP.AI.Action
 					}
 					else if (!unitModel2.flags[(int)EStatusFlags.SoftController])
 					{
-						if (unitModel2.HasUnitsInArea(ERange.InRangeAttackArea, includeReload: true))
+						if (unitModel2.HasUnitsInArea(ERange.InRangeAttackArea, skipCaptive: true))
 						{
 							if (!unitModel2.flags[(int)EStatusFlags.Shooter])
 							{

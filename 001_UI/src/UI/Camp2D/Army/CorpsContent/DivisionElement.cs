@@ -150,7 +150,7 @@ namespace UI.Camp2D.Army.CorpsContent
 			}
 			// Rows are grouped by EUnitKind order. Within a kind they keep list order.
 			int siblingIndex = 0;
-			for (EUnitKind eUnitKind = EUnitKind.Infantry; eUnitKind != EUnitKind.MAX; eUnitKind++)
+			for (EUnitKind eUnitKind = EUnitKind.Infantry; eUnitKind != EUnitKind.MaxSize; eUnitKind++)
 			{
 				for (int k = 0; k < this.brigadeElementsCount; k++)
 				{
