@@ -1,60 +1,84 @@
 using System.IO;
-using Save;
-using Save.Unit;
 using UnityEngine;
 
 /// <summary>
-/// Ground-plane conversions (a map point (x, y) is the world point (x, 0, y)) and the save
-/// format of engine values and of units, which are written with their EUnitType first.
+/// Conversions between the ground plane (Vector2 x, y) and the world (Vector3 x, z), and the save
+/// readers and writers of engine values.
 /// </summary>
-public static class Extensions
+public static partial class Extensions
 {
-	public static Vector2 ConvertPos(this Vector3 position)
+	public static Vector2 ConvertPos(this Vector3 v)
 	{
-		return new Vector2(position.x, position.z);
+		return new Vector2(v.x, v.z);
 	}
 
-	public static Vector3 ConvertPos(this Vector2 position)
+	public static Vector3 ConvertPos(this Vector2 v)
 	{
-		return new Vector3(position.x, 0f, position.y);
+		return new Vector3(v.x, 0f, v.y);
 	}
 
-	public static Vector3 SnapYToZero(this Vector3 vector)
+	public static Vector3 ConvertPos(this Vector2 v, float height)
 	{
-		return new Vector3(vector.x, 0f, vector.z);
+		return new Vector3(v.x, height, v.y);
 	}
 
-	public static Vector3 NormalizedDirection(this Vector3 vector)
+	public static Vector3 SnapYToZero(this Vector3 v)
 	{
-		return vector.SnapYToZero().normalized;
+		return new Vector3(v.x, 0f, v.z);
 	}
 
-	public static void Write(this BinaryWriter w, Vector2 value)
+	/// <summary>
+	/// The direction on the ground plane: y dropped, then normalized.
+	/// </summary>
+	public static Vector3 NormalizedDirection(this Vector3 v)
 	{
-		w.Write(value.x);
-		w.Write(value.y);
+		return v.SnapYToZero().normalized;
+	}
+
+	/// <summary>
+	/// Length on the ground plane of the path through the first count points.
+	/// </summary>
+	public static float Distance(this Vector3[] points, int count)
+	{
+		float dist = 0f;
+		for (int i = 1; i < count; i++)
+		{
+			dist += Vector2.Distance(points[i - 1].ConvertPos(), points[i].ConvertPos());
+		}
+		return dist;
+	}
+
+	public static void Write(this BinaryWriter w, Vector2 v)
+	{
+		w.Write(v.x);
+		w.Write(v.y);
 	}
 
 	public static Vector2 ReadVector2(this BinaryReader r)
 	{
-		return new Vector2(r.ReadSingle(), r.ReadSingle());
+		float x = r.ReadSingle();
+		float y = r.ReadSingle();
+		return new Vector2(x, y);
 	}
 
-	public static void Write(this BinaryWriter w, Vector3 value)
+	public static void Write(this BinaryWriter w, Vector3 v)
 	{
-		w.Write(value.x);
-		w.Write(value.y);
-		w.Write(value.z);
+		w.Write(v.x);
+		w.Write(v.y);
+		w.Write(v.z);
 	}
 
 	public static Vector3 ReadVector3(this BinaryReader r)
 	{
-		return new Vector3(r.ReadSingle(), r.ReadSingle(), r.ReadSingle());
+		float x = r.ReadSingle();
+		float y = r.ReadSingle();
+		float z = r.ReadSingle();
+		return new Vector3(x, y, z);
 	}
 
 	public static void Write(this BinaryWriter w, AnimationCurve curve)
 	{
-		var keys = curve.keys;
+		Keyframe[] keys = curve.keys;
 		w.Write(keys.Length);
 		for (int i = 0; i < keys.Length; i++)
 		{
@@ -67,66 +91,15 @@ public static class Extensions
 
 	public static AnimationCurve ReadAnimationCurve(this BinaryReader r)
 	{
-		var keys = new Keyframe[r.ReadInt32()];
+		Keyframe[] keys = new Keyframe[r.ReadInt32()];
 		for (int i = 0; i < keys.Length; i++)
 		{
-			keys[i] = new Keyframe(r.ReadSingle(), r.ReadSingle(), r.ReadSingle(), r.ReadSingle());
+			float time = r.ReadSingle();
+			float value = r.ReadSingle();
+			float inTangent = r.ReadSingle();
+			float outTangent = r.ReadSingle();
+			keys[i] = new Keyframe(time, value, inTangent, outTangent);
 		}
 		return new AnimationCurve(keys);
-	}
-
-	public static void Write(this BinaryWriter w, UnitModelInitData unit)
-	{
-		w.Write((int)unit.Type);
-		unit.Write(w);
-	}
-
-	public static UnitModelInitData ReadUnitModelInitData(this BinaryReader r)
-	{
-		var type = (EUnitType)r.ReadInt32();
-		switch (type)
-		{
-			case EUnitType.Division: return new DivisionModelInitData(r);
-			case EUnitType.Scout: return new ScoutModelInitData(r);
-			case EUnitType.Ship: return new ShipModelInitData(r);
-			case EUnitType.Supply: return new SupplyModelInitData(r);
-			case EUnitType.General: return new GeneralModelInitData(r);
-			case EUnitType.Train: return new TrainModelInitData(r);
-			case EUnitType.Cavalry: return new CavalryModelInitData(r);
-			case EUnitType.Artillery: return new ArtilleryModelInitData(r);
-			case EUnitType.Infantry: return new InfantryModelInitData(r);
-			case EUnitType.Skirmisher: return new SkirmisherModelInitData(r);
-			default: throw new NotSupportedVersion("Not supported unit type " + type);
-		}
-	}
-
-	public static BrigadeModelInitData ReadBrigadeModelInitData(this BinaryReader r)
-	{
-		return (BrigadeModelInitData)r.ReadUnitModelInitData();
-	}
-
-	public static void Write(this BinaryWriter w, SavedUnit unit)
-	{
-		w.Write((int)unit.Type);
-		unit.Write(w);
-	}
-
-	public static SavedUnit ReadSavedUnit(this BinaryReader r)
-	{
-		var type = (EUnitType)r.ReadInt32();
-		switch (type)
-		{
-			case EUnitType.Division: return new SavedDivision(r);
-			case EUnitType.Scout: return new SavedScout(r);
-			case EUnitType.Ship: return new SavedShip(r);
-			case EUnitType.Supply: return new SavedSupply(r);
-			case EUnitType.General: return new SavedGeneral(r);
-			case EUnitType.Train: return new SavedTrain(r);
-			case EUnitType.Cavalry: return new SavedCavalry(r);
-			case EUnitType.Artillery: return new SavedArtillery(r);
-			case EUnitType.Infantry: return new SavedInfantry(r);
-			case EUnitType.Skirmisher: return new SavedSkirmisher(r);
-			default: throw new NotSupportedVersion("Not supported unit type " + type);
-		}
 	}
 }

@@ -721,7 +721,7 @@ namespace Save
         }
 
         /// <summary>
-        /// Reissues every stored order with shortPath false. Lists are walked from the end, so
+        /// Reissues every stored order with restoreOnLoad false. Lists are walked from the end, so
         /// within each type orders are issued in reverse of insertion order, and types are issued
         /// in the fixed order fortification, retreat, point move, chase, charge, range attack,
         /// hold.
@@ -800,9 +800,9 @@ namespace Save
         }
 
         /// <summary>
-        /// Reissues orders with shortPath true, checking each order's preconditions (unit present,
-        /// fortification active, target alive, point in bounds, charge available) first. Entries
-        /// are also pruned from the lists as described below.
+        /// Reissues orders with restoreOnLoad true, checking each order's preconditions (unit
+        /// present, fortification active, target alive, point in bounds, charge available) first.
+        /// Entries are also pruned from the lists as described below.
         /// </summary>
         public void TryToRestore()
         {
