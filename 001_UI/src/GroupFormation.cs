@@ -22,6 +22,8 @@ public class GroupFormation : ObjectsPool<GroupFormation>
     private float emptyPlaceholderWidth;
 
     public string debugName;
+    private static int lastId;
+    public readonly int id = ++lastId;
 
     // Group (formation)
     public static GroupFormation Create(GroupFormationData.Row[] rows, float nextRowInterval, float nextUnitInterval, float emptyPlaceholderWidth, string name,

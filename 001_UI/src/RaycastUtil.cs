@@ -49,6 +49,11 @@ public static class RaycastUtil
         return Physics.Raycast(RuntimeVars.sceneCamera.ScreenPointToRay(screenPoint), out hit, float.MaxValue, Layer.Terrain);
     }
 
+    public static bool IsHit(this RaycastHit hit)
+    {
+        return hit.collider != null;
+    }
+
     public static bool MouseToTerrain(out RaycastHit hit)
     {
         return ScreenPointToTerrain(Input.mousePosition, out hit);

@@ -7,6 +7,11 @@ namespace UnityEngine
 	public struct RaycastHit
 	{
 		public Vector3 point;
+		public Collider collider;
+	}
+
+	public class Collider : Component
+	{
 	}
 
 	public static class Physics

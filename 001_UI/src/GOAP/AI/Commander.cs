@@ -1570,7 +1570,7 @@ namespace GOAP.AI
 							if (unit.kind != EUnitKind.General && unit.kind != EUnitKind.Supply && unit.kind != EUnitKind.Artillery ||
 							    !unit.HasUnitsInArea(ERange.InThreatArea))
 							{
-								Planner.instance.MoveToTargetWithFire(unit, NavMeshPath.Create(unit, unit.initialPos), null);
+								Planner.instance.MoveToTargetWithFire(unit, Target.NavMeshPath.Create(unit, unit.initialPos), null);
 							}
 						}
 					}

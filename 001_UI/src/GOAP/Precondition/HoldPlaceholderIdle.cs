@@ -91,7 +91,7 @@ namespace GOAP.Precondition {
                     // Any nonzero offset walks back along a path, even one within 0.1; only an
                     // exact zero turns in place.
                     if (initialDeltaSqrMag > 0) {
-                        targetHoldPosition = NavMeshPath.Create(unit, unit.initialPos, unit.initialDir);
+                        targetHoldPosition = Target.NavMeshPath.Create(unit, unit.initialPos, unit.initialDir);
                     } else {
                         targetHoldPosition = UnitDirection.Create(unit, unit.initialDir);
                     }

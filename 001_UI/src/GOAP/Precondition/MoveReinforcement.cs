@@ -80,14 +80,14 @@ namespace GOAP.Precondition {
                         unit.SetState(EUnitState.CanCrossBorder, true);
 
                         var condition = ReinforcementMoveOutOfFieldCancel.Create(unit, areaFlags);
-                        var target = NavMeshPath.Create(unit, targetPosition.ConvertPos(), targetDirection.ConvertPos());
+                        var target = Target.NavMeshPath.Create(unit, targetPosition.ConvertPos(), targetDirection.ConvertPos());
 
                         return Move.Create(unit, target, null, condition, null, false, movementMode, EFormation.Default);
                     } else {
                         unit.SetState(EUnitState.CanCrossBorder, false);
 
                         var condition = EnemyEnterArea.Create(unit, areaFlags, false);
-                        var target = NavMeshPath.Create(unit, targetPosition.ConvertPos(), targetDirection.ConvertPos());
+                        var target = Target.NavMeshPath.Create(unit, targetPosition.ConvertPos(), targetDirection.ConvertPos());
 
                         return Move.Create(unit, target, null, condition, null, false, movementMode, EFormation.Default);
                     }
@@ -97,7 +97,7 @@ namespace GOAP.Precondition {
                     unit.SetState(EUnitState.CanCrossBorder, true);
 
                     var condition = InBoundsValue.Create(unit, true);
-                    var target = NavMeshPath.Create(unit, targetPosition.ConvertPos(), targetDirection.ConvertPos());
+                    var target = Target.NavMeshPath.Create(unit, targetPosition.ConvertPos(), targetDirection.ConvertPos());
 
                     return Move.Create(unit, target, null, condition, null, false, movementMode, EFormation.Default);
                 }

@@ -51,7 +51,7 @@ namespace GOAP.Precondition {
                     // Returns how many corners were written, and only that many are used for the
                     // path.
                     int pathCornersCount = UnitUtil.AvoidPath(model, pathCorners, targetPosition);
-                    var target = NavMeshPath.Create(model, pathCorners, pathCornersCount);
+                    var target = Target.NavMeshPath.Create(model, pathCorners, pathCornersCount);
                     
                     return Move.Create(model, target, null, condition, null, false, EMovementMode.Walk, model.formation);
                 } else {
@@ -63,7 +63,7 @@ namespace GOAP.Precondition {
 
                     model.Locked = true;
 
-                    var target = NavMeshPath.Create(model, targetPosition, 0);
+                    var target = Target.NavMeshPath.Create(model, targetPosition, 0);
 
                     return Move.Create(model, target, null, null, null, false, EMovementMode.Walk, model.formation);
                 }

@@ -58,7 +58,7 @@ namespace GOAP.Precondition
                 // NavMeshPath reads only that count.
                 var count = UnitUtil.AvoidPath(unit, pathCorners, targetPoint);
 
-                var target = NavMeshPath.Create(unit, pathCorners, count);
+                var target = Target.NavMeshPath.Create(unit, pathCorners, count);
                 var condition = MoveStopTimer.Create(MAX_PATH_UPDATE_TIME);
 
                 return Move.Create(unit, target, null, condition, null, false, EMovementMode.Walk, unit.formation);

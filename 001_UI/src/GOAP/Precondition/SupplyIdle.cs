@@ -77,7 +77,7 @@ namespace GOAP.Precondition
                         // below.
                         if (!condition.IsComplete())
                         {
-                            var target = NavMeshPath.Create(supply, targetPoint, supply.dir);
+                            var target = Target.NavMeshPath.Create(supply, targetPoint, supply.dir);
                             supply.isSupplyTargetActive = true;
                             var action = Move.Create(supply, target, OnSupplyMoveFinished, condition, null, false, EMovementMode.Default, EFormation.Default);
                             return action;

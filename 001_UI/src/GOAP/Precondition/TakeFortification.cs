@@ -57,7 +57,7 @@ namespace GOAP.Precondition
                     // the edge.
                     if (unit.Distance(target) > fortification.MinDistToCapture + 0.1f)
                     {
-                        var targetPath = NavMeshPath.Create(unit, target, fortification.MinDistToCapture);
+                        var targetPath = Target.NavMeshPath.Create(unit, target, fortification.MinDistToCapture);
                         // The arrow is built only on the first path computation for this instance.
                         if (points.Count == 0)
                         {
