@@ -130,6 +130,8 @@ namespace UnityEngine
 
 		public static event Action quitting;
 
+		[ThreadStatic] static bool raisingLog;
+
 		public static void Quit()
 		{
 			if (isQuitting)
@@ -158,9 +160,26 @@ namespace UnityEngine
 			File.WriteAllBytes(Path.IsPathRooted(filename) ? filename : Path.Combine(dataFolder, filename), new byte[0]);
 		}
 
+		/// <summary>An exception in a handler is logged and goes no further; the handlers do not hear their own logging.</summary>
 		internal static void RaiseLog(string condition, string stackTrace, LogType type)
 		{
-			logMessageReceived?.Invoke(condition, stackTrace, type);
+			if (raisingLog)
+			{
+				return;
+			}
+			raisingLog = true;
+			try
+			{
+				logMessageReceived?.Invoke(condition, stackTrace, type);
+			}
+			catch (Exception e)
+			{
+				Debug.LogException(e);
+			}
+			finally
+			{
+				raisingLog = false;
+			}
 		}
 	}
 
