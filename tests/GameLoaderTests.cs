@@ -1,0 +1,39 @@
+using System.IO;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class GameLoaderTests : EngineTest
+{
+	readonly StringWriter log = new StringWriter();
+	readonly TextWriter console = Debug.logWriter;
+
+	public GameLoaderTests()
+	{
+		Debug.logWriter = log;
+	}
+
+	[Fact]
+	public void BootsToTheMainMenuWithTheDefaultOptions()
+	{
+		SceneManager.LoadScene("GameLoader");
+		Frames(1);
+		new GameObject("GAv4").AddComponent<GoogleAnalyticsV4>();
+		new GameObject("GameLoader").AddComponent<GameLoader>();
+		Frames(5);
+
+		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+		Assert.Contains("Loading <color=yellow>MainMenu</color>", log.ToString());
+		Assert.Equal(0.6f, SavedConfigManager.currentOptions.musicVolume);
+		Assert.Equal(0.6f, SoundController.musicLevel);
+		Assert.Equal(Application.persistentDataPath + "/Save/", RuntimeVars.savedGameFolder);
+		Assert.True(GlobalSoundManager.instance);
+		Assert.True(BugReporterUI.instance);
+	}
+
+	public override void Dispose()
+	{
+		Debug.logWriter = console;
+		base.Dispose();
+	}
+}
