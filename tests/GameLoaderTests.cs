@@ -29,6 +29,7 @@ public class GameLoaderTests : EngineTest
 		Assert.Equal(Application.persistentDataPath + "/Save/", RuntimeVars.savedGameFolder);
 		Assert.True(GlobalSoundManager.instance);
 		Assert.True(BugReporterUI.instance);
+		Assert.Contains("INFO Loading game version", File.ReadAllText(LordaTorLogger.fileName));
 	}
 
 	public override void Dispose()
