@@ -1,0 +1,288 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The army camp: a campaign started as LevelManager starts one, then the shop, career, officers, stages and rewards.</summary>
+public class CampTests : EngineTest
+{
+	readonly WeaponTemplate musket = Weapon("Musket", 15);
+	readonly CampSettings camp = ScriptableObject.CreateInstance<CampSettings>();
+	readonly MedalTemplate medal = ScriptableObject.CreateInstance<MedalTemplate>();
+
+	static PlayerController Player => PlayerController.instance;
+
+	public CampTests()
+	{
+		var settings = ScriptableObject.CreateInstance<GameSettings>();
+		settings.commander.politicBonus = new[] { 10f, 10f };
+		settings.commander.economyBonus = new[] { 10f, 10f };
+		settings.commander.medicineBonus = settings.commander.trainingBonus = settings.commander.logisticsBonus = new[] { 5f, 5f };
+		settings.commander.reconnaissanceBonus = new[] { 1, 1 };
+		settings.commander.organizationBonus = new[] { new ArmyCapacity { divisions = 1, brigades = 2 }, new ArmyCapacity { corps = 1 } };
+		settings.officer.rankExperience = new[] { 0f, 20f, 40f, 60f, 80f, 90f, 95f };
+		settings.officer.cost = new[] { 100, 200, 300, 400, 500, 600, 700 };
+		settings.difficulties = new[] { new GameSettings.DifficultySetting { difficulty = EDifficulty.Normal, goldModifier = 1.2f } };
+		settings.rewardAdaptationSettings = new GameSettings.RewardAdaptationSettings { stagesToConsider = 2, resultCoeff = new float[8], compensationGold = AnimationCurve.Linear(0f, 1f, 1f, 1f) };
+		Config.gameSettings = settings;
+		RuntimeVars.difficultyLevel = EDifficulty.Normal;
+		RuntimeVars.playerSide = ESide.North;
+		IDManager.Init(new IDManager.Data());
+		PlayerController.instance = null;
+
+		camp.gold = 100;
+		camp.shopSettings = ScriptableObject.CreateInstance<ShopSettings>();
+		camp.shopSettings.weaponSettings.weapons = new[] { new ShopSettings.Weapon.WeaponRec { template = musket, stockCount = 2, shopCount = AnimationCurve.Linear(0f, 0f, 1f, 10f) } };
+		camp.reserveOfficers = new OfficerTemplate[0];
+		camp.academyOfficers = new[] { 1f };
+		camp.offersTimeline = AnimationCurve.Linear(0.4f, 1f, 0.7f, 0f);
+		medal.assetPath = "Medals/First";
+	}
+
+	static WeaponTemplate Weapon(string name, int price)
+	{
+		var weapon = ScriptableObject.CreateInstance<WeaponTemplate>();
+		weapon.name = name;
+		weapon.price = price;
+		return weapon;
+	}
+
+	static OfficerTemplate Officer(string lastname, float experience)
+	{
+		var officer = ScriptableObject.CreateInstance<OfficerTemplate>();
+		officer.firstname = "John";
+		officer.lastname = lastname;
+		officer.experience = experience;
+		officer.assetPath = "Officers/" + lastname;
+		return officer;
+	}
+
+	static CampaignSettings.Stage Stage(int year, int month = 1, int day = 1)
+	{
+		return new CampaignSettings.Stage
+		{
+			mainBattle = new Campaign.BattleSettings(),
+			secondaryBattles = new Campaign.BattleSettings[0],
+			date = new InputDateTime { year = year, month = month, day = day },
+			textDescription = "Stage",
+			shopWeapons = new CampaignSettings.WeaponRec[0],
+			academyOfficers = new OfficerTemplate[0],
+			reward = new Campaign.StageReward(),
+			reputationShopItems = new Campaign.ReputationShopItem[0]
+		};
+	}
+
+	/// <summary>As LevelManager.StartCampaign: the campaign from its settings, then the player from the camp; stageIndex as a loaded game has it.</summary>
+	CampaignController.Data StartCampaign(int stageIndex, PlayerController.CommanderData commander, params CampaignSettings.Stage[] stages)
+	{
+		var settings = ScriptableObject.CreateInstance<CampaignSettings>();
+		settings.stages = stages;
+		settings.campSettings = camp;
+		settings.recruitsSettings = CampaignSettings.Recruits.Default;
+		settings.gameRewardSettings = new CampaignSettings.GameRewardElement[0];
+		var medalReward = (CampaignSettings.MedalRewardElement)RuntimeHelpers.GetUninitializedObject(typeof(CampaignSettings.MedalRewardElement));
+		medalReward.cost = 10;
+		medalReward.medal = medal;
+		settings.medalRewardSettings = new[] { medalReward };
+		var data = new CampaignController.Data(settings);
+		data.currentBattle.stageIndex = stageIndex;
+		CampaignController.Init(data);
+		var player = new PlayerController.Data(camp) { commander = commander };
+		player.commanderPoints = commander.TotalPoints;
+		PlayerController.Init(player);
+		return data;
+	}
+
+	static T Field<T>(object target, string name)
+	{
+		return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+	}
+
+	[Fact]
+	public void TheArmoryBuysWeaponsForGoldAndSellsThemBack()
+	{
+		StartCampaign(0, new PlayerController.CommanderData { economy = 1 }, Stage(1863));
+		Player.SetShopCount(musket, 5);
+
+		Assert.True(Player.BuyWeapon(musket, 3));
+		// 15 less the 10% economy bonus is 13.5, charged as 14 a piece.
+		Assert.Equal(100 - 3 * 14, Player.Gold);
+		Assert.Equal(2, Player.GetShopCount(musket));
+		Assert.Equal(5, Player.GetStockCount(musket));
+
+		Assert.True(Player.SellWeapon(musket, 4));
+		// 15 times (0.5 sell multiplier + 0.1 bonus) is 9 a piece.
+		Assert.Equal(58 + 4 * 9, Player.Gold);
+		Assert.Equal(6, Player.GetShopCount(musket));
+		Assert.Equal(1, Player.GetStockCount(musket));
+	}
+
+	[Fact]
+	public void TradesBeyondGoldOrStockAreRefusedAndChangeNothing()
+	{
+		StartCampaign(0, default, Stage(1863));
+		var cannon = Weapon("Cannon", 60);
+		Player.SetShopCount(musket, 10);
+		Player.SetShopCount(cannon, 10);
+
+		Assert.False(Player.BuyWeapon(cannon, 2));
+		Assert.False(Player.BuyWeapon(musket, 0));
+		Assert.False(Player.SellWeapon(musket, 3));
+		Assert.Equal(100, Player.Gold);
+		Assert.Equal(10, Player.GetShopCount(cannon));
+		Assert.Equal(0, Player.GetStockCount(cannon));
+		Assert.Equal(2, Player.GetStockCount(musket));
+
+		// An unlimited stock takes no deltas and is never sold from.
+		Player.SetStockCount(musket, PlayerController.InfinityCount);
+		Player.AddWeapon(musket, 0, 5);
+		Assert.Equal(PlayerController.InfinityCount, Player.GetStockCount(musket));
+		Assert.False(Player.SellWeapon(musket, 1));
+		Assert.Equal(100, Player.Gold);
+	}
+
+	[Fact]
+	public void EachStageRestocksTheShopFromTheCampCurveOrItsOwnListAndOffersEachAcademyOfficerOnce()
+	{
+		var rifle = Weapon("Rifle", 40);
+		var grant = Officer("Grant", 10f);
+		CampaignSettings.Stage first = Stage(1863, 7, 2), second = Stage(1865);
+		first.academyOfficers = second.academyOfficers = new[] { grant, Officer("Lee", 50f) };
+		second.overrideShopWeapons = true;
+		var offer = (CampaignSettings.WeaponRec)RuntimeHelpers.GetUninitializedObject(typeof(CampaignSettings.WeaponRec));
+		offer.template = rifle;
+		offer.shopCount = 4;
+		second.shopWeapons = new[] { offer };
+		var data = StartCampaign(0, default, first, second);
+		// A new camp has its stock from the settings and an empty shop until the stage opens.
+		Assert.Equal(0, Player.GetShopCount(musket));
+		Assert.Equal(2, Player.GetStockCount(musket));
+
+		CampaignController.instance.UpdateStageData();
+		// Halfway between 1861 and 1866 the 0..10 curve offers 5, and one Captain comes to the academy.
+		Assert.Equal(5, Player.GetShopCount(musket));
+		Assert.Single(Player.AcademyOfficers);
+		Assert.Equal("Grant", Player.AcademyOfficers[0].LastName);
+
+		var next = CampaignController.instance.GetData();
+		next.currentBattle.stageIndex = 1;
+		CampaignController.Init(next);
+		Assert.Null(CampaignController.instance.CreateAcademyOfficer(EOfficerRank.Captain));
+		CampaignController.instance.UpdateStageData();
+		Assert.Equal(0, Player.GetShopCount(musket));
+		Assert.Equal(4, Player.GetShopCount(rifle));
+	}
+
+	[Fact]
+	public void CareerPointsBuySkillsThatRaiseTheArmysCapacity()
+	{
+		var stage = Stage(1862);
+		stage.reward.armyCapacity = new ArmyCapacity { brigades = 1 };
+		camp.armyCapacity = new ArmyCapacity { corps = 1, divisions = 1, brigades = 3 };
+		StartCampaign(1, new PlayerController.CommanderData { politics = 1 }, stage, Stage(1863));
+		Player.CommanderPoints = 2;
+		// The first stage is behind, so its reward counts; the current one's does not.
+		Assert.Equal(4, Player.ArmyCapacity.brigades);
+
+		var go = new GameObject("Career");
+		go.SetActive(false);
+		var career = go.AddComponent<UI.Camp2D.Career.CommanderStats>();
+		Wire(career);
+		go.SetActive(true);
+		var organization = Field<UI.Camp2D.Career.StatElement>(career, "organization");
+		var apply = Field<Button>(career, "applyButton");
+		Assert.False(apply.interactable);
+
+		career.IncOrganization();
+		Assert.False(Field<Button>(organization, "incButton").interactable);
+		Assert.True(Field<Button>(organization, "decButton").interactable);
+		Assert.True(apply.interactable);
+		Assert.Equal(0, Player.Commander.organization);
+
+		career.OnApplyClick();
+		Assert.Equal(1, Player.Commander.organization);
+		Assert.Equal(new ArmyCapacity { corps = 1, divisions = 2, brigades = 6 }, Player.ArmyCapacity);
+		// Applied points cannot be taken back.
+		Assert.False(Field<Button>(organization, "decButton").interactable);
+		Assert.False(apply.interactable);
+	}
+
+	/// <summary>Gives every unset UI field of a screen a plain object, as the scene would.</summary>
+	static void Wire(Component screen)
+	{
+		foreach (FieldInfo field in screen.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
+		{
+			if (field.GetValue(screen) != null)
+				continue;
+			if (field.FieldType == typeof(GameObject))
+				field.SetValue(screen, new GameObject(field.Name));
+			else if (field.FieldType == typeof(GameObject[]))
+				field.SetValue(screen, new GameObject[0]);
+			else if (typeof(Component).IsAssignableFrom(field.FieldType))
+			{
+				var part = new GameObject(field.Name).AddComponent(field.FieldType);
+				Wire(part);
+				field.SetValue(screen, part);
+			}
+		}
+	}
+
+	[Fact]
+	public void HiringPrefersTheBestFitReserveOfficerThenTheAcademysLeastExperienced()
+	{
+		StartCampaign(0, new PlayerController.CommanderData { economy = 1 }, Stage(1863));
+		var veteran = new GOAP.UnitOfficer(Officer("Meade", 65f));
+		var wounded = new GOAP.UnitOfficer(Officer("Hooker", 85f)) { wounded = true };
+		Player.AddReserveOfficer(new GOAP.UnitOfficer(Officer("Burnside", 10f)));
+		Player.AddReserveOfficer(veteran);
+		Player.AddReserveOfficer(wounded);
+		Player.AddReserveOfficer(new GOAP.UnitOfficer(Officer("Dead", 99f)) { dead = true });
+		var cadet = new GOAP.UnitOfficer(Officer("Custer", 82f));
+		Player.AddAcademyOfficer(new GOAP.UnitOfficer(Officer("Sheridan", 88f)));
+		Player.AddAcademyOfficer(cadet);
+
+		Assert.Equal(3, Player.ReserveOfficers.Count);
+		Assert.Same(veteran, Player.GetOfficer(EOfficerRank.Major));
+		Assert.Same(cadet, Player.GetOfficer(EOfficerRank.BrigadierGeneral));
+		Player.HealOfficers();
+		Assert.Same(wounded, Player.GetOfficer(EOfficerRank.BrigadierGeneral));
+
+		// A Captain halfway to Major costs halfway between 100 and 200, less 10%.
+		Assert.Equal(135, Config.gameSettings.officer.GetBuyPrice(10f));
+	}
+
+	[Fact]
+	public void BattleRewardsWaitingForTheCampAreTransferredOnce()
+	{
+		StartCampaign(0, new PlayerController.CommanderData { politics = 1 }, Stage(1863));
+		var gold = ScriptableObject.CreateInstance<RewardItem.Gold>();
+		var weapons = ScriptableObject.CreateInstance<RewardItem.Weapon>();
+		weapons.weaponTemplate = musket;
+		var waiting = CampaignController.instance.delayedReward;
+		waiting.staticReward.Add(Reward(gold, 250));
+		waiting.staticReward.Add(Reward(weapons, 3));
+		waiting.capturedSoldiers = 400;
+		waiting.medals.Add(medal);
+
+		waiting.Transfer();
+		// 250 x 1.2 (Normal) x 1.1 (politics) is 330, rounded up to the next hundred.
+		Assert.Equal(100 + 400, Player.Gold);
+		Assert.Equal(2 + 3, Player.GetStockCount(musket));
+		Assert.Equal(400, Player.Recruits);
+		Assert.True(Player.HasMedal(medal));
+		Assert.True(waiting.IsEmpty);
+
+		waiting.Transfer();
+		Assert.Equal(500, Player.Gold);
+		Assert.Equal(400, Player.Recruits);
+		Assert.Single(Player.Medals);
+	}
+
+	static RewardSettings.BattleReward Reward(RewardItem.Base item, int count)
+	{
+		var reward = new RewardSettings.BattleReward { item = item };
+		typeof(RewardSettings.BattleReward).GetField("count", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(reward, count);
+		return reward;
+	}
+}
