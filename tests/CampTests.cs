@@ -177,10 +177,10 @@ public class CampTests : EngineTest
 	[Fact]
 	public void CareerPointsBuySkillsThatRaiseTheArmysCapacity()
 	{
-		var stage = Stage(1862);
-		stage.reward.armyCapacity = new ArmyCapacity { brigades = 1 };
-		camp.armyCapacity = new ArmyCapacity { corps = 1, divisions = 1, brigades = 3 };
-		StartCampaign(1, new PlayerController.CommanderData { politics = 1 }, stage, Stage(1863));
+		CampaignSettings.Stage done = Stage(1862), current = Stage(1863);
+		done.reward.armyCapacity = new ArmyCapacity { brigades = 1 };
+		current.reward.armyCapacity = new ArmyCapacity { brigades = 10 };
+		StartCampaign(1, new PlayerController.CommanderData { politics = 1 }, done, current);
 		Player.CommanderPoints = 2;
 		// The first stage is behind, so its reward counts; the current one's does not.
 		Assert.Equal(4, Player.ArmyCapacity.brigades);
