@@ -55,6 +55,7 @@ public class CampTests : EngineTest
 		officer.lastname = lastname;
 		officer.experience = experience;
 		officer.assetPath = "Officers/" + lastname;
+		officer.portret = Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
 		return officer;
 	}
 
@@ -224,15 +225,17 @@ public class CampTests : EngineTest
 			if (field.FieldType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(field.FieldType))
 				continue;
 			var part = new GameObject(field.Name, typeof(RectTransform));
+			part.SetActive(false);
 			part.transform.SetParent(screen.transform);
 			if (field.FieldType == typeof(GameObject))
-				field.SetValue(screen, part);
-			else
 			{
-				Component component = part.GetComponent(field.FieldType) ?? part.AddComponent(field.FieldType);
-				Wire(component);
-				field.SetValue(screen, component);
+				field.SetValue(screen, part);
+				continue;
 			}
+			Component component = part.GetComponent(field.FieldType) ?? part.AddComponent(field.FieldType);
+			Wire(component);
+			field.SetValue(screen, component);
+			part.SetActive(true);
 		}
 	}
 
@@ -274,6 +277,55 @@ public class CampTests : EngineTest
 		Assert.Single(offers);
 		Assert.False(elements[0].gameObject.activeSelf);
 		Assert.Null(shop.SelectedElement);
+	}
+
+	static T Screen<T>(Transform parent) where T : Component
+	{
+		var go = new GameObject(typeof(T).Name, typeof(RectTransform));
+		go.SetActive(false);
+		go.transform.SetParent(parent);
+		var screen = go.AddComponent<T>();
+		Wire(screen);
+		return screen;
+	}
+
+	static RectTransform Template<T>(Component list) where T : Component
+	{
+		var element = Screen<T>(list.transform);
+		Field<ScrollRect>(list, "scroll").content = (RectTransform)list.transform;
+		return (RectTransform)element.transform;
+	}
+
+	[Fact]
+	public void TheBarracksHireAnAcademyOfficerOnlyForGoldEnoughAndMoveHimToTheReserve()
+	{
+		StartCampaign(0, default, Stage(1863));
+		var recruit = new GOAP.UnitOfficer(Officer("Custer", 0f));
+		Player.AddAcademyOfficer(new GOAP.UnitOfficer(Officer("Sheridan", 10f)));
+		Player.AddAcademyOfficer(recruit);
+		var campScreen = new GameObject("Camp2D");
+		campScreen.SetActive(false);
+		Camp2DUIController.instance = campScreen.AddComponent<Camp2DUIController>();
+		var barracks = Camp2DUIController.instance.pages.barracks = Screen<UI.Camp2D.Barracks.RootController>(null);
+		barracks.academyPanel.officerPrefab = Template<UI.Camp2D.Barracks.AcademyOfficerElement>(barracks.academyPanel);
+		barracks.reservePanel.officerPrefab = Template<UI.Camp2D.Barracks.ReserveOfficerElement>(barracks.reservePanel);
+		barracks.gameObject.SetActive(true);
+		var academy = Field<System.Collections.Generic.List<UI.Camp2D.Barracks.AcademyOfficerElement>>(barracks.academyPanel, "officerElements");
+		var hire = Field<Button>(barracks.actioPanel, "sellBuyButton");
+		var click = new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
+
+		// A Captain a tenth of the way to Major costs 150: more than the camp's 100.
+		academy.Find(e => e.Officer != recruit).OnPointerClick(click);
+		Assert.False(hire.interactable);
+		academy.Find(e => e.Officer == recruit).OnPointerClick(click);
+		Assert.True(hire.interactable);
+		barracks.actioPanel.OnSellBuyClick();
+
+		Assert.Equal(0, Player.Gold);
+		Assert.Same(recruit, Player.GetReserveOfficer(recruit.id));
+		Assert.DoesNotContain(recruit, Player.AcademyOfficers);
+		Assert.Null(barracks.SelectedElement);
+		Assert.False(hire.interactable);
 	}
 
 	[Fact]
