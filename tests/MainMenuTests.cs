@@ -124,7 +124,9 @@ public class MainMenuTests : EngineTest
 		menu.pages.chooseMexicanWar.OnBackClick();
 		menu.pages.chooseWestPointAcademy.OnBackClick();
 		Assert.Equal(EPage.CampaignIntro, menu.CurrentPage);
-		menu.pages.campaignIntro.OnBackClick();
+		// Escape is the intro's back button.
+		Input.SetKey(KeyCode.Escape, true);
+		Frames(1);
 		Assert.Equal(EPage.None, menu.CurrentPage);
 		Assert.True(menu.rightPanel.gameObject.activeSelf);
 		Assert.True(menu.rightPanel.contentGO.activeSelf);
