@@ -40,6 +40,14 @@ public class CampTests : EngineTest
 		medal.assetPath = "Medals/First";
 	}
 
+	public override void Dispose()
+	{
+		Camp2DUIController.instance = null;
+		CampaignController.instance = null;
+		PlayerController.instance = null;
+		base.Dispose();
+	}
+
 	static WeaponTemplate Weapon(string name, int price)
 	{
 		var weapon = ScriptableObject.CreateInstance<WeaponTemplate>();

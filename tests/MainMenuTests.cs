@@ -39,6 +39,12 @@ public class MainMenuTests : EngineTest
 		RuntimeVars.startMode = EStartMode.DebugStart;
 	}
 
+	public override void Dispose()
+	{
+		MainMenuUIController.instance = null;
+		base.Dispose();
+	}
+
 	static Sprite Rank()
 	{
 		return Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
