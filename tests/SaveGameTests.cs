@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+using Game = Save.Game;
+
+/// <summary>A historical battle's campaign state, set up as LevelManager starts one, saved and loaded through Save.Game.</summary>
+public class SaveGameTests : EngineTest
+{
+	readonly List<string> warnings = new List<string>();
+
+	public SaveGameTests()
+	{
+		Application.logMessageReceived += Logged;
+		string levelData = Path.Combine(dataFolder, "Resources", "LevelData");
+		Directory.CreateDirectory(levelData);
+		File.WriteAllText(Path.Combine(levelData, "Gettysburg.json"), "{ \"prefab\": { \"components\": [ { \"type\": \"BattleLogic\", "
+			+ "\"fields\": { \"startTime\": { \"year\": 1863, \"month\": 7, \"day\": 1, \"hour\": 5 } } } ] } }");
+		Resources.root = Path.GetDirectoryName(levelData);
+
+		RuntimeVars.savedGameFolder = Application.persistentDataPath + "/Save/";
+		RuntimeVars.playerSide = ESide.South;
+		RuntimeVars.startMode = EStartMode.HistoricalBattle;
+		RuntimeVars.difficultyLevel = EDifficulty.Hard;
+		var army = ScriptableObject.CreateInstance<EnemyArmySettings>();
+		army.initialSize = 12;
+		Config.gameSettings = ScriptableObject.CreateInstance<GameSettings>();
+		Config.gameSettings.difficulties = new[] { new GameSettings.DifficultySetting { difficulty = EDifficulty.Hard, aiArmySettingsSouth = army } };
+		var battle = ScriptableObject.CreateInstance<HistoricalBattleSettings>();
+		battle.scene = battle.southPrefab = "Gettysburg";
+		battle.sceneMarker = battle.steamIDUnion = battle.steamIDCSA = "";
+
+		IDManager.Init(new IDManager.Data());
+		ArmyOrderController.Init(new ArmyOrderController.Data());
+		EnemyArmyController.Init(new EnemyArmyController.Data());
+		CampaignController.Init(new CampaignController.Data(battle));
+		var player = new PlayerController.Data();
+		player.gold = 1234;
+		player.commanderName = "Longstreet";
+		PlayerController.Init(player);
+		CampaignController.instance.RandomSeed = 4711;
+	}
+
+	void Logged(string message, string stackTrace, LogType type)
+	{
+		if (type == LogType.Warning)
+		{
+			warnings.Add(message);
+		}
+	}
+
+	public override void Dispose()
+	{
+		Application.logMessageReceived -= Logged;
+		Resources.root = null;
+		base.Dispose();
+	}
+
+	static string SaveNew(string slotName)
+	{
+		var game = new Game(false);
+		game.summaryInfo.slotName = slotName;
+		string file = IOUtil.GetUniqueRandomFileName();
+		game.Save(file);
+		return file;
+	}
+
+	[Fact]
+	public void SavedGameLoadsBackWithItsState()
+	{
+		string file = SaveNew("Before the charge");
+		Assert.StartsWith(Application.persistentDataPath + "/Save/HistoricalBattle", file);
+		Assert.Equal("Before the charge", Game.LoadSummary(file).slotName);
+
+		Game loaded = Game.Load(file);
+		Assert.Equal("Before the charge", loaded.summaryInfo.slotName);
+		Assert.Equal(EDifficulty.Hard, loaded.summaryInfo.difficulty);
+		Assert.Equal(ESide.South, loaded.summaryInfo.side);
+		Assert.Equal(new DateTime(1863, 7, 1, 5, 0, 0), loaded.summaryInfo.inGameTime);
+		Assert.Equal(ESide.South, loaded.campaign.playerSide);
+		Assert.Equal(EStartMode.HistoricalBattle, loaded.campaign.startMode);
+		Assert.Equal(12, loaded.campaign.enemyArmyControllerData.aiSize);
+		Assert.Equal(4711, loaded.campaign.campaignControllerData.randomSeed);
+		Assert.Equal("Gettysburg", loaded.campaign.campaignControllerData.stages[0].mainBattle.battleSettings.levelDataName);
+		Assert.Equal(1234, loaded.campaign.playerControllerData.gold);
+		Assert.Equal("Longstreet", loaded.campaign.playerControllerData.commanderName);
+		Assert.Null(loaded.battle);
+		Assert.Null(loaded.multiDay);
+	}
+
+	[Fact]
+	public void FilesWithoutTheHeaderAreRefused()
+	{
+		string foreign = Path.Combine(dataFolder, "foreign.bin");
+		string empty = Path.Combine(dataFolder, "empty.bin");
+		File.WriteAllText(foreign, "\u0005Hello, not a saved game");
+		File.WriteAllBytes(empty, new byte[0]);
+
+		foreach (string file in new[] { foreign, empty })
+		{
+			Assert.Null(Game.LoadSummary(file));
+			Assert.Null(Game.Load(file));
+		}
+		Assert.Equal(new[] { foreign + ": Wrong file header", foreign + ": Wrong file header", empty + ": Wrong file header" }, warnings.GetRange(0, 3));
+	}
+
+	[Fact]
+	public void UnsupportedVersionsAreRefused()
+	{
+		string file = SaveNew("Slot");
+		byte[] saved = File.ReadAllBytes(file);
+		// After the header string (a length byte and 12 characters): the game's version, then the summary's.
+		foreach (int offset in new[] { 13, 15 })
+		{
+			byte[] bytes = (byte[])saved.Clone();
+			bytes[offset] = 5;
+			File.WriteAllBytes(file, bytes);
+			Assert.Null(Game.LoadSummary(file));
+			Assert.Null(Game.Load(file));
+		}
+		Assert.Equal(new[] { "save version 5", "Save.Game version 5", "Save.SummaryInfo version 5", "Save.SummaryInfo version 5" },
+			warnings.ConvertAll(w => w.Substring(w.IndexOf("Not supported ") + 14)));
+	}
+
+	[Fact]
+	public void VersionFourSaveGetsItsEnemyArmyFromTheSummary()
+	{
+		RuntimeVars.startMode = EStartMode.CampaignBattle;
+		Game game = new Game(true);
+		string file = Path.Combine(Application.persistentDataPath, "old.sav");
+		using (var w = new BinaryWriter(File.Create(file)))
+		{
+			w.Write("CIV_CAMPAIGN");
+			w.Write((ushort)4);
+			game.summaryInfo.Write(w);
+			w.Write((ushort)5);
+			w.Write((int)game.campaign.playerSide);
+			w.Write((int)game.campaign.startMode);
+			game.campaign.idManagerData.Write(w);
+			game.campaign.campaignControllerData.Write(w);
+			game.campaign.playerControllerData.Write(w);
+			game.campaign.armyOrderControllerData.Write(w);
+			w.Write(false);
+			w.Write(false);
+		}
+
+		Assert.Equal("Unnamed", Game.LoadSummary(file).slotName);
+		Game loaded = Game.Load(file);
+		Assert.Equal(12, loaded.campaign.enemyArmyControllerData.aiSize);
+		Assert.Equal("Longstreet", loaded.campaign.playerControllerData.commanderName);
+	}
+}
