@@ -25,6 +25,8 @@ public class SaveGameTests : EngineTest
 		RuntimeVars.difficultyLevel = EDifficulty.Hard;
 		var army = ScriptableObject.CreateInstance<EnemyArmySettings>();
 		army.initialSize = 12;
+		army.initialExp = 0.25f;
+		army.initialTech = 0.75f;
 		Config.gameSettings = ScriptableObject.CreateInstance<GameSettings>();
 		Config.gameSettings.difficulties = new[] { new GameSettings.DifficultySetting { difficulty = EDifficulty.Hard, aiArmySettingsSouth = army } };
 		var battle = ScriptableObject.CreateInstance<HistoricalBattleSettings>();
@@ -40,6 +42,8 @@ public class SaveGameTests : EngineTest
 		player.commanderName = "Longstreet";
 		PlayerController.Init(player);
 		CampaignController.instance.RandomSeed = 4711;
+		IDManager.instance.ReserveID();
+		IDManager.instance.ReserveID("Meade");
 	}
 
 	void Logged(string message, string stackTrace, LogType type)
@@ -81,12 +85,18 @@ public class SaveGameTests : EngineTest
 		Assert.Equal(ESide.South, loaded.campaign.playerSide);
 		Assert.Equal(EStartMode.HistoricalBattle, loaded.campaign.startMode);
 		Assert.Equal(12, loaded.campaign.enemyArmyControllerData.aiSize);
+		Assert.Equal(0.25f, loaded.campaign.enemyArmyControllerData.aiExperience);
+		Assert.Equal(0.75f, loaded.campaign.enemyArmyControllerData.aiTech);
 		Assert.Equal(4711, loaded.campaign.campaignControllerData.randomSeed);
 		Assert.Equal("Gettysburg", loaded.campaign.campaignControllerData.stages[0].mainBattle.battleSettings.levelDataName);
 		Assert.Equal(1234, loaded.campaign.playerControllerData.gold);
 		Assert.Equal("Longstreet", loaded.campaign.playerControllerData.commanderName);
 		Assert.Null(loaded.battle);
 		Assert.Null(loaded.multiDay);
+
+		IDManager.Init(loaded.campaign.idManagerData);
+		Assert.Equal(1u, IDManager.instance.ReserveID("Meade"));
+		Assert.Equal(2u, IDManager.instance.ReserveID());
 	}
 
 	[Fact]
@@ -149,5 +159,35 @@ public class SaveGameTests : EngineTest
 		Game loaded = Game.Load(file);
 		Assert.Equal(12, loaded.campaign.enemyArmyControllerData.aiSize);
 		Assert.Equal("Longstreet", loaded.campaign.playerControllerData.commanderName);
+	}
+
+	[Fact]
+	public void DevelopmentStageIsRefusedOrUpgradedFromTheSidesTemplate()
+	{
+		string templates = Path.Combine(Resources.root, "Campaign");
+		Directory.CreateDirectory(templates);
+		File.WriteAllText(Path.Combine(templates, "South.json"), "{ \"stages\": [ { }, { \"mainBattle\": { \"sceneName\": \"Development\" } } ] }");
+		File.WriteAllText(Path.Combine(templates, "North.json"), "{ \"stages\": [ { \"mainBattle\": { \"sceneName\": \"Antietam\" } }, "
+			+ "{ \"mainBattle\": { \"sceneName\": \"Fredericksburg\" } }, { \"mainBattle\": { \"sceneName\": \"Chancellorsville\" } } ] }");
+		RuntimeVars.startMode = EStartMode.CampaignBattle;
+		var loaded = new List<Game>();
+		foreach (ESide side in new[] { ESide.South, ESide.North })
+		{
+			RuntimeVars.playerSide = side;
+			var game = new Game(true);
+			CampaignController.Data data = game.campaign.campaignControllerData;
+			data.stages = new[] { data.stages[0], new Campaign.Stage() };
+			data.currentBattle.stageIndex = 1;
+			string file = IOUtil.GetUniqueRandomFileName();
+			game.Save(file);
+			loaded.Add(Game.Load(file));
+		}
+
+		Assert.True(loaded[0].CheckForDevelopment());
+		Assert.False(loaded[0].developmentUpgrade);
+		Assert.False(loaded[1].CheckForDevelopment());
+		Assert.True(loaded[1].developmentUpgrade);
+		Assert.Equal(new[] { "Gettysburg", "Fredericksburg", "Chancellorsville" },
+			Array.ConvertAll(loaded[1].campaign.campaignControllerData.stages, s => s.mainBattle.battleSettings.sceneName));
 	}
 }
