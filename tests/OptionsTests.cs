@@ -43,13 +43,13 @@ public class OptionsTests : EngineTest
 		SavedConfigManager.Init();
 	}
 
-	static T Field<T>(object target, string name)
+	internal static T Field<T>(object target, string name)
 	{
 		return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
 	}
 
 	/// <summary>A component whose serialized references to components are filled with new children, as the scene wires them.</summary>
-	static Component Wire(Type type, Transform parent, int depth)
+	internal static Component Wire(Type type, Transform parent, int depth)
 	{
 		var go = new GameObject(type.Name);
 		go.AddComponent<RectTransform>().SetParent(parent, false);
@@ -148,6 +148,23 @@ public class OptionsTests : EngineTest
 		Assert.Equal(KeyCode.C, keys.charge);
 		Assert.Equal(EInputScheme.New, keys.inputScheme);
 		Assert.Equal(0.5f, keys.leftMouseLongPressDelay);
+	}
+
+	[Fact]
+	public void BackUndoesTheVolumePreviewAndKeepsNothing()
+	{
+		Start();
+		SoundController.musicLevel = SavedConfigManager.currentOptions.musicVolume;
+		RootController screen = OpenScreen();
+		var sound = screen.GetComponentInChildren<UI.Shared.Options.Sound>();
+		Field<Slider>(sound, "music").value = 0.1f;
+		sound.UpdateMusic();
+		Assert.Equal(0.1f, SoundController.musicLevel);
+
+		screen.OnBackClick();
+		Assert.Equal(0.6f, SoundController.musicLevel);
+		Assert.False(File.Exists(Config.OPTIONS_FILE));
+		Assert.False(File.Exists(Config.CURRENT_CONTROLS_FILE));
 	}
 
 	[Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 using Game = Save.Game;
@@ -189,5 +190,25 @@ public class SaveGameTests : EngineTest
 		Assert.True(loaded[1].developmentUpgrade);
 		Assert.Equal(new[] { "Gettysburg", "Fredericksburg", "Chancellorsville" },
 			Array.ConvertAll(loaded[1].campaign.campaignControllerData.stages, s => s.mainBattle.battleSettings.sceneName));
+	}
+
+	[Fact]
+	public void LoadScreenListsTheReadableSavesNewestFirst()
+	{
+		File.SetLastWriteTime(SaveNew("Oldest"), DateTime.Now.AddHours(-2));
+		SaveNew("Newest");
+		File.SetLastWriteTime(SaveNew("Older"), DateTime.Now.AddHours(-1));
+		File.WriteAllText(IOUtil.GetUniqueRandomFileName(), "junk");
+		var scene = new GameObject("Scene");
+		scene.SetActive(false);
+		var page = (UI.Shared.LoadGame.RootController)OptionsTests.Wire(typeof(UI.Shared.LoadGame.RootController), scene.transform, 0);
+		var slot = OptionsTests.Wire(typeof(UI.Shared.LoadGame.SlotElement), scene.transform, 0);
+		typeof(UI.Shared.LoadGame.RootController).GetField("slotPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(page, slot.transform);
+		scene.SetActive(true);
+
+		page.GameType = EStartMode.HistoricalBattle;
+		var rows = OptionsTests.Field<List<UI.Shared.LoadGame.SlotElement>>(page, "elements");
+		Assert.Equal(new[] { "Newest", "Older", "Oldest" }, rows.ConvertAll(row => row.Summary.slotName));
+		Assert.True(rows.TrueForAll(row => row.gameObject.activeSelf));
 	}
 }
