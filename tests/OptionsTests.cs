@@ -31,6 +31,7 @@ public class OptionsTests : EngineTest
 	public override void Dispose()
 	{
 		Resources.root = null;
+		Screen.SetResolution(1920, 1080, true);
 		base.Dispose();
 	}
 
@@ -48,7 +49,7 @@ public class OptionsTests : EngineTest
 		return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
 	}
 
-	/// <summary>A component whose serialized references to components are filled with new children, as the scene wires them.</summary>
+	/// <summary>A component whose serialized references to components are filled with new children, as the scene wires them, and its null arrays and events made empty.</summary>
 	internal static Component Wire(Type type, Transform parent, int depth)
 	{
 		var go = new GameObject(type.Name);
