@@ -111,7 +111,7 @@ namespace UnityEngine
 			foreach (FieldInfo f in SerializedFields(o.GetType()))
 			{
 				object v = f.GetValue(o);
-				if (v == null && IsSerializableClass(f.FieldType) && f.FieldType.Assembly != engine)
+				if (v == null && IsSerializableClass(f.FieldType))
 				{
 					v = CreateEmpty(f.FieldType, depth);
 					f.SetValue(o, v);
