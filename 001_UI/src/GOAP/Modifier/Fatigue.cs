@@ -6,6 +6,8 @@ public class Fatigue
 {
     private UnitModel data;
 
+    private Entity.FatigueImpacts fatigueImpacts;
+
     public FatigueModifiersProperties.Modifiers Modifiers { get; private set; }
 
     public Fatigue(UnitModel data)
@@ -20,7 +22,7 @@ public class Fatigue
     /// </summary>
     public void UpdateStat()
     {
-        Entity.FatigueImpacts fatigueImpacts = data.entity.fatigueImpacts;
+        fatigueImpacts = data.entity.fatigueImpacts;
         UnitPreference.FatigueStaminaBonus fatigueStaminaBonus = MonoBehaviourSingleton<UnitPreference>.instance.fatigueStaminaBonus;
         float x = data.actualData.stamina;
         fatigueImpacts.regeneration *= fatigueStaminaBonus.regeneration.Evaluate(x);
@@ -39,7 +41,6 @@ public class Fatigue
 
     public void Update(float dt)
     {
-        Entity.FatigueImpacts fatigueImpacts = data.entity.fatigueImpacts;
         float num = fatigueImpacts.regeneration;
         // Melee takes precedence over charging; only one of them is added.
         if (data.flags[8])
