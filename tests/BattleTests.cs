@@ -31,6 +31,9 @@ public class BattleTests : EngineTest
 	{
 		var unit = (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
 		unit.flags = new bool[39];
+		typeof(UnitModel).GetField("damagePerAttackSide").SetValue(unit, new float[6, 5]);
+		unit.currentFrameData = new UnitModel.FrameData();
+		unit.skillData = new SkillData();
 		unit.position = new Vector3(x, 0f, z);
 		unit.dir = new Vector3(0f, 0f, dirZ);
 		unit.rect = new RotatedRect();
@@ -110,6 +113,9 @@ public class BattleTests : EngineTest
 		mission.checkStopFirst = true;
 		mission.UpdateState();
 		Assert.Equal(MissionDefinition.EState.Defeat, mission.state);
+		mission.loss = Goal(not: new[] { done });
+		mission.UpdateState();
+		Assert.Equal(MissionDefinition.EState.Victory, mission.state);
 	}
 
 	[Fact]
@@ -317,5 +323,47 @@ public class BattleTests : EngineTest
 		Assert.Equal(new[] { 12 }, processor.occluders);
 		processor.UpdateOccluders(from, new System.Collections.Generic.List<UnitModel.LOSGrid> { new UnitModel.LOSGrid { index = 14 } });
 		Assert.Empty(processor.occluders);
+	}
+
+	[Fact]
+	public void HitsAreBookedBySideAndTypeUpToTheHpLeftAndShakeMoraleMoreFromFlankAndRear()
+	{
+		UnitPreference preferences = UnitPreference.instance = Inactive<UnitPreference>();
+		var one = new AnimationCurve(new Keyframe(0f, 1f));
+		preferences.unitStat = ScriptableObject.CreateInstance<UnitStatSettings>();
+		preferences.unitStat.killsPerEffectivity = preferences.unitStat.killsPerMelee = 1f;
+		preferences.unitStat.progressMultiplier = one;
+		preferences.moraleMoraleBonus = new UnitPreference.MoraleMoraleBonus { regeneration = one, getArtilleryShellDamage = one, getArtillerySolidShotDamage = one, getArtilleryCanisterDamage = one, getMeleeDamage = one, getSmallArmsDamage = one };
+		preferences.moraleNumberDependencyCurve = preferences.altitudeMoraleDependency = one;
+		preferences.moraleLowLevelBoost = new AnimationCurve();
+		preferences.moraleThresholdModifiers = Inactive<MoraleThresholdModifiers>();
+		var attacker = Unit<InfantryModel>(0f, 100f);
+		float MoraleAfter(EAttackSide side, EAttackType type)
+		{
+			var unit = Unit<InfantryModel>(0f, 0f);
+			unit.hp = 1000f;
+			unit.morale = 0.8f;
+			unit.moraleImpacts = new Entity.MoraleImpacts { getFrontDamage = -0.001f, getFlankDamage = -0.002f, getRearDamage = -0.003f, getOmniDirMeleeDamage = -0.004f, getSmallArmsDamage = 1f, getMeleeDamage = 1f };
+			var morale = new GOAP.Modifier.Morale(unit);
+			unit.DoDamage(10f, side, type, attacker);
+			Assert.Equal(10f, unit.damagePerAttackSide[(int)side, (int)type]);
+			morale.Update(0.1f);
+			return unit.morale;
+		}
+
+		Assert.Equal(0.79f, MoraleAfter(EAttackSide.AttackedInFront, EAttackType.SmallArms), 5);
+		Assert.Equal(0.78f, MoraleAfter(EAttackSide.AttackedInFlankLeft, EAttackType.SmallArms), 5);
+		Assert.Equal(0.78f, MoraleAfter(EAttackSide.AttackedInFlankRight, EAttackType.Melee), 5);
+		Assert.Equal(0.77f, MoraleAfter(EAttackSide.AttackedInRear, EAttackType.SmallArms), 5);
+		Assert.Equal(0.76f, MoraleAfter(EAttackSide.AttackedMelee, EAttackType.Melee), 5);
+
+		var target = Unit<InfantryModel>(0f, 0f);
+		target.hp = 25f;
+		float before = attacker.totalInflictedDamage;
+		target.DoDamage(20f, EAttackSide.AttackedInRear, EAttackType.ArtilleryShell, attacker);
+		target.DoDamage(20f, EAttackSide.AttackedInRear, EAttackType.ArtilleryShell, attacker);
+		Assert.Equal(25f, target.currentFrameData.damage);
+		Assert.Equal(25f, target.damagePerAttackSide[3, 3]);
+		Assert.Equal(25f, attacker.totalInflictedDamage - before);
 	}
 }
