@@ -34,6 +34,7 @@ public class BattleTests : EngineTest
 		typeof(UnitModel).GetField("damagePerAttackSide").SetValue(unit, new float[6, 5]);
 		unit.currentFrameData = new UnitModel.FrameData();
 		unit.skillData = new SkillData();
+		unit.actions = new System.Collections.Generic.List<IAction>();
 		unit.position = new Vector3(x, 0f, z);
 		unit.dir = new Vector3(0f, 0f, dirZ);
 		unit.rect = new RotatedRect();
@@ -365,5 +366,35 @@ public class BattleTests : EngineTest
 		Assert.Equal(25f, target.currentFrameData.damage);
 		Assert.Equal(25f, target.damagePerAttackSide[3, 3]);
 		Assert.Equal(25f, attacker.totalInflictedDamage - before);
+	}
+
+	[Fact]
+	public void PlannerRunsThePreconditionFirstThenTheOrderUntilItsConditionDropsItBackToTheStanding()
+	{
+		var manager = UnitManager.instance = Inactive<UnitManager>();
+		Planner.instance?.Destroy();
+		Planner.Init();
+		var unit = Unit<InfantryModel>(0f, 0f);
+		manager.units[0] = unit;
+		manager.unitsCount = 1;
+		RuntimeVars.time = 0f;
+		var standing = DummyAction.Create(unit, null, null, false);
+		var first = WaitOneFrame.Create();
+		var order = DummyAction.Create(unit, GOAP.Precondition.DummyPrecondition.Create(first), GOAP.Condition.MoveStopTimer.Create(2f), false);
+		bool? canceled = null;
+		order.onActionComplete += (u, c) => canceled = c;
+		unit.actions.Add(standing);
+		unit.actions.Add(order);
+		unit.flags[1] = true;
+
+		Planner.instance.Update(0.1f);
+		Assert.Equal(new IAction[] { standing, order, first }, unit.actions);
+		Assert.False(unit.flags[1]);
+		Planner.instance.Update(0.1f);
+		Assert.Equal(new IAction[] { standing, order }, unit.actions);
+		RuntimeVars.time = 2f;
+		Planner.instance.Update(0.1f);
+		Assert.Equal(new IAction[] { standing }, unit.actions);
+		Assert.True(canceled);
 	}
 }
