@@ -81,7 +81,7 @@ public class BugReporterUI : MonoBehaviour
     {
         if (reportPanel != null)
         {
-            makingScreenShot = false;
+            makingScreenShot = true;
 
             isActive = true;
             if (BattleLogic.instance != null)
