@@ -91,13 +91,6 @@ public class BugReporterTests : EngineTest
 		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 	}
 
-	public override void Dispose()
-	{
-		Input.SetKey(KeyCode.F11, false);
-		Resources.root = null;
-		base.Dispose();
-	}
-
 	[Fact]
 	public void ReportsFailureWhenTheServerRefusesTheIssue()
 	{

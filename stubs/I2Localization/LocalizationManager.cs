@@ -4,6 +4,7 @@
 //     "terms": { "Shared/Brigade": [ "Brigade", "Brigade" ], ... } }
 // Each term holds one text per language, in the order of "languages". A term that is missing, or has no text in
 // the current language, translates to an empty string with a warning. Parameters are written {[NAME]} in a text.
+// The text is read again, and the language chosen anew, when Resources gives another asset for it (another root).
 // Right-to-left text is returned as written: there is no Arabic shaping here.
 using System;
 using System.Collections.Generic;
@@ -32,6 +33,7 @@ namespace I2.Loc
 		static readonly string[] rightToLeftLanguages = { "Arabic", "Hebrew", "Persian", "Urdu" };
 
 		static Source source;
+		static TextAsset loadedAsset;
 		static string currentLanguage;
 		static bool changeCultureInfo;
 
@@ -39,12 +41,14 @@ namespace I2.Loc
 		{
 			get
 			{
-				if (source == null)
+				TextAsset asset = Resources.Load<TextAsset>("Localization");
+				if (source == null || asset != loadedAsset)
 				{
-					TextAsset asset = Resources.Load<TextAsset>("Localization");
 					if (asset == null)
 						Debug.LogError("I2 Localization: Resources/Localization not found");
+					loadedAsset = asset;
 					source = (asset == null ? null : JsonConvert.DeserializeObject<Source>(asset.text)) ?? new Source();
+					currentLanguage = null;
 				}
 				return source;
 			}
@@ -58,10 +62,11 @@ namespace I2.Loc
 		{
 			get
 			{
+				Source data = Data;
 				if (currentLanguage == null)
 					currentLanguage = FindLanguage(PlayerPrefs.GetString(languagePref), false)
 						?? FindLanguage(Application.systemLanguage.ToString(), true)
-						?? (Data.languages.Count > 0 ? Data.languages[0] : string.Empty);
+						?? (data.languages.Count > 0 ? data.languages[0] : string.Empty);
 				return currentLanguage;
 			}
 			set
