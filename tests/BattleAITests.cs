@@ -1,0 +1,216 @@
+using System.Runtime.CompilerServices;
+using GOAP;
+using GOAP.AI;
+using MapPoint;
+using UnityEngine;
+using Xunit;
+
+public class BattleAITests : EngineTest
+{
+	UnitManager manager;
+	AISettings settings;
+
+	/// <summary>The battle's AI as it starts: the player is North, the AI commander South, with its settings, the planners and the unit manager.</summary>
+	void Battle()
+	{
+		RuntimeVars.playerSide = ESide.North;
+		RuntimeVars.time = 0f;
+		Config.gameSettings = ScriptableObject.CreateInstance<GameSettings>();
+		settings = Config.gameSettings.ai.defaultAI = ScriptableObject.CreateInstance<AISettings>();
+		settings.priorityUpdatePeriod = 50f;
+		settings.distanceFactor = settings.altitudeFactor = 1000f;
+		settings.basePriorityFactor = settings.relativeStrenghtFactor = settings.riskFactor = 1f;
+		settings.enemiesDistanceThreshold = 1000f;
+		settings.distanceThesholdToExecute = 2000f;
+		settings.enemiesStenghtFactorForReinforcement = 1f;
+		settings.enemiesStenghtFactorForDefense = 0.5f;
+		settings.enemiesStenghtFactorForFallback = 2f;
+		settings.responseRangeFactorForAIFallback = 10f;
+		settings.aiDefendRatio = 0f;
+		PlayerPreferences.instance = Inactive<PlayerPreferences>();
+		PlayerPreferences.instance.enableAI = true;
+		UnitPreference.instance = Inactive<UnitPreference>();
+		UnitPreference.instance.specialModifiers = new SpecialModifiersProperties { strengthMeleePowerFactor = 1f };
+		UnitPreference.instance.firearmsAIFirePowerDependency = new AnimationCurve(new Keyframe(0f, 1f));
+		manager = UnitManager.instance = Inactive<UnitManager>();
+		ObjectivesManager.instance = new ObjectivesManager();
+		TerrainController.instance = (TerrainController)RuntimeHelpers.GetUninitializedObject(typeof(TerrainController));
+		TerrainController.instance.minGameFieldPos = new Vector2(-5000f, -5000f);
+		TerrainController.instance.maxGameFieldPos = new Vector2(5000f, 5000f);
+		Planner.instance?.Destroy();
+		Planner.Init();
+		CommanderPlanner.Init();
+		CommanderManager.Init();
+	}
+
+	static T Inactive<T>() where T : Component
+	{
+		var go = new GameObject(typeof(T).Name);
+		go.SetActive(false);
+		return go.AddComponent<T>();
+	}
+
+	/// <summary>A living unit in the battle, its strength being its melee power (melee × hp).</summary>
+	InfantryModel Unit(ESide side, float x, float z, float hp, float priority = 10f)
+	{
+		var unit = (InfantryModel)RuntimeHelpers.GetUninitializedObject(typeof(InfantryModel));
+		unit.flags = new bool[39];
+		typeof(UnitModel).GetField("damagePerAttackSide").SetValue(unit, new float[6, 5]);
+		typeof(UnitModel).GetField("neighbors").SetValue(unit, new Neighbor[256]);
+		unit.currentFrameData = new UnitModel.FrameData();
+		unit.skillData = new SkillData();
+		unit.actualData = new BaseUnitData();
+		unit.weapon = ScriptableObject.CreateInstance<WeaponTemplate>();
+		unit.weapon.baseReload = 1f;
+		unit.actions = new System.Collections.Generic.List<GOAP.Action.IAction>();
+		unit.abilProps = new SpecialAbilitiesProperties();
+		unit.side = side;
+		unit.hp = hp;
+		unit.melee = 1f;
+		unit.morale = 1f;
+		unit.position = unit.massCenter = unit.initialPos = new Vector3(x, 0f, z);
+		unit.dir = new Vector3(0f, 0f, 1f);
+		unit.rect = new RotatedRect();
+		var center = new Vector2(x, z);
+		var size = new Vector2(40f, 20f);
+		unit.rect.Update(new[] { new Vector2(x + 20f, z + 10f), new Vector2(x + 20f, z - 10f), new Vector2(x - 20f, z - 10f), new Vector2(x - 20f, z + 10f) }, ref center, ref size);
+		typeof(UnitModel).GetField("priority", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(unit, priority);
+		unit.id = (uint)manager.unitsCount + 1;
+		unit.index = manager.unitsCount;
+		unit.inBounds = true;
+		unit.flags[Flags.IN_FOG] = true;
+		manager.units[manager.unitsCount++] = unit;
+		manager.aliveAndDeads[manager.aliveAndDeadsCount++] = unit;
+		CommanderManager.instance.AddUnit(unit);
+		return unit;
+	}
+
+	[Fact]
+	public void TheCommanderSendsItsTroopsToKillAWeakerEnemyInReach()
+	{
+		Battle();
+		var ally = Unit(ESide.South, 0f, 0f, 1000f);
+		var enemy = Unit(ESide.North, 0f, 300f, 200f);
+
+		CommanderManager.instance.Update(0.1f);
+
+		Goal goal = ally.aiData.assignedGoal;
+		Assert.NotNull(goal);
+		Assert.Same(enemy, goal.goalObject);
+		Assert.Equal(EGoalResolutionType.Kill, goal.goalResolutionType);
+		Assert.Equal(EGoalState.InExecution, goal.state);
+		Assert.IsType<GOAP.AI.Action.AttackGoal>(Assert.Single(goal.actions));
+	}
+
+	ObjectivePoint Point(ESide side, float z)
+	{
+		var point = new GameObject("Hill").AddComponent<ObjectivePoint>();
+		typeof(ObjectivePoint).GetField("startSide", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(point, side);
+		point.transform.position = new Vector3(0f, 0f, z);
+		point.priority = 10f;
+		point.Init(EPointType.Mission);
+		ObjectivesManager.instance.AddObjectivePoint(point);
+		CommanderManager.instance.AddObjective(point);
+		return point;
+	}
+
+	/// <summary>One AI update of a battle set up by <paramref name="setUp"/>: what the AI ally was sent to do, and the order given for it.</summary>
+	(EGoalResolutionType, GOAP.Action.IAction) Decision(System.Action setUp)
+	{
+		Battle();
+		var ally = Unit(ESide.South, 0f, 0f, 1000f);
+		setUp();
+		CommanderManager.instance.Update(0.1f);
+		Goal goal = ally.aiData.assignedGoal;
+		return goal == null ? (EGoalResolutionType.None, null) : (goal.goalResolutionType, Assert.Single(goal.actions));
+	}
+
+	[Fact]
+	public void AtAnObjectiveTheCommanderCapturesAnEnemyPointEmptyOrHeldAndDefendsItsOwnAgainstAnEqualEnemy()
+	{
+		var (type, order) = Decision(() => Point(ESide.North, 300f));
+		Assert.Equal(EGoalResolutionType.EmptyCapture, type);
+		Assert.IsType<GOAP.AI.Action.Capture>(order);
+
+		(type, order) = Decision(() => { Point(ESide.North, 300f); Unit(ESide.North, 50f, 300f, 200f, priority: 0f); });
+		Assert.Equal(EGoalResolutionType.ArmedCapture, type);
+		Assert.IsType<GOAP.AI.Action.Capture>(order);
+
+		(type, order) = Decision(() => { Point(ESide.South, 300f); Unit(ESide.North, 50f, 300f, 1500f, priority: 0f); });
+		Assert.Equal(EGoalResolutionType.Defend, type);
+		Assert.IsType<GOAP.AI.Action.Defend>(order);
+	}
+
+	[Fact]
+	public void TheCommanderAttacksAStrongerEnemyOnlyWhenItIsArtilleryOrSupply()
+	{
+		Assert.Equal(EGoalResolutionType.None, Decision(() => Unit(ESide.North, 0f, 300f, 3000f)).Item1);
+		Assert.Equal(EGoalResolutionType.Kill, Decision(() => Unit(ESide.North, 0f, 300f, 3000f).kind = EUnitKind.Artillery).Item1);
+	}
+
+	static void Near(UnitModel unit, UnitModel other, ERange area)
+	{
+		unit.neighbors[unit.neighborsCount++] = new Neighbor { unit = other, inRangeArea = area, isEnemy = unit.side != other.side };
+	}
+
+	[Fact]
+	public void AnAttackThatTurnsAgainstTheAlliesFallsBackUntilTheyAreStrongerAgain()
+	{
+		Battle();
+		var ally = Unit(ESide.South, 0f, 0f, 1000f);
+		var enemy = Unit(ESide.North, 0f, 300f, 200f);
+		enemy.aiRange = 100f;
+		Near(ally, enemy, ERange.InThreatArea);
+		Near(enemy, ally, ERange.InAIResponseArea);
+		CommanderManager.instance.Update(0.1f);
+		Goal goal = ally.aiData.assignedGoal;
+
+		ally.hp = 50f;
+		CommanderManager.instance.Update(0.1f);
+		Assert.Equal(EGoalResolutionType.Fallback, goal.goalResolutionType);
+		Assert.IsType<GOAP.AI.Action.Fallback>(Assert.Single(goal.actions));
+
+		ally.hp = 1000f;
+		CommanderManager.instance.Update(0.1f);
+		CommanderPlanner.instance.Update(0.1f);
+		Assert.Equal(EGoalState.Done, goal.state);
+		Assert.Null(ally.aiData.assignedGoal);
+	}
+
+	[Fact]
+	public void GoalPreconditionsSendTheAlliesToTheRallyPointUntilTheyStandWhereTheOrderNeedsThem()
+	{
+		Battle();
+		Commander commander = CommanderManager.instance.DefaultAI;
+		var capture = new Goal(commander, Point(ESide.North, 300f));
+		var near = Unit(ESide.South, 0f, 250f, 1000f);
+		var far = Unit(ESide.South, 0f, -50f, 1000f);
+		capture.AddAlly(near);
+		capture.AddAlly(far);
+		var inArea = GOAP.AI.Precondition.InGoalArea.Create(capture);
+		Assert.IsType<GOAP.AI.Action.MoveToRallyPoint>(inArea.NextAction);
+		far.position = new Vector3(0f, 0f, 50f);
+		Assert.Null(inArea.NextAction);
+		near.position = new Vector3(0f, 0f, 50f);
+		Assert.IsType<GOAP.AI.Action.MoveToRallyPoint>(inArea.NextAction);
+
+		var noEnemies = GOAP.AI.Precondition.InGoalAreaNoEnemies.Create(capture);
+		Assert.IsType<GOAP.AI.Action.MoveToRallyPoint>(noEnemies.NextAction);
+		far.position = new Vector3(0f, 0f, -50f);
+		Assert.IsType<GOAP.AI.Action.MoveToGoal>(noEnemies.NextAction);
+		far.position = new Vector3(0f, 0f, 50f);
+		Assert.Null(noEnemies.NextAction);
+
+		var enemy = Unit(ESide.North, 0f, 300f, 200f);
+		var kill = new Goal(commander, enemy);
+		kill.AddAlly(near);
+		Near(near, enemy, ERange.InAttackResponseArea);
+		var inReach = GOAP.AI.Precondition.GoalInAttackArea.Create(kill);
+		Assert.IsType<GOAP.AI.Action.MoveToRallyPoint>(inReach.NextAction);
+		Assert.Null(inReach.NextAction);
+		near.neighborsCount = 0;
+		Assert.IsType<GOAP.AI.Action.MoveToRallyPoint>(inReach.NextAction);
+		Near(enemy, near, ERange.InAIResponseArea);
+		Assert.Null(inReach.NextAction);
+	}
+}
