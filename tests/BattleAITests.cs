@@ -43,6 +43,11 @@ public class BattleAITests : EngineTest
 		CommanderManager.Init();
 	}
 
+	static void Set(object target, string field, object value)
+	{
+		target.GetType().GetField(field, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(target, value);
+	}
+
 	static T Inactive<T>() where T : Component
 	{
 		var go = new GameObject(typeof(T).Name);
@@ -65,7 +70,10 @@ public class BattleAITests : EngineTest
 		unit.actions = new System.Collections.Generic.List<GOAP.Action.IAction>();
 		unit.abilProps = new SpecialAbilitiesProperties();
 		unit.side = side;
+		unit.entity = Inactive<Entity>();
+		unit.entity.properties = unit.entProps = new EntityProperties { side = side };
 		unit.hp = hp;
+		Set(unit, "maxHP", 1000f);
 		unit.melee = 1f;
 		unit.morale = 1f;
 		unit.position = unit.massCenter = unit.initialPos = new Vector3(x, 0f, z);
@@ -105,7 +113,7 @@ public class BattleAITests : EngineTest
 	ObjectivePoint Point(ESide side, float z)
 	{
 		var point = new GameObject("Hill").AddComponent<ObjectivePoint>();
-		typeof(ObjectivePoint).GetField("startSide", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(point, side);
+		Set(point, "startSide", side);
 		point.transform.position = new Vector3(0f, 0f, z);
 		point.priority = 10f;
 		point.Init(EPointType.Mission);
@@ -212,5 +220,62 @@ public class BattleAITests : EngineTest
 		Assert.IsType<GOAP.AI.Action.MoveToRallyPoint>(inReach.NextAction);
 		Near(enemy, near, ERange.InAIResponseArea);
 		Assert.Null(inReach.NextAction);
+	}
+
+	[Fact]
+	public void EveryThirtySecondsTheAiTakesTheSettingsOfTheFirstAiGoalWhoseObjectivesHold()
+	{
+		Battle();
+		Config.gameSettings.other.gameTimeRatio = 1f;
+		var mission = new GameObject("Mission").AddComponent<MissionDefinition>();
+		mission.win = mission.loss = new MissionDefinition.Goal { orObjectives = new MissionGoal.Base[0], andObjectives = new MissionGoal.Base[0], notObjectives = new MissionGoal.Base[0] };
+		AIObjective.BaseObjective Objective<T>(object value, ECondition condition = ECondition.Equals) where T : AIObjective.BaseObjective
+		{
+			var objective = mission.gameObject.AddComponent<T>();
+			if (value is string name)
+			{
+				Set(objective, "objectivePointName", name);
+				return objective;
+			}
+			Set(objective, "ratio", value);
+			Set(objective, "condition", condition);
+			return objective;
+		}
+		var hill = Point(ESide.North, 300f);
+		AISettings bold = ScriptableObject.CreateInstance<AISettings>(), careful = ScriptableObject.CreateInstance<AISettings>();
+		var none = new AIObjective.BaseObjective[0];
+		mission.aiObjectives = new[]
+		{
+			new MissionDefinition.AIGoal { aiSettings = bold, orObjectives = new[] { Objective<AIObjective.HPRatio>(2f, ECondition.MoreOrEquals), Objective<AIObjective.KillRatio>(4f, ECondition.MoreOrEquals) }, andObjectives = none, notObjectives = none },
+			new MissionDefinition.AIGoal { aiSettings = careful, orObjectives = none, andObjectives = new[] { Objective<AIObjective.LossRatio>(0.5f, ECondition.LessOrEquals) }, notObjectives = new[] { Objective<AIObjective.CaptureObjectivePoint>("Hill") } },
+		};
+		var ai = Unit(ESide.South, 0f, 0f, 900f);
+		Unit(ESide.North, 0f, 500f, 400f);
+		Commander commander = CommanderManager.instance.DefaultAI;
+		void Seconds(int count)
+		{
+			for (int i = 0; i < count; i++)
+			{
+				FrameLoop.Step(1f);
+			}
+		}
+
+		mission.Activate();
+		Assert.Same(bold, commander.Settings);
+		ai.hp = 300f;
+		Seconds(29);
+		Assert.Same(bold, commander.Settings);
+		Seconds(1);
+		Assert.Same(careful, commander.Settings);
+
+		Set(hill, "data", new ObjectiveData(hill) { side = ESide.South });
+		Seconds(30);
+		Assert.Same(settings, commander.Settings);
+
+		var taken = Unit(ESide.South, 0f, 100f, 0f);
+		taken.entity.properties.side = ESide.North;
+		Set(taken, "maxHP", 3000f);
+		Seconds(30);
+		Assert.Same(bold, commander.Settings);
 	}
 }
