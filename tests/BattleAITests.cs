@@ -278,4 +278,29 @@ public class BattleAITests : EngineTest
 		Seconds(30);
 		Assert.Same(bold, commander.Settings);
 	}
+
+	[Fact]
+	public void AReinforcementIsCheckedEveryFiveSecondsFiresOnceDueAndLeavesWhenItsUnitsAreAlreadyOnTheField()
+	{
+		Battle();
+		Config.gameSettings.other.gameTimeRatio = 1f;
+		BattleLogic.instance = new GameObject("Battle").AddComponent<BattleLogic>();
+		BattleLogic.instance.BattleTime = new System.DateTime(1863, 7, 1, 10, 0, 0);
+		ReinforcementsController.Init();
+		var arrived = Unit(ESide.South, 0f, 0f, 1000f);
+		var init = (ScoutModelInitData)RuntimeHelpers.GetUninitializedObject(typeof(ScoutModelInitData));
+		init.id = arrived.id;
+		init.side = ESide.South;
+		var units = new System.Collections.Generic.List<Reinforcement.PrefabUnit> { new Reinforcement.PrefabUnit { initData = init } };
+		ReinforcementsController.instance.CreateReinforcement(new Reinforcement.Data(units, 12f, null, null, null));
+
+		for (int second = 1; second <= 15; second++)
+		{
+			Assert.NotNull(ReinforcementsController.instance.GetContainsUnit(arrived.id));
+			FrameLoop.Step(1f);
+			RuntimeVars.deltaTime = 1f;
+			ReinforcementsController.instance.Update();
+		}
+		Assert.Null(ReinforcementsController.instance.GetContainsUnit(arrived.id));
+	}
 }
