@@ -303,4 +303,42 @@ public class BattleAITests : EngineTest
 		}
 		Assert.Null(ReinforcementsController.instance.GetContainsUnit(arrived.id));
 	}
+
+	[Fact]
+	public void BattleGoalsCountUnitsSpawnedInBattleThatLeftTheFieldOnceAndCapturedUnitsAsLost()
+	{
+		Battle();
+		Unit(ESide.North, 0f, 0f, 600f);
+		var ai = Unit(ESide.South, 0f, 500f, 500f);
+		var roster = new BattleController.Data();
+		UnitModelInitData Spawned(uint id, ESide side, ESide entitySide, float hp, bool inBattle = true)
+		{
+			var init = (ScoutModelInitData)RuntimeHelpers.GetUninitializedObject(typeof(ScoutModelInitData));
+			init.id = id;
+			init.side = side;
+			init.entity = Inactive<Entity>();
+			init.entity.properties = new EntityProperties { side = entitySide };
+			init.hp = hp;
+			init.maxHP = 1000f;
+			roster.units.Add(new BattleUnit(init) { isSpawnedInBattle = inBattle });
+			return init;
+		}
+		Spawned(100, ESide.South, ESide.South, 100f);
+		Spawned(101, ESide.South, ESide.North, 0f);
+		Spawned(ai.id, ESide.South, ESide.South, 300f);
+		Spawned(102, ESide.South, ESide.South, 200f, inBattle: false);
+		BattleController.Init(roster);
+		bool Holds<T>(string field, float value, ECondition condition) where T : BattleGoal.Base
+		{
+			var goal = new GameObject().AddComponent<T>();
+			Set(goal, field, value);
+			Set(goal, "condition", condition);
+			return goal.State;
+		}
+
+		Assert.True(Holds<BattleGoal.EnemyLossRatio>("requiredLossRate", 0.3f, ECondition.Equals));
+		Assert.True(Holds<BattleGoal.LossRatio>("requiredLossRate", 0.3f, ECondition.Equals));
+		Assert.True(Holds<BattleGoal.KillRatio>("requiredKillRate", 1f, ECondition.Equals));
+		Assert.True(Holds<BattleGoal.HPRatio>("ratio", 1.2f, ECondition.Equals));
+	}
 }
