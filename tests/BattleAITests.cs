@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using GOAP;
 using GOAP.AI;
@@ -20,13 +22,12 @@ public class BattleAITests : EngineTest
 		settings.priorityUpdatePeriod = 50f;
 		settings.distanceFactor = settings.altitudeFactor = 1000f;
 		settings.basePriorityFactor = settings.relativeStrenghtFactor = settings.riskFactor = 1f;
-		settings.enemiesDistanceThreshold = 1000f;
-		settings.distanceThesholdToExecute = 2000f;
+		settings.enemiesDistanceThreshold = settings.distanceThesholdToExecute = 1000f;
 		settings.enemiesStenghtFactorForReinforcement = 1f;
 		settings.enemiesStenghtFactorForDefense = 0.5f;
 		settings.enemiesStenghtFactorForFallback = 2f;
 		settings.responseRangeFactorForAIFallback = 10f;
-		settings.aiDefendRatio = 0f;
+		Config.gameSettings.other.gameTimeRatio = 1f;
 		PlayerPreferences.instance = Inactive<PlayerPreferences>();
 		PlayerPreferences.instance.enableAI = true;
 		UnitPreference.instance = Inactive<UnitPreference>();
@@ -45,7 +46,30 @@ public class BattleAITests : EngineTest
 
 	static void Set(object target, string field, object value)
 	{
-		target.GetType().GetField(field, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(target, value);
+		target.GetType().GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+	}
+
+	/// <summary>A component of the mission as the scene sets it up, its serialized fields given.</summary>
+	static T Component<T>(params (string field, object value)[] fields) where T : Component
+	{
+		var component = new GameObject(typeof(T).Name).AddComponent<T>();
+		foreach (var (field, value) in fields)
+		{
+			Set(component, field, value);
+		}
+		return component;
+	}
+
+	static ScoutModelInitData InitData(uint id, ESide side, ESide entitySide, float hp)
+	{
+		var init = (ScoutModelInitData)RuntimeHelpers.GetUninitializedObject(typeof(ScoutModelInitData));
+		init.id = id;
+		init.side = side;
+		init.entity = Inactive<Entity>();
+		init.entity.properties = new EntityProperties { side = entitySide };
+		init.hp = hp;
+		init.maxHP = 1000f;
+		return init;
 	}
 
 	static T Inactive<T>() where T : Component
@@ -67,7 +91,7 @@ public class BattleAITests : EngineTest
 		unit.actualData = new BaseUnitData();
 		unit.weapon = ScriptableObject.CreateInstance<WeaponTemplate>();
 		unit.weapon.baseReload = 1f;
-		unit.actions = new System.Collections.Generic.List<GOAP.Action.IAction>();
+		unit.actions = new List<GOAP.Action.IAction>();
 		unit.abilProps = new SpecialAbilitiesProperties();
 		unit.side = side;
 		unit.entity = Inactive<Entity>();
@@ -82,7 +106,7 @@ public class BattleAITests : EngineTest
 		var center = new Vector2(x, z);
 		var size = new Vector2(40f, 20f);
 		unit.rect.Update(new[] { new Vector2(x + 20f, z + 10f), new Vector2(x + 20f, z - 10f), new Vector2(x - 20f, z - 10f), new Vector2(x - 20f, z + 10f) }, ref center, ref size);
-		typeof(UnitModel).GetField("priority", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(unit, priority);
+		typeof(UnitModel).GetField("priority", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(unit, priority);
 		unit.id = (uint)manager.unitsCount + 1;
 		unit.index = manager.unitsCount;
 		unit.inBounds = true;
@@ -103,7 +127,6 @@ public class BattleAITests : EngineTest
 		CommanderManager.instance.Update(0.1f);
 
 		Goal goal = ally.aiData.assignedGoal;
-		Assert.NotNull(goal);
 		Assert.Same(enemy, goal.goalObject);
 		Assert.Equal(EGoalResolutionType.Kill, goal.goalResolutionType);
 		Assert.Equal(EGoalState.InExecution, goal.state);
@@ -134,7 +157,7 @@ public class BattleAITests : EngineTest
 	}
 
 	[Fact]
-	public void AtAnObjectiveTheCommanderCapturesAnEnemyPointEmptyOrHeldAndDefendsItsOwnAgainstAnEqualEnemy()
+	public void TheCommanderCapturesEnemyPointsEmptyOrHeldDefendsItsOwnAndAttacksAStrongerEnemyOnlyIfItIsArtillery()
 	{
 		var (type, order) = Decision(() => Point(ESide.North, 300f));
 		Assert.Equal(EGoalResolutionType.EmptyCapture, type);
@@ -147,11 +170,7 @@ public class BattleAITests : EngineTest
 		(type, order) = Decision(() => { Point(ESide.South, 300f); Unit(ESide.North, 50f, 300f, 1500f, priority: 0f); });
 		Assert.Equal(EGoalResolutionType.Defend, type);
 		Assert.IsType<GOAP.AI.Action.Defend>(order);
-	}
 
-	[Fact]
-	public void TheCommanderAttacksAStrongerEnemyOnlyWhenItIsArtilleryOrSupply()
-	{
 		Assert.Equal(EGoalResolutionType.None, Decision(() => Unit(ESide.North, 0f, 300f, 3000f)).Item1);
 		Assert.Equal(EGoalResolutionType.Kill, Decision(() => Unit(ESide.North, 0f, 300f, 3000f).kind = EUnitKind.Artillery).Item1);
 	}
@@ -226,35 +245,22 @@ public class BattleAITests : EngineTest
 	public void EveryThirtySecondsTheAiTakesTheSettingsOfTheFirstAiGoalWhoseObjectivesHold()
 	{
 		Battle();
-		Config.gameSettings.other.gameTimeRatio = 1f;
 		var mission = new GameObject("Mission").AddComponent<MissionDefinition>();
 		mission.win = mission.loss = new MissionDefinition.Goal { orObjectives = new MissionGoal.Base[0], andObjectives = new MissionGoal.Base[0], notObjectives = new MissionGoal.Base[0] };
-		AIObjective.BaseObjective Objective<T>(object value, ECondition condition = ECondition.Equals) where T : AIObjective.BaseObjective
-		{
-			var objective = mission.gameObject.AddComponent<T>();
-			if (value is string name)
-			{
-				Set(objective, "objectivePointName", name);
-				return objective;
-			}
-			Set(objective, "ratio", value);
-			Set(objective, "condition", condition);
-			return objective;
-		}
 		var hill = Point(ESide.North, 300f);
 		AISettings bold = ScriptableObject.CreateInstance<AISettings>(), careful = ScriptableObject.CreateInstance<AISettings>();
 		var none = new AIObjective.BaseObjective[0];
 		mission.aiObjectives = new[]
 		{
-			new MissionDefinition.AIGoal { aiSettings = bold, orObjectives = new[] { Objective<AIObjective.HPRatio>(2f, ECondition.MoreOrEquals), Objective<AIObjective.KillRatio>(4f, ECondition.MoreOrEquals) }, andObjectives = none, notObjectives = none },
-			new MissionDefinition.AIGoal { aiSettings = careful, orObjectives = none, andObjectives = new[] { Objective<AIObjective.LossRatio>(0.5f, ECondition.LessOrEquals) }, notObjectives = new[] { Objective<AIObjective.CaptureObjectivePoint>("Hill") } },
+			new MissionDefinition.AIGoal { aiSettings = bold, orObjectives = new AIObjective.BaseObjective[] { Component<AIObjective.HPRatio>(("ratio", 2f), ("condition", ECondition.MoreOrEquals)), Component<AIObjective.KillRatio>(("ratio", 4f), ("condition", ECondition.MoreOrEquals)) }, andObjectives = none, notObjectives = none },
+			new MissionDefinition.AIGoal { aiSettings = careful, orObjectives = none, andObjectives = new[] { Component<AIObjective.LossRatio>(("ratio", 0.5f), ("condition", ECondition.LessOrEquals)) }, notObjectives = new[] { Component<AIObjective.CaptureObjectivePoint>(("objectivePointName", "Hill")) } },
 		};
 		var ai = Unit(ESide.South, 0f, 0f, 900f);
 		Unit(ESide.North, 0f, 500f, 400f);
 		Commander commander = CommanderManager.instance.DefaultAI;
 		void Seconds(int count)
 		{
-			for (int i = 0; i < count; i++)
+			while (count-- > 0)
 			{
 				FrameLoop.Step(1f);
 			}
@@ -283,15 +289,11 @@ public class BattleAITests : EngineTest
 	public void AReinforcementIsCheckedEveryFiveSecondsFiresOnceDueAndLeavesWhenItsUnitsAreAlreadyOnTheField()
 	{
 		Battle();
-		Config.gameSettings.other.gameTimeRatio = 1f;
 		BattleLogic.instance = new GameObject("Battle").AddComponent<BattleLogic>();
 		BattleLogic.instance.BattleTime = new System.DateTime(1863, 7, 1, 10, 0, 0);
 		ReinforcementsController.Init();
 		var arrived = Unit(ESide.South, 0f, 0f, 1000f);
-		var init = (ScoutModelInitData)RuntimeHelpers.GetUninitializedObject(typeof(ScoutModelInitData));
-		init.id = arrived.id;
-		init.side = ESide.South;
-		var units = new System.Collections.Generic.List<Reinforcement.PrefabUnit> { new Reinforcement.PrefabUnit { initData = init } };
+		var units = new List<Reinforcement.PrefabUnit> { new Reinforcement.PrefabUnit { initData = InitData(arrived.id, ESide.South, ESide.South, 1000f) } };
 		ReinforcementsController.instance.CreateReinforcement(new Reinforcement.Data(units, 12f, null, null, null));
 
 		for (int second = 1; second <= 15; second++)
@@ -311,34 +313,16 @@ public class BattleAITests : EngineTest
 		Unit(ESide.North, 0f, 0f, 600f);
 		var ai = Unit(ESide.South, 0f, 500f, 500f);
 		var roster = new BattleController.Data();
-		UnitModelInitData Spawned(uint id, ESide side, ESide entitySide, float hp, bool inBattle = true)
-		{
-			var init = (ScoutModelInitData)RuntimeHelpers.GetUninitializedObject(typeof(ScoutModelInitData));
-			init.id = id;
-			init.side = side;
-			init.entity = Inactive<Entity>();
-			init.entity.properties = new EntityProperties { side = entitySide };
-			init.hp = hp;
-			init.maxHP = 1000f;
-			roster.units.Add(new BattleUnit(init) { isSpawnedInBattle = inBattle });
-			return init;
-		}
-		Spawned(100, ESide.South, ESide.South, 100f);
-		Spawned(101, ESide.South, ESide.North, 0f);
-		Spawned(ai.id, ESide.South, ESide.South, 300f);
-		Spawned(102, ESide.South, ESide.South, 200f, inBattle: false);
+		roster.units.Add(new BattleUnit(InitData(100, ESide.South, ESide.South, 100f)) { isSpawnedInBattle = true });
+		roster.units.Add(new BattleUnit(InitData(101, ESide.South, ESide.North, 0f)) { isSpawnedInBattle = true });
+		roster.units.Add(new BattleUnit(InitData(ai.id, ESide.South, ESide.South, 300f)) { isSpawnedInBattle = true });
+		roster.units.Add(new BattleUnit(InitData(102, ESide.South, ESide.South, 200f)));
 		BattleController.Init(roster);
-		bool Holds<T>(string field, float value, ECondition condition) where T : BattleGoal.Base
-		{
-			var goal = new GameObject().AddComponent<T>();
-			Set(goal, field, value);
-			Set(goal, "condition", condition);
-			return goal.State;
-		}
+		var equals = ("condition", (object)ECondition.Equals);
 
-		Assert.True(Holds<BattleGoal.EnemyLossRatio>("requiredLossRate", 0.3f, ECondition.Equals));
-		Assert.True(Holds<BattleGoal.LossRatio>("requiredLossRate", 0.3f, ECondition.Equals));
-		Assert.True(Holds<BattleGoal.KillRatio>("requiredKillRate", 1f, ECondition.Equals));
-		Assert.True(Holds<BattleGoal.HPRatio>("ratio", 1.2f, ECondition.Equals));
+		Assert.True(Component<BattleGoal.EnemyLossRatio>(("requiredLossRate", 0.3f), equals).State);
+		Assert.True(Component<BattleGoal.LossRatio>(("requiredLossRate", 0.3f), equals).State);
+		Assert.True(Component<BattleGoal.KillRatio>(("requiredKillRate", 1f), equals).State);
+		Assert.True(Component<BattleGoal.HPRatio>(("ratio", 1.2f), equals).State);
 	}
 }
