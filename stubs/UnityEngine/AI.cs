@@ -58,17 +58,7 @@ namespace UnityEngine
 		/// <summary>Unity's built-in areas are 0 to 2; the project's own are not known here, so each other name gets the next free index when first asked for.</summary>
 		public static int GetAreaFromName(string areaName)
 		{
-			if (string.IsNullOrEmpty(areaName))
-			{
-				return -1;
-			}
-			int index = areas.IndexOf(areaName);
-			if (index < 0 && areas.Count < 32)
-			{
-				index = areas.Count;
-				areas.Add(areaName);
-			}
-			return index;
+			return LayerMask.IndexOfName(areas, areaName);
 		}
 
 		static IEnumerable<NavMeshObstacle> Carving

@@ -13,16 +13,10 @@ namespace UnityEngine
 		public static float unscaledTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
 		public static float realtimeSinceStartup { get; private set; }
-		public static float timeSinceLevelLoad { get; internal set; }
 		public static int frameCount { get; private set; }
 		public static float timeScale { get; set; } = 1f;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float fixedTime { get; internal set; }
-
-		public static float smoothDeltaTime
-		{
-			get { return deltaTime; }
-		}
 
 		internal static void Advance(float dt)
 		{
@@ -32,26 +26,15 @@ namespace UnityEngine
 			realtimeSinceStartup += dt;
 			deltaTime = dt * timeScale;
 			time += deltaTime;
-			timeSinceLevelLoad += deltaTime;
 		}
 
 		internal static void Reset()
 		{
-			time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = timeSinceLevelLoad = fixedTime = 0f;
+			time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = fixedTime = 0f;
 			frameCount = 0;
 			timeScale = 1f;
 			fixedDeltaTime = 0.02f;
 		}
-	}
-
-	public enum RuntimePlatform
-	{
-		OSXEditor = 0,
-		OSXPlayer = 1,
-		WindowsPlayer = 2,
-		WindowsEditor = 7,
-		LinuxPlayer = 13,
-		LinuxEditor = 16
 	}
 
 	public enum SystemLanguage
@@ -95,32 +78,12 @@ namespace UnityEngine
 			get { return Under("temp"); }
 		}
 
-		public static string streamingAssetsPath
-		{
-			get { return dataPath + "/StreamingAssets"; }
-		}
-
 		public static bool isPlaying
 		{
 			get { return true; }
 		}
-
-		public static bool isEditor
-		{
-			get { return false; }
-		}
-
-		public static RuntimePlatform platform
-		{
-			get { return RuntimePlatform.WindowsPlayer; }
-		}
-
-		public static string version { get; set; } = "1.0";
-		public static string unityVersion { get; } = "5.6.0f3";
 		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
 		public static bool runInBackground { get; set; }
-		public static int targetFrameRate { get; set; } = -1;
-
 		/// <summary>True once the game has called Quit.</summary>
 		public static bool isQuitting { get; private set; }
 
@@ -147,11 +110,6 @@ namespace UnityEngine
 		public static void ResetQuit()
 		{
 			isQuitting = false;
-		}
-
-		public static void OpenURL(string url)
-		{
-			Debug.Log("OpenURL: " + url);
 		}
 
 		/// <summary>There is no renderer: the screenshot is a blank file.</summary>
@@ -188,11 +146,6 @@ namespace UnityEngine
 		/// <summary>Where the log is written; the console unless the start or a test sets another writer.</summary>
 		public static TextWriter logWriter = Console.Out;
 
-		public static bool isDebugBuild
-		{
-			get { return false; }
-		}
-
 		static void Write(LogType type, object message, string stackTrace = "")
 		{
 			string text = message == null ? "Null" : message.ToString();
@@ -214,11 +167,6 @@ namespace UnityEngine
 			Write(LogType.Log, message);
 		}
 
-		public static void LogFormat(string format, params object[] args)
-		{
-			Write(LogType.Log, string.Format(format, args));
-		}
-
 		public static void LogWarning(object message)
 		{
 			Write(LogType.Warning, message);
@@ -227,11 +175,6 @@ namespace UnityEngine
 		public static void LogWarning(object message, Object context)
 		{
 			Write(LogType.Warning, message);
-		}
-
-		public static void LogWarningFormat(string format, params object[] args)
-		{
-			Write(LogType.Warning, string.Format(format, args));
 		}
 
 		public static void LogError(object message)
@@ -244,11 +187,6 @@ namespace UnityEngine
 			Write(LogType.Error, message);
 		}
 
-		public static void LogErrorFormat(string format, params object[] args)
-		{
-			Write(LogType.Error, string.Format(format, args));
-		}
-
 		public static void LogException(Exception exception)
 		{
 			Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "");
@@ -259,39 +197,11 @@ namespace UnityEngine
 			LogException(exception);
 		}
 
-		public static void Assert(bool condition)
-		{
-			if (!condition)
-			{
-				Write(LogType.Assert, "Assertion failed");
-			}
-		}
-
-		public static void Assert(bool condition, object message)
-		{
-			if (!condition)
-			{
-				Write(LogType.Assert, message);
-			}
-		}
-
 		public static void DrawLine(Vector3 start, Vector3 end)
 		{
 		}
 
 		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true)
-		{
-		}
-
-		public static void DrawRay(Vector3 start, Vector3 dir)
-		{
-		}
-
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true)
-		{
-		}
-
-		public static void Break()
 		{
 		}
 	}
@@ -364,18 +274,6 @@ namespace UnityEngine
 		public static bool HasKey(string key)
 		{
 			return Values.ContainsKey(key);
-		}
-
-		public static void DeleteKey(string key)
-		{
-			Values.Remove(key);
-			Save();
-		}
-
-		public static void DeleteAll()
-		{
-			Values.Clear();
-			Save();
 		}
 
 		public static void Save()

@@ -67,16 +67,6 @@ namespace UnityEngine
 		}
 	}
 
-	public sealed class SpaceAttribute : PropertyAttribute
-	{
-		public readonly float height;
-
-		public SpaceAttribute(float height = 8f)
-		{
-			this.height = height;
-		}
-	}
-
 	public sealed class ContextMenuItemAttribute : PropertyAttribute
 	{
 		public readonly string name;

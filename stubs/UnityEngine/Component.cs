@@ -126,11 +126,6 @@ namespace UnityEngine
 			gameObject.SendMessage(methodName, null, options);
 		}
 
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			gameObject.BroadcastMessage(methodName, parameter, options);
-		}
-
 		internal override void DestroyNow()
 		{
 			if (isDestroyed || this is Transform)
@@ -209,8 +204,6 @@ namespace UnityEngine
 			FrameLoop.behaviours.Add(this);
 		}
 
-		public bool useGUILayout { get; set; }
-
 		internal override void OnActivated()
 		{
 			if (!awoken)
@@ -259,12 +252,6 @@ namespace UnityEngine
 			return FrameLoop.StartCoroutine(this, routine, null);
 		}
 
-		public Coroutine StartCoroutine(string methodName, object value = null)
-		{
-			object routine = Messages.Invoke(this, methodName, value);
-			return FrameLoop.StartCoroutine(this, (IEnumerator)routine, methodName);
-		}
-
 		public void StopCoroutine(Coroutine routine)
 		{
 			FrameLoop.StopCoroutines(this, c => c == routine);
@@ -278,11 +265,6 @@ namespace UnityEngine
 		public void StopCoroutine(string methodName)
 		{
 			FrameLoop.StopCoroutines(this, c => c.methodName == methodName);
-		}
-
-		public void StopAllCoroutines()
-		{
-			FrameLoop.StopCoroutines(this, null);
 		}
 
 		// Invoke
@@ -305,21 +287,6 @@ namespace UnityEngine
 		public void CancelInvoke(string methodName)
 		{
 			FrameLoop.CancelInvokes(this, methodName);
-		}
-
-		public bool IsInvoking()
-		{
-			return FrameLoop.IsInvoking(this, null);
-		}
-
-		public bool IsInvoking(string methodName)
-		{
-			return FrameLoop.IsInvoking(this, methodName);
-		}
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
 		}
 	}
 

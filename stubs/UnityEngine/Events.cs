@@ -7,8 +7,6 @@ namespace UnityEngine.Events
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 	public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-	public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-
 	[Serializable]
 	public abstract class UnityEventBase
 	{
@@ -22,19 +20,6 @@ namespace UnityEngine.Events
 		public void RemoveAllListeners()
 		{
 			Listeners.Clear();
-		}
-
-		public int GetPersistentEventCount()
-		{
-			return 0;
-		}
-
-		protected void InvokeAll(params object[] args)
-		{
-			foreach (Delegate d in Listeners.ToArray())
-			{
-				d.DynamicInvoke(args);
-			}
 		}
 	}
 

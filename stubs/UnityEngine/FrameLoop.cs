@@ -157,11 +157,6 @@ namespace UnityEngine
 			invokes.RemoveAll(i => i.target == (object)target && (method == null || i.method == method));
 		}
 
-		internal static bool IsInvoking(MonoBehaviour target, string method)
-		{
-			return invokes.Any(i => i.target == (object)target && (method == null || i.method == method));
-		}
-
 		static void RunInvokes()
 		{
 			foreach (InvokeEntry entry in invokes.ToArray())
@@ -273,12 +268,8 @@ namespace UnityEngine
 			{
 				case WaitForSeconds w:
 					return Time.time >= resumeTime;
-				case WaitForSecondsRealtime w:
-					return Time.realtimeSinceStartup >= resumeTime;
 				case Coroutine other:
 					return other.done;
-				case CustomYieldInstruction custom:
-					return !custom.keepWaiting;
 				default:
 					return true;
 			}
@@ -314,7 +305,7 @@ namespace UnityEngine
 					continue;
 				}
 				object current = top.Current;
-				if (current is IEnumerator nested && !(current is CustomYieldInstruction))
+				if (current is IEnumerator nested)
 				{
 					stack.Push(nested);
 					continue;
@@ -323,10 +314,6 @@ namespace UnityEngine
 				if (current is WaitForSeconds ws)
 				{
 					resumeTime = Time.time + ws.seconds;
-				}
-				else if (current is WaitForSecondsRealtime wr)
-				{
-					resumeTime = Time.realtimeSinceStartup + wr.waitTime;
 				}
 				else if (current is WaitForEndOfFrame)
 				{
@@ -351,74 +338,6 @@ namespace UnityEngine
 
 	public sealed class WaitForEndOfFrame : YieldInstruction
 	{
-	}
-
-	public sealed class WaitForFixedUpdate : YieldInstruction
-	{
-	}
-
-	public abstract class CustomYieldInstruction : IEnumerator
-	{
-		public abstract bool keepWaiting { get; }
-
-		public object Current
-		{
-			get { return null; }
-		}
-
-		public bool MoveNext()
-		{
-			return keepWaiting;
-		}
-
-		public virtual void Reset()
-		{
-		}
-	}
-
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		public float waitTime { get; set; }
-
-		public WaitForSecondsRealtime(float time)
-		{
-			waitTime = time;
-		}
-
-		public override bool keepWaiting
-		{
-			get { return false; }
-		}
-	}
-
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-
-		public WaitUntil(Func<bool> predicate)
-		{
-			this.predicate = predicate;
-		}
-
-		public override bool keepWaiting
-		{
-			get { return !predicate(); }
-		}
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> predicate;
-
-		public WaitWhile(Func<bool> predicate)
-		{
-			this.predicate = predicate;
-		}
-
-		public override bool keepWaiting
-		{
-			get { return predicate(); }
-		}
 	}
 
 	/// <summary>Calls the engine's messages (Awake, Update, ...) and SendMessage targets by name, as Unity does.</summary>
@@ -447,17 +366,6 @@ namespace UnityEngine
 		{
 			MethodInfo m = Find(target.GetType(), name).FirstOrDefault(x => x.GetParameters().Length == 0);
 			return m == null ? null : Run(target, m, new object[0]);
-		}
-
-		internal static object Invoke(object target, string name, object value)
-		{
-			MethodInfo m = Find(target.GetType(), name).FirstOrDefault(x => x.GetParameters().Length == (value == null ? 0 : 1))
-				?? Find(target.GetType(), name).FirstOrDefault();
-			if (m == null)
-			{
-				return null;
-			}
-			return Run(target, m, m.GetParameters().Length == 0 ? new object[0] : new[] { value });
 		}
 
 		internal static bool Send(object target, string name, object value)

@@ -310,29 +310,11 @@ namespace UnityEngine
 			SendMessage(methodName, null, options);
 		}
 
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			foreach (MonoBehaviour mb in GetComponentsInChildren<MonoBehaviour>())
-			{
-				Messages.Send(mb, methodName, parameter);
-			}
-		}
-
 		// Finders
-
-		public static GameObject Find(string name)
-		{
-			return sceneObjects.FirstOrDefault(g => g && g.activeInHierarchy && g.name == name);
-		}
 
 		public static GameObject FindGameObjectWithTag(string tag)
 		{
 			return FindGameObjectsWithTag(tag).FirstOrDefault();
-		}
-
-		public static GameObject FindWithTag(string tag)
-		{
-			return FindGameObjectWithTag(tag);
 		}
 
 		public static GameObject[] FindGameObjectsWithTag(string tag)

@@ -58,15 +58,21 @@ namespace UnityEngine
 
 		public static int NameToLayer(string layerName)
 		{
-			if (string.IsNullOrEmpty(layerName))
+			return IndexOfName(layers, layerName);
+		}
+
+		/// <summary>The index of a name in a list of at most 32, adding it at the next free index when first asked for; -1 for none.</summary>
+		internal static int IndexOfName(List<string> names, string name)
+		{
+			if (string.IsNullOrEmpty(name))
 			{
 				return -1;
 			}
-			int index = layers.IndexOf(layerName);
-			if (index < 0 && layers.Count < 32)
+			int index = names.IndexOf(name);
+			if (index < 0 && names.Count < 32)
 			{
-				index = layers.Count;
-				layers.Add(layerName);
+				index = names.Count;
+				names.Add(name);
 			}
 			return index;
 		}

@@ -2,7 +2,6 @@
 // DontDestroyOnLoad. A scene holds no objects unless the start or a test puts them there (sceneLoaded tells when).
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
@@ -26,53 +25,11 @@ namespace UnityEngine.SceneManagement
 		{
 			get { return sceneName; }
 		}
-
-		public bool isLoaded
-		{
-			get { return SceneManager.IsLoaded(sceneName); }
-		}
-
-		public int buildIndex
-		{
-			get { return -1; }
-		}
-
-		public bool IsValid()
-		{
-			return sceneName != null;
-		}
-
-		public GameObject[] GetRootGameObjects()
-		{
-			string n = sceneName;
-			return GameObject.sceneObjects.Where(g => g && g.transform.parent == null && g.scene.name == n).ToArray();
-		}
-
-		public static bool operator ==(Scene a, Scene b)
-		{
-			return a.sceneName == b.sceneName;
-		}
-
-		public static bool operator !=(Scene a, Scene b)
-		{
-			return !(a == b);
-		}
-
-		public override bool Equals(object other)
-		{
-			return other is Scene s && s == this;
-		}
-
-		public override int GetHashCode()
-		{
-			return sceneName == null ? 0 : sceneName.GetHashCode();
-		}
 	}
 
 	public static class SceneManager
 	{
 		static string activeScene = "Preloader";
-		static readonly List<string> loaded = new List<string> { "Preloader" };
 		static readonly List<KeyValuePair<string, LoadSceneMode>> pending = new List<KeyValuePair<string, LoadSceneMode>>();
 
 		public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
@@ -80,11 +37,6 @@ namespace UnityEngine.SceneManagement
 		public static Scene GetActiveScene()
 		{
 			return new Scene(activeScene);
-		}
-
-		internal static bool IsLoaded(string name)
-		{
-			return loaded.Contains(name);
 		}
 
 		/// <summary>Loads the scene at the start of the next frame, as Unity does.</summary>
@@ -108,13 +60,7 @@ namespace UnityEngine.SceneManagement
 							go.DestroyNow();
 						}
 					}
-					loaded.Clear();
 					activeScene = load.Key;
-					Time.timeSinceLevelLoad = 0f;
-				}
-				if (!loaded.Contains(load.Key))
-				{
-					loaded.Add(load.Key);
 				}
 				sceneLoaded?.Invoke(new Scene(load.Key), load.Value);
 			}
@@ -123,8 +69,6 @@ namespace UnityEngine.SceneManagement
 		internal static void Reset()
 		{
 			activeScene = "Preloader";
-			loaded.Clear();
-			loaded.Add(activeScene);
 			pending.Clear();
 		}
 	}

@@ -22,17 +22,22 @@ namespace UnityEngine
 		/// <summary>Creates an object as the engine does: its constructor and field initializers run, then empty serialized fields are filled.</summary>
 		internal static object CreateObject(Type type)
 		{
-			object o;
+			object o = Construct(type);
+			FillEmpty(o, 0);
+			return o;
+		}
+
+		/// <summary>Runs the type's parameterless constructor, or makes it uninitialized where it has none.</summary>
+		static object Construct(Type type)
+		{
 			try
 			{
-				o = Activator.CreateInstance(type, true);
+				return Activator.CreateInstance(type, true);
 			}
 			catch (MissingMethodException)
 			{
-				o = FormatterServices.GetUninitializedObject(type);
+				return FormatterServices.GetUninitializedObject(type);
 			}
-			FillEmpty(o, 0);
-			return o;
 		}
 
 		internal static FieldInfo[] SerializedFields(Type type)
@@ -133,15 +138,7 @@ namespace UnityEngine
 			{
 				return Activator.CreateInstance(t);
 			}
-			object o;
-			try
-			{
-				o = Activator.CreateInstance(t, true);
-			}
-			catch (MissingMethodException)
-			{
-				o = FormatterServices.GetUninitializedObject(t);
-			}
+			object o = Construct(t);
 			FillEmpty(o, depth + 1);
 			return o;
 		}
@@ -186,17 +183,7 @@ namespace UnityEngine
 			{
 				return value;
 			}
-			object result = t.IsValueType ? value : FormatterServices.GetUninitializedObject(t);
-			if (!t.IsValueType)
-			{
-				try
-				{
-					result = Activator.CreateInstance(t, true);
-				}
-				catch (MissingMethodException)
-				{
-				}
-			}
+			object result = t.IsValueType ? value : Construct(t);
 			CopyFields(value, result, remap, depth + 1);
 			return result;
 		}

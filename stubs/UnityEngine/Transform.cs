@@ -20,8 +20,6 @@ namespace UnityEngine
 		internal Quaternion m_LocalRotation = Quaternion.identity;
 		internal Vector3 m_LocalScale = Vector3.one;
 
-		public bool hasChanged { get; set; }
-
 		// Hierarchy
 
 		public Transform parent
@@ -60,7 +58,6 @@ namespace UnityEngine
 				Vector3 ps = p != null ? p.lossyScale : Vector3.one;
 				m_LocalScale = new Vector3(Divide(worldScale.x, ps.x), Divide(worldScale.y, ps.y), Divide(worldScale.z, ps.z));
 			}
-			hasChanged = true;
 			if (gameObject != null && !gameObject.isAsset)
 			{
 				gameObject.RefreshActiveState();
@@ -157,22 +154,9 @@ namespace UnityEngine
 			list.Insert(Mathf.Clamp(index, 0, list.Count), this);
 		}
 
-		public void SetAsFirstSibling()
-		{
-			SetSiblingIndex(0);
-		}
-
 		public void SetAsLastSibling()
 		{
 			SetSiblingIndex(int.MaxValue);
-		}
-
-		public void DetachChildren()
-		{
-			foreach (Transform c in children.ToArray())
-			{
-				c.SetParent(null, true);
-			}
 		}
 
 		/// <summary>Puts a RectTransform in this transform's place on its object, keeping the hierarchy and local values.</summary>
@@ -200,25 +184,19 @@ namespace UnityEngine
 		public virtual Vector3 localPosition
 		{
 			get { return m_LocalPosition; }
-			set { m_LocalPosition = value; hasChanged = true; }
+			set { m_LocalPosition = value; }
 		}
 
 		public Quaternion localRotation
 		{
 			get { return m_LocalRotation; }
-			set { m_LocalRotation = value; hasChanged = true; }
+			set { m_LocalRotation = value; }
 		}
 
 		public Vector3 localScale
 		{
 			get { return m_LocalScale; }
-			set { m_LocalScale = value; hasChanged = true; }
-		}
-
-		public Vector3 localEulerAngles
-		{
-			get { return m_LocalRotation.eulerAngles; }
-			set { localRotation = Quaternion.Euler(value); }
+			set { m_LocalScale = value; }
 		}
 
 		// World values
@@ -314,17 +292,6 @@ namespace UnityEngine
 			return Quaternion.Inverse(rotation) * d;
 		}
 
-		/// <summary>Rotates and scales a vector; position does not touch it.</summary>
-		public Vector3 TransformVector(Vector3 v)
-		{
-			return localToWorldMatrix.MultiplyVector(v);
-		}
-
-		public Vector3 InverseTransformVector(Vector3 v)
-		{
-			return worldToLocalMatrix.MultiplyVector(v);
-		}
-
 		public void Translate(Vector3 translation, Space relativeTo = Space.Self)
 		{
 			position += relativeTo == Space.World ? translation : TransformDirection(translation);
@@ -360,32 +327,6 @@ namespace UnityEngine
 				axis = TransformDirection(axis);
 			}
 			rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-		}
-
-		public void RotateAround(Vector3 point, Vector3 axis, float angle)
-		{
-			Quaternion q = Quaternion.AngleAxis(angle, axis);
-			position = point + q * (position - point);
-			rotation = q * rotation;
-		}
-
-		public void LookAt(Transform target)
-		{
-			LookAt(target.position, Vector3.up);
-		}
-
-		public void LookAt(Vector3 worldPosition)
-		{
-			LookAt(worldPosition, Vector3.up);
-		}
-
-		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-		{
-			Vector3 dir = worldPosition - position;
-			if (dir != Vector3.zero)
-			{
-				rotation = Quaternion.LookRotation(dir, worldUp);
-			}
 		}
 	}
 
@@ -467,20 +408,13 @@ namespace UnityEngine
 			{
 				m_AnchoredPosition = (Vector2)value - AnchorReference;
 				m_LocalPosition.z = value.z;
-				hasChanged = true;
-			}
+				}
 		}
 
 		public Vector2 anchoredPosition
 		{
 			get { return m_AnchoredPosition; }
-			set { m_AnchoredPosition = value; hasChanged = true; }
-		}
-
-		public Vector3 anchoredPosition3D
-		{
-			get { return new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_LocalPosition.z); }
-			set { m_AnchoredPosition = value; m_LocalPosition.z = value.z; }
+			set { m_AnchoredPosition = value; }
 		}
 
 		public Rect rect
