@@ -2,16 +2,20 @@ using System;
 using System.IO;
 using UnityEngine;
 
-/// <summary>A fresh engine world for each test: empty scenes, time at zero and a data folder of its own.</summary>
+/// <summary>A fresh engine world for each test: empty scenes, time at zero, a data folder of its own, and the log
+/// kept in <see cref="log"/>; the Resources root is back to the project's own after the test.</summary>
 public abstract class EngineTest : IDisposable
 {
 	protected readonly string dataFolder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+	protected readonly StringWriter log = new StringWriter();
+	readonly TextWriter console = Debug.logWriter;
 
 	protected EngineTest()
 	{
 		FrameLoop.Reset();
 		Application.ResetQuit();
 		Application.dataFolder = dataFolder;
+		Debug.logWriter = log;
 	}
 
 	protected static void Frames(int count)
@@ -24,6 +28,8 @@ public abstract class EngineTest : IDisposable
 
 	public virtual void Dispose()
 	{
+		Debug.logWriter = console;
+		Resources.root = null;
 		FrameLoop.Reset();
 		try
 		{

@@ -5,14 +5,6 @@ using Xunit;
 
 public class GameLoaderTests : EngineTest
 {
-	readonly StringWriter log = new StringWriter();
-	readonly TextWriter console = Debug.logWriter;
-
-	public GameLoaderTests()
-	{
-		Debug.logWriter = log;
-	}
-
 	[Fact]
 	public void BootsToTheMainMenuWithTheDefaultOptions()
 	{
@@ -30,11 +22,5 @@ public class GameLoaderTests : EngineTest
 		Assert.True(GlobalSoundManager.instance);
 		Assert.True(BugReporterUI.instance);
 		Assert.Contains("INFO Loading game version", File.ReadAllText(LordaTorLogger.fileName));
-	}
-
-	public override void Dispose()
-	{
-		Debug.logWriter = console;
-		base.Dispose();
 	}
 }

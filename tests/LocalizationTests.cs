@@ -8,9 +8,6 @@ using Xunit;
 /// <summary>Languages, terms and unit names from a Resources root of the test's own.</summary>
 public class LocalizationTests : EngineTest
 {
-	readonly StringWriter log = new StringWriter();
-	readonly TextWriter console = Debug.logWriter;
-
 	class Standings : RegisterGlobalParameters
 	{
 		public override string GetParameterValue(string ParamName) => ParamName == "SIDE" ? "Austria" : ParamName == "SCORE" ? "3:1" : null;
@@ -26,14 +23,6 @@ public class LocalizationTests : EngineTest
 		File.WriteAllText(Path.Combine(resources, "Localization", "English.json"), UnitNames("Line infantry"));
 		File.WriteAllText(Path.Combine(resources, "Localization", "German.json"), UnitNames("Linieninfanterie"));
 		Resources.root = resources;
-		Debug.logWriter = log;
-	}
-
-	public override void Dispose()
-	{
-		Debug.logWriter = console;
-		Resources.root = null;
-		base.Dispose();
 	}
 
 	static string UnitNames(string line)

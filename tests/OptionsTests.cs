@@ -30,7 +30,6 @@ public class OptionsTests : EngineTest
 
 	public override void Dispose()
 	{
-		Resources.root = null;
 		Screen.SetResolution(1920, 1080, true);
 		base.Dispose();
 	}

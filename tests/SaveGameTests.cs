@@ -58,7 +58,6 @@ public class SaveGameTests : EngineTest
 	public override void Dispose()
 	{
 		Application.logMessageReceived -= Logged;
-		Resources.root = null;
 		base.Dispose();
 	}
 
