@@ -185,7 +185,7 @@ namespace UnityEngine
 			}
 			else if (type == typeof(Material))
 			{
-				o = new Material(Shader.Find("Standard"));
+				o = new Material(Shader.Find("Standard")) { mainTexture = Load<Texture2D>(path) };
 			}
 			else if (type == typeof(Shader))
 			{
