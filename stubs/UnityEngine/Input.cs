@@ -141,12 +141,29 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>The window or full screen; by default 1920 x 1080, full screen, on a 1920 x 1080 display at 60 Hz.</summary>
+	/// <summary>The window or full screen; by default 1920 x 1080, full screen, on a 1920 x 1080 display at 60 Hz. The
+	/// choice is kept in PlayerPrefs (in the data folder) under the player's keys, so the next start has it.</summary>
 	public static class Screen
 	{
-		public static int width { get; private set; } = 1920;
-		public static int height { get; private set; } = 1080;
-		public static bool fullScreen { get; set; } = true;
+		const string WidthKey = "Screenmanager Resolution Width";
+		const string HeightKey = "Screenmanager Resolution Height";
+		const string FullScreenKey = "Screenmanager Is Fullscreen mode";
+
+		public static int width
+		{
+			get { return PlayerPrefs.GetInt(WidthKey, 1920); }
+		}
+
+		public static int height
+		{
+			get { return PlayerPrefs.GetInt(HeightKey, 1080); }
+		}
+
+		public static bool fullScreen
+		{
+			get { return PlayerPrefs.GetInt(FullScreenKey, 1) != 0; }
+			set { PlayerPrefs.SetInt(FullScreenKey, value ? 1 : 0); }
+		}
 
 		/// <summary>The display's modes, the stand-in's fixed list.</summary>
 		public static Resolution[] resolutions
@@ -170,8 +187,8 @@ namespace UnityEngine
 
 		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate = 0)
 		{
-			Screen.width = width;
-			Screen.height = height;
+			PlayerPrefs.SetInt(WidthKey, width);
+			PlayerPrefs.SetInt(HeightKey, height);
 			fullScreen = fullscreen;
 		}
 	}

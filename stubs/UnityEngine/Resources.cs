@@ -16,9 +16,17 @@
 //   ([1, 2]); arrays and lists as arrays. A reference to an Object is { "ref": "Child/Sub" } (a GameObject of the
 //   same prefab by its path from the root, "" for the root), with "component": "TypeName" for one of its components
 //   (the field's type when not named), or { "asset": "Path/To/Asset" } (another asset, loaded as the field's type).
+// Persistent listeners: an event field (a Button's m_OnClick, a Toggle's onValueChanged, a Slider's, InputField's or
+//   Dropdown's m_OnValueChanged, an InputField's m_OnEndEdit, or any UnityEvent field) is { "calls": [ CALL, ... ] },
+//   CALL being { "target": { "ref": "Path", "component": "TypeName" }, "method": "MethodName" } to call the method with
+//   the event's own arguments (none for onClick), or with "mode": "Void" (no argument) or a fixed argument:
+//   "mode": "Int", "intArgument": 1 | "Float", "floatArgument" | "String", "stringArgument" | "Bool", "boolArgument" |
+//   "Object", "objectArgument": { "ref": ... } or { "asset": ... }. They are called before the listeners added at run
+//   time, and Instantiate points them at the clone's objects.
 // Art and sound (Texture2D, Sprite, Material, Shader, AudioClip, Font, Mesh) is never read from a file: it is a blank
 // placeholder named after the path (a 1x1 clear texture, a sprite of it, a 1 second silent clip, ...). Load(path)
-// without a type finds a placeholder texture when there is no file. Assets are cached by path.
+// without a type finds a texture only where an image file is (<path>.png or .jpg, an empty file will do), else null, as
+// for any path without a file. Assets are cached by path.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -156,13 +164,17 @@ namespace UnityEngine
 				return new AssetReader(json).ReadScriptableObject(data, assetType, name, loaded);
 			}
 			string file = FileOf(path, e => true);
+			if (file != null && type == typeof(Object) && (file.EndsWith(".png", StringComparison.OrdinalIgnoreCase) || file.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase)))
+			{
+				return Placeholder(path, name, typeof(Texture2D), loaded);
+			}
 			if (file != null && type.IsAssignableFrom(typeof(TextAsset)))
 			{
 				TextAsset text = new TextAsset { name = name, data = File.ReadAllBytes(file) };
 				loaded.Add(text);
 				return text;
 			}
-			return type == typeof(Object) && file == null ? Placeholder(path, name, typeof(Texture2D), loaded) : null;
+			return null;
 		}
 
 		static bool IsArt(Type type)
