@@ -6,12 +6,9 @@ using Xunit;
 public class GameLoaderTests : EngineTest
 {
 	[Fact]
-	public void BootsToTheMainMenuWithTheDefaultOptions()
+	public void BootsToTheMainMenuWithTheDefaultOptionsAndTheMenuRunsTenSecondsWithoutAnError()
 	{
-		SceneManager.LoadScene("GameLoader");
-		Frames(1);
-		new GameObject("GAv4").AddComponent<GoogleAnalyticsV4>();
-		new GameObject("GameLoader").AddComponent<GameLoader>();
+		Scenes.Boot();
 		Frames(5);
 
 		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
@@ -22,5 +19,11 @@ public class GameLoaderTests : EngineTest
 		Assert.True(GlobalSoundManager.instance);
 		Assert.True(BugReporterUI.instance);
 		Assert.Contains("INFO Loading game version", File.ReadAllText(LordaTorLogger.fileName));
+
+		Input.SetMousePosition(new Vector3(400, 300, 0));
+		Frames(600);
+		Assert.True(MainMenuUIController.instance.rightPanel.contentGO.activeInHierarchy);
+		Assert.DoesNotContain("Exception", log.ToString());
+		Assert.DoesNotContain("Error", log.ToString());
 	}
 }

@@ -1,41 +1,17 @@
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 using EPage = MainMenuUIController.EPage;
 
-/// <summary>The main menu's pages as the menu scene joins them, without the scene's art and the globe.</summary>
+/// <summary>The main menu's pages, behind the boot.</summary>
 public class MainMenuTests : EngineTest
 {
 	readonly MainMenuUIController menu;
-	readonly Transform unbuilt = new GameObject("Unbuilt").transform;
 
 	public MainMenuTests()
 	{
-		unbuilt.gameObject.SetActive(false);
-		var go = new GameObject("MainMenu");
-		go.SetActive(false);
-		menu = go.AddComponent<MainMenuUIController>();
-		MainMenuUIController.instance = menu;
-		menu.rightPanel = Page<UIPage_MainMenu_RightPanel>();
-		menu.rightPanel.contentGO = new GameObject("Content");
-		menu.pages.campaignIntro = Page<UIPage_MainMenu_CampaignIntro>();
-		menu.pages.chooseWestPointAcademy = Ancestry(EPage.CampaignIntro, EPage.MexicanWar);
-		menu.pages.chooseMexicanWar = Ancestry(EPage.WestPointAcademy, EPage.PeaceTime);
-		menu.pages.choosePeaceTime = Ancestry(EPage.MexicanWar, EPage.ChooseSideCampaign);
-		menu.pages.chooseSideCampaign = Page<UIPage_MainMenu_ChooseSideCampaign>();
-		var difficulty = menu.pages.chooseDifficultyCampaign = Page<UIPage_MainMenu_ChooseDifficultyCampaign>();
-		difficulty.rankImage = new[] { Part<Image>(), Part<Image>(), Part<Image>() };
-		difficulty.rankNorth = new[] { Rank(), Rank(), Rank() };
-		difficulty.rankSouth = new[] { Rank(), Rank(), Rank() };
-		difficulty.toggle = Part<Toggle>();
-		difficulty.noAdaptationToggle = Part<Toggle>();
-		// The pages below fill themselves from the scene's art when shown: they stay under an inactive parent.
-		menu.pages.takeALead = Page<UIPage_MainMenu_TakeALead>(unbuilt);
-		menu.pages.takeALead.rankImg = Part<Image>();
-		menu.pages.chooseHistoricalBattle = Page<UIPage_MainMenu_ChooseHistoricalBattle>(unbuilt);
-		menu.pages.chooseOwnBattle = Page<UIPage_MainMenu_ChooseOwnBattle>(unbuilt);
-		menu.pages.load = Page<UI.MainMenu.Load.RootController>(unbuilt);
-		menu.pages.credits = Page<UIPage_MainMenu_Credits>(unbuilt);
+		Scenes.Boot();
+		Frames(90);
+		menu = MainMenuUIController.instance;
 		RuntimeVars.startMode = EStartMode.DebugStart;
 	}
 
@@ -43,32 +19,6 @@ public class MainMenuTests : EngineTest
 	{
 		MainMenuUIController.instance = null;
 		base.Dispose();
-	}
-
-	static Sprite Rank()
-	{
-		return Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), Vector2.zero);
-	}
-
-	static T Part<T>() where T : Component
-	{
-		return new GameObject(typeof(T).Name).AddComponent<T>();
-	}
-
-	static T Page<T>(Transform parent = null) where T : Component
-	{
-		var go = new GameObject(typeof(T).Name);
-		go.SetActive(false);
-		go.transform.SetParent(parent);
-		return go.AddComponent<T>();
-	}
-
-	static UIPage_MainMenu_ChooseAncestry Ancestry(EPage previous, EPage next)
-	{
-		var page = Page<UIPage_MainMenu_ChooseAncestry>();
-		page.previousPage = previous;
-		page.nextPage = next;
-		return page;
 	}
 
 	[Fact]

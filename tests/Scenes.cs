@@ -1,0 +1,322 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using GlobalMap;
+using I2.Loc;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using EPage = MainMenuUIController.EPage;
+
+/// <summary>
+/// The scenes' part: what each scene of the game holds when it loads (its root objects, their UI hierarchy, a camera,
+/// and the fields the scene sets), as the editor's scene files would create it. The game's own code does the rest.
+/// <see cref="Boot"/> starts behind the licence gate; from then on every load of a scene below builds its objects.
+/// </summary>
+public static class Scenes
+{
+	/// <summary>Loads the GameLoader scene, as Preloader does once the licence is granted; the next frame builds it.</summary>
+	public static void Boot()
+	{
+		SceneManager.sceneLoaded -= Build;
+		SceneManager.sceneLoaded += Build;
+		SceneManager.LoadScene("GameLoader");
+	}
+
+	static void Build(Scene scene, LoadSceneMode mode)
+	{
+		switch (scene.name)
+		{
+			case "GameLoader":
+				GameLoader();
+				break;
+			case "MainMenu":
+				MainMenu();
+				break;
+			case "GlobalMap":
+				Globe();
+				break;
+		}
+	}
+
+	/// <summary>The boot scene: the analytics object that GameLoader keeps, and GameLoader, for a new start of the program.</summary>
+	public static void GameLoader()
+	{
+		typeof(global::GameLoader).GetField("inited", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+		new GameObject("GAv4").AddComponent<GoogleAnalyticsV4>();
+		new GameObject("GameLoader").AddComponent<global::GameLoader>();
+	}
+
+	/// <summary>
+	/// The main menu: a screen canvas with MainMenuUIController, its pages (hidden), the right panel with its buttons, the
+	/// revision label, the windows layer and the lock. The menu loads the globe itself (GlobalMap, additive).
+	/// </summary>
+	public static MainMenuUIController MainMenu()
+	{
+		GameObject root = Canvas("MainMenu");
+		root.SetActive(false);
+		MainMenuUIController menu = root.AddComponent<MainMenuUIController>();
+		menu.revision = Rect("Revision", root.transform, new Vector2(-860, -520), new Vector2(200, 20)).AddComponent<Text>();
+		Wire(menu, root.transform);
+		menu.windowsController.gameObject.SetActive(false);
+		((GameObject)typeof(UI.Controller<MainMenuUIController>).GetField("lockObject", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu)).SetActive(false);
+
+		UIPage_MainMenu_RightPanel panel = menu.rightPanel;
+		panel.transform.localPosition = new Vector3(760, 0, 0);
+		panel.contentGO = Rect("Content", panel.transform, Vector2.zero, new Vector2(300, 600));
+		Button(panel.contentGO.transform, 0, "MainMenu/NewCampaign", panel.OnNewCampaignClick);
+		Button(panel.contentGO.transform, 1, "MainMenu/HistoricalBattle", panel.OnHistoricalBattleClick);
+		Button(panel.contentGO.transform, 2, "MainMenu/OwnBattle", panel.OnOwnBattleClick);
+		Button(panel.contentGO.transform, 3, "MainMenu/Load", panel.OnLoadClick);
+		Button(panel.contentGO.transform, 4, "MainMenu/Options", panel.OnOptionsClick);
+		Button(panel.contentGO.transform, 5, "MainMenu/Credits", panel.OnCreditsClick);
+		Button(panel.contentGO.transform, 6, "MainMenu/Exit", panel.OnExitClick);
+
+		MainMenuUIController.Pages pages = menu.pages;
+		pages.campaignIntro = Page<UIPage_MainMenu_CampaignIntro>(root);
+		pages.chooseWestPointAcademy = Ancestry(root, EPage.WestPointAcademy, EPage.CampaignIntro, EPage.MexicanWar, 1);
+		pages.chooseMexicanWar = Ancestry(root, EPage.MexicanWar, EPage.WestPointAcademy, EPage.PeaceTime, 2);
+		pages.choosePeaceTime = Ancestry(root, EPage.PeaceTime, EPage.MexicanWar, EPage.ChooseSideCampaign, 3);
+		pages.chooseSideCampaign = Page<UIPage_MainMenu_ChooseSideCampaign>(root);
+		pages.chooseSideCampaign.id = 4;
+		UIPage_MainMenu_ChooseDifficultyCampaign difficulty = pages.chooseDifficultyCampaign = Page<UIPage_MainMenu_ChooseDifficultyCampaign>(root);
+		difficulty.id = 5;
+		difficulty.rankImage = new Image[3];
+		difficulty.rankNorth = new Sprite[3];
+		difficulty.rankSouth = new Sprite[3];
+		for (int i = 0; i < 3; i++)
+		{
+			difficulty.rankImage[i] = Rect("Rank" + i, difficulty.transform, Vector2.zero, new Vector2(64, 64)).AddComponent<Image>();
+			difficulty.rankNorth[i] = Resources.Load<Sprite>("GUI/Ranks/North" + i);
+			difficulty.rankSouth[i] = Resources.Load<Sprite>("GUI/Ranks/South" + i);
+		}
+		UIPage_MainMenu_TakeALead lead = pages.takeALead = Page<UIPage_MainMenu_TakeALead>(root);
+		lead.northFlag = Resources.Load<Sprite>("GUI/Flags/North");
+		lead.southFlag = Resources.Load<Sprite>("GUI/Flags/South");
+		lead.nameField.onValueChanged.AddListener(text => lead.OnNameChanged());
+		pages.chooseHistoricalBattle = Page<UIPage_MainMenu_ChooseHistoricalBattle>(root);
+		Template<UIPage_MainMenu_ChooseHistoricalBattle_SceneElement>(pages.chooseHistoricalBattle);
+		pages.chooseOwnBattle = Page<UIPage_MainMenu_ChooseOwnBattle>(root);
+		Template<UIPage_MainMenu_ChooseOwnBattle_SceneElement>(pages.chooseOwnBattle);
+		pages.chooseSideBasic = Page<UIPage_MainMenu_ChooseSide>(root);
+		pages.chooseDifficultyBasic = Page<UI.MainMenu.ChooseDifficulty.RootController>(root);
+		pages.chooseCommander = Page<UIPage_MainMenu_ChooseCommander>(root);
+		pages.chooseCustomScenario = Page<UIPage_MainMenu_ChooseCustomScenario>(root);
+		pages.load = Page<UI.MainMenu.Load.RootController>(root);
+		var load = (UI.Shared.LoadGame.RootController)Part(typeof(UI.Shared.LoadGame.RootController), pages.load.transform);
+		Event(load, "OnBack").AddListener(pages.load.OnBack);
+		Template<UI.Shared.LoadGame.SlotElement>(load, "slotPrefab");
+		pages.options = Page<UI.MainMenu.Options.RootController>(root);
+		var options = Part(typeof(UI.Shared.Options.RootController), pages.options.transform);
+		Event(options, "OnCancel").AddListener(pages.options.OnBack);
+		Event(options, "OnApply").AddListener(pages.options.OnBack);
+		pages.credits = Page<UIPage_MainMenu_Credits>(root);
+		menu.pages = pages;
+
+		root.SetActive(true);
+		return menu;
+	}
+
+	/// <summary>The globe behind the menu and the camp: the main camera with its camera controller and particles, and the map's markers with their HUD template.</summary>
+	public static void Globe()
+	{
+		var camera = new GameObject("Main Camera") { tag = "MainCamera" };
+		camera.AddComponent<Camera>();
+		camera.transform.position = new Vector3(0, 100, -10);
+		var controller = camera.AddComponent<GlobalMap.CameraController>();
+		controller.particles = new GameObject("Particles").AddComponent<ParticleSystem>();
+		controller.particles.transform.SetParent(camera.transform, false);
+
+		GameObject map = Canvas("GlobalMap");
+		map.SetActive(false);
+		var root = map.AddComponent<GlobalMap.RootController>();
+		root.markerHUD = (RectTransform)Part(typeof(MarkerHUD), map.transform).transform;
+		root.markerHUD.gameObject.SetActive(false);
+		HistoricalBattlesSettings historical = HistoricalBattlesSettings.Load();
+		OwnBattlesSettings own = OwnBattlesSettings.Load();
+		var markers = new HashSet<string>();
+		foreach (HistoricalBattleSettings battle in historical != null ? historical.scenes : new HistoricalBattleSettings[0])
+		{
+			markers.Add(battle.sceneMarker);
+		}
+		foreach (OwnBattleSettings battle in own != null ? own.scenes : new OwnBattleSettings[0])
+		{
+			markers.Add(battle.historicalBattle[0].sceneMarker);
+		}
+		foreach (string name in markers)
+		{
+			new GameObject(name).AddComponent<BattleMarker>().header = "GlobalMap/" + name;
+		}
+		map.SetActive(true);
+	}
+
+	/// <summary>Moves the mouse onto the object and clicks it with the left button: three frames.</summary>
+	public static void Click(Component target)
+	{
+		var rect = (RectTransform)target.transform;
+		Input.SetMousePosition(rect.TransformPoint(new Vector3(rect.rect.x + rect.rect.width / 2, rect.rect.y + rect.rect.height / 2, 0)));
+		FrameLoop.Step();
+		Input.SetMouseButton(0, true);
+		FrameLoop.Step();
+		Input.SetMouseButton(0, false);
+		FrameLoop.Step();
+	}
+
+	static GameObject Canvas(string name)
+	{
+		GameObject root = Rect(name, null, new Vector2(960, 540), new Vector2(1920, 1080));
+		root.AddComponent<Canvas>().renderMode = RenderMode.ScreenSpaceOverlay;
+		root.AddComponent<GraphicRaycaster>();
+		return root;
+	}
+
+	static GameObject Rect(string name, Transform parent, Vector2 position, Vector2 size)
+	{
+		var go = new GameObject(name);
+		RectTransform rect = go.AddComponent<RectTransform>();
+		rect.SetParent(parent, false);
+		rect.sizeDelta = size;
+		rect.localPosition = position;
+		return go;
+	}
+
+	static Button Button(Transform parent, int row, string term, UnityAction click)
+	{
+		GameObject go = Rect(term.Substring(term.IndexOf('/') + 1), parent, new Vector2(0, 240 - row * 60), new Vector2(260, 44));
+		go.AddComponent<Image>();
+		Button button = go.AddComponent<Button>();
+		button.onClick.AddListener(click);
+		GameObject label = Rect("Text", go.transform, Vector2.zero, new Vector2(260, 44));
+		label.AddComponent<Text>();
+		label.AddComponent<Localize>().mTerm = term;
+		return button;
+	}
+
+	static T Page<T>(GameObject root) where T : Component
+	{
+		var page = (T)Part(typeof(T), root.transform);
+		page.gameObject.SetActive(false);
+		return page;
+	}
+
+	static UIPage_MainMenu_ChooseAncestry Ancestry(GameObject root, EPage present, EPage previous, EPage next, int id)
+	{
+		UIPage_MainMenu_ChooseAncestry page = Page<UIPage_MainMenu_ChooseAncestry>(root);
+		page.presentPage = present;
+		page.previousPage = previous;
+		page.nextPage = next;
+		page.id = id;
+		for (int choice = 2; choice >= 0; choice--)
+		{
+			var element = (UIPage_MainMenu_ChooseAncestry_Element)Part(typeof(UIPage_MainMenu_ChooseAncestry_Element), page.transform);
+			element.transform.localPosition = new Vector3(-300 + choice * 300, 0, 0);
+			element.id = id;
+			element.choice = choice;
+			element.commander = Path(id, choice);
+			page.defaultElement = element;
+		}
+		return page;
+	}
+
+	/// <summary>The commander points that a choice on a campaign path page gives: each path trains other skills.</summary>
+	static PlayerController.CommanderData Path(int page, int choice)
+	{
+		var data = new PlayerController.CommanderData();
+		switch (page * 3 + choice)
+		{
+			case 3: data.organization = 2; data.reconnaissance = 1; break;
+			case 4: data.politics = 1; data.organization = 1; data.reconnaissance = 1; break;
+			case 5: data.logistics = 2; data.economy = 1; break;
+			case 6: data.training = 1; data.logistics = 1; break;
+			case 7: data.training = 2; break;
+			case 8: data.reconnaissance = 2; break;
+			case 9: data.training = 1; data.medicine = 1; break;
+			case 10: data.economy = 2; break;
+			case 11: data.politics = 2; break;
+		}
+		return data;
+	}
+
+	/// <summary>A list row template (inactive) in the field sceneElement or the one named, under the page's first scroll view or the page.</summary>
+	static void Template<T>(Component page, string field = "sceneElement") where T : Component
+	{
+		ScrollRect scroll = page.GetComponentInChildren<ScrollRect>(true);
+		Transform parent = scroll != null ? (Transform)scroll.content : page.transform;
+		Component row = Part(typeof(T), parent);
+		row.gameObject.SetActive(false);
+		page.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(page, row.transform);
+	}
+
+	static UnityEvent Event(Component target, string field)
+	{
+		return (UnityEvent)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+	}
+
+	/// <summary>
+	/// A UI part: a child object with the component, whose serialized references are filled as the scene fills them:
+	/// with the component above it that has the type, else a new child object holding it (objects, controls and
+	/// texts three levels down); events and arrays are made empty.
+	/// </summary>
+	public static Component Part(Type type, Transform parent)
+	{
+		GameObject go = Rect(type.Name, parent, Vector2.zero, new Vector2(100, 100));
+		Component c = go.AddComponent(type);
+		if (c is Selectable && go.GetComponent<Graphic>() == null)
+		{
+			go.AddComponent<Image>();
+		}
+		Wire(c, go.transform);
+		return c;
+	}
+
+	static void Wire(Component c, Transform parent)
+	{
+		int depth = 0;
+		for (Transform t = parent; t != null; t = t.parent)
+		{
+			depth++;
+		}
+		for (Type t = c.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
+		{
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsNotSerialized || f.GetValue(c) != null)
+				{
+					continue;
+				}
+				Type type = f.FieldType;
+				if (type == typeof(GameObject))
+				{
+					f.SetValue(c, Rect(f.Name, parent, Vector2.zero, new Vector2(100, 100)));
+				}
+				else if (type == typeof(RectTransform))
+				{
+					f.SetValue(c, Rect(f.Name, parent, Vector2.zero, new Vector2(100, 100)).transform);
+				}
+				else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform))
+				{
+					Component above = parent.GetComponentInParent(type);
+					if (above != null)
+					{
+						f.SetValue(c, above);
+					}
+					else if (depth < 6)
+					{
+						Component part = Part(type, parent);
+						part.name = f.Name;
+						f.SetValue(c, part);
+					}
+				}
+				else if (type.IsArray)
+				{
+					f.SetValue(c, Array.CreateInstance(type.GetElementType(), 0));
+				}
+				else if (type == typeof(UnityEvent))
+				{
+					f.SetValue(c, new UnityEvent());
+				}
+			}
+		}
+	}
+}
