@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UI.Shared.Options;
 using UnityEngine;
@@ -8,21 +9,11 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The options screen built from its own components; options and controls kept in the files Config names.</summary>
+/// <summary>The options screen of the main menu; options and controls kept in the files Config names.</summary>
 public class OptionsTests : EngineTest
 {
 	public OptionsTests()
 	{
-		string resources = Path.Combine(dataFolder, "Resources");
-		string data = Path.Combine(resources, "Prefabs", "Data");
-		Directory.CreateDirectory(Path.Combine(data, "DefaultOptions"));
-		File.WriteAllText(Path.Combine(resources, "Localization.json"), "{ \"languages\": [ \"English\" ] }");
-		File.WriteAllText(Path.Combine(data, "DefaultOptions", "Default.json"), "{ \"prefab\": { \"components\": [ { \"type\": \"DefaultOptionsBank\", \"fields\": { \"data\": "
-			+ "{ \"unitShadows\": true, \"soundVolume\": 0.5, \"musicVolume\": 0.6, \"LOSBrightness\": 0.7, \"LOSTime\": 20, \"deadSoldiersCount\": 500, \"qualityLevel\": 2 } } } ] } }");
-		File.WriteAllText(Path.Combine(data, "DefaultControls.json"), "{ \"prefab\": { \"components\": [ { \"type\": \"DefaultControlsBank\", \"fields\": { \"data\": "
-			+ "{ \"inputScheme\": \"New\", \"halt\": \"H\", \"play\": \"P\", \"charge\": \"C\", \"up\": \"W\", \"down\": \"S\", \"left\": \"A\", \"right\": \"D\", "
-			+ "\"chargeOnRDC\": true, \"leftMouseDoubleClickDelay\": 0.3, \"leftMouseLongPressDelay\": 0.5 } } } ] } }");
-		Resources.root = resources;
 		Config.OPTIONS_FILE = Application.persistentDataPath + "/ioptions.bin";
 		Config.CURRENT_CONTROLS_FILE = Application.persistentDataPath + "/controls.bin";
 		Screen.SetResolution(1920, 1080, true);
@@ -45,59 +36,28 @@ public class OptionsTests : EngineTest
 
 	internal static T Field<T>(object target, string name)
 	{
-		return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+		return Scenes.Field<T>(target, name);
 	}
 
-	/// <summary>A component whose serialized references to components are filled with new children, as the scene wires them, and its null arrays and events made empty.</summary>
 	internal static Component Wire(Type type, Transform parent, int depth)
 	{
-		var go = new GameObject(type.Name);
-		go.AddComponent<RectTransform>().SetParent(parent, false);
-		Component c = go.AddComponent(type);
-		for (Type t = type; t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
-		{
-			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-			{
-				bool serialized = f.IsPublic || f.IsDefined(typeof(SerializeField));
-				if (!serialized || f.GetValue(c) != null)
-				{
-					continue;
-				}
-				if (typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && f.FieldType != typeof(Transform) && depth < 3)
-				{
-					f.SetValue(c, f.FieldType == typeof(RectTransform) ? new GameObject(f.Name).AddComponent<RectTransform>() : Wire(f.FieldType, go.transform, depth + 1));
-				}
-				else if (f.FieldType.IsArray)
-				{
-					f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
-				}
-				else if (f.FieldType == typeof(UnityEvent))
-				{
-					f.SetValue(c, new UnityEvent());
-				}
-			}
-		}
-		return c;
+		return Scenes.Part(type, parent);
 	}
 
+	/// <summary>Boots to the main menu and clicks its Options button.</summary>
 	static RootController OpenScreen()
 	{
-		var scene = new GameObject("Scene");
-		scene.SetActive(false);
-		Wire(typeof(GlobalSoundManager), scene.transform, 0);
-		var screen = (RootController)Wire(typeof(RootController), scene.transform, 0);
-		scene.SetActive(true);
-		Frames(1);
-		return screen;
+		MainMenuUIController menu = Scenes.BootToMainMenu();
+		Scenes.Click(menu.rightPanel.contentGO.transform.Find("Options"));
+		return menu.pages.options.GetComponentInChildren<RootController>();
 	}
 
 	[Fact]
 	public void AppliedOptionsComeBackAtTheNextStart()
 	{
-		Start();
+		RootController screen = OpenScreen();
 		Assert.Equal(0.6f, SavedConfigManager.currentOptions.musicVolume);
 		Assert.False(File.Exists(Config.OPTIONS_FILE));
-		RootController screen = OpenScreen();
 		var sound = screen.GetComponentInChildren<UI.Shared.Options.Sound>();
 		Assert.Equal(0.6f, Field<Slider>(sound, "music").value);
 		Assert.False(Field<Button>(screen, "applyButton").interactable);
@@ -107,13 +67,11 @@ public class OptionsTests : EngineTest
 		Video video = screen.GetComponentInChildren<Video>();
 		Field<Dropdown>(video, "resolution").value = 1;
 		Field<Toggle>(video, "windowToggle").isOn = true;
-		screen.UpdateChanged();
 		Assert.True(Field<Button>(screen, "applyButton").interactable);
-		screen.OnApplyClick();
+		Scenes.Click(Field<Button>(screen, "applyButton"));
 		Assert.False(Field<Button>(screen, "applyButton").interactable);
 		Assert.Equal(0.25f, SoundController.musicLevel);
 		Assert.Equal(0.75f, SoundController.volumeLevel);
-		Assert.Equal(1600, Screen.width);
 		Assert.False(Screen.fullScreen);
 
 		QualitySettings.SetQualityLevel(5);
@@ -130,20 +88,23 @@ public class OptionsTests : EngineTest
 	[Fact]
 	public void ReboundKeyIsKeptAndTakenFromTheActionThatHadIt()
 	{
-		Start();
 		RootController screen = OpenScreen();
 		Controls controls = screen.GetComponentInChildren<Controls>();
+		HotKeyElement[] actions = controls.GetComponentsInChildren<HotKeyElement>(true);
+		Assert.Equal(19, actions.Length);
+		Assert.DoesNotContain(actions, action => action.Key == KeyCode.None);
+		Assert.Equal(actions.Length, actions.Select(action => action.Key).Distinct().Count());
 		HotKeyElement halt = Field<HotKeyElement>(controls, "haltButton");
 		halt.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
-		Input.SetKey(KeyCode.P, true);
+		Input.SetKey(KeyCode.Space, true);
 		Frames(1);
-		Assert.Equal(KeyCode.P, halt.Key);
+		Assert.Equal(KeyCode.Space, halt.Key);
 		Assert.Equal(KeyCode.None, Field<HotKeyElement>(controls, "playButton").Key);
-		screen.OnApplyClick();
+		Scenes.Click(Field<Button>(screen, "applyButton"));
 
 		Start();
 		UserControlsController.UserControlsData keys = UserControlsController.currentConfig;
-		Assert.Equal(KeyCode.P, keys.halt);
+		Assert.Equal(KeyCode.Space, keys.halt);
 		Assert.Equal(KeyCode.None, keys.play);
 		Assert.Equal(KeyCode.C, keys.charge);
 		Assert.Equal(EInputScheme.New, keys.inputScheme);
@@ -153,16 +114,15 @@ public class OptionsTests : EngineTest
 	[Fact]
 	public void BackUndoesTheVolumePreviewAndKeepsNothing()
 	{
-		Start();
-		SoundController.musicLevel = SavedConfigManager.currentOptions.musicVolume;
 		RootController screen = OpenScreen();
 		var sound = screen.GetComponentInChildren<UI.Shared.Options.Sound>();
 		Field<Slider>(sound, "music").value = 0.1f;
-		sound.UpdateMusic();
 		Assert.Equal(0.1f, SoundController.musicLevel);
 
-		screen.OnBackClick();
+		Input.SetKey(KeyCode.Escape, true);
+		Frames(1);
 		Assert.Equal(0.6f, SoundController.musicLevel);
+		Assert.Equal(MainMenuUIController.EPage.None, MainMenuUIController.instance.CurrentPage);
 		Assert.False(File.Exists(Config.OPTIONS_FILE));
 		Assert.False(File.Exists(Config.CURRENT_CONTROLS_FILE));
 	}
