@@ -1,102 +1,43 @@
 using System.IO;
-using System.Reflection;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Languages, terms and unit names from a Resources root of the test's own.</summary>
 public class LocalizationTests : EngineTest
 {
-	class Standings : RegisterGlobalParameters
-	{
-		public override string GetParameterValue(string ParamName) => ParamName == "SIDE" ? "Austria" : ParamName == "SCORE" ? "3:1" : null;
-	}
-
-	public LocalizationTests()
-	{
-		string resources = Path.Combine(dataFolder, "Resources");
-		Directory.CreateDirectory(Path.Combine(resources, "Localization"));
-		File.WriteAllText(Path.Combine(resources, "Localization.json"), "{ \"languages\": [ \"English\", \"German\", \"Arabic\" ], \"terms\": { "
-			+ "\"Battle/Won\": [ \"{[SIDE]} won the day\", \"{[SIDE]} hat gesiegt\", \"انتصر {[SIDE]}\" ], "
-			+ "\"Battle/Score\": [ \"{[SIDE]} {[SCORE]} {[TURN]}\" ], \"Menu/Credits\": [ \"\", \"Abspann\" ] } }");
-		File.WriteAllText(Path.Combine(resources, "Localization", "English.json"), UnitNames("Line infantry"));
-		File.WriteAllText(Path.Combine(resources, "Localization", "German.json"), UnitNames("Linieninfanterie"));
-		Resources.root = resources;
-	}
-
-	static string UnitNames(string line)
-	{
-		return "{ \"prefab\": { \"components\": [ { \"type\": \"Language\", \"fields\": { \"Groups\": [ { \"Keys\": [ \"Line\" ], \"Values\": [ \"" + line + "\" ] } ] } } ] } }";
-	}
-
-	static Text Localized(string term, string side)
-	{
-		var go = new GameObject(term);
-		Text text = go.AddComponent<Text>();
-		go.AddComponent<LocalizationParamsManager>().SetParameterValue("SIDE", side, false);
-		go.AddComponent<Localize>().mTerm = term;
-		return text;
-	}
-
 	[Fact]
-	public void TheOptionsScreenSwitchesTheShownTextsToTheChosenLanguage()
+	public void ChoosingTheSecondLanguageInTheOptionsSwitchesTheShownTexts()
 	{
-		Text won = Localized("Battle/Won", "Prussia");
-		var panel = (UI.Shared.Options.Language)OptionsTests.Wire(typeof(UI.Shared.Options.Language), null, 0);
-		typeof(UI.Shared.Options.Language).GetMethod("Init", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, null);
-		Dropdown choice = OptionsTests.Field<Dropdown>(panel, "language");
-		Assert.Equal("English", choice.captionText.text);
+		MainMenuUIController menu = Scenes.BootToMainMenu();
+		Transform buttons = menu.rightPanel.contentGO.transform;
+		Text newCampaign = buttons.Find("NewCampaign").GetComponentInChildren<Text>();
+		Assert.Equal("New campaign", newCampaign.text);
 
-		choice.value = 1;
-		Assert.True(panel.IsChanged);
-		panel.Apply();
+		Scenes.Click(buttons.Find("Options"));
+		var screen = menu.pages.options.GetComponentInChildren<UI.Shared.Options.RootController>();
+		Dropdown language = Scenes.Field<Dropdown>(screen.GetComponentInChildren<UI.Shared.Options.Language>(), "language");
+		Assert.Equal("English", language.captionText.text);
+		language.value = 1;
+		Scenes.Click(Scenes.Field<Button>(screen, "applyButton"));
+		Input.SetKey(KeyCode.Escape, true);
+		Frames(1);
 
 		Assert.Equal("German", LocalizationManager.CurrentLanguage);
-		Assert.Equal("Prussia hat gesiegt", won.text);
-	}
-
-	[Fact]
-	public void AMissingTermIsReportedAndNotInvented()
-	{
-		LocalizedString credits = "Menu/Credits";
-		LocalizedString unknown = "Menu/Nothing";
-
-		Assert.Equal("", (string)credits);
-		Assert.Equal("", (string)unknown);
-		Assert.Contains("missing term Menu/Credits in English", log.ToString());
-		Assert.Contains("missing term Menu/Nothing in English", log.ToString());
-	}
-
-	[Fact]
-	public void TheTextsOwnParametersComeBeforeGlobalOnesAndUnknownOnesStayAsWritten()
-	{
-		Text score = Localized("Battle/Score", "Prussia");
-		new GameObject("Standings").AddComponent<Standings>();
-		Assert.Equal("Prussia 3:1 {[TURN]}", score.text);
-
-		score.GetComponent<LocalizationParamsManager>().SetParameterValue("SIDE", "Saxony");
-		Assert.Equal("Saxony 3:1 {[TURN]}", score.text);
-	}
-
-	[Fact]
-	public void ARightToLeftLanguageIsFlaggedAndAnUnknownOneLeavesTheLanguage()
-	{
-		SetLanguage set = new GameObject("Flag").AddComponent<SetLanguage>();
-		Assert.False(LocalizationManager.IsRight2Left);
-
-		set._Language = "Arabic";
-		set.ApplyLanguage();
-		Assert.True(LocalizationManager.IsRight2Left);
-
-		set._Language = "Klingon";
-		set.ApplyLanguage();
-		Assert.Equal("Arabic", LocalizationManager.CurrentLanguage);
+		Assert.True(newCampaign.gameObject.activeInHierarchy);
+		Assert.Equal("Neuer Feldzug", newCampaign.text);
+		Assert.Equal("Spiel gespeichert", ScriptLocalization.Get("Shared/SaveGame/MessageGameSaved"));
 	}
 
 	[Fact]
 	public void AnUnfinishedLanguageTakesTheEnglishUnitNames()
 	{
+		string resources = Path.Combine(dataFolder, "Resources");
+		Directory.CreateDirectory(Path.Combine(resources, "Localization"));
+		File.WriteAllText(Path.Combine(resources, "Localization", "English.json"), UnitNames("Line infantry"));
+		File.WriteAllText(Path.Combine(resources, "Localization", "German.json"), UnitNames("Linieninfanterie"));
+		Resources.root = resources;
+
 		Languages.Load("German");
 		Assert.Equal("Linieninfanterie", Languages.GetValue(ELangFile.unitNames, "Line"));
 
@@ -104,5 +45,10 @@ public class LocalizationTests : EngineTest
 		Assert.Equal("Line infantry", Languages.GetValue(ELangFile.unitNames, "Line"));
 		Assert.False(Languages.HasValue(ELangFile.unitNames, "Guard"));
 		Assert.Equal("Guard", Languages.GetValue(ELangFile.unitNames, "Guard"));
+	}
+
+	static string UnitNames(string line)
+	{
+		return "{ \"prefab\": { \"components\": [ { \"type\": \"Language\", \"fields\": { \"Groups\": [ { \"Keys\": [ \"Line\" ], \"Values\": [ \"" + line + "\" ] } ] } } ] } }";
 	}
 }

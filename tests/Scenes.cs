@@ -24,6 +24,17 @@ public static class Scenes
 		SceneManager.LoadScene("GameLoader");
 	}
 
+	/// <summary>Boots and runs frames until the main menu is up and the loading screen has gone (at most ten seconds).</summary>
+	public static MainMenuUIController BootToMainMenu()
+	{
+		Boot();
+		for (int i = 0; i < 600 && (MainMenuUIController.instance == null || UnityEngine.Object.FindObjectOfType<LoadingScreen>() != null); i++)
+		{
+			FrameLoop.Step();
+		}
+		return MainMenuUIController.instance;
+	}
+
 	static void Build(Scene scene, LoadSceneMode mode)
 	{
 		switch (scene.name)
@@ -108,14 +119,35 @@ public static class Scenes
 		Event(load, "OnBack").AddListener(pages.load.OnBack);
 		Template<UI.Shared.LoadGame.SlotElement>(load, "slotPrefab");
 		pages.options = Page<UI.MainMenu.Options.RootController>(root);
-		var options = Part(typeof(UI.Shared.Options.RootController), pages.options.transform);
-		Event(options, "OnCancel").AddListener(pages.options.OnBack);
-		Event(options, "OnApply").AddListener(pages.options.OnBack);
+		Event(Options(pages.options.transform), "OnCancel").AddListener(pages.options.OnBack);
 		pages.credits = Page<UIPage_MainMenu_Credits>(root);
 		menu.pages = pages;
 
 		root.SetActive(true);
 		return menu;
+	}
+
+	/// <summary>The options screen under the parent: each control's change previews (the volumes) and refreshes Apply, Apply applies.</summary>
+	public static UI.Shared.Options.RootController Options(Transform parent)
+	{
+		var screen = (UI.Shared.Options.RootController)Part(typeof(UI.Shared.Options.RootController), parent);
+		var sound = screen.GetComponentInChildren<UI.Shared.Options.Sound>(true);
+		Field<Slider>(sound, "music").onValueChanged.AddListener(value => sound.UpdateMusic());
+		Field<Slider>(sound, "sfx").onValueChanged.AddListener(value => sound.UpdateVolume());
+		foreach (Slider slider in screen.GetComponentsInChildren<Slider>(true))
+		{
+			slider.onValueChanged.AddListener(value => screen.UpdateChanged());
+		}
+		foreach (Toggle toggle in screen.GetComponentsInChildren<Toggle>(true))
+		{
+			toggle.onValueChanged.AddListener(value => screen.UpdateChanged());
+		}
+		foreach (Dropdown dropdown in screen.GetComponentsInChildren<Dropdown>(true))
+		{
+			dropdown.onValueChanged.AddListener(value => screen.UpdateChanged());
+		}
+		Field<Button>(screen, "applyButton").onClick.AddListener(screen.OnApplyClick);
+		return screen;
 	}
 
 	/// <summary>The globe behind the menu and the camp: the main camera with its camera controller and particles, and the map's markers with their HUD template.</summary>
@@ -250,7 +282,13 @@ public static class Scenes
 
 	static UnityEvent Event(Component target, string field)
 	{
-		return (UnityEvent)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+		return Field<UnityEvent>(target, field);
+	}
+
+	/// <summary>A serialized field of a part, as the scene sees it.</summary>
+	public static T Field<T>(object target, string name)
+	{
+		return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
 	}
 
 	/// <summary>
