@@ -387,6 +387,22 @@ public class CampTests : EngineTest
 		Assert.Single(Player.Medals);
 	}
 
+	[Fact]
+	public void ThePostersProgressReportFollowsTheLastBattlesResult()
+	{
+		StartCampaign(0, new PlayerController.CommanderData(), Stage(1863));
+		var data = Field<CampaignController.Data>(CampaignController.instance, "data");
+		data.currentBattle.battleType = Campaign.EBattleType.Main;
+		data.playedBattles.Add(data.currentBattle);
+		var battle = data.stages[0].mainBattle;
+		battle.stats = new Campaign.BattleStats(new System.Collections.Generic.List<BattleUnit>());
+
+		battle.result = EBattleResult.Victory;
+		Assert.Equal(ReportSettings.eReportType.PROGRESS_WIN, CampaignController.instance.PlayerEfficiency);
+		battle.result = EBattleResult.Defeat;
+		Assert.Equal(ReportSettings.eReportType.PROGRESS_LOST, CampaignController.instance.PlayerEfficiency);
+	}
+
 	static RewardSettings.BattleReward Reward(RewardItem.Base item, int count)
 	{
 		var reward = new RewardSettings.BattleReward { item = item };

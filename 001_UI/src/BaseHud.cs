@@ -135,9 +135,8 @@ public abstract class BaseHud : MonoBehaviour, IPointerDownHandler, iPointerMove
         }
         rectTransform.anchoredPosition = RuntimeVars.sceneCamera.WorldToScreenPoint(pos);
         lastFlag3DPos = pos;
-        // Keeps hidden equal to !newHidden, so hiddenObject is active while the enemy sees the unit
-        // only through the delayed hide (VisibleToAI) or not at all. SetActive runs only when that
-        // changes.
+        // Keeps hidden equal to !newHidden, so hiddenObject is active while the unit is IsHidden
+        // or lacks KnowState. SetActive runs only when that changes.
         if (unit.side == RuntimeVars.playerSide)
         {
             var newHidden = !unit.flags[(int) EUnitState.VisibleToAI] &&

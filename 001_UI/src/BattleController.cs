@@ -264,7 +264,7 @@ public class BattleController
                 }
                 int tempCount = tempUnits.Count;
                 // Any entries left in tempUnits are cast to brigade data here, so only
-                // EUnitKind.Infantry entries may reach this point. Two or more are merged into one
+                // UnitKind.Brigade entries may reach this point. Two or more are merged into one
                 // new division; a single one is added alone.
                 if (tempCount > 1)
                 {

@@ -1247,7 +1247,7 @@ public class CampaignController
 			if( data.playedBattles.Count > 0 )
 			{
 				var battle = GetBattle( data.playedBattles[ data.playedBattles.Count - 1 ] );
-				if( battle.result == EBattleResult.Win )
+				if( battle.result == EBattleResult.Victory )
 				{
 					playerEfficiency += 25;
 					isPlayerWin = false;
@@ -1262,7 +1262,7 @@ public class CampaignController
 			if( data.playedBattles.Count > 1 )
 			{
 				var battle = GetBattle( data.playedBattles[ data.playedBattles.Count - 2 ] );
-				if( battle.result == EBattleResult.Win )
+				if( battle.result == EBattleResult.Victory )
 					enemyEfficiency += 25;
 
 				var enemyKills = battle.stats.Kills( RuntimeVars.playerSide, EUnitKind.Any );

@@ -9,5 +9,4 @@ public enum EBattleResult
     Draw,
     Defeat,
     Any,
-    Win,
 }

@@ -19,8 +19,7 @@ public class GHelpers
         SideBehind,
         SideBetween,
         SideOrigin,
-        SideDestination,
-        SideOnEdge = SideLeft
+        SideDestination
     }
 
     public enum PointInPoly

@@ -1128,7 +1128,7 @@ public class GameInputController : MonoBehaviourSingleton<GameInputController>
 						var playerUnit = selectedUnits[i];
 
 						// Generals, artillery and supply do not respond to an enemy click.
-						if (playerUnit.kind == EUnitKind.General || playerUnit.flags[(int) GOAP.EFlag.Artillery] ||
+						if (playerUnit.kind == EUnitKind.General || playerUnit.kind == EUnitKind.Artillery ||
 						    playerUnit.kind == EUnitKind.Supply)
 						{
 							continue;
@@ -1140,7 +1140,7 @@ public class GameInputController : MonoBehaviourSingleton<GameInputController>
 						// Melee-only units, and any unit targeting artillery, chase or charge and
 						// never fire at range. A charge needs a double-click, an available charge
 						// and chargeOnRDC.
-						if (playerUnit.isMeleeOnly || unit.flags[(int) GOAP.EFlag.Artillery])
+						if (playerUnit.isMeleeOnly || unit.kind == EUnitKind.Artillery)
 						{
 							if (doubleClick && playerUnit.abilProps.charge && playerUnit.IsChargeAvailable(unit) &&
 							    UserControlsController.currentConfig.chargeOnRDC)

@@ -417,7 +417,7 @@ namespace GOAP
 
 			// Completes through HoldCondition. OnHoldFinish cancels the hold on both completion
 			// and cancellation.
-			Action.Idle action = Action.Idle.Create (unit, Hold.Create (unit), HoldCondition.Create (unit));
+			Idle action = Idle.Create (unit, Hold.Create (unit), HoldCondition.Create (unit));
 			action.onActionComplete += OnHoldFinish;
 			
 			unit.HoldFlag ();
@@ -440,7 +440,7 @@ namespace GOAP
 		{
 			List<IAction> actions = ActionsByUnit (unit);
 			
-			Action.Idle action = Action.Idle.Create (unit, GOAP.Precondition.HoldPlaceholderIdle.Create (unit), HoldPlaceholderCondition.Create (unit));
+			Idle action = Idle.Create (unit, GOAP.Precondition.HoldPlaceholderIdle.Create (unit), HoldPlaceholderCondition.Create (unit));
 			
 			unit.SetState (EUnitState.ReturningToPlaceholder, true);
 			action.onActionComplete += OnHoldPlaceholderComplete;

@@ -40,7 +40,6 @@ namespace GOAP
 		HoldFire = (int)EUnitState.HoldingFire,
 		Limbering = (int)EUnitState.Limbered,
 		AllowedToSelect = (int)EUnitState.VisibleToEnemy,
-		Artillery = (int)EUnitState.Surrendered,
 		Surrendered = (int)EUnitState.Surrendered,
 		NonInteractableArrow = (int)EUnitState.ReturningToPlaceholder,
 		CanCrossBorders = (int)EUnitState.CanCrossBorder
@@ -63,7 +62,6 @@ namespace GOAP
 	public enum EStatusFlags
 	{
 		SoftController = (int)EUnitState.Charging,
-		Artillery = (int)EUnitState.Fallback,
 		Swordsman = (int)EUnitState.MeleeCombat,
 		Shooter = (int)EUnitState.Shooting,
 		Controllable = (int)EUnitState.VisibleToEnemy

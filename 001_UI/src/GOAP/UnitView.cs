@@ -474,9 +474,9 @@ public class UnitView {
 
 		var isEnemy = data.side != RuntimeVars.playerSide;
 
-		var outOfPlay = data.flags[(int) EUnitState.Limbered] || data.flags[(int) EUnitState.Limbering];
+		var outOfPlay = data.kind == EUnitKind.Artillery || data.kind == EUnitKind.Supply;
 
-		var isCaptive = data.flags[(int) EUnitState.Dismounted] || data.flags[(int) EUnitState.Dismounting];
+		var isCaptive = data.kind == EUnitKind.Skirmish;
 
 		amountOfVisible = 0;
 		amountOfVisibleHighlights = 0;
@@ -740,8 +740,7 @@ public class UnitView {
 
 			var dotAltitude = dot.altitude + altitudeOffset;
 
-			// Running limbered or limbering guns and dismounted or dismounting captives use the
-			// secondary sprite size.
+			// Running artillery or supply and captive skirmishers use the secondary sprite size.
 			var useSecondarySprites = (outOfPlay && dot.animation == EAnimation.Run)
 			                          || (isCaptive &&
 			                              (dot.animation == EAnimation.Captive || dot.animation == EAnimation.CaptiveIdle));

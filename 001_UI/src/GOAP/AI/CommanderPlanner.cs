@@ -77,7 +77,7 @@ namespace GOAP.AI {
 			AddAction(goal, action);
 		}
 		public void DefendGoal(Goal goal) {
-			Action_Defend action = Action_Defend.Create(goal, Precondition_InGoalAreaNoEnemies.Create(goal, true), null);
+			Action_Defend action = Action_Defend.Create(goal, Precondition_InGoalAreaNoEnemies.Create(goal, true));
 			AddAction(goal, action);
 		}
 

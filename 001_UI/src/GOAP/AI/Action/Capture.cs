@@ -44,7 +44,7 @@ namespace GOAP.AI.Action
                 for (var i = 0; i < localAlliesCount; i++)
                 {
                     var ally = localAllies[i];
-                    if (ally.Locked || ally.flags[(int) EStatusFlags.Artillery] || ally.flags[(int) EStatusFlags.SoftController] ||
+                    if (ally.Locked || ally.kind == EUnitKind.Artillery || ally.flags[(int) EStatusFlags.SoftController] ||
                         !goal.goalObject.IsUnitInAIResponseArea(ally))
                     {
                         continue;
@@ -69,7 +69,7 @@ namespace GOAP.AI.Action
             {
                 // A lone ally is idled unless it is locked, artillery or SoftController.
                 var unitModel = localAllies[0];
-                if (unitModel.Locked || unitModel.flags[(int) EStatusFlags.Artillery] || unitModel.flags[(int) EStatusFlags.SoftController])
+                if (unitModel.Locked || unitModel.kind == EUnitKind.Artillery || unitModel.flags[(int) EStatusFlags.SoftController])
                 {
                     return dt;
                 }

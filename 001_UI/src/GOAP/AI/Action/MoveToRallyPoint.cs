@@ -192,7 +192,7 @@ namespace GOAP.AI.Action
 		/// </summary>
 		private bool TryToFallback(UnitModel u)
 		{
-			if (!u.flags[(int)EStatusFlags.Artillery])
+			if (u.kind != EUnitKind.Artillery)
 			{
                 var relativeEnemyToAllyStrength = u.aiData.commander.RelativeEnemyToAllyStrength(u, u.Position);
 				if (relativeEnemyToAllyStrength > u.aiData.commander.Settings.enemiesStrengthFactorForFallBackMovement)
