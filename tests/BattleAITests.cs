@@ -44,6 +44,13 @@ public class BattleAITests : EngineTest
 		CommanderManager.Init();
 	}
 
+	public override void Dispose()
+	{
+		TerrainController.instance = null;
+		Planner.instance.Destroy();
+		base.Dispose();
+	}
+
 	static void Set(object target, string field, object value)
 	{
 		target.GetType().GetField(field, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);

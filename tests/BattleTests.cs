@@ -7,6 +7,12 @@ using Xunit;
 
 public class BattleTests : EngineTest
 {
+	public override void Dispose()
+	{
+		Planner.instance?.Destroy();
+		base.Dispose();
+	}
+
 	/// <summary>The battle object with its mission manager and a mission, as the battle scene holds them; game time runs at real time.</summary>
 	static MissionDefinition Battle()
 	{

@@ -48,6 +48,12 @@ public static class Scenes
 			case "GlobalMap":
 				Globe();
 				break;
+			default:
+				if (Array.Exists(HistoricalBattlesSettings.Load().scenes, battle => battle.scene == scene.name))
+				{
+					BattleLevel();
+				}
+				break;
 		}
 	}
 
@@ -106,12 +112,41 @@ public static class Scenes
 		lead.northFlag = Resources.Load<Sprite>("GUI/Flags/North");
 		lead.southFlag = Resources.Load<Sprite>("GUI/Flags/South");
 		lead.nameField.onValueChanged.AddListener(text => lead.OnNameChanged());
-		pages.chooseHistoricalBattle = Page<UIPage_MainMenu_ChooseHistoricalBattle>(root);
-		Template<UIPage_MainMenu_ChooseHistoricalBattle_SceneElement>(pages.chooseHistoricalBattle);
+		UIPage_MainMenu_ChooseHistoricalBattle historical = pages.chooseHistoricalBattle = Page<UIPage_MainMenu_ChooseHistoricalBattle>(root);
+		Template<UIPage_MainMenu_ChooseHistoricalBattle_SceneElement>(historical);
+		var list = Field<ScrollRect>(historical, "scenesScroll");
+		list.transform.localPosition = new Vector3(-500, 0, 0);
+		list.content.sizeDelta = new Vector2(400, 100);
+		list.content.gameObject.AddComponent<HorizontalLayoutGroup>();
+		Field<Text>(historical, "battleDescriptionText").transform.localPosition = new Vector3(400, 200, 0);
+		Field<RectTransform>(historical, "battleDescriptionPanel").localPosition = new Vector3(400, 200, 0);
+		Button proceed = Field<Button>(historical, "continueButton");
+		proceed.transform.localPosition = new Vector3(400, -300, 0);
+		proceed.onClick.AddListener(historical.OnContinueClick);
 		pages.chooseOwnBattle = Page<UIPage_MainMenu_ChooseOwnBattle>(root);
 		Template<UIPage_MainMenu_ChooseOwnBattle_SceneElement>(pages.chooseOwnBattle);
-		pages.chooseSideBasic = Page<UIPage_MainMenu_ChooseSide>(root);
-		pages.chooseDifficultyBasic = Page<UI.MainMenu.ChooseDifficulty.RootController>(root);
+		UIPage_MainMenu_ChooseSide side = pages.chooseSideBasic = Page<UIPage_MainMenu_ChooseSide>(root);
+		Button north = Field<Button>(side, "northButton");
+		north.transform.localPosition = new Vector3(-200, 0, 0);
+		north.onClick.AddListener(side.OnNorthClick);
+		Button south = Field<Button>(side, "southButton");
+		south.transform.localPosition = new Vector3(200, 0, 0);
+		south.onClick.AddListener(side.OnSouthClick);
+		UI.MainMenu.ChooseDifficulty.RootController basic = pages.chooseDifficultyBasic = Page<UI.MainMenu.ChooseDifficulty.RootController>(root);
+		basic.rankImage = new Image[3];
+		basic.rankNorth = difficulty.rankNorth;
+		basic.rankSouth = difficulty.rankSouth;
+		for (int i = 0; i < 3; i++)
+		{
+			basic.rankImage[i] = Rect("Rank" + i, basic.transform, new Vector2(-300 + i * 300, 200), new Vector2(64, 64)).AddComponent<Image>();
+		}
+		UnityAction[] levels = { basic.OnEasyClick, basic.OnNormalClick, basic.OnHardClick };
+		for (int i = 0; i < 3; i++)
+		{
+			GameObject level = Rect(levels[i].Method.Name, basic.transform, new Vector2(-300 + i * 300, 0), new Vector2(260, 44));
+			level.AddComponent<Image>();
+			level.AddComponent<Button>().onClick.AddListener(levels[i]);
+		}
 		pages.chooseCommander = Page<UIPage_MainMenu_ChooseCommander>(root);
 		pages.chooseCustomScenario = Page<UIPage_MainMenu_ChooseCustomScenario>(root);
 		pages.load = Page<UI.MainMenu.Load.RootController>(root);
@@ -164,6 +199,7 @@ public static class Scenes
 		map.SetActive(false);
 		var root = map.AddComponent<GlobalMap.RootController>();
 		root.markerHUD = (RectTransform)Part(typeof(MarkerHUD), map.transform).transform;
+		root.markerHUD.gameObject.AddComponent<Animator>();
 		root.markerHUD.gameObject.SetActive(false);
 		HistoricalBattlesSettings historical = HistoricalBattlesSettings.Load();
 		OwnBattlesSettings own = OwnBattlesSettings.Load();
@@ -181,6 +217,41 @@ public static class Scenes
 			new GameObject(name).AddComponent<BattleMarker>().header = "GlobalMap/" + name;
 		}
 		map.SetActive(true);
+	}
+
+	/// <summary>A battle level's scene: a main camera, a flat terrain of one patch with its LOS object, and the
+	/// SceneLoader with the level's prefabs, which starts the battle.</summary>
+	public static SceneLoader BattleLevel()
+	{
+		var camera = new GameObject("Main Camera");
+		camera.tag = "MainCamera";
+		camera.AddComponent<Camera>();
+		camera.AddComponent<CameraController>();
+		var los = new GameObject("LOS").AddComponent<LOS>();
+		los.tileSize = 62.5f * 128 / 1500;
+		los.width = 16;
+		los.height = 16;
+		los.binary = Resources.Load<TextAsset>("Terrain/FlatLOS");
+		var terrain = new GameObject("Terrain");
+		var patch = new GameObject("Patch_00_00");
+		patch.transform.SetParent(terrain.transform);
+		patch.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { mainTexture = new Texture2D(1, 1) };
+		var plane = new Mesh { vertices = new[] { new Vector3(-500, 0, -500), new Vector3(-500, 0, 500), new Vector3(500, 0, 500), new Vector3(500, 0, -500) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } };
+		patch.AddComponent<MeshFilter>().sharedMesh = plane;
+		patch.AddComponent<TerrainPatch>();
+		new GameObject("mapsigns").transform.SetParent(terrain.transform);
+		var go = new GameObject("SceneLoader");
+		go.SetActive(false);
+		var loader = go.AddComponent<SceneLoader>();
+		loader.playerPreferencesPrefab = Resources.Load<GameObject>("Prefabs/Battle/PlayerPreferences");
+		loader.unitPreferencesPrefab = Resources.Load<GameObject>("Prefabs/Battle/UnitPreferences");
+		loader.terrainManagerPrefab = Resources.Load<GameObject>("Prefabs/Battle/TerrainManager");
+		loader.unitManagerPrefab = Resources.Load<GameObject>("Prefabs/Battle/UnitManager");
+		loader.shootEffectsPrefab = Resources.Load<GameObject>("Prefabs/Battle/ShootEffects");
+		loader.screenShotPrefab = Resources.Load<GameObject>("Prefabs/Battle/ScreenShot");
+		loader.lordaTorUI = Resources.Load<GameObject>("GUI/Prefabs/LordaTorUI");
+		go.SetActive(true);
+		return loader;
 	}
 
 	/// <summary>Moves the mouse onto the object and clicks it with the left button: three frames.</summary>
@@ -334,7 +405,11 @@ public static class Scenes
 				}
 				else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform))
 				{
-					Component above = parent.GetComponentInParent(type);
+					Component above = null;
+					for (Transform up = parent; up != null && above == null; up = up.parent)
+					{
+						above = up.GetComponent(type);
+					}
 					if (above != null)
 					{
 						f.SetValue(c, above);
