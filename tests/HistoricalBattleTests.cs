@@ -8,6 +8,17 @@ using Xunit;
 /// <summary>A historical battle from the main menu's list through the deploy page to the start of the battle.</summary>
 public class HistoricalBattleTests : EngineTest
 {
+	/// <summary>Leaves the battle for the main menu, as its menu does, so that the next test finds no battle left.</summary>
+	public override void Dispose()
+	{
+		if (BattleUIController.instance != null)
+		{
+			LevelManager.LoadMainMenu();
+			Frames(60);
+		}
+		base.Dispose();
+	}
+
 	[Fact]
 	public void TheSecondBattleChosenFromTheMenuLoadsItsLevelAndStartSpawnsBothArmies()
 	{

@@ -5,6 +5,7 @@ using GlobalMap;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using EPage = MainMenuUIController.EPage;
@@ -219,14 +220,19 @@ public static class Scenes
 		map.SetActive(true);
 	}
 
-	/// <summary>A battle level's scene: a main camera, a flat terrain of one patch with its LOS object, and the
-	/// SceneLoader with the level's prefabs, which starts the battle.</summary>
+	/// <summary>A battle level's scene: a main camera looking down, a flat terrain of one patch with its collider and
+	/// LOS object, the SceneLoader with the level's prefabs, which starts the battle, and the in-game UI on the UI root.</summary>
 	public static SceneLoader BattleLevel()
 	{
 		var camera = new GameObject("Main Camera");
 		camera.tag = "MainCamera";
+		camera.transform.position = new Vector3(0, 600, 0);
 		camera.AddComponent<Camera>();
-		camera.AddComponent<CameraController>();
+		camera.AddComponent<PhysicsRaycaster>();
+		var view = camera.AddComponent<CameraController>();
+		typeof(CameraController).GetField("angle", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, 90f);
+		view.viewChange = new AnimationCurve(new Keyframe(0, 90), new Keyframe(10, 90));
+		view.offsetY = 0;
 		var los = new GameObject("LOS").AddComponent<LOS>();
 		los.tileSize = 62.5f * 128 / 1500;
 		los.width = 16;
@@ -238,6 +244,8 @@ public static class Scenes
 		patch.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { mainTexture = new Texture2D(1, 1) };
 		var plane = new Mesh { vertices = new[] { new Vector3(-500, 0, -500), new Vector3(-500, 0, 500), new Vector3(500, 0, 500), new Vector3(500, 0, -500) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } };
 		patch.AddComponent<MeshFilter>().sharedMesh = plane;
+		patch.AddComponent<MeshCollider>().sharedMesh = plane;
+		patch.layer = LayerMask.NameToLayer("TerrainMesh");
 		patch.AddComponent<TerrainPatch>();
 		new GameObject("mapsigns").transform.SetParent(terrain.transform);
 		var go = new GameObject("SceneLoader");
@@ -251,6 +259,7 @@ public static class Scenes
 		loader.screenShotPrefab = Resources.Load<GameObject>("Prefabs/Battle/ScreenShot");
 		loader.lordaTorUI = Resources.Load<GameObject>("GUI/Prefabs/LordaTorUI");
 		go.SetActive(true);
+		new GameObject("IngameUI").AddComponent<IngameUIController>();
 		return loader;
 	}
 

@@ -407,6 +407,31 @@ namespace UnityEngine.EventSystems
 		}
 	}
 
+	/// <summary>Hits the colliders under the pointer through its camera; UI results come before these.</summary>
+	public class PhysicsRaycaster : BaseRaycaster
+	{
+		public override Camera eventCamera
+		{
+			get { return GetComponent<Camera>(); }
+		}
+
+		public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
+		{
+			Camera cam = eventCamera;
+			if (cam != null && Physics.Raycast(cam.ScreenPointToRay(eventData.position), out RaycastHit hit, cam.farClipPlane, cam.cullingMask))
+			{
+				resultAppendList.Add(new RaycastResult
+				{
+					gameObject = hit.collider.gameObject,
+					module = this,
+					index = resultAppendList.Count,
+					sortingOrder = int.MinValue,
+					worldPosition = hit.point
+				});
+			}
+		}
+	}
+
 	public abstract class BaseInputModule : UIBehaviour
 	{
 		[NonSerialized] protected List<RaycastResult> m_RaycastResultCache = new List<RaycastResult>();

@@ -108,15 +108,18 @@ namespace UnityEngine
 		}
 
 		/// <summary>Brings the activation of this object and its children up to date, calling Awake, OnEnable and OnDisable.</summary>
+		/// <summary>Sets the active state of the whole hierarchy first, then tells the components of each object that changed, from the top down.</summary>
 		internal void RefreshActiveState()
 		{
-			bool now = ComputeActive();
-			if (now != activeState)
+			List<KeyValuePair<GameObject, bool>> changed = new List<KeyValuePair<GameObject, bool>>();
+			UpdateActiveState(changed);
+			foreach (KeyValuePair<GameObject, bool> pair in changed)
 			{
-				activeState = now;
-				foreach (Component c in components.ToArray())
+				GameObject go = pair.Key;
+				bool now = pair.Value;
+				foreach (Component c in go.components.ToArray())
 				{
-					if (c is Behaviour b)
+					if (c is Behaviour b && go.activeState == now)
 					{
 						if (now)
 						{
@@ -129,11 +132,21 @@ namespace UnityEngine
 					}
 				}
 			}
+		}
+
+		void UpdateActiveState(List<KeyValuePair<GameObject, bool>> changed)
+		{
+			bool now = ComputeActive();
+			if (now != activeState)
+			{
+				activeState = now;
+				changed.Add(new KeyValuePair<GameObject, bool>(this, now));
+			}
 			if (transform != null)
 			{
 				foreach (Transform child in transform.children.ToArray())
 				{
-					child.gameObject.RefreshActiveState();
+					child.gameObject.UpdateActiveState(changed);
 				}
 			}
 		}

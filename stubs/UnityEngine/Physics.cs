@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine's physics queries, layers and terrain. The game adds no colliders, so there is nothing
-// for a ray to hit: raycasts report no hit. The terrain, when there is one, is flat at its own height.
+// Stand-in for the Unity engine's physics queries, layers and terrain. A ray hits the triangles of the mesh colliders
+// that a scene holds (the game adds none), on the layers asked for; nothing else. The terrain, when there is one, is
+// flat at its own height.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -8,20 +9,60 @@ namespace UnityEngine
 	{
 		public Vector3 point;
 		public Collider collider;
+		public float distance;
 	}
 
 	public class Collider : Component
 	{
 	}
 
+	/// <summary>The triangles of its mesh, where its transform puts them.</summary>
+	public class MeshCollider : Collider
+	{
+		public Mesh sharedMesh;
+	}
+
 	public static class Physics
 	{
 		public const int DefaultRaycastLayers = ~(1 << 2);
 
+		/// <summary>The nearest hit within maxDistance on a triangle of an active mesh collider whose layer is in the mask.</summary>
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
 		{
 			hitInfo = default(RaycastHit);
-			return false;
+			direction = direction.normalized;
+			foreach (MeshCollider c in Object.FindObjectsOfType<MeshCollider>())
+			{
+				if (c.sharedMesh == null || (layerMask & (1 << c.gameObject.layer)) == 0)
+				{
+					continue;
+				}
+				Vector3[] v = c.sharedMesh.vertices;
+				int[] t = c.sharedMesh.triangles;
+				for (int i = 0; i + 2 < t.Length; i += 3)
+				{
+					Vector3 a = c.transform.TransformPoint(v[t[i]]);
+					Vector3 e1 = c.transform.TransformPoint(v[t[i + 1]]) - a;
+					Vector3 e2 = c.transform.TransformPoint(v[t[i + 2]]) - a;
+					Vector3 p = Vector3.Cross(direction, e2);
+					float det = Vector3.Dot(e1, p);
+					if (Mathf.Abs(det) < 1e-8f)
+					{
+						continue;
+					}
+					Vector3 s = origin - a;
+					float u = Vector3.Dot(s, p) / det;
+					Vector3 q = Vector3.Cross(s, e1);
+					float w = Vector3.Dot(direction, q) / det;
+					float d = Vector3.Dot(e2, q) / det;
+					if (u < 0f || w < 0f || u + w > 1f || d < 0f || d > maxDistance || (hitInfo.collider != null && d >= hitInfo.distance))
+					{
+						continue;
+					}
+					hitInfo = new RaycastHit { point = origin + direction * d, collider = c, distance = d };
+				}
+			}
+			return hitInfo.collider != null;
 		}
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
