@@ -59,28 +59,44 @@ public class DeploymentTests : EngineTest
 	}
 
 	[Fact]
-	public void UnitsPickedOnTheFieldRunToTheGroundClickedAndHoldTheirFireOnTheKey()
+	public void OrdersGivenWithTheMouseButtonsAndKeysShowInTheUnitsStateAndPlace()
 	{
 		StartBattle();
 		GameInputController input = GameInputController.instance;
-		UnitModel infantry = Hud("NorthFirstDivision").Unit, cavalry = Hud("NorthFirstCavalry").Unit;
+		UnitModel infantry = Hud("NorthFirstDivision").Unit, cavalry = Hud("NorthFirstCavalry").Unit, enemy = Hud("SouthFirstDivision").Unit;
 		Scenes.Click(Hud("NorthFirstDivision"));
 		Assert.Equal(new[] { infantry }, input.selectedUnits);
 		Key(UserControlsController.currentConfig.movementMode);
 		Assert.Equal(EMovementMode.Run, infantry.movementMode);
+
+		float enemyHp = enemy.hp;
+		RightClick(Hud("SouthFirstDivision").transform.position);
+		Assert.Contains(infantry.actions, action => action is GOAP.Action.RangeAttack);
+		Frames(100);
+		Assert.True(enemy.hp < enemyHp);
+
+		Vector3 before = infantry.Position;
+		Scenes.Click(BattleUIController.instance.pages.general.unitActionsPanel.actionButtons.fallbackButton);
+		Frames(100);
+		Assert.True(infantry.flags[(int)EUnitState.Fallback]);
+		Assert.NotEqual(before, infantry.Position);
+
 		Input.SetKey(KeyCode.LeftControl, true);
 		Scenes.Click(Hud("NorthFirstCavalry"));
 		Input.SetKey(KeyCode.LeftControl, false);
 		Assert.Equal(new[] { infantry, cavalry }, input.selectedUnits);
-		var target = new Vector3(-50, 0, -60);
-		float infantryFrom = Vector3.Distance(infantry.Position, target), cavalryFrom = Vector3.Distance(cavalry.Position, target);
-		RightClick(RuntimeVars.sceneCamera.WorldToScreenPoint(target));
+		var ground = new Vector3(-50, 0, -60);
+		float infantryFrom = Vector3.Distance(infantry.Position, ground), cavalryFrom = Vector3.Distance(cavalry.Position, ground);
+		RightClick(RuntimeVars.sceneCamera.WorldToScreenPoint(ground));
 		Frames(100);
-		Assert.True(Vector3.Distance(infantry.Position, target) < infantryFrom - 1f);
-		Assert.True(Vector3.Distance(cavalry.Position, target) < cavalryFrom - 1f);
+		Assert.True(Vector3.Distance(infantry.Position, ground) < infantryFrom - 1f);
+		Assert.True(Vector3.Distance(cavalry.Position, ground) < cavalryFrom - 1f);
 
 		Key(UserControlsController.currentConfig.holdFire);
 		Assert.All(input.selectedUnits, unit => Assert.True(unit.flags[(int)EFlag.HoldFire]));
+		Key(UserControlsController.currentConfig.holdFire);
+		Assert.All(input.selectedUnits, unit => Assert.False(unit.flags[(int)EFlag.HoldFire]));
+
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 }

@@ -220,8 +220,9 @@ public static class Scenes
 		map.SetActive(true);
 	}
 
-	/// <summary>A battle level's scene: a main camera looking down, a flat terrain of one patch with its collider and
-	/// LOS object, the SceneLoader with the level's prefabs, which starts the battle, and the in-game UI on the UI root.</summary>
+	/// <summary>A battle level's scene: a main camera looking down, a terrain of one patch rising gently from one edge to
+	/// the other, with its collider and LOS object, the SceneLoader with the level's prefabs, which starts the battle, and
+	/// the in-game UI on the UI root.</summary>
 	public static SceneLoader BattleLevel()
 	{
 		var camera = new GameObject("Main Camera");
@@ -242,7 +243,7 @@ public static class Scenes
 		var patch = new GameObject("Patch_00_00");
 		patch.transform.SetParent(terrain.transform);
 		patch.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { mainTexture = new Texture2D(1, 1) };
-		var plane = new Mesh { vertices = new[] { new Vector3(-500, 0, -500), new Vector3(-500, 0, 500), new Vector3(500, 0, 500), new Vector3(500, 0, -500) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } };
+		var plane = new Mesh { vertices = new[] { new Vector3(-500, 0, -500), new Vector3(-500, 10, 500), new Vector3(500, 10, 500), new Vector3(500, 0, -500) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } };
 		patch.AddComponent<MeshFilter>().sharedMesh = plane;
 		patch.AddComponent<MeshCollider>().sharedMesh = plane;
 		patch.layer = LayerMask.NameToLayer("TerrainMesh");
