@@ -1414,11 +1414,6 @@ namespace UnityEngine.UI
 		{
 			return Mathf.Max(GetMinSize(rect, axis), GetLayoutProperty(rect, e => axis == 0 ? e.preferredWidth : e.preferredHeight, 0f));
 		}
-
-		internal static float GetFlexibleSize(RectTransform rect, int axis)
-		{
-			return GetLayoutProperty(rect, e => axis == 0 ? e.flexibleWidth : e.flexibleHeight, 0f);
-		}
 	}
 
 	/// <summary>
@@ -1590,156 +1585,46 @@ namespace UnityEngine.UI
 		}
 	}
 
-	/// <summary>Sizes and places the active children of its object; its own layout sizes are the children's totals plus the padding.</summary>
+	/// <summary>
+	/// A layout group: it lays out the active children of its object that do not ignore layout, and its own layout sizes
+	/// are the room those children need.
+	/// </summary>
 	public abstract class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutGroup
 	{
-		[SerializeField] protected RectOffset m_Padding = new RectOffset();
-		[SerializeField] protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
+		protected Vector2 neededMin;
+		protected Vector2 neededPreferred;
 
-		[NonSerialized] List<RectTransform> m_RectChildren = new List<RectTransform>();
-		[NonSerialized] Vector2 m_TotalMinSize;
-		[NonSerialized] Vector2 m_TotalPreferredSize;
-		[NonSerialized] Vector2 m_TotalFlexibleSize;
+		protected RectTransform rectTransform => transform as RectTransform;
 
-		public RectOffset padding
+		protected IEnumerable<RectTransform> Children()
 		{
-			get { return m_Padding; }
-			set { m_Padding = value; SetDirty(); }
-		}
-
-		public TextAnchor childAlignment
-		{
-			get { return m_ChildAlignment; }
-			set { m_ChildAlignment = value; SetDirty(); }
-		}
-
-		protected RectTransform rectTransform
-		{
-			get { return transform as RectTransform; }
-		}
-
-		protected List<RectTransform> rectChildren
-		{
-			get { return m_RectChildren; }
-		}
-
-		public virtual void CalculateLayoutInputHorizontal()
-		{
-			m_RectChildren.Clear();
-			for (int i = 0; i < rectTransform.childCount; i++)
+			foreach (Transform child in rectTransform)
 			{
-				RectTransform child = rectTransform.GetChild(i) as RectTransform;
-				if (child != null && child.gameObject.activeInHierarchy && !LayoutUtility.Enabled<ILayoutIgnorer>(child).Any(x => x.ignoreLayout))
+				if (child is RectTransform rect && child.gameObject.activeInHierarchy
+					&& !LayoutUtility.Enabled<ILayoutIgnorer>(rect).Any(ignorer => ignorer.ignoreLayout))
 				{
-					m_RectChildren.Add(child);
+					yield return rect;
 				}
 			}
 		}
 
+		public abstract void CalculateLayoutInputHorizontal();
 		public abstract void CalculateLayoutInputVertical();
-
 		public abstract void SetLayoutHorizontal();
-
 		public abstract void SetLayoutVertical();
 
-		public virtual float minWidth
-		{
-			get { return m_TotalMinSize.x; }
-		}
-
-		public virtual float preferredWidth
-		{
-			get { return m_TotalPreferredSize.x; }
-		}
-
-		public virtual float flexibleWidth
-		{
-			get { return m_TotalFlexibleSize.x; }
-		}
-
-		public virtual float minHeight
-		{
-			get { return m_TotalMinSize.y; }
-		}
-
-		public virtual float preferredHeight
-		{
-			get { return m_TotalPreferredSize.y; }
-		}
-
-		public virtual float flexibleHeight
-		{
-			get { return m_TotalFlexibleSize.y; }
-		}
-
-		public virtual int layoutPriority
-		{
-			get { return 0; }
-		}
-
-		protected float GetTotalMinSize(int axis)
-		{
-			return m_TotalMinSize[axis];
-		}
-
-		protected float GetTotalPreferredSize(int axis)
-		{
-			return m_TotalPreferredSize[axis];
-		}
-
-		protected float GetTotalFlexibleSize(int axis)
-		{
-			return m_TotalFlexibleSize[axis];
-		}
-
-		protected void SetLayoutInputForAxis(float totalMin, float totalPreferred, float totalFlexible, int axis)
-		{
-			m_TotalMinSize[axis] = totalMin;
-			m_TotalPreferredSize[axis] = totalPreferred;
-			m_TotalFlexibleSize[axis] = totalFlexible;
-		}
-
-		protected float GetAlignmentOnAxis(int axis)
-		{
-			return axis == 0 ? ((int)m_ChildAlignment % 3) * 0.5f : ((int)m_ChildAlignment / 3) * 0.5f;
-		}
-
-		protected float GetStartOffset(int axis, float requiredSpaceWithoutPadding)
-		{
-			float requiredSpace = requiredSpaceWithoutPadding + (axis == 0 ? m_Padding.horizontal : m_Padding.vertical);
-			Rect r = rectTransform.rect;
-			float surplus = (axis == 0 ? r.width : r.height) - requiredSpace;
-			return (axis == 0 ? m_Padding.left : m_Padding.top) + surplus * GetAlignmentOnAxis(axis);
-		}
-
-		/// <summary>Anchors the child to the parent's left (axis 0) or top (axis 1) edge, pos from that edge, with the given size.</summary>
-		protected void SetChildAlongAxis(RectTransform rect, int axis, float pos, float size)
-		{
-			Vector2 anchorMin = rect.anchorMin;
-			Vector2 anchorMax = rect.anchorMax;
-			anchorMin[axis] = anchorMax[axis] = axis == 0 ? 0f : 1f;
-			rect.anchorMin = anchorMin;
-			rect.anchorMax = anchorMax;
-			Vector2 sizeDelta = rect.sizeDelta;
-			sizeDelta[axis] = size;
-			rect.sizeDelta = sizeDelta;
-			Vector2 position = rect.anchoredPosition;
-			position[axis] = axis == 0 ? pos + size * rect.pivot[axis] : -pos - size * (1f - rect.pivot[axis]);
-			rect.anchoredPosition = position;
-		}
-
-		protected void SetDirty()
-		{
-			if (IsActive())
-			{
-				LayoutRebuilder.MarkLayoutForRebuild(rectTransform);
-			}
-		}
+		public virtual float minWidth => neededMin.x;
+		public virtual float preferredWidth => neededPreferred.x;
+		public virtual float flexibleWidth => -1f;
+		public virtual float minHeight => neededMin.y;
+		public virtual float preferredHeight => neededPreferred.y;
+		public virtual float flexibleHeight => -1f;
+		public virtual int layoutPriority => 0;
 
 		protected override void OnEnable()
 		{
 			base.OnEnable();
-			SetDirty();
+			LayoutRebuilder.MarkLayoutForRebuild(rectTransform);
 		}
 
 		protected override void OnDisable()
@@ -1749,137 +1634,51 @@ namespace UnityEngine.UI
 		}
 	}
 
-	/// <summary>Lines the children up along one axis with spacing; children share the room left over by their flexible sizes.</summary>
-	public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
-	{
-		[SerializeField] protected float m_Spacing;
-		[SerializeField] protected bool m_ChildForceExpandWidth = true;
-		[SerializeField] protected bool m_ChildForceExpandHeight = true;
-		[SerializeField] protected bool m_ChildControlWidth = true;
-		[SerializeField] protected bool m_ChildControlHeight = true;
-
-		void GetChildSizes(RectTransform child, int axis, out float min, out float preferred, out float flexible)
-		{
-			if (axis == 0 ? m_ChildControlWidth : m_ChildControlHeight)
-			{
-				min = LayoutUtility.GetMinSize(child, axis);
-				preferred = LayoutUtility.GetPreferredSize(child, axis);
-				flexible = LayoutUtility.GetFlexibleSize(child, axis);
-			}
-			else
-			{
-				min = preferred = child.sizeDelta[axis];
-				flexible = 0f;
-			}
-			if (axis == 0 ? m_ChildForceExpandWidth : m_ChildForceExpandHeight)
-			{
-				flexible = Mathf.Max(flexible, 1f);
-			}
-		}
-
-		protected void CalcAlongAxis(int axis, bool isVertical)
-		{
-			float combinedPadding = axis == 0 ? m_Padding.horizontal : m_Padding.vertical;
-			float totalMin = combinedPadding;
-			float totalPreferred = combinedPadding;
-			float totalFlexible = 0f;
-			bool alongOtherAxis = isVertical ^ (axis == 1);
-			foreach (RectTransform child in rectChildren)
-			{
-				GetChildSizes(child, axis, out float min, out float preferred, out float flexible);
-				if (alongOtherAxis)
-				{
-					totalMin = Mathf.Max(min + combinedPadding, totalMin);
-					totalPreferred = Mathf.Max(preferred + combinedPadding, totalPreferred);
-					totalFlexible = Mathf.Max(flexible, totalFlexible);
-				}
-				else
-				{
-					totalMin += min + m_Spacing;
-					totalPreferred += preferred + m_Spacing;
-					totalFlexible += flexible;
-				}
-			}
-			if (!alongOtherAxis && rectChildren.Count > 0)
-			{
-				totalMin -= m_Spacing;
-				totalPreferred -= m_Spacing;
-			}
-			SetLayoutInputForAxis(totalMin, Mathf.Max(totalMin, totalPreferred), totalFlexible, axis);
-		}
-
-		protected void SetChildrenAlongAxis(int axis, bool isVertical)
-		{
-			Rect r = rectTransform.rect;
-			float size = axis == 0 ? r.width : r.height;
-			bool controlSize = axis == 0 ? m_ChildControlWidth : m_ChildControlHeight;
-			float alignment = GetAlignmentOnAxis(axis);
-			float combinedPadding = axis == 0 ? m_Padding.horizontal : m_Padding.vertical;
-			if (isVertical ^ (axis == 1))
-			{
-				foreach (RectTransform child in rectChildren)
-				{
-					GetChildSizes(child, axis, out float min, out float preferred, out float flexible);
-					float space = Mathf.Clamp(size - combinedPadding, min, flexible > 0f ? size : preferred);
-					float start = GetStartOffset(axis, space);
-					PlaceChild(child, axis, start, space, controlSize, alignment);
-				}
-				return;
-			}
-			float pos = axis == 0 ? m_Padding.left : m_Padding.top;
-			float totalMin = GetTotalMinSize(axis);
-			float totalPreferred = GetTotalPreferredSize(axis);
-			float totalFlexible = GetTotalFlexibleSize(axis);
-			if (totalFlexible == 0f && totalPreferred < size)
-			{
-				pos = GetStartOffset(axis, totalPreferred - combinedPadding);
-			}
-			float minMaxLerp = totalMin != totalPreferred ? Mathf.Clamp01((size - totalMin) / (totalPreferred - totalMin)) : 0f;
-			float flexibleMultiplier = size > totalPreferred && totalFlexible > 0f ? (size - totalPreferred) / totalFlexible : 0f;
-			foreach (RectTransform child in rectChildren)
-			{
-				GetChildSizes(child, axis, out float min, out float preferred, out float flexible);
-				float childSize = Mathf.Lerp(min, preferred, minMaxLerp) + flexible * flexibleMultiplier;
-				PlaceChild(child, axis, pos, childSize, controlSize, alignment);
-				pos += childSize + m_Spacing;
-			}
-		}
-
-		void PlaceChild(RectTransform child, int axis, float pos, float space, bool controlSize, float alignment)
-		{
-			if (controlSize)
-			{
-				SetChildAlongAxis(child, axis, pos, space);
-			}
-			else
-			{
-				float size = child.sizeDelta[axis];
-				SetChildAlongAxis(child, axis, pos + (space - size) * alignment, size);
-			}
-		}
-	}
-
-	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
+	/// <summary>
+	/// Puts the children side by side from the left edge, each as wide as it prefers; when the row is narrower than that,
+	/// every child gives up the same share of the width it has above its minimum. Heights are left to the children.
+	/// </summary>
+	public class HorizontalLayoutGroup : LayoutGroup
 	{
 		public override void CalculateLayoutInputHorizontal()
 		{
-			base.CalculateLayoutInputHorizontal();
-			CalcAlongAxis(0, false);
+			neededMin.x = neededPreferred.x = 0f;
+			foreach (RectTransform child in Children())
+			{
+				neededMin.x += LayoutUtility.GetMinSize(child, 0);
+				neededPreferred.x += LayoutUtility.GetPreferredSize(child, 0);
+			}
 		}
 
 		public override void CalculateLayoutInputVertical()
 		{
-			CalcAlongAxis(1, false);
+			neededMin.y = neededPreferred.y = 0f;
+			foreach (RectTransform child in Children())
+			{
+				neededMin.y = Mathf.Max(neededMin.y, LayoutUtility.GetMinSize(child, 1));
+				neededPreferred.y = Mathf.Max(neededPreferred.y, LayoutUtility.GetPreferredSize(child, 1));
+			}
 		}
 
 		public override void SetLayoutHorizontal()
 		{
-			SetChildrenAlongAxis(0, false);
+			float extra = neededPreferred.x - neededMin.x;
+			float share = extra > 0f ? Mathf.Clamp01((rectTransform.rect.width - neededMin.x) / extra) : 1f;
+			float left = 0f;
+			foreach (RectTransform child in Children())
+			{
+				float min = LayoutUtility.GetMinSize(child, 0);
+				float width = min + (LayoutUtility.GetPreferredSize(child, 0) - min) * share;
+				child.anchorMin = new Vector2(0f, child.anchorMin.y);
+				child.anchorMax = new Vector2(0f, child.anchorMax.y);
+				child.sizeDelta = new Vector2(width, child.sizeDelta.y);
+				child.anchoredPosition = new Vector2(left + width * child.pivot.x, child.anchoredPosition.y);
+				left += width;
+			}
 		}
 
 		public override void SetLayoutVertical()
 		{
-			SetChildrenAlongAxis(1, false);
 		}
 	}
 }
