@@ -242,6 +242,24 @@ public class BattleAITests : EngineTest
 	}
 
 	[Fact]
+	public void OnTheWayToTheRallyPointAnOutnumberedUnitFallsBackUnlessItIsArtillery()
+	{
+		Battle();
+		var capture = new Goal(CommanderManager.instance.DefaultAI, Point(ESide.North, 300f));
+		var line = Unit(ESide.South, 0f, 250f, 100f);
+		var guns = Unit(ESide.South, 20f, 250f, 100f);
+		guns.kind = EUnitKind.Artillery;
+		capture.AddAlly(line);
+		capture.AddAlly(guns);
+		capture.AddAlly(Unit(ESide.South, 0f, -50f, 1000f));
+		Unit(ESide.North, 0f, 300f, 3000f);
+
+		GOAP.AI.Precondition.InGoalArea.Create(capture).NextAction.Run(0.1f);
+		Assert.True(line.State(EUnitState.Fallback));
+		Assert.False(guns.State(EUnitState.Fallback));
+	}
+
+	[Fact]
 	public void EveryThirtySecondsTheAiTakesTheSettingsOfTheFirstAiGoalWhoseObjectivesHold()
 	{
 		Battle();
