@@ -7,11 +7,8 @@ namespace Steamworks
 	[AttributeUsage(AttributeTargets.Struct)]
 	public class CallbackIdentityAttribute : Attribute
 	{
-		public int Identity { get; set; }
-
 		public CallbackIdentityAttribute(int callbackNum)
 		{
-			Identity = callbackNum;
 		}
 	}
 
@@ -94,41 +91,26 @@ namespace Steamworks
 
 	public enum EResult
 	{
-		k_EResultOK = 1,
-		k_EResultFail = 2,
-		k_EResultNoConnection = 3
 	}
 
 	public enum ECheckFileSignature
 	{
-		k_ECheckFileSignatureInvalidSignature = 0,
-		k_ECheckFileSignatureValidSignature = 1,
-		k_ECheckFileSignatureFileNotFound = 2,
-		k_ECheckFileSignatureNoSignaturesFoundForThisApp = 3,
-		k_ECheckFileSignatureNoSignaturesFoundForThisFile = 4
 	}
 
 	public enum EBroadcastUploadResult
 	{
-		k_EBroadcastUploadResultNone = 0,
-		k_EBroadcastUploadResultOK = 1,
-		k_EBroadcastUploadResultInitFailed = 2
 	}
 
 	public enum EBeginAuthSessionResult
 	{
 		k_EBeginAuthSessionResultOK = 0,
 		k_EBeginAuthSessionResultInvalidTicket = 1,
-		k_EBeginAuthSessionResultDuplicateRequest = 2,
-		k_EBeginAuthSessionResultInvalidVersion = 3,
-		k_EBeginAuthSessionResultGameMismatch = 4,
-		k_EBeginAuthSessionResultExpiredTicket = 5
+		k_EBeginAuthSessionResultDuplicateRequest = 2
 	}
 
 	public enum EUserHasLicenseForAppResult
 	{
 		k_EUserHasLicenseResultHasLicense = 0,
-		k_EUserHasLicenseResultDoesNotHaveLicense = 1,
-		k_EUserHasLicenseResultNoAuth = 2
+		k_EUserHasLicenseResultDoesNotHaveLicense = 1
 	}
 }

@@ -51,8 +51,6 @@ namespace UnityEngine
 
 	public static class NavMesh
 	{
-		public const int AllAreas = -1;
-
 		static readonly List<string> areas = new List<string> { "Walkable", "Not Walkable", "Jump" };
 
 		/// <summary>Unity's built-in areas are 0 to 2; the project's own are not known here, so each other name gets the next free index when first asked for.</summary>

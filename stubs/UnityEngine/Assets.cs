@@ -94,19 +94,6 @@ namespace UnityEngine
 			return y * width + x;
 		}
 
-		public Color GetPixel(int x, int y)
-		{
-			return pixels.Length == 0 ? new Color(0f, 0f, 0f, 0f) : ToColor(pixels[Index(x, y)]);
-		}
-
-		public void SetPixel(int x, int y, Color color)
-		{
-			if (x >= 0 && y >= 0 && x < width && y < height)
-			{
-				pixels[y * width + x] = ToColor32(color);
-			}
-		}
-
 		public Color[] GetPixels(int miplevel = 0)
 		{
 			return pixels.Select(ToColor).ToArray();
@@ -115,15 +102,6 @@ namespace UnityEngine
 		public Color32[] GetPixels32(int miplevel = 0)
 		{
 			return (Color32[])pixels.Clone();
-		}
-
-		public void SetPixels32(Color32[] colors, int miplevel = 0)
-		{
-			if (colors.Length < pixels.Length)
-			{
-				throw new ArgumentException("Array size must be at least width*height");
-			}
-			Array.Copy(colors, pixels, pixels.Length);
 		}
 
 		internal static Color ToColor(Color32 c)
@@ -417,11 +395,6 @@ namespace UnityEngine
 		public void SetVector(string name, Vector4 value)
 		{
 			properties[name] = value;
-		}
-
-		public Vector4 GetVector(string name)
-		{
-			return Get(name, default(Vector4));
 		}
 
 		public void SetTexture(string name, Texture value)

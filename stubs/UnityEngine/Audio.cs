@@ -213,19 +213,9 @@ namespace UnityEngine
 			parameters[id] = value;
 		}
 
-		public bool GetBool(int id)
-		{
-			return parameters.TryGetValue(id, out object v) && v is bool b && b;
-		}
-
 		public void SetInteger(int id, int value)
 		{
 			parameters[id] = value;
-		}
-
-		public int GetInteger(int id)
-		{
-			return parameters.TryGetValue(id, out object v) && v is int i ? i : 0;
 		}
 	}
 }

@@ -231,13 +231,13 @@ namespace UnityEngine
 			}
 			if (!gameObject.activeInHierarchy || isDestroyed)
 			{
-				FrameLoop.StopCoroutines(this, null);
+				FrameLoop.StopCoroutines(this);
 			}
 		}
 
 		internal override void OnDestroyed()
 		{
-			FrameLoop.StopCoroutines(this, null);
+			FrameLoop.StopCoroutines(this);
 			FrameLoop.CancelInvokes(this, null);
 			if (awoken)
 			{
@@ -249,22 +249,7 @@ namespace UnityEngine
 
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
-			return FrameLoop.StartCoroutine(this, routine, null);
-		}
-
-		public void StopCoroutine(Coroutine routine)
-		{
-			FrameLoop.StopCoroutines(this, c => c == routine);
-		}
-
-		public void StopCoroutine(IEnumerator routine)
-		{
-			FrameLoop.StopCoroutines(this, c => c.root == routine);
-		}
-
-		public void StopCoroutine(string methodName)
-		{
-			FrameLoop.StopCoroutines(this, c => c.methodName == methodName);
+			return FrameLoop.StartCoroutine(this, routine);
 		}
 
 		// Invoke

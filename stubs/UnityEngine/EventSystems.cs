@@ -210,7 +210,6 @@ namespace UnityEngine.EventSystems
 		public static EventFunction<IDropHandler> dropHandler { get; } = (h, d) => h.OnDrop(ValidateEventData<PointerEventData>(d));
 		public static EventFunction<ISelectHandler> selectHandler { get; } = (h, d) => h.OnSelect(d);
 		public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, d) => h.OnDeselect(d);
-		public static EventFunction<ISubmitHandler> submitHandler { get; } = (h, d) => h.OnSubmit(d);
 
 		/// <summary>The components of an active object that implement T and are enabled (components that cannot be disabled always count).</summary>
 		static List<T> GetEventList<T>(GameObject go) where T : IEventSystemHandler

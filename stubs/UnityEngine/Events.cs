@@ -103,11 +103,6 @@ namespace UnityEngine.Events
 		{
 			get { return listeners ?? (listeners = new List<Delegate>()); }
 		}
-
-		public void RemoveAllListeners()
-		{
-			Listeners.Clear();
-		}
 	}
 
 	[Serializable]

@@ -95,7 +95,7 @@ namespace UnityEngine
 						object result = Messages.Call(b, "Start");
 						if (result is IEnumerator routine)
 						{
-							StartCoroutine(b, routine, "Start");
+							StartCoroutine(b, routine);
 						}
 					}
 				}
@@ -187,9 +187,9 @@ namespace UnityEngine
 
 		// Coroutines
 
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
-			Coroutine c = new Coroutine(owner, routine, methodName);
+			Coroutine c = new Coroutine(owner, routine);
 			if (!owner.gameObject.activeInHierarchy)
 			{
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
@@ -201,11 +201,11 @@ namespace UnityEngine
 			return c;
 		}
 
-		internal static void StopCoroutines(MonoBehaviour owner, Func<Coroutine, bool> match)
+		internal static void StopCoroutines(MonoBehaviour owner)
 		{
 			foreach (Coroutine c in coroutines.ToArray())
 			{
-				if (c.owner == (object)owner && (match == null || match(c)))
+				if (c.owner == (object)owner)
 				{
 					c.done = true;
 					coroutines.Remove(c);
@@ -245,8 +245,6 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal readonly MonoBehaviour owner;
-		internal readonly IEnumerator root;
-		internal readonly string methodName;
 		internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
 		internal bool done;
 		internal bool waitingForEndOfFrame;
@@ -254,11 +252,9 @@ namespace UnityEngine
 		object waitingFor;
 		float resumeTime;
 
-		internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			this.owner = owner;
-			root = routine;
-			this.methodName = methodName;
 			stack.Push(routine);
 		}
 

@@ -2,22 +2,13 @@
 namespace UnityEngine
 {
 	/// <summary>
-	/// Global random source. It starts from a time-based seed; InitState gives a repeatable
-	/// sequence for a given seed. The sequence is System.Random's, not Unity's.
+	/// Global random source. It starts from a time-based seed. The sequence is System.Random's,
+	/// not Unity's.
 	/// </summary>
 	public static class Random
 	{
 		static readonly object sync = new object();
 		static System.Random generator = new System.Random();
-
-		/// <summary>Restarts the sequence from seed; the same seed gives the same values.</summary>
-		public static void InitState(int seed)
-		{
-			lock (sync)
-			{
-				generator = new System.Random(seed);
-			}
-		}
 
 		/// <summary>A float in 0..1, both ends included.</summary>
 		public static float value

@@ -292,16 +292,6 @@ namespace UnityEngine
 			return Quaternion.Inverse(rotation) * d;
 		}
 
-		public void Translate(Vector3 translation, Space relativeTo = Space.Self)
-		{
-			position += relativeTo == Space.World ? translation : TransformDirection(translation);
-		}
-
-		public void Translate(float x, float y, float z, Space relativeTo = Space.Self)
-		{
-			Translate(new Vector3(x, y, z), relativeTo);
-		}
-
 		public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
 		{
 			Quaternion q = Quaternion.Euler(eulers);

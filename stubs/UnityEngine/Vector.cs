@@ -356,18 +356,6 @@ namespace UnityEngine
 			return (float)Math.Acos(dot) * Mathf.Rad2Deg;
 		}
 
-		/// <summary>
-		/// Angle(from, to) with the sign of the rotation about axis; a cross product perpendicular
-		/// to the axis counts as positive.
-		/// </summary>
-		public static float SignedAngle(Vector3 from, Vector3 to, Vector3 axis)
-		{
-			float unsignedAngle = Angle(from, to);
-			Vector3 cross = Cross(from, to);
-			float side = axis.x * cross.x + axis.y * cross.y + axis.z * cross.z;
-			return side >= 0f ? unsignedAngle : -unsignedAngle;
-		}
-
 		public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
 		{
 			t = Mathf.Clamp01(t);
