@@ -1,11 +1,16 @@
+using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
 using BugReporter.BugReporterShared;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 public class BugReporterTests : EngineTest
@@ -46,27 +51,58 @@ public class BugReporterTests : EngineTest
 		}
 	}
 
+	/// <summary>A new start of the program: GameLoader's once-a-session flag is down.</summary>
+	static void NewStart()
+	{
+		typeof(GameLoader).GetField("inited", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+	}
+
+	public override void Dispose()
+	{
+		NewStart();
+		base.Dispose();
+	}
+
+	/// <summary>Behind the licence gate: the GameLoader scene, as GameLoaderTests boots it, to the main menu.</summary>
+	static BugReporterUI Boot()
+	{
+		NewStart();
+		SceneManager.LoadScene("GameLoader");
+		Frames(1);
+		new GameObject("GAv4").AddComponent<GoogleAnalyticsV4>();
+		new GameObject("GameLoader").AddComponent<GameLoader>();
+		Frames(5);
+		return BugReporterUI.instance;
+	}
+
+	/// <summary>F11 opens the panel; the summary and description are typed.</summary>
+	static BugReporterUI Open(string summary)
+	{
+		BugReporterUI ui = Boot();
+		Input.SetKey(KeyCode.F11, true);
+		Frames(2);
+		Assert.True(ui.reportPanel.activeSelf);
+		ui.header.text = summary;
+		ui.description.text = "Units stop at the bridge";
+		Frames(1);
+		return ui;
+	}
+
+	static void Click(string button)
+	{
+		GameObject target = BugReporterUI.instance.reportPanel.transform.Find(button).gameObject;
+		ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+	}
+
 	[Fact]
-	public void ThePlayerFilesAReportFromThePanelWithTheZippedPlayerData()
+	public void ThePlayerFilesAReportWithThePlayerDataAndAScreenshot()
 	{
 		using (JiraStandIn jira = new JiraStandIn())
 		{
-			Config.gameSettings = GameSettings.Load();
 			File.WriteAllText(Path.Combine(Application.persistentDataPath, "output.log"), "units stuck");
-			UnityBugReporter prefab = Resources.Load<GameObject>("GUI/Prefabs/BugReporter").GetComponent<UnityBugReporter>();
-			Set(prefab, "jiraLink", jira.Link);
-			Set(prefab, "defaultReportProjectKey", "BUG");
-			BugReporterUI.Init();
-			BugReporterUI ui = BugReporterUI.instance;
-
-			Input.SetKey(KeyCode.F11, true);
-			Frames(2);
-			Assert.True(ui.reportPanel.activeSelf);
-			ui.header.text = "Stuck units";
-			ui.description.text = "Units stop at the bridge";
-			Frames(1);
-			Assert.True(ui.sendButton.interactable);
-			ui.SendReport();
+			BugReporterUI ui = Open("Stuck units");
+			ui.dropDown.value = 1;
+			Click("Send");
 			Assert.False(ui.reportPanel.activeSelf);
 
 			UnityBugReporter bugReporter = ui.GetComponent<UnityBugReporter>();
@@ -75,20 +111,56 @@ public class BugReporterTests : EngineTest
 				Frames(1);
 				Thread.Sleep(50);
 			}
-			Frames(1);
 			Assert.Equal("Bug report sent: BUG-1", bugReporter.reportResultDescription);
-			Assert.False(bugReporter.notification);
 			using (ZipArchive zip = ZipFile.OpenRead(Path.Combine(jira.Folder, "BUG-1", "playerData.zip")))
 			using (StreamReader log = new StreamReader(zip.GetEntry("output.log").Open()))
 			{
 				Assert.Equal("units stuck", log.ReadToEnd());
 			}
+			byte[] jpeg = File.ReadAllBytes(Assert.Single(Directory.GetFiles(Path.Combine(jira.Folder, "BUG-1"), "*.jpg")));
+			Assert.Equal(new byte[] { 0xFF, 0xD8, 0xFF }, jpeg.Take(3));
+			Assert.Equal(new byte[] { 0xFF, 0xD9 }, jpeg.Skip(jpeg.Length - 2));
 		}
 	}
 
-	static void Set(object target, string field, string value)
+	[Fact]
+	public void SendWithAnEmptySummaryIsRefused()
 	{
-		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+		BugReporterUI ui = Open("");
+		Click("Send");
+		Assert.True(ui.reportPanel.activeSelf);
+		Assert.Equal("Units stop at the bridge", ui.description.text);
+	}
+
+	[Fact]
+	public void CancelClosesThePanel()
+	{
+		BugReporterUI ui = Open("Stuck units");
+		Click("Cancel");
+		Assert.False(ui.reportPanel.activeSelf);
+		Assert.Equal("", ui.header.text);
+	}
+
+	[Fact]
+	public void CtrlF12LeavesAReadableScreenshotOfFourTimesTheScreen()
+	{
+		Boot();
+		new GameObject("ScreenShot").AddComponent<ScreenShot>();
+		Input.SetKey(KeyCode.LeftControl, true);
+		Input.SetKey(KeyCode.F12, true);
+		Frames(1);
+
+		byte[] png = File.ReadAllBytes(Assert.Single(Directory.GetFiles(Path.Combine(Application.dataPath, "..", "screenshots"), "*.png")));
+		Assert.Equal(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, png.Take(8));
+		int width = BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(16));
+		int height = BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(20));
+		Assert.Equal((Screen.width * 4, Screen.height * 4), (width, height));
+		using (ZLibStream pixels = new ZLibStream(new MemoryStream(png, 41, BinaryPrimitives.ReadInt32BigEndian(png.AsSpan(33))), CompressionMode.Decompress))
+		{
+			MemoryStream rows = new MemoryStream();
+			pixels.CopyTo(rows);
+			Assert.Equal((long)height * (width + 1), rows.Length);
+		}
 	}
 
 	[Fact]

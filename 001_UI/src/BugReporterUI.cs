@@ -105,8 +105,18 @@ public class BugReporterUI : MonoBehaviour
     
     private IEnumerator CaptureScreenshot(Action<Texture2D> onCaptureComplete)
     {
+        yield return new WaitForEndOfFrame();
+
+        var texture = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
+        texture.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
+        texture.Apply();
+
+        if (onCaptureComplete != null)
+        {
+            onCaptureComplete(texture);
+        }
+
         bIsLocked = false;
-        yield break;
     }
 
     /// <summary>

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using Newtonsoft.Json;
 
 namespace UnityEngine
@@ -112,10 +113,71 @@ namespace UnityEngine
 			isQuitting = false;
 		}
 
-		/// <summary>There is no renderer: the screenshot is a blank file.</summary>
+		/// <summary>There is no renderer: the screenshot is a black PNG of the screen's size times superSize.</summary>
 		public static void CaptureScreenshot(string filename, int superSize = 0)
 		{
-			File.WriteAllBytes(Path.IsPathRooted(filename) ? filename : Path.Combine(dataFolder, filename), new byte[0]);
+			int scale = Math.Max(1, superSize);
+			File.WriteAllBytes(Path.IsPathRooted(filename) ? filename : Path.Combine(dataFolder, filename), BlankPng(Screen.width * scale, Screen.height * scale));
+		}
+
+		/// <summary>A PNG of 8-bit grey pixels, all 0: zlib-deflated rows of zeros.</summary>
+		static byte[] BlankPng(int width, int height)
+		{
+			MemoryStream png = new MemoryStream();
+			png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 }, 0, 8);
+			byte[] header = new byte[13];
+			BigEndian(header, 0, (uint)width);
+			BigEndian(header, 4, (uint)height);
+			header[8] = 8;
+			Chunk(png, "IHDR", header);
+			MemoryStream data = new MemoryStream();
+			data.WriteByte(0x78);
+			data.WriteByte(0x01);
+			byte[] row = new byte[width + 1];
+			using (DeflateStream deflate = new DeflateStream(data, CompressionLevel.Fastest, true))
+			{
+				for (int y = 0; y < height; y++)
+				{
+					deflate.Write(row, 0, row.Length);
+				}
+			}
+			// Adler-32 of n zero bytes: a stays 1, b is n.
+			byte[] adler = new byte[4];
+			BigEndian(adler, 0, (uint)((long)height * row.Length % 65521) << 16 | 1);
+			data.Write(adler, 0, 4);
+			Chunk(png, "IDAT", data.ToArray());
+			Chunk(png, "IEND", new byte[0]);
+			return png.ToArray();
+		}
+
+		static void Chunk(Stream png, string type, byte[] data)
+		{
+			byte[] bytes = new byte[data.Length + 12];
+			BigEndian(bytes, 0, (uint)data.Length);
+			for (int i = 0; i < 4; i++)
+			{
+				bytes[4 + i] = (byte)type[i];
+			}
+			Array.Copy(data, 0, bytes, 8, data.Length);
+			uint crc = 0xFFFFFFFF;
+			for (int i = 4; i < bytes.Length - 4; i++)
+			{
+				crc ^= bytes[i];
+				for (int k = 0; k < 8; k++)
+				{
+					crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
+				}
+			}
+			BigEndian(bytes, bytes.Length - 4, ~crc);
+			png.Write(bytes, 0, bytes.Length);
+		}
+
+		static void BigEndian(byte[] bytes, int at, uint value)
+		{
+			for (int i = 0; i < 4; i++)
+			{
+				bytes[at + i] = (byte)(value >> (24 - 8 * i));
+			}
 		}
 
 		/// <summary>An exception in a handler is logged and goes no further; the handlers do not hear their own logging.</summary>

@@ -141,6 +141,18 @@ namespace UnityEngine
 			return (byte)Mathf.Round(Mathf.Clamp01(f) * 255f);
 		}
 
+		/// <summary>Reads the screen's pixels in the rectangle into the texture at (destX, destY): nothing is drawn, so they are black.</summary>
+		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
+		{
+			for (int y = Math.Max(destY, 0); y < Math.Min(destY + (int)source.height, height); y++)
+			{
+				for (int x = Math.Max(destX, 0); x < Math.Min(destX + (int)source.width, width); x++)
+				{
+					pixels[y * width + x] = new Color32(0, 0, 0, 255);
+				}
+			}
+		}
+
 		public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
 		{
 		}
