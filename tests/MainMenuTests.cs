@@ -19,9 +19,9 @@ public class MainMenuTests : EngineTest
 		menu.rightPanel = Page<UIPage_MainMenu_RightPanel>();
 		menu.rightPanel.contentGO = new GameObject("Content");
 		menu.pages.campaignIntro = Page<UIPage_MainMenu_CampaignIntro>();
-		menu.pages.chooseWestPointAcademy = Ancestry(EPage.CampaignIntro, EPage.MexicanWar);
-		menu.pages.chooseMexicanWar = Ancestry(EPage.WestPointAcademy, EPage.PeaceTime);
-		menu.pages.choosePeaceTime = Ancestry(EPage.MexicanWar, EPage.ChooseSideCampaign);
+		menu.pages.chooseWestPointAcademy = Ancestry(EPage.CampaignIntro, EPage.MexicanWar, new PlayerController.CommanderData { politics = 1, economy = 2, reconnaissance = 2 });
+		menu.pages.chooseMexicanWar = Ancestry(EPage.WestPointAcademy, EPage.PeaceTime, new PlayerController.CommanderData { economy = 1, medicine = 1, reconnaissance = 1 });
+		menu.pages.choosePeaceTime = Ancestry(EPage.MexicanWar, EPage.ChooseSideCampaign, new PlayerController.CommanderData { politics = 1, training = 2, logistics = 1 });
 		menu.pages.chooseSideCampaign = Page<UIPage_MainMenu_ChooseSideCampaign>();
 		var difficulty = menu.pages.chooseDifficultyCampaign = Page<UIPage_MainMenu_ChooseDifficultyCampaign>();
 		difficulty.rankImage = new[] { Part<Image>(), Part<Image>(), Part<Image>() };
@@ -63,17 +63,48 @@ public class MainMenuTests : EngineTest
 		return go.AddComponent<T>();
 	}
 
-	static UIPage_MainMenu_ChooseAncestry Ancestry(EPage previous, EPage next)
+	static UIPage_MainMenu_ChooseAncestry Ancestry(EPage previous, EPage next, PlayerController.CommanderData commander)
 	{
 		var page = Page<UIPage_MainMenu_ChooseAncestry>();
 		page.previousPage = previous;
 		page.nextPage = next;
+		page.defaultElement = Part<UIPage_MainMenu_ChooseAncestry_Element>();
+		page.defaultElement.commander = commander;
 		return page;
+	}
+
+	/// <summary>The take-a-lead page's art: its name field, stats and bonus texts.</summary>
+	void BuildTakeALead()
+	{
+		var page = menu.pages.takeALead;
+		page.transform.SetParent(null);
+		page.nameField = Part<InputField>();
+		page.applyButton = Part<Button>();
+		page.advicerToggle = Part<Toggle>();
+		page.sideFlag = Part<Image>();
+		page.northFlag = Rank();
+		page.southFlag = Rank();
+		foreach (var field in typeof(UIPage_MainMenu_TakeALead).GetFields())
+		{
+			if (field.FieldType == typeof(UIPage_MainMenu_TakeALead_StatElement))
+			{
+				var stat = Part<UIPage_MainMenu_TakeALead_StatElement>();
+				stat.valueText = Part<Text>();
+				stat.valueGO = new GameObject[0];
+				field.SetValue(page, stat);
+			}
+			else if (field.FieldType == typeof(Text))
+			{
+				field.SetValue(page, Part<Text>());
+			}
+		}
 	}
 
 	[Fact]
 	public void ANewCampaignLeadsThroughTheIntroAncestrySideAndDifficultyToTakingTheLead()
 	{
+		Config.gameSettings = GameSettings.Load();
+		BuildTakeALead();
 		menu.rightPanel.OnNewCampaignClick();
 		Assert.Equal(EStartMode.CampaignBattle, RuntimeVars.startMode);
 		Assert.Equal(EPage.CampaignIntro, menu.CurrentPage);
@@ -99,6 +130,15 @@ public class MainMenuTests : EngineTest
 		Assert.Same(difficulty.rankSouth[1], menu.pages.takeALead.rankImg.sprite);
 		Assert.True(menu.pages.takeALead.gameObject.activeSelf);
 		Assert.False(difficulty.gameObject.activeSelf);
+		// The commander sums the three ancestry choices; the page shows the settings' bonuses for those points.
+		var lead = menu.pages.takeALead;
+		Assert.Equal("3", lead.economy.valueText.text);
+		Assert.Equal("10%", lead.incomeValueText.text);
+		Assert.Equal("9%", lead.discountValueText.text);
+		Assert.Equal("-6%", lead.veteranCostValueText.text);
+		Assert.Equal("5 %", lead.ammoValueText.text);
+		Assert.Equal(I2.Loc.ScriptLocalization.Get("Shared/CommanderBonus/EnemyInfoTrivial"), lead.enemyInfoValueText.text);
+		Assert.Same(lead.southFlag, lead.sideFlag.sprite);
 	}
 
 	[Fact]
