@@ -49,6 +49,15 @@ public class MainMenuTests : EngineTest
 		Assert.Same(difficulty.rankSouth[1], menu.pages.takeALead.rankImg.sprite);
 		Assert.True(menu.pages.takeALead.gameObject.activeSelf);
 		Assert.False(difficulty.gameObject.activeSelf);
+		// The commander sums the three paths' first choices; the page shows the game settings' bonuses for those points.
+		var lead = menu.pages.takeALead;
+		Assert.Equal("2", lead.training.valueText.text);
+		Assert.Equal("-6%", lead.veteranCostValueText.text);
+		Assert.Equal("5%", lead.unitRestoreValueText.text);
+		Assert.Equal("0%", lead.discountValueText.text);
+		Assert.Equal("5 %", lead.ammoValueText.text);
+		Assert.Equal(I2.Loc.ScriptLocalization.Get("Shared/CommanderBonus/EnemyInfoNone"), lead.enemyInfoValueText.text);
+		Assert.Same(lead.southFlag, lead.sideFlag.sprite);
 	}
 
 	[Fact]
