@@ -150,7 +150,7 @@ public static class Scenes
 		return screen;
 	}
 
-	/// <summary>The globe behind the menu and the camp: the main camera with its camera controller and particles, and the map's markers with their HUD template.</summary>
+	/// <summary>The globe behind the menu and the camp: the main camera with its camera controller and particles, the map's HUD template, and a marker for each place that the shipped battle lists and campaigns name.</summary>
 	public static void Globe()
 	{
 		var camera = new GameObject("Main Camera") { tag = "MainCamera" };
@@ -176,6 +176,20 @@ public static class Scenes
 		{
 			markers.Add(battle.historicalBattle[0].sceneMarker);
 		}
+		foreach (string side in new[] { "North", "South" })
+		{
+			CampaignSettings campaign = Resources.Load<CampaignSettings>("Campaign/" + side);
+			foreach (CampaignSettings.Stage stage in campaign != null ? campaign.stages : new CampaignSettings.Stage[0])
+			{
+				markers.Add(stage.mainBattle.sceneMarker);
+				foreach (Campaign.BattleSettings battle in stage.secondaryBattles)
+				{
+					markers.Add(battle.sceneMarker);
+				}
+			}
+		}
+		markers.Remove("");
+		markers.Remove(null);
 		foreach (string name in markers)
 		{
 			new GameObject(name).AddComponent<BattleMarker>().header = "GlobalMap/" + name;
@@ -319,7 +333,7 @@ public static class Scenes
 		{
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{
-				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsNotSerialized || f.GetValue(c) != null)
+				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsDefined(typeof(NonSerializedAttribute)) || f.GetValue(c) != null)
 				{
 					continue;
 				}
