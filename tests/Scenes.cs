@@ -51,10 +51,12 @@ public static class Scenes
 		}
 	}
 
-	/// <summary>The boot scene: the analytics object that GameLoader keeps, and GameLoader, for a new start of the program.</summary>
+	/// <summary>The boot scene: the analytics object that GameLoader keeps, and GameLoader, for a new start of the program
+	/// (the once-a-session flags down).</summary>
 	public static void GameLoader()
 	{
 		typeof(global::GameLoader).GetField("inited", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+		typeof(LevelManager).GetField("destroyInProgress", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 		new GameObject("GAv4").AddComponent<GoogleAnalyticsV4>();
 		new GameObject("GameLoader").AddComponent<global::GameLoader>();
 	}
