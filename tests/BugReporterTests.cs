@@ -10,7 +10,6 @@ using System.Threading;
 using BugReporter.BugReporterShared;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class BugReporterTests : EngineTest
@@ -51,26 +50,10 @@ public class BugReporterTests : EngineTest
 		}
 	}
 
-	/// <summary>A new start of the program: GameLoader's once-a-session flag is down.</summary>
-	static void NewStart()
-	{
-		typeof(GameLoader).GetField("inited", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
-	}
-
-	public override void Dispose()
-	{
-		NewStart();
-		base.Dispose();
-	}
-
-	/// <summary>Behind the licence gate: the GameLoader scene, as GameLoaderTests boots it, to the main menu.</summary>
+	/// <summary>Behind the licence gate: the GameLoader scene boots to the main menu.</summary>
 	static BugReporterUI Boot()
 	{
-		NewStart();
-		SceneManager.LoadScene("GameLoader");
-		Frames(1);
-		new GameObject("GAv4").AddComponent<GoogleAnalyticsV4>();
-		new GameObject("GameLoader").AddComponent<GameLoader>();
+		Scenes.Boot();
 		Frames(5);
 		return BugReporterUI.instance;
 	}
@@ -100,6 +83,8 @@ public class BugReporterTests : EngineTest
 		using (JiraStandIn jira = new JiraStandIn())
 		{
 			File.WriteAllText(Path.Combine(Application.persistentDataPath, "output.log"), "units stuck");
+			UnityBugReporter prefab = Resources.Load<GameObject>("GUI/Prefabs/BugReporter").GetComponent<UnityBugReporter>();
+			typeof(UnityBugReporter).GetField("jiraLink", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(prefab, jira.Link);
 			BugReporterUI ui = Open("Stuck units");
 			ui.dropDown.value = 1;
 			Click("Send");

@@ -1,9 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 
-/// <summary>Runs the Jira server stand-in (stubs/JiraServer) for one test, as the README says: on 127.0.0.1, at the port
-/// that the bug reporter prefab's link names.</summary>
+/// <summary>Runs the Jira server stand-in (stubs/JiraServer) on a free port of 127.0.0.1 for one test.</summary>
 public sealed class JiraStandIn : IDisposable
 {
 	readonly Process process;
@@ -12,7 +13,10 @@ public sealed class JiraStandIn : IDisposable
 
 	public JiraStandIn()
 	{
-		const int port = 8711;
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
 		string config = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd('/', '\\')));
 		string dll = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../stubs/JiraServer/bin", config, "net10.0/JiraServer.dll"));
 		process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" {port} \"{Folder}\"") { RedirectStandardOutput = true, UseShellExecute = false });
