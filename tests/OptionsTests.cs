@@ -73,9 +73,12 @@ public class OptionsTests : EngineTest
 		Assert.Equal(0.25f, SoundController.musicLevel);
 		Assert.Equal(0.75f, SoundController.volumeLevel);
 		Assert.False(Screen.fullScreen);
+		int width = Screen.width;
 
 		QualitySettings.SetQualityLevel(5);
+		Application.dataFolder = dataFolder;
 		Start();
+		Assert.Equal((width, false), (Screen.width, Screen.fullScreen));
 		OptionsData options = SavedConfigManager.currentOptions;
 		Assert.Equal(0.25f, options.musicVolume);
 		Assert.Equal(0.75f, options.soundVolume);
