@@ -48,6 +48,9 @@ public static class Scenes
 			case "GlobalMap":
 				Globe();
 				break;
+			case "CAMP_2D":
+				Camp2D();
+				break;
 		}
 	}
 
@@ -110,8 +113,13 @@ public static class Scenes
 		Template<UIPage_MainMenu_ChooseHistoricalBattle_SceneElement>(pages.chooseHistoricalBattle);
 		pages.chooseOwnBattle = Page<UIPage_MainMenu_ChooseOwnBattle>(root);
 		Template<UIPage_MainMenu_ChooseOwnBattle_SceneElement>(pages.chooseOwnBattle);
+		typeof(UIPage_MainMenu_ChooseOwnBattle_SceneElement).GetField("controller", BindingFlags.Instance | BindingFlags.NonPublic)
+			.SetValue(pages.chooseOwnBattle.GetComponentInChildren<UIPage_MainMenu_ChooseOwnBattle_SceneElement>(true), pages.chooseOwnBattle);
 		pages.chooseSideBasic = Page<UIPage_MainMenu_ChooseSide>(root);
-		pages.chooseDifficultyBasic = Page<UI.MainMenu.ChooseDifficulty.RootController>(root);
+		UI.MainMenu.ChooseDifficulty.RootController basic = pages.chooseDifficultyBasic = Page<UI.MainMenu.ChooseDifficulty.RootController>(root);
+		basic.rankImage = difficulty.rankImage;
+		basic.rankNorth = difficulty.rankNorth;
+		basic.rankSouth = difficulty.rankSouth;
 		pages.chooseCommander = Page<UIPage_MainMenu_ChooseCommander>(root);
 		pages.chooseCustomScenario = Page<UIPage_MainMenu_ChooseCustomScenario>(root);
 		pages.load = Page<UI.MainMenu.Load.RootController>(root);
@@ -164,6 +172,7 @@ public static class Scenes
 		map.SetActive(false);
 		var root = map.AddComponent<GlobalMap.RootController>();
 		root.markerHUD = (RectTransform)Part(typeof(MarkerHUD), map.transform).transform;
+		root.markerHUD.gameObject.AddComponent<Animator>();
 		root.markerHUD.gameObject.SetActive(false);
 		HistoricalBattlesSettings historical = HistoricalBattlesSettings.Load();
 		OwnBattlesSettings own = OwnBattlesSettings.Load();
@@ -356,5 +365,66 @@ public static class Scenes
 				}
 			}
 		}
+	}
+
+	/// <summary>
+	/// The army camp: Camp2DLoader with its prefabs, and a screen canvas with Camp2DUIController, its pages (hidden),
+	/// windows, menu, static and camp content. The camp loads the globe itself (GlobalMap, additive).
+	/// </summary>
+	public static Camp2DUIController Camp2D()
+	{
+		var loader = new GameObject("Camp2DLoader");
+		loader.SetActive(false);
+		Camp2DLoader camp = loader.AddComponent<Camp2DLoader>();
+		camp.playerPreferencesPrefab = Resources.Load<GameObject>("Prefabs/Camp2D/PlayerPreferences");
+		camp.screenShotPrefab = Resources.Load<GameObject>("Prefabs/Camp2D/ScreenShot");
+		loader.SetActive(true);
+
+		GameObject root = Canvas("Camp2D");
+		root.SetActive(false);
+		var ui = (Camp2DUIController)Part(typeof(Camp2DUIController), root.transform);
+		Camp2DUIController.Pages pages = ui.pages;
+		pages.army = CampPage<UI.Camp2D.Army.RootController>(root);
+		UI.Camp2D.Army.RootController army = pages.army;
+		foreach (Component hidden in new Component[] { army.brigadeInfo, army.brigadeNew, army.corpsInfo, army.corpsNew, army.divisionInfo, army.divisionNew, army.fameShop })
+		{
+			hidden.gameObject.SetActive(false);
+		}
+		Template<UI.Camp2D.Army.CorpsList.CorpsElement>(army.corpsList, "generalPrefab");
+		Template<UI.Camp2D.Army.CorpsContent.DivisionElement>(army.corpsContent, "divisionPrefab");
+		var division = army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionElement>(true);
+		Template<UI.Camp2D.Army.CorpsContent.BrigadeElement>(division, "brigadePrefab");
+		typeof(UI.Camp2D.Army.CorpsContent.DivisionElement).GetField("createBrigade", BindingFlags.Instance | BindingFlags.NonPublic)
+			.SetValue(division, Part(typeof(UI.Camp2D.Army.CorpsContent.NewBrigade.RootController), division.transform));
+		pages.armory = CampPage<UI.Camp2D.Armory.RootController>(root);
+		pages.barracks = CampPage<UI.Camp2D.Barracks.RootController>(root);
+		pages.career = CampPage<UI.Camp2D.Career.RootController>(root);
+		pages.map = CampPage<UI.Camp2D.Map.RootController>(root);
+		pages.campaignWin = CampPage<UI.Camp2D.CampaignWin.RootController>(root);
+		pages.campaignLoss = CampPage<UI.Camp2D.CampaignLoss.RootController>(root);
+		ui.pages = pages;
+		Camp2DUIController.Windows windows = ui.windows;
+		windows.battleReward = CampPage<UI.Camp2D.BattleReward.RootController>(root);
+		windows.newMedal = CampPage<UI.Camp2D.NewMedal.RootController>(root);
+		windows.poster = CampPage<UI.Camp2D.Poster.RootController>(root);
+		ui.windows = windows;
+		ui.menu.gameObject.SetActive(false);
+		UI.Camp2D.StaticContent.TimePanel time = root.GetComponentInChildren<UI.Camp2D.StaticContent.TimePanel>(true);
+		time.rankNorth = new Sprite[3];
+		time.rankSouth = new Sprite[3];
+		for (int i = 0; i < 3; i++)
+		{
+			time.rankNorth[i] = Resources.Load<Sprite>("GUI/Ranks/North" + i);
+			time.rankSouth[i] = Resources.Load<Sprite>("GUI/Ranks/South" + i);
+		}
+		root.SetActive(true);
+		return ui;
+	}
+
+	static T CampPage<T>(GameObject root) where T : Component
+	{
+		var page = (T)Part(typeof(T), root.transform);
+		page.gameObject.SetActive(false);
+		return page;
 	}
 }

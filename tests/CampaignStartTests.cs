@@ -1,0 +1,102 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>From the main menu into a new campaign's first battle, and into the camp of an own battle and a custom scenario.</summary>
+public class CampaignStartTests : EngineTest
+{
+	static MainMenuUIController Menu => MainMenuUIController.instance;
+
+	/// <summary>Boots to the main menu and waits for the loading screen to hide.</summary>
+	static void ToMainMenu()
+	{
+		Scenes.Boot();
+		Frames(120);
+		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+	}
+
+	static void ClickMenu(string button)
+	{
+		Scenes.Click(Menu.rightPanel.contentGO.transform.Find(button));
+	}
+
+	static PointerEventData LeftClick(int count)
+	{
+		return new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = count };
+	}
+
+	/// <summary>Own Battle, the first battle of the list, the North side, Normal: the custom scenario page is open.</summary>
+	static void ChooseOwnBattle()
+	{
+		ToMainMenu();
+		ClickMenu("OwnBattle");
+		var row = Menu.pages.chooseOwnBattle.GetComponentsInChildren<UIPage_MainMenu_ChooseOwnBattle_SceneElement>(true).First();
+		row.OnPointerClick(LeftClick(2));
+		Assert.Equal(MainMenuUIController.EPage.ChooseSideBasic, Menu.CurrentPage);
+		Menu.pages.chooseSideBasic.OnNorthClick();
+		Menu.pages.chooseDifficultyBasic.OnNormalClick();
+		Assert.Equal(MainMenuUIController.EPage.ChooseCustomScenario, Menu.CurrentPage);
+	}
+
+	static void AssertCampWithStartCorps(int academyOfficers)
+	{
+		Frames(120);
+		Assert.Equal("CAMP_2D", SceneManager.GetActiveScene().name);
+		Assert.True(Camp2DUIController.instance);
+		var corps = ArmyOrderController.instance.PlayerCorps.Single();
+		Assert.Equal("NorthGeneral", corps.strID);
+		Assert.Equal(2, corps.divisions.Single().units.Count);
+		Assert.Equal(5, PlayerController.instance.GetBrigades().Count);
+		Assert.Equal(academyOfficers, PlayerController.instance.AcademyOfficers.Count);
+	}
+
+	[Fact]
+	public void ANamedCommanderLeadsTheNewCampaignIntoItsFirstBattle()
+	{
+		ToMainMenu();
+		ClickMenu("NewCampaign");
+		Menu.pages.campaignIntro.OnNextClick();
+		Menu.pages.chooseWestPointAcademy.OnNextClick();
+		Menu.pages.chooseMexicanWar.OnNextClick();
+		Menu.pages.choosePeaceTime.OnNextClick();
+		Menu.pages.chooseSideCampaign.OnSouthClick();
+		Menu.pages.chooseDifficultyCampaign.OnNormalClick();
+		UIPage_MainMenu_TakeALead lead = Menu.pages.takeALead;
+		// Without a name there is nothing to apply.
+		Assert.False(lead.applyButton.gameObject.activeSelf);
+		lead.nameField.text = "Longstreet";
+		Assert.True(lead.applyButton.gameObject.activeSelf);
+		lead.OnNextClick();
+		Frames(120);
+
+		Assert.Equal("BullRun", SceneManager.GetActiveScene().name);
+		Assert.Equal(Campaign.EBattleType.Main, CampaignController.instance.GetData().currentBattle.battleType);
+		Assert.Equal("BullRun_South", CampaignController.instance.CurrentBattle.battleSettings.levelDataName);
+		Assert.Equal(3, CampaignController.instance.Stages.Length);
+		Assert.Equal("Longstreet", PlayerController.instance.CommanderName);
+		Assert.Equal("SouthGeneral", ArmyOrderController.instance.PlayerCorps.Single().strID);
+		Assert.Equal(5, PlayerController.instance.GetBrigades().Count);
+	}
+
+	[Fact]
+	public void AnOwnBattleOpensTheCampWithTheStartCorps()
+	{
+		ChooseOwnBattle();
+		Menu.pages.chooseCustomScenario.OnScenarioClick();
+		AssertCampWithStartCorps(1);
+		Assert.Equal(1000, PlayerController.instance.Gold);
+	}
+
+	[Fact]
+	public void ACustomScenarioOpensTheCampWithItsOwnCampAndTheAcademyOfficers()
+	{
+		ChooseOwnBattle();
+		Menu.pages.chooseCustomScenario.OnCustomClick();
+		// The stage offers four officers and the custom scenario four more.
+		AssertCampWithStartCorps(8);
+		Assert.Equal(5000, PlayerController.instance.Gold);
+	}
+}
