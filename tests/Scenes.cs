@@ -14,7 +14,7 @@ using EPage = MainMenuUIController.EPage;
 /// and the fields the scene sets), as the editor's scene files would create it. The game's own code does the rest.
 /// <see cref="Boot"/> starts behind the licence gate; from then on every load of a scene below builds its objects.
 /// </summary>
-public static class Scenes
+public static partial class Scenes
 {
 	/// <summary>Loads the GameLoader scene, as Preloader does once the licence is granted; the next frame builds it.</summary>
 	public static void Boot()
