@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>From the main menu into a new campaign's first battle, and into the camp of an own battle and a custom scenario.</summary>
+/// <summary>From the main menu into a new campaign's first battle, and into the camp of an own battle, a custom scenario and a saved game.</summary>
 public class CampaignStartTests : EngineTest
 {
 	static MainMenuUIController Menu => MainMenuUIController.instance;
@@ -98,5 +98,41 @@ public class CampaignStartTests : EngineTest
 		// The stage offers four officers and the custom scenario four more.
 		AssertCampWithStartCorps(8);
 		Assert.Equal(5000, PlayerController.instance.Gold);
+	}
+
+	/// <summary>Presses a key for one frame.</summary>
+	internal static void Press(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		Frames(1);
+		Input.SetKey(key, false);
+		Frames(1);
+	}
+
+	[Fact]
+	public void AGameSavedAtTheCampLoadsBackIntoTheCampFromTheMainMenu()
+	{
+		ChooseOwnBattle();
+		Menu.pages.chooseCustomScenario.OnScenarioClick();
+		Frames(120);
+		UI.Camp2D.Menu.RootController campMenu = Camp2DUIController.instance.menu;
+		Press(KeyCode.Escape);
+		campMenu.normalState.OnSaveClick();
+		var save = campMenu.saveState.GetComponentInChildren<UI.Shared.SaveGame.RootController>();
+		Scenes.Field<InputField>(Scenes.Field<UI.Shared.SaveGame.NewElement>(save, "newElement"), "nameInput").text = "Before Bull Run";
+		save.saveButton.onClick.Invoke();
+		// The saved message closes the menu.
+		Frames(120);
+		Press(KeyCode.Escape);
+		campMenu.normalState.OnExitClick();
+		Camp2DUIController.instance.windowsController.CurrentWindow.GetComponent<UI.Shared.Window.Confirmation.RootController>().OnOkClick();
+		Frames(120);
+
+		ClickMenu("Load");
+		var load = Menu.pages.load.GetComponentInChildren<UI.Shared.LoadGame.RootController>();
+		load.OnCustomClick();
+		load.GetComponentsInChildren<UI.Shared.LoadGame.SlotElement>().Single().OnPointerClick(LeftClick(2));
+		AssertCampWithStartCorps(1);
+		Assert.Equal("North", CampaignController.instance.CampSettings.name);
 	}
 }

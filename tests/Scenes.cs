@@ -54,10 +54,12 @@ public static partial class Scenes
 		}
 	}
 
-	/// <summary>The boot scene: the analytics object that GameLoader keeps, and GameLoader, for a new start of the program.</summary>
+	/// <summary>The boot scene: the analytics object that GameLoader keeps, and GameLoader, for a new start of the program (no battle held).</summary>
 	public static void GameLoader()
 	{
 		typeof(global::GameLoader).GetField("inited", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+		BattleController.instance = null;
+		MultiDayController.instance = null;
 		new GameObject("GAv4").AddComponent<GoogleAnalyticsV4>();
 		new GameObject("GameLoader").AddComponent<global::GameLoader>();
 	}
@@ -138,7 +140,7 @@ public static partial class Scenes
 	/// <summary>The options screen under the parent: each control's change previews (the volumes) and refreshes Apply, Apply applies.</summary>
 	public static UI.Shared.Options.RootController Options(Transform parent)
 	{
-		var screen = (UI.Shared.Options.RootController)Part(typeof(UI.Shared.Options.RootController), parent);
+		var screen = (UI.Shared.Options.RootController)Part(typeof(UI.Shared.Options.RootController), parent, 3);
 		var sound = screen.GetComponentInChildren<UI.Shared.Options.Sound>(true);
 		Field<Slider>(sound, "music").onValueChanged.AddListener(value => sound.UpdateMusic());
 		Field<Slider>(sound, "sfx").onValueChanged.AddListener(value => sound.UpdateVolume());
@@ -284,7 +286,7 @@ public static partial class Scenes
 	{
 		ScrollRect scroll = page.GetComponentInChildren<ScrollRect>(true);
 		Transform parent = scroll != null ? (Transform)scroll.content : page.transform;
-		Component row = Part(typeof(T), parent);
+		Component row = Part(typeof(T), parent, 2);
 		row.gameObject.SetActive(false);
 		page.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(page, row.transform);
 	}
@@ -303,9 +305,10 @@ public static partial class Scenes
 	/// <summary>
 	/// A UI part: a child object with the component, whose serialized references are filled as the scene fills them:
 	/// with the component above it that has the type, else a new child object holding it (objects, controls and
-	/// texts three levels down); events and arrays are made empty.
+	/// texts down to the sixth level of the scene, counted from the depth given, a list row's counted as a page's);
+	/// events and arrays are made empty.
 	/// </summary>
-	public static Component Part(Type type, Transform parent)
+	public static Component Part(Type type, Transform parent, int depth = 0)
 	{
 		GameObject go = Rect(type.Name, parent, Vector2.zero, new Vector2(100, 100));
 		Component c = go.AddComponent(type);
@@ -313,14 +316,13 @@ public static partial class Scenes
 		{
 			go.AddComponent<Image>();
 		}
-		Wire(c, go.transform);
+		Wire(c, go.transform, depth);
 		return c;
 	}
 
-	static void Wire(Component c, Transform parent)
+	static void Wire(Component c, Transform parent, int depth = 0)
 	{
-		int depth = 0;
-		for (Transform t = parent; t != null; t = t.parent)
+		for (Transform t = depth == 0 ? parent : null; t != null; t = t.parent)
 		{
 			depth++;
 		}
@@ -343,14 +345,14 @@ public static partial class Scenes
 				}
 				else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform))
 				{
-					Component above = parent.GetComponentInParent(type);
+					Component above = Array.Find(parent.GetComponentsInParent<Component>(true), type.IsInstanceOfType);
 					if (above != null)
 					{
 						f.SetValue(c, above);
 					}
 					else if (depth < 6)
 					{
-						Component part = Part(type, parent);
+						Component part = Part(type, parent, depth + 1);
 						part.name = f.Name;
 						f.SetValue(c, part);
 					}
@@ -408,7 +410,7 @@ public static partial class Scenes
 		windows.newMedal = CampPage<UI.Camp2D.NewMedal.RootController>(root);
 		windows.poster = CampPage<UI.Camp2D.Poster.RootController>(root);
 		ui.windows = windows;
-		ui.menu.gameObject.SetActive(false);
+		CampMenu(ui.menu);
 		UI.Camp2D.StaticContent.TimePanel time = root.GetComponentInChildren<UI.Camp2D.StaticContent.TimePanel>(true);
 		time.rankNorth = new Sprite[3];
 		time.rankSouth = new Sprite[3];
@@ -419,6 +421,30 @@ public static partial class Scenes
 		}
 		root.SetActive(true);
 		return ui;
+	}
+
+	/// <summary>
+	/// The camp menu (hidden): its normal, save, load and options panels, each panel's Back to the normal one. The save
+	/// panel holds the save list itself, which shows and hides the menu as it opens and closes.
+	/// </summary>
+	static void CampMenu(UI.Camp2D.Menu.RootController menu)
+	{
+		var save = menu.saveState.gameObject.AddComponent<UI.Shared.SaveGame.RootController>();
+		Wire(save, save.transform, 2);
+		Event(save, "OnBack").AddListener(menu.saveState.OnBackClick);
+		Template<UI.Shared.SaveGame.SlotElement>(save, "slotPrefab");
+		save.saveButton.onClick.AddListener(save.OnSaveClick);
+		var slot = Field<UI.Shared.SaveGame.NewElement>(save, "newElement");
+		Field<InputField>(slot, "nameInput").onValueChanged.AddListener(text => slot.OnNameChanged());
+		Field<InputField>(slot, "nameInput").onEndEdit.AddListener(text => slot.OnEndEdit());
+		var load = (UI.Shared.LoadGame.RootController)Part(typeof(UI.Shared.LoadGame.RootController), menu.loadState.transform, 2);
+		Event(load, "OnBack").AddListener(menu.loadState.OnBackClick);
+		Template<UI.Shared.LoadGame.SlotElement>(load, "slotPrefab");
+		Event(Options(menu.optionsState.transform), "OnCancel").AddListener(menu.optionsState.OnBackClick);
+		foreach (Component state in new Component[] { menu.normalState, menu.loadState, menu.optionsState, menu })
+		{
+			state.gameObject.SetActive(false);
+		}
 	}
 
 	static T CampPage<T>(GameObject root) where T : Component
