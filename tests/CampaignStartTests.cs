@@ -41,7 +41,7 @@ public class CampaignStartTests : EngineTest
 		Assert.Equal(MainMenuUIController.EPage.ChooseCustomScenario, Menu.CurrentPage);
 	}
 
-	static void AssertCampWithStartCorps(int academyOfficers)
+	void AssertCampWithStartCorps(int academyOfficers)
 	{
 		Frames(120);
 		Assert.Equal("CAMP_2D", SceneManager.GetActiveScene().name);
@@ -51,6 +51,9 @@ public class CampaignStartTests : EngineTest
 		Assert.Equal(2, corps.divisions.Single().units.Count);
 		Assert.Equal(5, PlayerController.instance.GetBrigades().Count);
 		Assert.Equal(academyOfficers, PlayerController.instance.AcademyOfficers.Count);
+		// The army page, open first, shows the corps and its commander, the player.
+		Assert.Equal(PlayerController.instance.CommanderName, corps.Commander.officer.LastName);
+		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
 	[Fact]
