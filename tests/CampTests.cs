@@ -1,11 +1,80 @@
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using EPage = Camp2DUIController.EPage;
 
-/// <summary>The army camp: a campaign started as LevelManager starts one, then the shop, career, officers, stages and rewards.</summary>
+/// <summary>The camp's pages through their own buttons, in the camp of an own battle and of a new campaign's second stage.</summary>
 public class CampTests : EngineTest
+{
+	static Camp2DUIController Camp => Camp2DUIController.instance;
+	static PlayerController Player => PlayerController.instance;
+
+	/// <summary>From the main menu into an own battle's camp on the North side.</summary>
+	static void ToOwnBattleCamp()
+	{
+		CampaignStartTests.ChooseOwnBattle();
+		CampaignStartTests.Menu.pages.chooseCustomScenario.OnScenarioClick();
+		Frames(120);
+	}
+
+	/// <summary>Clicks the page's header button.</summary>
+	static void Open(EPage page)
+	{
+		Camp.staticContent.GetComponentsInChildren<UI.Camp2D.StaticContent.PageHeaderButton>().Single(b => b.name == page.ToString()).OnPointerClick(CampaignStartTests.LeftClick(1));
+		Assert.Equal(page, Camp.CurrentPage);
+	}
+
+	/// <summary>A left click on a button or a list row.</summary>
+	static void Click(Component target)
+	{
+		((IPointerClickHandler)target).OnPointerClick(CampaignStartTests.LeftClick(1));
+	}
+
+	static T Row<T>(Component list, System.Func<T, bool> match) where T : Component
+	{
+		return list.GetComponentsInChildren<T>().Single(match);
+	}
+
+	[Fact]
+	public void TheArmoryBuysTwoWeaponsSellsOneBackAndRefusesAPurchaseBeyondTheGold()
+	{
+		ToOwnBattleCamp();
+		Open(EPage.Armory);
+		UI.Camp2D.Armory.RootController armory = Camp.pages.armory;
+		Slider count = Scenes.Field<Slider>(armory.actioPanel, "countSlider");
+		Button trade = Scenes.Field<Button>(armory.actioPanel, "sellBuyButton");
+
+		Click(Row<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, e => e.Weapon.template.name == "SmoothboreMusket"));
+		count.value = 30;
+		Click(trade);
+		Assert.Equal(1000 - 30 * 10, Player.Gold);
+		Click(Row<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, e => e.Weapon.template.name == "RifledMusket"));
+		// 40 rifled muskets at 20 cost more than the 700 left.
+		count.value = 40;
+		Assert.False(trade.interactable);
+		Click(trade);
+		Assert.Equal(700, Player.Gold);
+		count.value = 10;
+		Click(trade);
+		Assert.Equal(500, Player.Gold);
+		Assert.Equal(2030, Player.GetStockCount(Row<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, e => e.Weapon.template.name == "SmoothboreMusket").Weapon.template));
+
+		Click(Row<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, e => e.Weapon.template.name == "RifledMusket"));
+		count.value = 4;
+		Click(trade);
+		// Sold back at half the price.
+		Assert.Equal(500 + 4 * 10, Player.Gold);
+		Assert.Equal(6, Row<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, e => e.Weapon.template.name == "RifledMusket").Weapon.stockCount);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+}
+
+/// <summary>The camp's rules under the pages: a campaign started as LevelManager starts one, then the shop, career, officers, stages and rewards.</summary>
+public class CampRulesTests : EngineTest
 {
 	readonly WeaponTemplate musket = Weapon("Musket", 15);
 	readonly CampSettings camp = ScriptableObject.CreateInstance<CampSettings>();
@@ -13,7 +82,7 @@ public class CampTests : EngineTest
 
 	static PlayerController Player => PlayerController.instance;
 
-	public CampTests()
+	public CampRulesTests()
 	{
 		var settings = ScriptableObject.CreateInstance<GameSettings>();
 		settings.commander.politicBonus = new[] { 10f, 10f };

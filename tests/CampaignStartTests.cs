@@ -8,28 +8,28 @@ using Xunit;
 /// <summary>From the main menu into a new campaign's first battle, and into the camp of an own battle, a custom scenario and a saved game.</summary>
 public class CampaignStartTests : EngineTest
 {
-	static MainMenuUIController Menu => MainMenuUIController.instance;
+	internal static MainMenuUIController Menu => MainMenuUIController.instance;
 
 	/// <summary>Boots to the main menu and waits for the loading screen to hide.</summary>
-	static void ToMainMenu()
+	internal static void ToMainMenu()
 	{
 		Scenes.Boot();
 		Frames(120);
 		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
 	}
 
-	static void ClickMenu(string button)
+	internal static void ClickMenu(string button)
 	{
 		Scenes.Click(Menu.rightPanel.contentGO.transform.Find(button));
 	}
 
-	static PointerEventData LeftClick(int count)
+	internal static PointerEventData LeftClick(int count)
 	{
 		return new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = count };
 	}
 
 	/// <summary>Own Battle, the first battle of the list, the North side, Normal: the custom scenario page is open.</summary>
-	static void ChooseOwnBattle()
+	internal static void ChooseOwnBattle()
 	{
 		ToMainMenu();
 		ClickMenu("OwnBattle");

@@ -306,7 +306,7 @@ public static partial class Scenes
 	/// A UI part: a child object with the component, whose serialized references are filled as the scene fills them:
 	/// with the component above it that has the type, else a new child object holding it (objects, controls and
 	/// texts down to the sixth level of the scene, counted from the depth given, a list row's counted as a page's);
-	/// events and arrays are made empty.
+	/// events and arrays are made empty; a selection mark is hidden.
 	/// </summary>
 	public static Component Part(Type type, Transform parent, int depth = 0)
 	{
@@ -337,7 +337,9 @@ public static partial class Scenes
 				Type type = f.FieldType;
 				if (type == typeof(GameObject))
 				{
-					f.SetValue(c, Rect(f.Name, parent, Vector2.zero, new Vector2(100, 100)));
+					GameObject go = Rect(f.Name, parent, Vector2.zero, new Vector2(100, 100));
+					go.SetActive(!f.Name.StartsWith("select"));
+					f.SetValue(c, go);
 				}
 				else if (type == typeof(RectTransform))
 				{
@@ -398,7 +400,15 @@ public static partial class Scenes
 		Template<UI.Camp2D.Army.CorpsContent.BrigadeElement>(division, "brigadePrefab");
 		typeof(UI.Camp2D.Army.CorpsContent.DivisionElement).GetField("createBrigade", BindingFlags.Instance | BindingFlags.NonPublic)
 			.SetValue(division, Part(typeof(UI.Camp2D.Army.CorpsContent.NewBrigade.RootController), division.transform));
-		pages.armory = CampPage<UI.Camp2D.Armory.RootController>(root);
+		UI.Camp2D.Armory.RootController armory = pages.armory = CampPage<UI.Camp2D.Armory.RootController>(root);
+		Template<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, "weaponPrefab");
+		Template<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, "weaponPrefab");
+		Field<Slider>(armory.actioPanel, "countSlider").onValueChanged.AddListener(value => armory.actioPanel.UpdateCount());
+		Field<Button>(armory.actioPanel, "sellBuyButton").onClick.AddListener(armory.actioPanel.OnSellBuyClick);
+		armory.infantryButton.onClick.AddListener(armory.OnInfantryClick);
+		armory.cavalryButton.onClick.AddListener(armory.OnCavalryClick);
+		armory.artilleryButton.onClick.AddListener(armory.OnArtilleryClick);
+		armory.skirmishersButton.onClick.AddListener(armory.OnSkirmishersClick);
 		pages.barracks = CampPage<UI.Camp2D.Barracks.RootController>(root);
 		pages.career = CampPage<UI.Camp2D.Career.RootController>(root);
 		pages.map = CampPage<UI.Camp2D.Map.RootController>(root);
@@ -411,6 +421,12 @@ public static partial class Scenes
 		windows.poster = CampPage<UI.Camp2D.Poster.RootController>(root);
 		ui.windows = windows;
 		CampMenu(ui.menu);
+		foreach (Camp2DUIController.EPage page in new[] { Camp2DUIController.EPage.Army, Camp2DUIController.EPage.Armory, Camp2DUIController.EPage.Barracks, Camp2DUIController.EPage.Career })
+		{
+			var header = (UI.Camp2D.StaticContent.PageHeaderButton)Part(typeof(UI.Camp2D.StaticContent.PageHeaderButton), ui.staticContent.transform);
+			header.name = page.ToString();
+			typeof(UI.Camp2D.StaticContent.PageHeaderButton).GetField("page", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(header, page);
+		}
 		UI.Camp2D.StaticContent.TimePanel time = root.GetComponentInChildren<UI.Camp2D.StaticContent.TimePanel>(true);
 		time.rankNorth = new Sprite[3];
 		time.rankSouth = new Sprite[3];
