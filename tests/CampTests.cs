@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -69,6 +70,34 @@ public class CampTests : EngineTest
 		// Sold back at half the price.
 		Assert.Equal(500 + 4 * 10, Player.Gold);
 		Assert.Equal(6, Row<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, e => e.Weapon.template.name == "RifledMusket").Weapon.stockCount);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
+	public void TheCampMenuRefusesAnEmptySaveNameOpensTheOptionsAndClosesOnEscape()
+	{
+		ToOwnBattleCamp();
+		UI.Camp2D.Menu.RootController menu = Camp.menu;
+		Camp.staticContent.menuPanel.OnMenuClick();
+		menu.normalState.OnSaveClick();
+		var save = menu.saveState.GetComponent<UI.Shared.SaveGame.RootController>();
+		InputField name = Scenes.Field<InputField>(Scenes.Field<UI.Shared.SaveGame.NewElement>(save, "newElement"), "nameInput");
+		Assert.Equal("North camp", name.text);
+		name.text = "";
+		Assert.False(save.saveButton.interactable);
+		Click(save.saveButton);
+		Assert.False(Directory.Exists(RuntimeVars.savedGameFolder));
+
+		// Back from the save list closes the menu; Escape opens it again.
+		save.OnBackClick();
+		Assert.False(menu.gameObject.activeSelf);
+		CampaignStartTests.Press(KeyCode.Escape);
+		menu.normalState.OnOptionsClick();
+		Assert.True(menu.optionsState.GetComponentInChildren<UI.Shared.Options.RootController>().gameObject.activeInHierarchy);
+		menu.optionsState.GetComponentInChildren<UI.Shared.Options.RootController>().OnBackClick();
+		Assert.Equal(UI.Camp2D.Menu.RootController.EState.Normal, menu.State);
+		CampaignStartTests.Press(KeyCode.Escape);
+		Assert.False(menu.gameObject.activeSelf);
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 }
