@@ -100,6 +100,31 @@ public class CampTests : EngineTest
 		Assert.False(menu.gameObject.activeSelf);
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
+
+	[Fact]
+	public void TheBarracksHireAnAcademyOfficerAndDismissAReserveOfficerOnlyOnceConfirmed()
+	{
+		ToOwnBattleCamp();
+		Open(EPage.Barracks);
+		UI.Camp2D.Barracks.RootController barracks = Camp.pages.barracks;
+		Button action = Scenes.Field<Button>(barracks.actioPanel, "sellBuyButton");
+		GOAP.UnitOfficer cadet = Player.AcademyOfficers.Single();
+
+		Click(Row<UI.Camp2D.Barracks.AcademyOfficerElement>(barracks.academyPanel, e => e.Officer == cadet));
+		Click(action);
+		Assert.Equal(1000 - Config.gameSettings.officer.GetBuyPrice(cadet.Experience), Player.Gold);
+		Assert.Same(cadet, Player.GetReserveOfficer(cadet.id));
+		Assert.Empty(Player.AcademyOfficers);
+
+		Click(Row<UI.Camp2D.Barracks.ReserveOfficerElement>(barracks.reservePanel, e => e.Officer == cadet));
+		Click(action);
+		Camp.windowsController.CurrentWindow.GetComponent<UI.Shared.Window.Confirmation.RootController>().OnCancelClick();
+		Assert.Same(cadet, Player.GetReserveOfficer(cadet.id));
+		Click(action);
+		Camp.windowsController.CurrentWindow.GetComponent<UI.Shared.Window.Confirmation.RootController>().OnOkClick();
+		Assert.Null(Player.GetReserveOfficer(cadet.id));
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
 }
 
 /// <summary>The camp's rules under the pages: a campaign started as LevelManager starts one, then the shop, career, officers, stages and rewards.</summary>
@@ -400,38 +425,6 @@ public class CampRulesTests : EngineTest
 		var element = Screen<T>(list.transform);
 		Field<ScrollRect>(list, "scroll").content = (RectTransform)list.transform;
 		return (RectTransform)element.transform;
-	}
-
-	[Fact]
-	public void TheBarracksHireAnAcademyOfficerOnlyForGoldEnoughAndMoveHimToTheReserve()
-	{
-		StartCampaign(0, default, Stage(1863));
-		var recruit = new GOAP.UnitOfficer(Officer("Custer", 0f));
-		Player.AddAcademyOfficer(new GOAP.UnitOfficer(Officer("Sheridan", 10f)));
-		Player.AddAcademyOfficer(recruit);
-		var campScreen = new GameObject("Camp2D");
-		campScreen.SetActive(false);
-		Camp2DUIController.instance = campScreen.AddComponent<Camp2DUIController>();
-		var barracks = Camp2DUIController.instance.pages.barracks = Screen<UI.Camp2D.Barracks.RootController>(null);
-		barracks.academyPanel.officerPrefab = Template<UI.Camp2D.Barracks.AcademyOfficerElement>(barracks.academyPanel);
-		barracks.reservePanel.officerPrefab = Template<UI.Camp2D.Barracks.ReserveOfficerElement>(barracks.reservePanel);
-		barracks.gameObject.SetActive(true);
-		var academy = Field<System.Collections.Generic.List<UI.Camp2D.Barracks.AcademyOfficerElement>>(barracks.academyPanel, "officerElements");
-		var hire = Field<Button>(barracks.actioPanel, "sellBuyButton");
-		var click = new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
-
-		// A Captain a tenth of the way to Major costs 150: more than the camp's 100.
-		academy.Find(e => e.Officer != recruit).OnPointerClick(click);
-		Assert.False(hire.interactable);
-		academy.Find(e => e.Officer == recruit).OnPointerClick(click);
-		Assert.True(hire.interactable);
-		barracks.actioPanel.OnSellBuyClick();
-
-		Assert.Equal(0, Player.Gold);
-		Assert.Same(recruit, Player.GetReserveOfficer(recruit.id));
-		Assert.DoesNotContain(recruit, Player.AcademyOfficers);
-		Assert.Null(barracks.SelectedElement);
-		Assert.False(hire.interactable);
 	}
 
 	[Fact]

@@ -409,7 +409,10 @@ public static partial class Scenes
 		armory.cavalryButton.onClick.AddListener(armory.OnCavalryClick);
 		armory.artilleryButton.onClick.AddListener(armory.OnArtilleryClick);
 		armory.skirmishersButton.onClick.AddListener(armory.OnSkirmishersClick);
-		pages.barracks = CampPage<UI.Camp2D.Barracks.RootController>(root);
+		UI.Camp2D.Barracks.RootController barracks = pages.barracks = CampPage<UI.Camp2D.Barracks.RootController>(root);
+		Template<UI.Camp2D.Barracks.AcademyOfficerElement>(barracks.academyPanel, "officerPrefab");
+		Template<UI.Camp2D.Barracks.ReserveOfficerElement>(barracks.reservePanel, "officerPrefab");
+		Field<Button>(barracks.actioPanel, "sellBuyButton").onClick.AddListener(barracks.actioPanel.OnSellBuyClick);
 		pages.career = CampPage<UI.Camp2D.Career.RootController>(root);
 		pages.map = CampPage<UI.Camp2D.Map.RootController>(root);
 		pages.campaignWin = CampPage<UI.Camp2D.CampaignWin.RootController>(root);
