@@ -129,8 +129,10 @@ public class BugReporterTests : EngineTest
 	[Fact]
 	public void CtrlF12LeavesAReadableScreenshotOfFourTimesTheScreen()
 	{
-		Boot();
-		new GameObject("ScreenShot").AddComponent<ScreenShot>();
+		CampaignStartTests.ChooseOwnBattle();
+		CampaignStartTests.Menu.pages.chooseCustomScenario.OnScenarioClick();
+		Frames(120);
+		Assert.True(UnityEngine.Object.FindObjectOfType<ScreenShot>());
 		Input.SetKey(KeyCode.LeftControl, true);
 		Input.SetKey(KeyCode.F12, true);
 		Frames(1);
