@@ -1,0 +1,141 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>From the main menu into a new campaign's first battle, and into the camp of an own battle, a custom scenario and a saved game.</summary>
+public class CampaignStartTests : EngineTest
+{
+	internal static MainMenuUIController Menu => MainMenuUIController.instance;
+
+	/// <summary>Boots to the main menu and waits for the loading screen to hide.</summary>
+	internal static void ToMainMenu()
+	{
+		Scenes.Boot();
+		Frames(120);
+		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+	}
+
+	internal static void ClickMenu(string button)
+	{
+		Scenes.Click(Menu.rightPanel.contentGO.transform.Find(button));
+	}
+
+	internal static PointerEventData LeftClick(int count)
+	{
+		return new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = count };
+	}
+
+	/// <summary>Own Battle, the first battle of the list, the North side, Normal: the custom scenario page is open.</summary>
+	internal static void ChooseOwnBattle()
+	{
+		ToMainMenu();
+		ClickMenu("OwnBattle");
+		var row = Menu.pages.chooseOwnBattle.GetComponentsInChildren<UIPage_MainMenu_ChooseOwnBattle_SceneElement>(true).First();
+		row.OnPointerClick(LeftClick(2));
+		Assert.Equal(MainMenuUIController.EPage.ChooseSideBasic, Menu.CurrentPage);
+		Menu.pages.chooseSideBasic.OnNorthClick();
+		Menu.pages.chooseDifficultyBasic.OnNormalClick();
+		Assert.Equal(MainMenuUIController.EPage.ChooseCustomScenario, Menu.CurrentPage);
+	}
+
+	void AssertCampWithStartCorps(int academyOfficers)
+	{
+		Frames(120);
+		Assert.Equal("CAMP_2D", SceneManager.GetActiveScene().name);
+		Assert.True(Camp2DUIController.instance);
+		var corps = ArmyOrderController.instance.PlayerCorps.Single();
+		Assert.Equal("NorthGeneral", corps.strID);
+		Assert.Equal(2, corps.divisions.Single().units.Count);
+		Assert.Equal(5, PlayerController.instance.GetBrigades().Count);
+		Assert.Equal(academyOfficers, PlayerController.instance.AcademyOfficers.Count);
+		// The army page, open first, shows the corps and its commander, the player.
+		Assert.Equal(PlayerController.instance.CommanderName, corps.Commander.officer.LastName);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
+	public void ANamedCommanderLeadsTheNewCampaignIntoItsFirstBattle()
+	{
+		ToMainMenu();
+		ClickMenu("NewCampaign");
+		Menu.pages.campaignIntro.OnNextClick();
+		Menu.pages.chooseWestPointAcademy.OnNextClick();
+		Menu.pages.chooseMexicanWar.OnNextClick();
+		Menu.pages.choosePeaceTime.OnNextClick();
+		Menu.pages.chooseSideCampaign.OnSouthClick();
+		Menu.pages.chooseDifficultyCampaign.OnNormalClick();
+		UIPage_MainMenu_TakeALead lead = Menu.pages.takeALead;
+		// Without a name there is nothing to apply.
+		Assert.False(lead.applyButton.gameObject.activeSelf);
+		lead.nameField.text = "Longstreet";
+		Assert.True(lead.applyButton.gameObject.activeSelf);
+		lead.OnNextClick();
+		Frames(120);
+
+		Assert.Equal("BullRun", SceneManager.GetActiveScene().name);
+		Assert.Equal(Campaign.EBattleType.Main, CampaignController.instance.GetData().currentBattle.battleType);
+		Assert.Equal("BullRun_South", CampaignController.instance.CurrentBattle.battleSettings.levelDataName);
+		Assert.Equal(3, CampaignController.instance.Stages.Length);
+		Assert.Equal("Longstreet", PlayerController.instance.CommanderName);
+		Assert.Equal("SouthGeneral", ArmyOrderController.instance.PlayerCorps.Single().strID);
+		Assert.Equal(5, PlayerController.instance.GetBrigades().Count);
+	}
+
+	[Fact]
+	public void AnOwnBattleOpensTheCampWithTheStartCorps()
+	{
+		ChooseOwnBattle();
+		Menu.pages.chooseCustomScenario.OnScenarioClick();
+		AssertCampWithStartCorps(1);
+		Assert.Equal(1000, PlayerController.instance.Gold);
+	}
+
+	[Fact]
+	public void ACustomScenarioOpensTheCampWithItsOwnCampAndTheAcademyOfficers()
+	{
+		ChooseOwnBattle();
+		Menu.pages.chooseCustomScenario.OnCustomClick();
+		// The stage offers four officers and the custom scenario four more.
+		AssertCampWithStartCorps(8);
+		Assert.Equal(5000, PlayerController.instance.Gold);
+	}
+
+	/// <summary>Presses a key for one frame.</summary>
+	internal static void Press(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		Frames(1);
+		Input.SetKey(key, false);
+		Frames(1);
+	}
+
+	[Fact]
+	public void AGameSavedAtTheCampLoadsBackIntoTheCampFromTheMainMenu()
+	{
+		ChooseOwnBattle();
+		Menu.pages.chooseCustomScenario.OnScenarioClick();
+		Frames(120);
+		UI.Camp2D.Menu.RootController campMenu = Camp2DUIController.instance.menu;
+		Press(KeyCode.Escape);
+		campMenu.normalState.OnSaveClick();
+		var save = campMenu.saveState.GetComponentInChildren<UI.Shared.SaveGame.RootController>();
+		Scenes.Field<InputField>(Scenes.Field<UI.Shared.SaveGame.NewElement>(save, "newElement"), "nameInput").text = "Before Bull Run";
+		save.saveButton.onClick.Invoke();
+		// The saved message closes the menu.
+		Frames(120);
+		Press(KeyCode.Escape);
+		campMenu.normalState.OnExitClick();
+		Camp2DUIController.instance.windowsController.CurrentWindow.GetComponent<UI.Shared.Window.Confirmation.RootController>().OnOkClick();
+		Frames(120);
+
+		ClickMenu("Load");
+		var load = Menu.pages.load.GetComponentInChildren<UI.Shared.LoadGame.RootController>();
+		load.OnCustomClick();
+		load.GetComponentsInChildren<UI.Shared.LoadGame.SlotElement>().Single().OnPointerClick(LeftClick(2));
+		AssertCampWithStartCorps(1);
+		Assert.Equal("North", CampaignController.instance.CampSettings.name);
+	}
+}
