@@ -50,6 +50,16 @@ public class DeploymentTests : EngineTest
 		Frames(1);
 	}
 
+	static void LeftClick(Vector3 screen)
+	{
+		Input.SetMousePosition(screen);
+		Frames(1);
+		Input.SetMouseButton(0, true);
+		Frames(1);
+		Input.SetMouseButton(0, false);
+		Frames(1);
+	}
+
 	static void Key(KeyCode key)
 	{
 		Input.SetKey(key, true);
@@ -97,6 +107,61 @@ public class DeploymentTests : EngineTest
 		Key(UserControlsController.currentConfig.holdFire);
 		Assert.All(input.selectedUnits, unit => Assert.False(unit.flags[(int)EFlag.HoldFire]));
 
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
+	public void TheCorpsGoesIntoASlotAndItsUnitsArePlacedOnlyInsideTheirAreaBeforeTheBattleStarts()
+	{
+		MainMenuUIController menu = Scenes.BootToMainMenu();
+		Scenes.Click(menu.rightPanel.contentGO.transform.Find("NewCampaign"));
+		menu.pages.campaignIntro.OnNextClick();
+		menu.pages.chooseWestPointAcademy.OnNextClick();
+		menu.pages.chooseMexicanWar.OnNextClick();
+		menu.pages.choosePeaceTime.OnNextClick();
+		menu.pages.chooseSideCampaign.OnSouthClick();
+		menu.pages.chooseDifficultyCampaign.OnNormalClick();
+		menu.pages.takeALead.nameField.text = "Longstreet";
+		menu.pages.takeALead.OnNextClick();
+		for (int i = 0; i < 600 && (BattleUIController.instance == null || Object.FindObjectOfType<LoadingScreen>() != null); i++)
+		{
+			Frames(1);
+		}
+		UI.Battle.Deploy.RootController deploy = BattleUIController.instance.pages.deploy;
+		var slots = deploy.mapPanel.GetComponentsInChildren<UI.Battle.Deploy.MapPanel.SlotElement>();
+		var corps = deploy.corpsPanel.GetComponentsInChildren<UI.Battle.Deploy.CorpsPanel.CorpsElement>().Single();
+		Button start = Scenes.Field<Button>(deploy, "startButton");
+		Assert.Equal(2, slots.Length);
+		// With the corps in no slot, Start refuses.
+		Scenes.Click(start);
+		Assert.Equal(BattleUIController.EPage.Deploy, BattleUIController.instance.CurrentPage);
+		Scenes.Click(corps);
+		Scenes.Click(slots[0]);
+		Assert.Same(corps.Corps, BattleLogic.instance.missionManager.playerCorps[0]);
+		Scenes.Click(start);
+		Frames(30);
+
+		UI.Battle.General.RootController general = BattleUIController.instance.pages.general;
+		Assert.Equal(UI.Battle.General.RootController.EMode.Deployment, general.Mode);
+		Transform area = general.deployment.SelectedArea.Area.transform;
+		// What the area's first placement left out waits in the units list.
+		var battery = general.deployment.unitsList.GetComponentsInChildren<UI.Battle.General.Deployment.UnitsList.BrigadeElement>().Single();
+		Assert.Equal(EUnitKind.Artillery, battery.Unit.kind);
+		Scenes.Click(battery);
+		int units = UnitManager.instance.unitsCount;
+		LeftClick(RuntimeVars.sceneCamera.WorldToScreenPoint(Vector3.zero));
+		Assert.Equal(units, UnitManager.instance.unitsCount);
+		Vector3 inside = area.position + new Vector3(30, 0, 20);
+		LeftClick(RuntimeVars.sceneCamera.WorldToScreenPoint(inside));
+		Assert.Equal(units + 1, UnitManager.instance.unitsCount);
+		UnitModel placed = UnitManager.instance.units[units];
+		Assert.Equal(battery.Unit.strID, placed.strID);
+		Assert.True(Vector2.Distance(new Vector2(inside.x, inside.z), placed.PositionV2) < 1f);
+
+		Scenes.Click(general.startBattleButton);
+		Frames(30);
+		Assert.Equal(UI.Battle.General.RootController.EMode.Battle, general.Mode);
+		Assert.All(UnitManager.instance.units.Take(UnitManager.instance.unitsCount), unit => Assert.False(unit.Locked));
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 }

@@ -131,6 +131,7 @@ public static class Scenes
 		list.transform.localPosition = new Vector3(-500, 0, 0);
 		list.content.sizeDelta = new Vector2(400, 100);
 		list.content.gameObject.AddComponent<HorizontalLayoutGroup>();
+		Scenes.Field<RectTransform>(historical, "sceneElement").gameObject.AddComponent<LayoutElement>().preferredWidth = 200;
 		Field<Text>(historical, "battleDescriptionText").transform.localPosition = new Vector3(400, 200, 0);
 		Field<RectTransform>(historical, "battleDescriptionPanel").localPosition = new Vector3(400, 200, 0);
 		Button proceed = Field<Button>(historical, "continueButton");

@@ -24,7 +24,7 @@ namespace MissionGoal
         int printedTime;
         TextMessage goalText;
         float holdDelay;
-        ECaptureState currentState;
+        ECaptureState currentState = ECaptureState.False;
 
         public override void Activate()
         {
