@@ -107,6 +107,24 @@ public class DeploymentTests : EngineTest
 		Key(UserControlsController.currentConfig.holdFire);
 		Assert.All(input.selectedUnits, unit => Assert.False(unit.flags[(int)EFlag.HoldFire]));
 
+		// A line drawn with the right button forms the two up along it, side by side.
+		Vector3 from = RuntimeVars.sceneCamera.WorldToScreenPoint(new Vector3(-100, 0, -40)), to = RuntimeVars.sceneCamera.WorldToScreenPoint(new Vector3(60, 0, -40));
+		float infantryX = infantry.Position.x, cavalryX = cavalry.Position.x, infantryZ = infantry.Position.z, cavalryZ = cavalry.Position.z;
+		Input.SetMousePosition(from);
+		Frames(1);
+		Input.SetMouseButton(1, true);
+		for (int i = 1; i <= 10; i++)
+		{
+			Input.SetMousePosition(Vector3.Lerp(from, to, i / 10f));
+			Frames(1);
+		}
+		Input.SetMouseButton(1, false);
+		Frames(100);
+		Assert.True(Mathf.Abs(infantry.Position.z + 40) < Mathf.Abs(infantryZ + 40) - 1f);
+		Assert.True(Mathf.Abs(cavalry.Position.z + 40) < Mathf.Abs(cavalryZ + 40) - 1f);
+		// Each heads for its own end of the line.
+		Assert.True((infantry.Position.x - infantryX) * (cavalry.Position.x - cavalryX) < 0f);
+
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
