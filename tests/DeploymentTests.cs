@@ -4,16 +4,18 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Orders to the units of a historical battle started from the main menu, given with the mouse and the keys.</summary>
+/// <summary>Deployment before a campaign battle, and orders to the units of a historical battle, given with the mouse, the buttons and the keys.</summary>
 public class DeploymentTests : EngineTest
 {
-	/// <summary>Leaves the battle for the main menu, as its menu does, so that the next test finds no battle left.</summary>
+	/// <summary>Leaves the battle for the main menu through its menu's Exit, confirmed, so that the next test finds no battle left.</summary>
 	public override void Dispose()
 	{
 		if (BattleUIController.instance != null)
 		{
-			LevelManager.LoadMainMenu();
-			Frames(60);
+			Key(KeyCode.Escape);
+			Scenes.Click(BattleUIController.instance.windows.menu.normalState.transform.Find("Exit"));
+			Scenes.Click(BattleUIController.instance.windowsController.CurrentWindow.transform.Find("Ok"));
+			Frames(120);
 		}
 		base.Dispose();
 	}

@@ -8,13 +8,18 @@ using Xunit;
 /// <summary>A historical battle from the main menu's list through the deploy page to the start of the battle.</summary>
 public class HistoricalBattleTests : EngineTest
 {
-	/// <summary>Leaves the battle for the main menu, as its menu does, so that the next test finds no battle left.</summary>
+	/// <summary>Leaves the battle for the main menu through its menu's Exit, confirmed, so that the next test finds no battle left.</summary>
 	public override void Dispose()
 	{
 		if (BattleUIController.instance != null)
 		{
-			LevelManager.LoadMainMenu();
-			Frames(60);
+			Input.SetKey(KeyCode.Escape, true);
+			Frames(1);
+			Input.SetKey(KeyCode.Escape, false);
+			Frames(1);
+			Scenes.Click(BattleUIController.instance.windows.menu.normalState.transform.Find("Exit"));
+			Scenes.Click(BattleUIController.instance.windowsController.CurrentWindow.transform.Find("Ok"));
+			Frames(120);
 		}
 		base.Dispose();
 	}
