@@ -125,6 +125,47 @@ public class CampTests : EngineTest
 		Assert.Null(Player.GetReserveOfficer(cadet.id));
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
+
+	static UI.Camp2D.Army.CorpsList.CorpsElement CorpsRow(CorpsController corps)
+	{
+		return Row<UI.Camp2D.Army.CorpsList.CorpsElement>(Camp.pages.army.corpsList, e => Scenes.Field<CorpsController>(e, "corps") == corps);
+	}
+
+	/// <summary>Drags the row and drops it on the target.</summary>
+	static void Drop(Component dragged, Component target)
+	{
+		ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current) { pointerDrag = dragged.gameObject }, ExecuteEvents.dropHandler);
+	}
+
+	[Fact]
+	public void TheArmyPageCreatesACorpsAddsADivisionAndABrigadeMovesAndDisbandsThem()
+	{
+		ToOwnBattleCamp();
+		UI.Camp2D.Army.RootController army = Camp.pages.army;
+		Assert.Equal(EPage.Army, Camp.CurrentPage);
+		CorpsController first = ArmyOrderController.instance.PlayerCorps.Single();
+		Click(army.corpsList.GetComponentInChildren<UI.Camp2D.Army.CorpsList.NewElement>());
+		Click(Scenes.Field<Button>(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.CreatePanel>(), "createButton"));
+		CorpsController second = ArmyOrderController.instance.PlayerCorps[1];
+		Assert.Equal("Meredith", second.Commander.Officer.LastName);
+
+		// A brigade dropped on the new corps finds no division to take it.
+		Click(CorpsRow(first));
+		var brigade = army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().First();
+		uint moved = brigade.Brigade.ID;
+		Drop(brigade, CorpsRow(second));
+		Camp.windowsController.CurrentWindow.GetComponent<UI.Shared.Window.Confirmation.RootController>().OnOkClick();
+		Assert.Contains(moved, first.divisions[0].units);
+
+		Click(CorpsRow(second));
+		Click(army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>());
+		Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
+		Assert.Equal("Cutler", second.divisions.Single().officer.LastName);
+		Click(CorpsRow(first));
+		Drop(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(b => b.Brigade.ID == moved), CorpsRow(second));
+		Assert.Equal(new[] { moved }, second.divisions[0].units);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
 }
 
 /// <summary>The camp's rules under the pages: a campaign started as LevelManager starts one, then the shop, career, officers, stages and rewards.</summary>

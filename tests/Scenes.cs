@@ -378,7 +378,7 @@ public static class Scenes
 	/// <summary>
 	/// A UI part: a child object with the component, whose serialized references are filled as the scene fills them:
 	/// with the component above it that has the type, else a new child object holding it (objects, controls and
-	/// texts down to the sixth level of the scene, counted from the depth given, a list row's counted as a page's);
+	/// texts down to the seventh level of the scene, counted from the depth given, a list row's counted as a page's);
 	/// events and arrays are made empty; a selection mark is hidden.
 	/// </summary>
 	public static Component Part(Type type, Transform parent, int depth = 0)
@@ -429,7 +429,7 @@ public static class Scenes
 					{
 						f.SetValue(c, above);
 					}
-					else if (depth < 6)
+					else if (depth < 7)
 					{
 						Component part = Part(type, parent, depth + 1);
 						part.name = f.Name;
@@ -477,6 +477,8 @@ public static class Scenes
 		Template<UI.Camp2D.Army.CorpsContent.BrigadeElement>(division, "brigadePrefab");
 		typeof(UI.Camp2D.Army.CorpsContent.DivisionElement).GetField("createBrigade", BindingFlags.Instance | BindingFlags.NonPublic)
 			.SetValue(division, Part(typeof(UI.Camp2D.Army.CorpsContent.NewBrigade.RootController), division.transform));
+		Field<Button>(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.CreatePanel>(true), "createButton").onClick.AddListener(army.corpsNew.OnCreateClick);
+		Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(true), "createButton").onClick.AddListener(army.divisionNew.OnCreateClick);
 		UI.Camp2D.Armory.RootController armory = pages.armory = CampPage<UI.Camp2D.Armory.RootController>(root);
 		Template<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, "weaponPrefab");
 		Template<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, "weaponPrefab");
