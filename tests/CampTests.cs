@@ -164,6 +164,23 @@ public class CampTests : EngineTest
 		Click(CorpsRow(first));
 		Drop(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(b => b.Brigade.ID == moved), CorpsRow(second));
 		Assert.Equal(new[] { moved }, second.divisions[0].units);
+
+		// The moved brigade gets the reserve's lieutenant colonel, then is disbanded: soldiers, weapons and officer go back.
+		Click(CorpsRow(second));
+		Click(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single());
+		Click(army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.StatsState.OfficerPanel>());
+		var reserve = army.brigadeInfo.officerState.GetComponentsInChildren<MonoBehaviour>().Single(row => row.GetType().Name == "ReserveElement");
+		GOAP.UnitOfficer cadet = (GOAP.UnitOfficer)reserve.GetType().GetProperty("Officer").GetValue(reserve);
+		((IPointerClickHandler)reserve).OnPointerClick(CampaignStartTests.LeftClick(2));
+		BrigadeModelInitData brigadeData = Player.GetBrigade(moved);
+		Assert.Same(cadet, brigadeData.Officer);
+		Assert.Null(Player.GetReserveOfficer(cadet.id));
+		int recruits = Player.Recruits;
+		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.Header>().OnDismissClick();
+		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.DismissConfirmation>().OnOkClick();
+		Assert.Empty(second.divisions[0].units);
+		Assert.Equal(recruits + brigadeData.IntHP, Player.Recruits);
+		Assert.Same(cadet, Player.GetReserveOfficer(cadet.id));
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 }

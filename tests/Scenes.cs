@@ -357,9 +357,14 @@ public static class Scenes
 	/// <summary>A list row template (inactive) in the field sceneElement or the one named, under the page's first scroll view or the page.</summary>
 	static void Template<T>(Component page, string field = "sceneElement") where T : Component
 	{
+		Template(typeof(T), page, field);
+	}
+
+	static void Template(Type type, Component page, string field)
+	{
 		ScrollRect scroll = page.GetComponentInChildren<ScrollRect>(true);
 		Transform parent = scroll != null ? (Transform)scroll.content : page.transform;
-		Component row = Part(typeof(T), parent, 2);
+		Component row = Part(type, parent, 2);
 		row.gameObject.SetActive(false);
 		page.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(page, row.transform);
 	}
@@ -479,6 +484,17 @@ public static class Scenes
 			.SetValue(division, Part(typeof(UI.Camp2D.Army.CorpsContent.NewBrigade.RootController), division.transform));
 		Field<Button>(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.CreatePanel>(true), "createButton").onClick.AddListener(army.corpsNew.OnCreateClick);
 		Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(true), "createButton").onClick.AddListener(army.divisionNew.OnCreateClick);
+		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.StatsState.WeaponPanel>(true).gameObject.AddComponent<MouseOver>();
+		foreach (MonoBehaviour state in army.GetComponentsInChildren<MonoBehaviour>(true))
+		{
+			if (state.GetType().FullName.EndsWith(".OfficerState.RootController"))
+			{
+				var select = (UI.Shared.SelectOfficer.RootController)Part(typeof(UI.Shared.SelectOfficer.RootController), state.transform, 2);
+				Template(typeof(UI.Shared.SelectOfficer.RootController).Assembly.GetType("UI.Shared.SelectOfficer.ReserveElement"), select, "reserveOfficerPrefab");
+				Template(typeof(UI.Shared.SelectOfficer.RootController).Assembly.GetType("UI.Shared.SelectOfficer.AcademyElement"), select, "academyOfficerPrefab");
+				Field<Button>(select, "applyButton").onClick.AddListener(select.OnApplyClick);
+			}
+		}
 		UI.Camp2D.Armory.RootController armory = pages.armory = CampPage<UI.Camp2D.Armory.RootController>(root);
 		Template<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, "weaponPrefab");
 		Template<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, "weaponPrefab");

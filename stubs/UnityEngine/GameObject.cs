@@ -107,16 +107,20 @@ namespace UnityEngine
 			return p == null || p.gameObject.activeState;
 		}
 
-		/// <summary>Brings the activation of this object and its children up to date, calling Awake, OnEnable and OnDisable.</summary>
+		/// <summary>
+		/// Brings the activation of this object and its children up to date, then calls Awake, OnEnable and OnDisable:
+		/// as in the engine, the whole hierarchy is already active or inactive when the first of them runs.
+		/// </summary>
 		internal void RefreshActiveState()
 		{
-			bool now = ComputeActive();
-			if (now != activeState)
+			var changed = new List<GameObject>();
+			UpdateActiveState(changed);
+			foreach (GameObject go in changed)
 			{
-				activeState = now;
-				foreach (Component c in components.ToArray())
+				bool now = go.activeState;
+				foreach (Component c in go.components.ToArray())
 				{
-					if (c is Behaviour b)
+					if (c is Behaviour b && go.activeState == now)
 					{
 						if (now)
 						{
@@ -129,11 +133,21 @@ namespace UnityEngine
 					}
 				}
 			}
+		}
+
+		void UpdateActiveState(List<GameObject> changed)
+		{
+			bool now = ComputeActive();
+			if (now != activeState)
+			{
+				activeState = now;
+				changed.Add(this);
+			}
 			if (transform != null)
 			{
 				foreach (Transform child in transform.children.ToArray())
 				{
-					child.gameObject.RefreshActiveState();
+					child.gameObject.UpdateActiveState(changed);
 				}
 			}
 		}
