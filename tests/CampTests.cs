@@ -183,6 +183,33 @@ public class CampTests : EngineTest
 		Assert.Same(cadet, Player.GetReserveOfficer(cadet.id));
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
+
+	[Fact]
+	public void TheCareerPageSpendsACareerPointOnASkillAndRefusesWithNoneLeft()
+	{
+		ToOwnBattleCamp();
+		Open(EPage.Career);
+		var stats = Camp.pages.career.GetComponentInChildren<UI.Camp2D.Career.CommanderStats>();
+		Button increase = Scenes.Field<Button>(Scenes.Field<UI.Camp2D.Career.StatElement>(stats, "organization"), "incButton");
+		Button apply = Scenes.Field<Button>(stats, "applyButton");
+		// The commander's points are all spent.
+		Assert.False(increase.interactable);
+		Click(increase);
+		Assert.False(apply.interactable);
+
+		// A battle's reward of one career point.
+		Resources.Load<RewardItem.CommanderPoints>("RewardItem/CommanderPoints").Transfer(1);
+		Open(EPage.Army);
+		Open(EPage.Career);
+		ArmyCapacity before = Player.ArmyCapacity;
+		Click(increase);
+		Assert.False(increase.interactable);
+		Click(apply);
+		Assert.Equal(1, Player.Commander.organization);
+		Assert.Equal(before.brigades + 2, Player.ArmyCapacity.brigades);
+		Assert.False(apply.interactable);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
 }
 
 /// <summary>The camp's rules under the pages: a campaign started as LevelManager starts one, then the shop, career, officers, stages and rewards.</summary>
@@ -365,37 +392,13 @@ public class CampRulesTests : EngineTest
 	}
 
 	[Fact]
-	public void CareerPointsBuySkillsThatRaiseTheArmysCapacity()
+	public void OnlyTheRewardsOfStagesBehindRaiseTheArmysCapacity()
 	{
 		CampaignSettings.Stage done = Stage(1862), current = Stage(1863);
 		done.reward.armyCapacity = new ArmyCapacity { brigades = 1 };
 		current.reward.armyCapacity = new ArmyCapacity { brigades = 10 };
 		StartCampaign(1, new PlayerController.CommanderData { politics = 1 }, done, current);
-		Player.CommanderPoints = 2;
-		// The first stage is behind, so its reward counts; the current one's does not.
 		Assert.Equal(4, Player.ArmyCapacity.brigades);
-
-		var go = new GameObject("Career");
-		go.SetActive(false);
-		var career = go.AddComponent<UI.Camp2D.Career.CommanderStats>();
-		Wire(career);
-		go.SetActive(true);
-		var organization = Field<UI.Camp2D.Career.StatElement>(career, "organization");
-		var apply = Field<Button>(career, "applyButton");
-		Assert.False(apply.interactable);
-
-		career.IncOrganization();
-		Assert.False(Field<Button>(organization, "incButton").interactable);
-		Assert.True(Field<Button>(organization, "decButton").interactable);
-		Assert.True(apply.interactable);
-		Assert.Equal(0, Player.Commander.organization);
-
-		career.OnApplyClick();
-		Assert.Equal(1, Player.Commander.organization);
-		Assert.Equal(new ArmyCapacity { corps = 1, divisions = 2, brigades = 6 }, Player.ArmyCapacity);
-		// Applied points cannot be taken back.
-		Assert.False(Field<Button>(organization, "decButton").interactable);
-		Assert.False(apply.interactable);
 	}
 
 	/// <summary>Gives every unset UI field of a screen a plain child object, as the scene would.</summary>

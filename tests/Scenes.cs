@@ -509,6 +509,14 @@ public static class Scenes
 		Template<UI.Camp2D.Barracks.ReserveOfficerElement>(barracks.reservePanel, "officerPrefab");
 		Field<Button>(barracks.actioPanel, "sellBuyButton").onClick.AddListener(barracks.actioPanel.OnSellBuyClick);
 		pages.career = CampPage<UI.Camp2D.Career.RootController>(root);
+		var stats = pages.career.GetComponentInChildren<UI.Camp2D.Career.CommanderStats>(true);
+		foreach (string skill in new[] { "Politics", "Economy", "Medicine", "Training", "Organization", "Logistics", "Reconnaissance" })
+		{
+			var element = Field<UI.Camp2D.Career.StatElement>(stats, skill.ToLower());
+			Field<Button>(element, "incButton").onClick.AddListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), stats, "Inc" + skill));
+			Field<Button>(element, "decButton").onClick.AddListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), stats, "Dec" + skill));
+		}
+		Field<Button>(stats, "applyButton").onClick.AddListener(stats.OnApplyClick);
 		pages.map = CampPage<UI.Camp2D.Map.RootController>(root);
 		pages.campaignWin = CampPage<UI.Camp2D.CampaignWin.RootController>(root);
 		pages.campaignLoss = CampPage<UI.Camp2D.CampaignLoss.RootController>(root);
