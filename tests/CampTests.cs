@@ -210,6 +210,23 @@ public class CampTests : EngineTest
 		Assert.False(apply.interactable);
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
+
+	[Fact]
+	public void TheOwnBattlesStartButtonLeadsTheCampsCorpsIntoItsBattle()
+	{
+		ToOwnBattleCamp();
+		Assert.False(Camp.staticContent.modeSelector.gameObject.activeSelf);
+		Click(Camp.staticContent.battleStartPanel);
+		for (int i = 0; i < 600 && (BattleUIController.instance == null || Object.FindObjectOfType<LoadingScreen>() != null); i++)
+		{
+			Frames(1);
+		}
+		Assert.Equal("BullRun", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Equal("BullRun_North", CampaignController.instance.CurrentBattle.battleSettings.levelDataName);
+		Assert.True(BattleUIController.instance.pages.deploy.gameObject.activeInHierarchy);
+		Assert.Equal("NorthGeneral", ArmyOrderController.instance.PlayerCorps.Single().strID);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
 }
 
 /// <summary>The camp's rules under the pages: a campaign started as LevelManager starts one, then the shop, career, officers, stages and rewards.</summary>

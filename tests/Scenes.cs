@@ -527,6 +527,8 @@ public static class Scenes
 		windows.poster = CampPage<UI.Camp2D.Poster.RootController>(root);
 		ui.windows = windows;
 		CampMenu(ui.menu);
+		ui.staticContent.modeSelector.gameObject.SetActive(false);
+		ui.staticContent.battleStartPanel.gameObject.SetActive(false);
 		foreach (Camp2DUIController.EPage page in new[] { Camp2DUIController.EPage.Army, Camp2DUIController.EPage.Armory, Camp2DUIController.EPage.Barracks, Camp2DUIController.EPage.Career })
 		{
 			var header = (UI.Camp2D.StaticContent.PageHeaderButton)Part(typeof(UI.Camp2D.StaticContent.PageHeaderButton), ui.staticContent.transform);
