@@ -102,7 +102,7 @@ public class CampTests : EngineTest
 	}
 
 	[Fact]
-	public void TheBarracksHireAnAcademyOfficerAndDismissAReserveOfficerOnlyOnceConfirmed()
+	public void TheBarracksHireAndDismissOfficersAndRecruitsAndVeteransFillABrigade()
 	{
 		ToOwnBattleCamp();
 		Open(EPage.Barracks);
@@ -123,6 +123,27 @@ public class CampTests : EngineTest
 		Click(action);
 		Camp.windowsController.CurrentWindow.GetComponent<UI.Shared.Window.Confirmation.RootController>().OnOkClick();
 		Assert.Null(Player.GetReserveOfficer(cadet.id));
+
+		// Recruits, then veterans for gold, fill a brigade of the army page.
+		Open(EPage.Army);
+		BrigadeModelInitData brigade = Player.GetBrigade("NorthBrigade1");
+		Click(Camp.pages.army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(e => e.Brigade == brigade));
+		UI.Camp2D.Army.BrigadeInfo.StatsState.RootController stats = Camp.pages.army.brigadeInfo.statsState;
+		Slider soldiers = Scenes.Field<Slider>(stats.soldiersPanel, "soldiersSlider");
+		Button apply = Scenes.Field<Button>(stats.upgradePanel, "applyButton");
+		int recruits = Player.Recruits, gold = Player.Gold;
+		soldiers.value = 1200 / brigade.weaponTemplate.cannonRequiredStaff;
+		Click(apply);
+		Assert.Equal(1200, brigade.IntHP);
+		Assert.Equal(recruits - 200, Player.Recruits);
+		Assert.Equal(gold, Player.Gold);
+		Scenes.Field<Toggle>(stats.soldiersPanel, "veteranToggle").isOn = true;
+		soldiers.value = 1300 / brigade.weaponTemplate.cannonRequiredStaff;
+		int cost = stats.upgradePanel.VeteranCost;
+		Click(apply);
+		Assert.Equal(1300, brigade.IntHP);
+		Assert.True(cost > 0);
+		Assert.Equal(gold - cost, Player.Gold);
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 

@@ -485,6 +485,13 @@ public static class Scenes
 		Field<Button>(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.CreatePanel>(true), "createButton").onClick.AddListener(army.corpsNew.OnCreateClick);
 		Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(true), "createButton").onClick.AddListener(army.divisionNew.OnCreateClick);
 		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.StatsState.WeaponPanel>(true).gameObject.AddComponent<MouseOver>();
+		UI.Camp2D.Army.BrigadeInfo.StatsState.RootController brigadeStats = army.brigadeInfo.statsState;
+		UI.Camp2D.Army.BrigadeInfo.StatsState.SoldiersPanel soldiers = brigadeStats.soldiersPanel;
+		Field<Slider>(soldiers, "soldiersSlider").onValueChanged.AddListener(value => soldiers.UpdateSoldiersText());
+		Toggle rookie = Field<Toggle>(soldiers, "rookieToggle"), veteran = Field<Toggle>(soldiers, "veteranToggle");
+		rookie.onValueChanged.AddListener(on => { veteran.isOn = !on; soldiers.OnLevelChange(); });
+		veteran.onValueChanged.AddListener(on => { rookie.isOn = !on; soldiers.OnLevelChange(); });
+		Field<Button>(brigadeStats.upgradePanel, "applyButton").onClick.AddListener(brigadeStats.OnApplyClick);
 		foreach (MonoBehaviour state in army.GetComponentsInChildren<MonoBehaviour>(true))
 		{
 			if (state.GetType().FullName.EndsWith(".OfficerState.RootController"))
