@@ -41,7 +41,7 @@ public class CampTests : EngineTest
 	}
 
 	[Fact]
-	public void TheArmoryBuysTwoWeaponsSellsOneBackAndRefusesAPurchaseBeyondTheGold()
+	public void TheArmoryBuysTwoWeaponsSellsOneBackRefusesAPurchaseBeyondTheGoldAndABatteryTakesTheNewGun()
 	{
 		ToOwnBattleCamp();
 		Open(EPage.Armory);
@@ -53,23 +53,36 @@ public class CampTests : EngineTest
 		count.value = 30;
 		Click(trade);
 		Assert.Equal(1000 - 30 * 10, Player.Gold);
-		Click(Row<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, e => e.Weapon.template.name == "RifledMusket"));
-		// 40 rifled muskets at 20 cost more than the 700 left.
-		count.value = 40;
+		Click(armory.artilleryButton);
+		Click(Row<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, e => e.Weapon.template.name == "RifledGun"));
+		// Two rifled guns at 600 cost more than the 700 left.
+		count.value = 2;
 		Assert.False(trade.interactable);
 		Click(trade);
 		Assert.Equal(700, Player.Gold);
-		count.value = 10;
+		count.value = 1;
 		Click(trade);
-		Assert.Equal(500, Player.Gold);
-		Assert.Equal(2030, Player.GetStockCount(Row<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, e => e.Weapon.template.name == "SmoothboreMusket").Weapon.template));
+		Assert.Equal(100, Player.Gold);
 
-		Click(Row<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, e => e.Weapon.template.name == "RifledMusket"));
-		count.value = 4;
+		Click(armory.infantryButton);
+		Click(Row<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, e => e.Weapon.template.name == "SmoothboreMusket"));
+		count.value = 30;
 		Click(trade);
 		// Sold back at half the price.
-		Assert.Equal(500 + 4 * 10, Player.Gold);
-		Assert.Equal(6, Row<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, e => e.Weapon.template.name == "RifledMusket").Weapon.stockCount);
+		Assert.Equal(100 + 30 * 5, Player.Gold);
+		Assert.Equal(2000, Row<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, e => e.Weapon.template.name == "SmoothboreMusket").Weapon.stockCount);
+
+		// The battery's stats page: its gun for the one in the armory.
+		Open(EPage.Army);
+		BrigadeModelInitData battery = Player.GetBrigade("NorthBattery");
+		Click(Camp.pages.army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(e => e.Brigade == battery));
+		Click(Camp.pages.army.brigadeInfo.statsState.weaponPanel);
+		UI.Camp2D.Army.BrigadeInfo.WeaponState.RootController weapons = Camp.pages.army.brigadeInfo.weaponState;
+		Click(Row<UI.Camp2D.Army.BrigadeInfo.WeaponState.StockWeaponElement>(weapons, e => e.Weapon.name == "RifledGun"));
+		Click(Scenes.Field<Button>(weapons, "applyButton"));
+		Assert.Equal("RifledGun", battery.weaponTemplate.name);
+		Assert.Equal(0, Player.GetStockCount(battery.weaponTemplate));
+		Assert.Equal(250, Player.Gold);
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 

@@ -48,7 +48,7 @@ public class CampaignStartTests : EngineTest
 		Assert.True(Camp2DUIController.instance);
 		var corps = ArmyOrderController.instance.PlayerCorps.Single();
 		Assert.Equal("NorthGeneral", corps.strID);
-		Assert.Equal(2, corps.divisions.Single().units.Count);
+		Assert.Equal(3, corps.divisions.Single().units.Count);
 		Assert.Equal(5, PlayerController.instance.GetBrigades().Count);
 		Assert.Equal(academyOfficers, PlayerController.instance.AcademyOfficers.Count);
 		// The army page, open first, shows the corps and its commander, the player.

@@ -492,6 +492,8 @@ public static class Scenes
 		rookie.onValueChanged.AddListener(on => { veteran.isOn = !on; soldiers.OnLevelChange(); });
 		veteran.onValueChanged.AddListener(on => { rookie.isOn = !on; soldiers.OnLevelChange(); });
 		Field<Button>(brigadeStats.upgradePanel, "applyButton").onClick.AddListener(brigadeStats.OnApplyClick);
+		Template<UI.Camp2D.Army.BrigadeInfo.WeaponState.StockWeaponElement>(army.brigadeInfo.weaponState, "weaponPrefab");
+		Field<Button>(army.brigadeInfo.weaponState, "applyButton").onClick.AddListener(army.brigadeInfo.weaponState.OnApplyClick);
 		foreach (MonoBehaviour state in army.GetComponentsInChildren<MonoBehaviour>(true))
 		{
 			if (state.GetType().FullName.EndsWith(".OfficerState.RootController"))
