@@ -215,6 +215,18 @@ public class CampTests : EngineTest
 		Assert.Empty(second.divisions[0].units);
 		Assert.Equal(recruits + brigadeData.IntHP, Player.Recruits);
 		Assert.Same(cadet, Player.GetReserveOfficer(cadet.id));
+
+		// A new infantry brigade for the empty division.
+		Click(army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.NewBrigade.NormalState>());
+		army.brigadeNew.GetComponentInChildren<UI.Camp2D.Army.BrigadeNew.KindState.RootController>().OnInfantryClick();
+		Scenes.Field<Slider>(army.brigadeNew.statsState.soldiersPanel, "soldiersSlider").value = 500;
+		recruits = Player.Recruits;
+		Click(Scenes.Field<Button>(army.brigadeNew.statsState.createPanel, "createButton"));
+		BrigadeModelInitData created = Player.GetBrigade(second.divisions[0].units.Single());
+		Assert.Equal(500, created.IntHP);
+		Assert.Equal(recruits - 500, Player.Recruits);
+		// The reserve's officer leads it.
+		Assert.Same(cadet, created.Officer);
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
@@ -520,23 +532,6 @@ public class CampRulesTests : EngineTest
 		Assert.Single(offers);
 		Assert.False(elements[0].gameObject.activeSelf);
 		Assert.Null(shop.SelectedElement);
-	}
-
-	static T Screen<T>(Transform parent) where T : Component
-	{
-		var go = new GameObject(typeof(T).Name, typeof(RectTransform));
-		go.SetActive(false);
-		go.transform.SetParent(parent);
-		var screen = go.AddComponent<T>();
-		Wire(screen);
-		return screen;
-	}
-
-	static RectTransform Template<T>(Component list) where T : Component
-	{
-		var element = Screen<T>(list.transform);
-		Field<ScrollRect>(list, "scroll").content = (RectTransform)list.transform;
-		return (RectTransform)element.transform;
 	}
 
 	[Fact]

@@ -480,8 +480,12 @@ public static class Scenes
 		Template<UI.Camp2D.Army.CorpsContent.DivisionElement>(army.corpsContent, "divisionPrefab");
 		var division = army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionElement>(true);
 		Template<UI.Camp2D.Army.CorpsContent.BrigadeElement>(division, "brigadePrefab");
-		typeof(UI.Camp2D.Army.CorpsContent.DivisionElement).GetField("createBrigade", BindingFlags.Instance | BindingFlags.NonPublic)
-			.SetValue(division, Part(typeof(UI.Camp2D.Army.CorpsContent.NewBrigade.RootController), division.transform));
+		var newBrigade = (UI.Camp2D.Army.CorpsContent.NewBrigade.RootController)Part(typeof(UI.Camp2D.Army.CorpsContent.NewBrigade.RootController), division.transform, 3);
+		Field<GameObject>(newBrigade, "normalState").AddComponent<UI.Camp2D.Army.CorpsContent.NewBrigade.NormalState>();
+		typeof(UI.Camp2D.Army.CorpsContent.DivisionElement).GetField("createBrigade", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(division, newBrigade);
+		UI.Camp2D.Army.BrigadeNew.StatsState.RootController newStats = army.brigadeNew.statsState;
+		Field<Slider>(newStats.soldiersPanel, "soldiersSlider").onValueChanged.AddListener(value => newStats.soldiersPanel.UpdateSoldiersText());
+		Field<Button>(newStats.createPanel, "createButton").onClick.AddListener(newStats.OnCreateClick);
 		Field<Button>(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.CreatePanel>(true), "createButton").onClick.AddListener(army.corpsNew.OnCreateClick);
 		Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(true), "createButton").onClick.AddListener(army.divisionNew.OnCreateClick);
 		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.StatsState.WeaponPanel>(true).gameObject.AddComponent<MouseOver>();
