@@ -107,17 +107,16 @@ namespace UnityEngine
 			return p == null || p.gameObject.activeState;
 		}
 
-		/// <summary>
-		/// Brings the activation of this object and its children up to date, then calls Awake, OnEnable and OnDisable:
-		/// as in the engine, the whole hierarchy is already active or inactive when the first of them runs.
-		/// </summary>
+		/// <summary>Brings the activation of this object and its children up to date, calling Awake, OnEnable and OnDisable.</summary>
+		/// <summary>Sets the active state of the whole hierarchy first, then tells the components of each object that changed, from the top down.</summary>
 		internal void RefreshActiveState()
 		{
-			var changed = new List<GameObject>();
+			List<KeyValuePair<GameObject, bool>> changed = new List<KeyValuePair<GameObject, bool>>();
 			UpdateActiveState(changed);
-			foreach (GameObject go in changed)
+			foreach (KeyValuePair<GameObject, bool> pair in changed)
 			{
-				bool now = go.activeState;
+				GameObject go = pair.Key;
+				bool now = pair.Value;
 				foreach (Component c in go.components.ToArray())
 				{
 					if (c is Behaviour b && go.activeState == now)
@@ -135,13 +134,13 @@ namespace UnityEngine
 			}
 		}
 
-		void UpdateActiveState(List<GameObject> changed)
+		void UpdateActiveState(List<KeyValuePair<GameObject, bool>> changed)
 		{
 			bool now = ComputeActive();
 			if (now != activeState)
 			{
 				activeState = now;
-				changed.Add(this);
+				changed.Add(new KeyValuePair<GameObject, bool>(this, now));
 			}
 			if (transform != null)
 			{
