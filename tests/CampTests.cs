@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Xunit;
 using EPage = Camp2DUIController.EPage;
 
-/// <summary>The camp's pages through their own buttons, in the camp of an own battle and of a new campaign's second stage.</summary>
+/// <summary>The camp's pages through their own buttons and rows, in the camp of an own battle.</summary>
 public class CampTests : EngineTest
 {
 	static Camp2DUIController Camp => Camp2DUIController.instance;
