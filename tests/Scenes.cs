@@ -5,6 +5,7 @@ using GlobalMap;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using EPage = MainMenuUIController.EPage;
@@ -247,14 +248,20 @@ public static class Scenes
 		map.SetActive(true);
 	}
 
-	/// <summary>A battle level's scene: a main camera, a flat terrain of one patch with its LOS object, and the
-	/// SceneLoader with the level's prefabs, which starts the battle.</summary>
+	/// <summary>A battle level's scene: a main camera looking down, a terrain of one patch rising gently from one edge to
+	/// the other, with its collider and LOS object, the SceneLoader with the level's prefabs, which starts the battle, and
+	/// the in-game UI on the UI root.</summary>
 	public static SceneLoader BattleLevel()
 	{
 		var camera = new GameObject("Main Camera");
 		camera.tag = "MainCamera";
+		camera.transform.position = new Vector3(0, 600, 0);
 		camera.AddComponent<Camera>();
-		camera.AddComponent<CameraController>();
+		camera.AddComponent<PhysicsRaycaster>();
+		var view = camera.AddComponent<CameraController>();
+		typeof(CameraController).GetField("angle", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, 90f);
+		view.viewChange = new AnimationCurve(new Keyframe(0, 90), new Keyframe(10, 90));
+		view.offsetY = 0;
 		var los = new GameObject("LOS").AddComponent<LOS>();
 		los.tileSize = 62.5f * 128 / 1500;
 		los.width = 16;
@@ -264,8 +271,10 @@ public static class Scenes
 		var patch = new GameObject("Patch_00_00");
 		patch.transform.SetParent(terrain.transform);
 		patch.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { mainTexture = new Texture2D(1, 1) };
-		var plane = new Mesh { vertices = new[] { new Vector3(-500, 0, -500), new Vector3(-500, 0, 500), new Vector3(500, 0, 500), new Vector3(500, 0, -500) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } };
+		var plane = new Mesh { vertices = new[] { new Vector3(-500, 0, -500), new Vector3(-500, 10, 500), new Vector3(500, 10, 500), new Vector3(500, 0, -500) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } };
 		patch.AddComponent<MeshFilter>().sharedMesh = plane;
+		patch.AddComponent<MeshCollider>().sharedMesh = plane;
+		patch.layer = LayerMask.NameToLayer("TerrainMesh");
 		patch.AddComponent<TerrainPatch>();
 		new GameObject("mapsigns").transform.SetParent(terrain.transform);
 		var go = new GameObject("SceneLoader");
@@ -279,6 +288,7 @@ public static class Scenes
 		loader.screenShotPrefab = Resources.Load<GameObject>("Prefabs/Battle/ScreenShot");
 		loader.lordaTorUI = Resources.Load<GameObject>("GUI/Prefabs/LordaTorUI");
 		go.SetActive(true);
+		new GameObject("IngameUI").AddComponent<IngameUIController>();
 		return loader;
 	}
 
@@ -372,9 +382,14 @@ public static class Scenes
 	/// <summary>A list row template (inactive) in the field sceneElement or the one named, under the page's first scroll view or the page.</summary>
 	static void Template<T>(Component page, string field = "sceneElement") where T : Component
 	{
+		Template(typeof(T), page, field);
+	}
+
+	static void Template(Type type, Component page, string field)
+	{
 		ScrollRect scroll = page.GetComponentInChildren<ScrollRect>(true);
 		Transform parent = scroll != null ? (Transform)scroll.content : page.transform;
-		Component row = Part(typeof(T), parent, 2);
+		Component row = Part(type, parent, 2);
 		row.gameObject.SetActive(false);
 		page.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(page, row.transform);
 	}
@@ -393,7 +408,7 @@ public static class Scenes
 	/// <summary>
 	/// A UI part: a child object with the component, whose serialized references are filled as the scene fills them:
 	/// with the component above it that has the type, else a new child object holding it (objects, controls and
-	/// texts down to the sixth level of the scene, counted from the depth given, a list row's counted as a page's);
+	/// texts down to the seventh level of the scene, counted from the depth given, a list row's counted as a page's);
 	/// events and arrays are made empty; a selection mark is hidden.
 	/// </summary>
 	public static Component Part(Type type, Transform parent, int depth = 0)
@@ -444,7 +459,7 @@ public static class Scenes
 					{
 						f.SetValue(c, above);
 					}
-					else if (depth < 6)
+					else if (depth < 7)
 					{
 						Component part = Part(type, parent, depth + 1);
 						part.name = f.Name;
@@ -490,8 +505,34 @@ public static class Scenes
 		Template<UI.Camp2D.Army.CorpsContent.DivisionElement>(army.corpsContent, "divisionPrefab");
 		var division = army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionElement>(true);
 		Template<UI.Camp2D.Army.CorpsContent.BrigadeElement>(division, "brigadePrefab");
-		typeof(UI.Camp2D.Army.CorpsContent.DivisionElement).GetField("createBrigade", BindingFlags.Instance | BindingFlags.NonPublic)
-			.SetValue(division, Part(typeof(UI.Camp2D.Army.CorpsContent.NewBrigade.RootController), division.transform));
+		var newBrigade = (UI.Camp2D.Army.CorpsContent.NewBrigade.RootController)Part(typeof(UI.Camp2D.Army.CorpsContent.NewBrigade.RootController), division.transform, 3);
+		Field<GameObject>(newBrigade, "normalState").AddComponent<UI.Camp2D.Army.CorpsContent.NewBrigade.NormalState>();
+		typeof(UI.Camp2D.Army.CorpsContent.DivisionElement).GetField("createBrigade", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(division, newBrigade);
+		UI.Camp2D.Army.BrigadeNew.StatsState.RootController newStats = army.brigadeNew.statsState;
+		Field<Slider>(newStats.soldiersPanel, "soldiersSlider").onValueChanged.AddListener(value => newStats.soldiersPanel.UpdateSoldiersText());
+		Field<Button>(newStats.createPanel, "createButton").onClick.AddListener(newStats.OnCreateClick);
+		Field<Button>(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.CreatePanel>(true), "createButton").onClick.AddListener(army.corpsNew.OnCreateClick);
+		Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(true), "createButton").onClick.AddListener(army.divisionNew.OnCreateClick);
+		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.StatsState.WeaponPanel>(true).gameObject.AddComponent<MouseOver>();
+		UI.Camp2D.Army.BrigadeInfo.StatsState.RootController brigadeStats = army.brigadeInfo.statsState;
+		UI.Camp2D.Army.BrigadeInfo.StatsState.SoldiersPanel soldiers = brigadeStats.soldiersPanel;
+		Field<Slider>(soldiers, "soldiersSlider").onValueChanged.AddListener(value => soldiers.UpdateSoldiersText());
+		Toggle rookie = Field<Toggle>(soldiers, "rookieToggle"), veteran = Field<Toggle>(soldiers, "veteranToggle");
+		rookie.onValueChanged.AddListener(on => { veteran.isOn = !on; soldiers.OnLevelChange(); });
+		veteran.onValueChanged.AddListener(on => { rookie.isOn = !on; soldiers.OnLevelChange(); });
+		Field<Button>(brigadeStats.upgradePanel, "applyButton").onClick.AddListener(brigadeStats.OnApplyClick);
+		Template<UI.Camp2D.Army.BrigadeInfo.WeaponState.StockWeaponElement>(army.brigadeInfo.weaponState, "weaponPrefab");
+		Field<Button>(army.brigadeInfo.weaponState, "applyButton").onClick.AddListener(army.brigadeInfo.weaponState.OnApplyClick);
+		foreach (MonoBehaviour state in army.GetComponentsInChildren<MonoBehaviour>(true))
+		{
+			if (state.GetType().FullName.EndsWith(".OfficerState.RootController"))
+			{
+				var select = (UI.Shared.SelectOfficer.RootController)Part(typeof(UI.Shared.SelectOfficer.RootController), state.transform, 2);
+				Template(typeof(UI.Shared.SelectOfficer.RootController).Assembly.GetType("UI.Shared.SelectOfficer.ReserveElement"), select, "reserveOfficerPrefab");
+				Template(typeof(UI.Shared.SelectOfficer.RootController).Assembly.GetType("UI.Shared.SelectOfficer.AcademyElement"), select, "academyOfficerPrefab");
+				Field<Button>(select, "applyButton").onClick.AddListener(select.OnApplyClick);
+			}
+		}
 		UI.Camp2D.Armory.RootController armory = pages.armory = CampPage<UI.Camp2D.Armory.RootController>(root);
 		Template<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, "weaponPrefab");
 		Template<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, "weaponPrefab");
@@ -506,6 +547,14 @@ public static class Scenes
 		Template<UI.Camp2D.Barracks.ReserveOfficerElement>(barracks.reservePanel, "officerPrefab");
 		Field<Button>(barracks.actioPanel, "sellBuyButton").onClick.AddListener(barracks.actioPanel.OnSellBuyClick);
 		pages.career = CampPage<UI.Camp2D.Career.RootController>(root);
+		var stats = pages.career.GetComponentInChildren<UI.Camp2D.Career.CommanderStats>(true);
+		foreach (string skill in new[] { "Politics", "Economy", "Medicine", "Training", "Organization", "Logistics", "Reconnaissance" })
+		{
+			var element = Field<UI.Camp2D.Career.StatElement>(stats, skill.ToLower());
+			Field<Button>(element, "incButton").onClick.AddListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), stats, "Inc" + skill));
+			Field<Button>(element, "decButton").onClick.AddListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), stats, "Dec" + skill));
+		}
+		Field<Button>(stats, "applyButton").onClick.AddListener(stats.OnApplyClick);
 		pages.map = CampPage<UI.Camp2D.Map.RootController>(root);
 		pages.campaignWin = CampPage<UI.Camp2D.CampaignWin.RootController>(root);
 		pages.campaignLoss = CampPage<UI.Camp2D.CampaignLoss.RootController>(root);
@@ -516,6 +565,8 @@ public static class Scenes
 		windows.poster = CampPage<UI.Camp2D.Poster.RootController>(root);
 		ui.windows = windows;
 		CampMenu(ui.menu);
+		ui.staticContent.modeSelector.gameObject.SetActive(false);
+		ui.staticContent.battleStartPanel.gameObject.SetActive(false);
 		foreach (Camp2DUIController.EPage page in new[] { Camp2DUIController.EPage.Army, Camp2DUIController.EPage.Armory, Camp2DUIController.EPage.Barracks, Camp2DUIController.EPage.Career })
 		{
 			var header = (UI.Camp2D.StaticContent.PageHeaderButton)Part(typeof(UI.Camp2D.StaticContent.PageHeaderButton), ui.staticContent.transform);
