@@ -235,7 +235,7 @@ public static class Scenes
 		map.SetActive(true);
 	}
 
-	/// <summary>A battle level's scene: a main camera, a flat terrain of one patch with its LOS object, and the
+	/// <summary>A battle level's scene: a main camera, a terrain of one patch (a plain rising gently to the north, with its collider on the terrain layer) with its LOS object, and the
 	/// SceneLoader with the level's prefabs, which starts the battle.</summary>
 	public static SceneLoader BattleLevel()
 	{
@@ -252,8 +252,10 @@ public static class Scenes
 		var patch = new GameObject("Patch_00_00");
 		patch.transform.SetParent(terrain.transform);
 		patch.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { mainTexture = new Texture2D(1, 1) };
-		var plane = new Mesh { vertices = new[] { new Vector3(-500, 0, -500), new Vector3(-500, 0, 500), new Vector3(500, 0, 500), new Vector3(500, 0, -500) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } };
+		var plane = new Mesh { vertices = new[] { new Vector3(-500, 0, -500), new Vector3(-500, 10, 500), new Vector3(500, 10, 500), new Vector3(500, 0, -500) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } };
 		patch.AddComponent<MeshFilter>().sharedMesh = plane;
+		patch.layer = LayerMask.NameToLayer("TerrainMesh");
+		patch.AddComponent<MeshCollider>().sharedMesh = plane;
 		patch.AddComponent<TerrainPatch>();
 		new GameObject("mapsigns").transform.SetParent(terrain.transform);
 		var go = new GameObject("SceneLoader");

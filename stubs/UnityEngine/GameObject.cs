@@ -107,18 +107,23 @@ namespace UnityEngine
 			return p == null || p.gameObject.activeState;
 		}
 
-		/// <summary>Brings the activation of this object and its children up to date, calling Awake, OnEnable and OnDisable.</summary>
+		/// <summary>Brings the activation of this object and its children up to date, calling Awake, OnEnable and OnDisable:
+		/// the whole hierarchy's state first, so that a component coming alive finds its children's components in it.</summary>
 		internal void RefreshActiveState()
 		{
-			bool now = ComputeActive();
-			if (now != activeState)
+			var changed = new List<GameObject>();
+			RefreshActiveState(changed);
+			foreach (GameObject go in changed)
 			{
-				activeState = now;
-				foreach (Component c in components.ToArray())
+				if (go.activeState != go.ComputeActive())
+				{
+					continue;
+				}
+				foreach (Component c in go.components.ToArray())
 				{
 					if (c is Behaviour b)
 					{
-						if (now)
+						if (go.activeState)
 						{
 							b.OnActivated();
 						}
@@ -129,11 +134,21 @@ namespace UnityEngine
 					}
 				}
 			}
+		}
+
+		void RefreshActiveState(List<GameObject> changed)
+		{
+			bool now = ComputeActive();
+			if (now != activeState)
+			{
+				activeState = now;
+				changed.Add(this);
+			}
 			if (transform != null)
 			{
 				foreach (Transform child in transform.children.ToArray())
 				{
-					child.gameObject.RefreshActiveState();
+					child.gameObject.RefreshActiveState(changed);
 				}
 			}
 		}

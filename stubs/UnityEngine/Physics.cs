@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine's physics queries, layers and terrain. The game adds no colliders, so there is nothing
-// for a ray to hit: raycasts report no hit. The terrain, when there is one, is flat at its own height.
+// Stand-in for the Unity engine's physics queries, layers and terrain. The game adds no colliders; a ray hits the
+// nearest triangle of the active mesh colliders on its layers that a scene holds, else nothing. The terrain, when there
+// is one, is flat at its own height.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -10,8 +11,69 @@ namespace UnityEngine
 		public Collider collider;
 	}
 
-	public class Collider : Component
+	public class Collider : Behaviour
 	{
+	}
+
+	/// <summary>A collider of a mesh's triangles, in its transform's world space; rays hit either face.</summary>
+	public class MeshCollider : Collider
+	{
+		internal static readonly List<MeshCollider> active = new List<MeshCollider>();
+
+		public Mesh sharedMesh;
+
+		internal override void OnActivated()
+		{
+			if (enabled && !active.Contains(this))
+			{
+				active.Add(this);
+			}
+		}
+
+		internal override void OnDeactivated()
+		{
+			active.Remove(this);
+		}
+
+		internal override void OnDestroyed()
+		{
+			active.Remove(this);
+		}
+
+		/// <summary>The distance along the (unit) direction to the nearest triangle within maxDistance, or -1.</summary>
+		internal float Intersect(Vector3 origin, Vector3 direction, float maxDistance)
+		{
+			float nearest = -1f;
+			if (sharedMesh == null)
+			{
+				return nearest;
+			}
+			Matrix4x4 m = transform.localToWorldMatrix;
+			Vector3[] v = sharedMesh.m_Vertices;
+			int[] t = sharedMesh.m_Triangles;
+			for (int i = 0; i + 2 < t.Length; i += 3)
+			{
+				Vector3 a = m.MultiplyPoint3x4(v[t[i]]);
+				Vector3 e1 = m.MultiplyPoint3x4(v[t[i + 1]]) - a;
+				Vector3 e2 = m.MultiplyPoint3x4(v[t[i + 2]]) - a;
+				Vector3 p = Vector3.Cross(direction, e2);
+				float det = Vector3.Dot(e1, p);
+				if (Mathf.Abs(det) < 1e-8f)
+				{
+					continue;
+				}
+				Vector3 s = origin - a;
+				float u = Vector3.Dot(s, p) / det;
+				Vector3 q = Vector3.Cross(s, e1);
+				float w = Vector3.Dot(direction, q) / det;
+				float d = Vector3.Dot(e2, q) / det;
+				if (u >= 0f && w >= 0f && u + w <= 1f && d >= 0f && d <= maxDistance && (nearest < 0f || d < nearest))
+				{
+					nearest = d;
+				}
+			}
+			return nearest;
+		}
 	}
 
 	public static class Physics
@@ -21,7 +83,23 @@ namespace UnityEngine
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
 		{
 			hitInfo = default(RaycastHit);
-			return false;
+			direction = direction.normalized;
+			float nearest = -1f;
+			foreach (MeshCollider c in MeshCollider.active)
+			{
+				if ((layerMask & (1 << c.gameObject.layer)) == 0)
+				{
+					continue;
+				}
+				float d = c.Intersect(origin, direction, maxDistance);
+				if (d >= 0f && (nearest < 0f || d < nearest))
+				{
+					nearest = d;
+					hitInfo.point = origin + direction * d;
+					hitInfo.collider = c;
+				}
+			}
+			return nearest >= 0f;
 		}
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)

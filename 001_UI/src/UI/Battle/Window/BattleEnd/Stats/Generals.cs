@@ -12,9 +12,9 @@ namespace UI.Battle.Window.BattleEnd.Stats {
         public void AddElement(IGeneralDataProvider general) {
             var go = Instantiate(elementPrefab);
             go.SetParent(elementPrefab.parent, false);
-            var portret = go.GetComponentInChildren<OfficerPortret>();
+            var portret = go.GetComponentInChildren<OfficerPortret>(true);
             portret.Init(general.Officer, general.Side);
-            var nameText = go.GetComponentInChildren<Text>();
+            var nameText = go.GetComponentInChildren<Text>(true);
             StringUtil.FillWithOfficerName(nameText, general.Officer.OfficerName);
             go.gameObject.SetActive(true);
         }

@@ -1,0 +1,66 @@
+using System.Linq;
+using GOAP;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>A historical battle started from the main menu (Shiloh, as the Union) that runs by itself: the units'
+/// planners and the AI commander, the mission's points and reinforcements, the battle's end, and its save and load.</summary>
+public class BattleRunTests : EngineTest
+{
+	/// <summary>Chooses Shiloh as the Union on normal from the main menu, and starts the battle from the deploy page.</summary>
+	static void StartShiloh()
+	{
+		MainMenuUIController menu = Scenes.BootToMainMenu();
+		Scenes.Click(menu.rightPanel.contentGO.transform.Find("HistoricalBattle"));
+		var page = menu.pages.chooseHistoricalBattle;
+		Scenes.Click(page.GetComponentsInChildren<UIPage_MainMenu_ChooseHistoricalBattle_SceneElement>()[1]);
+		Scenes.Click(Scenes.Field<Button>(page, "continueButton"));
+		Scenes.Click(Scenes.Field<Button>(menu.pages.chooseSideBasic, "northButton"));
+		Scenes.Click(menu.pages.chooseDifficultyBasic.transform.Find("OnNormalClick"));
+		for (int i = 0; i < 600 && (BattleUIController.instance == null || Object.FindObjectOfType<LoadingScreen>() != null); i++)
+		{
+			Frames(1);
+		}
+		Scenes.Click(BattleUIController.instance.pages.deploy.transform.Find("Start"));
+	}
+
+	/// <summary>Runs frames of a quarter second (at the battle's speed of 5, five game seconds each) until the
+	/// condition holds, at most the given count.</summary>
+	static void RunUntil(System.Func<bool> done, int frames)
+	{
+		for (int i = 0; i < frames && !done(); i++)
+		{
+			FrameLoop.Step(0.25f);
+		}
+	}
+
+	static UnitModel[] Units()
+	{
+		return UnitManager.instance.units.Take(UnitManager.instance.unitsCount).ToArray();
+	}
+
+	[Fact]
+	public void TheChurchNotTakenByTheEndOfTheDayIsADefeatAndTheBattleEndWindowLeadsBackToTheMainMenu()
+	{
+		StartShiloh();
+		RunUntil(() => BattleUIController.instance.windowsController.CurrentWindow != null, 1000);
+
+		var window = (UI.Battle.Window.BattleEnd.RootController)BattleUIController.instance.windowsController.CurrentWindow;
+		Assert.Equal(EBattleResult.Defeat, BattleLogic.instance.BattleResult);
+		Assert.Equal(new System.DateTime(1862, 4, 6, 6, 0, 0), BattleLogic.instance.BattleTime);
+		Assert.True(Scenes.Field<GameObject>(window, "defeatGO").activeSelf);
+		Assert.False(Scenes.Field<GameObject>(window, "winGO").activeSelf);
+		Assert.DoesNotContain("Exception", log.ToString());
+
+		Scenes.Click(window.transform.Find("Close"));
+		for (int i = 0; i < 600 && (MainMenuUIController.instance == null || Object.FindObjectOfType<LoadingScreen>() != null); i++)
+		{
+			Frames(1);
+		}
+		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+		Assert.NotNull(MainMenuUIController.instance);
+		Assert.Null(BattleLogic.instance);
+	}
+}
