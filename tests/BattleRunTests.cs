@@ -1,5 +1,6 @@
 using System.Linq;
 using GOAP;
+using GOAP.AI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -39,6 +40,31 @@ public class BattleRunTests : EngineTest
 	static UnitModel[] Units()
 	{
 		return UnitManager.instance.units.Take(UnitManager.instance.unitsCount).ToArray();
+	}
+
+	[Fact]
+	public void BothArmiesFightByThemselvesTheAiCommandingTheConfederatesAndEachSideSeesOnlyWhatItsUnitsSee()
+	{
+		StartShiloh();
+		UnitModel[] start = Units();
+		var hp = start.ToDictionary(unit => unit, unit => unit.hp);
+		var ammunition = start.ToDictionary(unit => unit, unit => unit.ammunitionCurrentCost);
+		RunUntil(() => false, 30);
+
+		UnitModel[] units = Units();
+		UnitModel[] south = units.Where(unit => unit.side == ESide.South).ToArray();
+		UnitModel northInfantry = units.First(unit => unit.side == ESide.North && unit.kind == EUnitKind.Infantry && hp.ContainsKey(unit));
+		UnitModel reinforcement = units.Single(unit => unit.strID == "NorthThirdBrigade");
+		Assert.Contains(south, unit => unit.aiData != null && unit.aiData.assignedGoal != null && unit.aiData.assignedGoal.state == EGoalState.InExecution);
+		Assert.True(northInfantry.ammunitionCurrentCost < ammunition[northInfantry]);
+		Assert.Contains(start, unit => unit.side == ESide.North && unit.hp < hp[unit]);
+		Assert.Contains(start, unit => unit.side == ESide.South && unit.hp < hp[unit]);
+		Assert.Contains(units, unit => unit.side == ESide.North && unit.morale < 1f);
+		Assert.Contains(south, unit => unit.morale < 1f);
+		Assert.True(reinforcement.Condition < 1f);
+		Assert.True(south.Single(unit => unit.kind == EUnitKind.Infantry).State(EUnitState.VisibleToLOS));
+		Assert.True(northInfantry.State(EUnitState.VisibleToEnemy));
+		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
 	[Fact]
