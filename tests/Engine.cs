@@ -3,7 +3,8 @@ using System.IO;
 using UnityEngine;
 
 /// <summary>A fresh engine world for each test: empty scenes, time at zero, a data folder of its own, and the log
-/// kept in <see cref="log"/>; the Resources root is back to the project's own after the test.</summary>
+/// kept in <see cref="log"/>; the Resources root is back to the project's own after the test, and a battle still on is
+/// left for the main menu.</summary>
 public abstract class EngineTest : IDisposable
 {
 	protected readonly string dataFolder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
@@ -28,6 +29,15 @@ public abstract class EngineTest : IDisposable
 
 	public virtual void Dispose()
 	{
+		// A battle still on is left as the game leaves it, so that its managers are gone before the next test starts one.
+		if (BattleUIController.instance != null)
+		{
+			LevelManager.LoadMainMenu();
+			for (int i = 0; i < 600 && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "MainMenu"; i++)
+			{
+				FrameLoop.Step();
+			}
+		}
 		Debug.logWriter = console;
 		Resources.root = null;
 		FrameLoop.Reset();
