@@ -1,11 +1,134 @@
+using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using EPage = Camp2DUIController.EPage;
 
-/// <summary>The army camp: a campaign started as LevelManager starts one, then the shop, career, officers, stages and rewards.</summary>
+/// <summary>The camp's pages through their own buttons, in the camp of an own battle and of a new campaign's second stage.</summary>
 public class CampTests : EngineTest
+{
+	static Camp2DUIController Camp => Camp2DUIController.instance;
+	static PlayerController Player => PlayerController.instance;
+
+	/// <summary>From the main menu into an own battle's camp on the North side.</summary>
+	static void ToOwnBattleCamp()
+	{
+		CampaignStartTests.ChooseOwnBattle();
+		CampaignStartTests.Menu.pages.chooseCustomScenario.OnScenarioClick();
+		Frames(120);
+	}
+
+	/// <summary>Clicks the page's header button.</summary>
+	static void Open(EPage page)
+	{
+		Camp.staticContent.GetComponentsInChildren<UI.Camp2D.StaticContent.PageHeaderButton>().Single(b => b.name == page.ToString()).OnPointerClick(CampaignStartTests.LeftClick(1));
+		Assert.Equal(page, Camp.CurrentPage);
+	}
+
+	/// <summary>A left click on a button or a list row.</summary>
+	static void Click(Component target)
+	{
+		((IPointerClickHandler)target).OnPointerClick(CampaignStartTests.LeftClick(1));
+	}
+
+	static T Row<T>(Component list, System.Func<T, bool> match) where T : Component
+	{
+		return list.GetComponentsInChildren<T>().Single(match);
+	}
+
+	[Fact]
+	public void TheArmoryBuysTwoWeaponsSellsOneBackAndRefusesAPurchaseBeyondTheGold()
+	{
+		ToOwnBattleCamp();
+		Open(EPage.Armory);
+		UI.Camp2D.Armory.RootController armory = Camp.pages.armory;
+		Slider count = Scenes.Field<Slider>(armory.actioPanel, "countSlider");
+		Button trade = Scenes.Field<Button>(armory.actioPanel, "sellBuyButton");
+
+		Click(Row<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, e => e.Weapon.template.name == "SmoothboreMusket"));
+		count.value = 30;
+		Click(trade);
+		Assert.Equal(1000 - 30 * 10, Player.Gold);
+		Click(Row<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, e => e.Weapon.template.name == "RifledMusket"));
+		// 40 rifled muskets at 20 cost more than the 700 left.
+		count.value = 40;
+		Assert.False(trade.interactable);
+		Click(trade);
+		Assert.Equal(700, Player.Gold);
+		count.value = 10;
+		Click(trade);
+		Assert.Equal(500, Player.Gold);
+		Assert.Equal(2030, Player.GetStockCount(Row<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, e => e.Weapon.template.name == "SmoothboreMusket").Weapon.template));
+
+		Click(Row<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, e => e.Weapon.template.name == "RifledMusket"));
+		count.value = 4;
+		Click(trade);
+		// Sold back at half the price.
+		Assert.Equal(500 + 4 * 10, Player.Gold);
+		Assert.Equal(6, Row<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, e => e.Weapon.template.name == "RifledMusket").Weapon.stockCount);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
+	public void TheCampMenuRefusesAnEmptySaveNameOpensTheOptionsAndClosesOnEscape()
+	{
+		ToOwnBattleCamp();
+		UI.Camp2D.Menu.RootController menu = Camp.menu;
+		Camp.staticContent.menuPanel.OnMenuClick();
+		menu.normalState.OnSaveClick();
+		var save = menu.saveState.GetComponent<UI.Shared.SaveGame.RootController>();
+		InputField name = Scenes.Field<InputField>(Scenes.Field<UI.Shared.SaveGame.NewElement>(save, "newElement"), "nameInput");
+		Assert.Equal("North camp", name.text);
+		name.text = "";
+		Assert.False(save.saveButton.interactable);
+		Click(save.saveButton);
+		Assert.False(Directory.Exists(RuntimeVars.savedGameFolder));
+
+		// Back from the save list closes the menu; Escape opens it again.
+		save.OnBackClick();
+		Assert.False(menu.gameObject.activeSelf);
+		CampaignStartTests.Press(KeyCode.Escape);
+		menu.normalState.OnOptionsClick();
+		Assert.True(menu.optionsState.GetComponentInChildren<UI.Shared.Options.RootController>().gameObject.activeInHierarchy);
+		menu.optionsState.GetComponentInChildren<UI.Shared.Options.RootController>().OnBackClick();
+		Assert.Equal(UI.Camp2D.Menu.RootController.EState.Normal, menu.State);
+		CampaignStartTests.Press(KeyCode.Escape);
+		Assert.False(menu.gameObject.activeSelf);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
+	public void TheBarracksHireAnAcademyOfficerAndDismissAReserveOfficerOnlyOnceConfirmed()
+	{
+		ToOwnBattleCamp();
+		Open(EPage.Barracks);
+		UI.Camp2D.Barracks.RootController barracks = Camp.pages.barracks;
+		Button action = Scenes.Field<Button>(barracks.actioPanel, "sellBuyButton");
+		GOAP.UnitOfficer cadet = Player.AcademyOfficers.Single();
+
+		Click(Row<UI.Camp2D.Barracks.AcademyOfficerElement>(barracks.academyPanel, e => e.Officer == cadet));
+		Click(action);
+		Assert.Equal(1000 - Config.gameSettings.officer.GetBuyPrice(cadet.Experience), Player.Gold);
+		Assert.Same(cadet, Player.GetReserveOfficer(cadet.id));
+		Assert.Empty(Player.AcademyOfficers);
+
+		Click(Row<UI.Camp2D.Barracks.ReserveOfficerElement>(barracks.reservePanel, e => e.Officer == cadet));
+		Click(action);
+		Camp.windowsController.CurrentWindow.GetComponent<UI.Shared.Window.Confirmation.RootController>().OnCancelClick();
+		Assert.Same(cadet, Player.GetReserveOfficer(cadet.id));
+		Click(action);
+		Camp.windowsController.CurrentWindow.GetComponent<UI.Shared.Window.Confirmation.RootController>().OnOkClick();
+		Assert.Null(Player.GetReserveOfficer(cadet.id));
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+}
+
+/// <summary>The camp's rules under the pages: a campaign started as LevelManager starts one, then the shop, career, officers, stages and rewards.</summary>
+public class CampRulesTests : EngineTest
 {
 	readonly WeaponTemplate musket = Weapon("Musket", 15);
 	readonly CampSettings camp = ScriptableObject.CreateInstance<CampSettings>();
@@ -13,7 +136,7 @@ public class CampTests : EngineTest
 
 	static PlayerController Player => PlayerController.instance;
 
-	public CampTests()
+	public CampRulesTests()
 	{
 		var settings = ScriptableObject.CreateInstance<GameSettings>();
 		settings.commander.politicBonus = new[] { 10f, 10f };
@@ -302,38 +425,6 @@ public class CampTests : EngineTest
 		var element = Screen<T>(list.transform);
 		Field<ScrollRect>(list, "scroll").content = (RectTransform)list.transform;
 		return (RectTransform)element.transform;
-	}
-
-	[Fact]
-	public void TheBarracksHireAnAcademyOfficerOnlyForGoldEnoughAndMoveHimToTheReserve()
-	{
-		StartCampaign(0, default, Stage(1863));
-		var recruit = new GOAP.UnitOfficer(Officer("Custer", 0f));
-		Player.AddAcademyOfficer(new GOAP.UnitOfficer(Officer("Sheridan", 10f)));
-		Player.AddAcademyOfficer(recruit);
-		var campScreen = new GameObject("Camp2D");
-		campScreen.SetActive(false);
-		Camp2DUIController.instance = campScreen.AddComponent<Camp2DUIController>();
-		var barracks = Camp2DUIController.instance.pages.barracks = Screen<UI.Camp2D.Barracks.RootController>(null);
-		barracks.academyPanel.officerPrefab = Template<UI.Camp2D.Barracks.AcademyOfficerElement>(barracks.academyPanel);
-		barracks.reservePanel.officerPrefab = Template<UI.Camp2D.Barracks.ReserveOfficerElement>(barracks.reservePanel);
-		barracks.gameObject.SetActive(true);
-		var academy = Field<System.Collections.Generic.List<UI.Camp2D.Barracks.AcademyOfficerElement>>(barracks.academyPanel, "officerElements");
-		var hire = Field<Button>(barracks.actioPanel, "sellBuyButton");
-		var click = new UnityEngine.EventSystems.PointerEventData(null) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
-
-		// A Captain a tenth of the way to Major costs 150: more than the camp's 100.
-		academy.Find(e => e.Officer != recruit).OnPointerClick(click);
-		Assert.False(hire.interactable);
-		academy.Find(e => e.Officer == recruit).OnPointerClick(click);
-		Assert.True(hire.interactable);
-		barracks.actioPanel.OnSellBuyClick();
-
-		Assert.Equal(0, Player.Gold);
-		Assert.Same(recruit, Player.GetReserveOfficer(recruit.id));
-		Assert.DoesNotContain(recruit, Player.AcademyOfficers);
-		Assert.Null(barracks.SelectedElement);
-		Assert.False(hire.interactable);
 	}
 
 	[Fact]

@@ -5,6 +5,7 @@ using GlobalMap;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using EPage = MainMenuUIController.EPage;
@@ -48,6 +49,9 @@ public static class Scenes
 			case "GlobalMap":
 				Globe();
 				break;
+			case "CAMP_2D":
+				Camp2D();
+				break;
 			default:
 				if (Array.Exists(HistoricalBattlesSettings.Load().scenes, battle => battle.scene == scene.name))
 				{
@@ -57,12 +61,19 @@ public static class Scenes
 		}
 	}
 
-	/// <summary>The boot scene: the analytics object that GameLoader keeps, and GameLoader, for a new start of the program
-	/// (the once-a-session flags down).</summary>
+	/// <summary>The boot scene: the analytics object that GameLoader keeps, and GameLoader, for a new start of the program (its once-a-session flags down, the game's plain singletons empty).</summary>
 	public static void GameLoader()
 	{
 		typeof(global::GameLoader).GetField("inited", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 		typeof(LevelManager).GetField("destroyInProgress", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+		foreach (Type type in typeof(global::GameLoader).Assembly.GetTypes())
+		{
+			FieldInfo instance = type.IsGenericTypeDefinition ? null : type.GetField("instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.DeclaredOnly);
+			if (instance != null && !instance.IsInitOnly && !typeof(UnityEngine.Object).IsAssignableFrom(instance.FieldType))
+			{
+				instance.SetValue(null, null);
+			}
+		}
 		new GameObject("GAv4").AddComponent<GoogleAnalyticsV4>();
 		new GameObject("GameLoader").AddComponent<global::GameLoader>();
 	}
@@ -127,6 +138,8 @@ public static class Scenes
 		proceed.onClick.AddListener(historical.OnContinueClick);
 		pages.chooseOwnBattle = Page<UIPage_MainMenu_ChooseOwnBattle>(root);
 		Template<UIPage_MainMenu_ChooseOwnBattle_SceneElement>(pages.chooseOwnBattle);
+		typeof(UIPage_MainMenu_ChooseOwnBattle_SceneElement).GetField("controller", BindingFlags.Instance | BindingFlags.NonPublic)
+			.SetValue(pages.chooseOwnBattle.GetComponentInChildren<UIPage_MainMenu_ChooseOwnBattle_SceneElement>(true), pages.chooseOwnBattle);
 		UIPage_MainMenu_ChooseSide side = pages.chooseSideBasic = Page<UIPage_MainMenu_ChooseSide>(root);
 		Button north = Field<Button>(side, "northButton");
 		north.transform.localPosition = new Vector3(-200, 0, 0);
@@ -167,7 +180,7 @@ public static class Scenes
 	/// <summary>The options screen under the parent: each control's change previews (the volumes) and refreshes Apply, Apply applies.</summary>
 	public static UI.Shared.Options.RootController Options(Transform parent)
 	{
-		var screen = (UI.Shared.Options.RootController)Part(typeof(UI.Shared.Options.RootController), parent);
+		var screen = (UI.Shared.Options.RootController)Part(typeof(UI.Shared.Options.RootController), parent, 3);
 		var sound = screen.GetComponentInChildren<UI.Shared.Options.Sound>(true);
 		Field<Slider>(sound, "music").onValueChanged.AddListener(value => sound.UpdateMusic());
 		Field<Slider>(sound, "sfx").onValueChanged.AddListener(value => sound.UpdateVolume());
@@ -235,14 +248,20 @@ public static class Scenes
 		map.SetActive(true);
 	}
 
-	/// <summary>A battle level's scene: a main camera, a terrain of one patch (a plain rising gently to the north, with its collider on the terrain layer) with its LOS object, and the
-	/// SceneLoader with the level's prefabs, which starts the battle.</summary>
+	/// <summary>A battle level's scene: a main camera looking down, a terrain of one patch rising gently from one edge to
+	/// the other, with its collider and LOS object, the SceneLoader with the level's prefabs, which starts the battle, and
+	/// the in-game UI on the UI root.</summary>
 	public static SceneLoader BattleLevel()
 	{
 		var camera = new GameObject("Main Camera");
 		camera.tag = "MainCamera";
+		camera.transform.position = new Vector3(0, 600, 0);
 		camera.AddComponent<Camera>();
-		camera.AddComponent<CameraController>();
+		camera.AddComponent<PhysicsRaycaster>();
+		var view = camera.AddComponent<CameraController>();
+		typeof(CameraController).GetField("angle", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, 90f);
+		view.viewChange = new AnimationCurve(new Keyframe(0, 90), new Keyframe(10, 90));
+		view.offsetY = 0;
 		var los = new GameObject("LOS").AddComponent<LOS>();
 		los.tileSize = 62.5f * 128 / 1500;
 		los.width = 16;
@@ -254,8 +273,8 @@ public static class Scenes
 		patch.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard")) { mainTexture = new Texture2D(1, 1) };
 		var plane = new Mesh { vertices = new[] { new Vector3(-500, 0, -500), new Vector3(-500, 10, 500), new Vector3(500, 10, 500), new Vector3(500, 0, -500) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } };
 		patch.AddComponent<MeshFilter>().sharedMesh = plane;
-		patch.layer = LayerMask.NameToLayer("TerrainMesh");
 		patch.AddComponent<MeshCollider>().sharedMesh = plane;
+		patch.layer = LayerMask.NameToLayer("TerrainMesh");
 		patch.AddComponent<TerrainPatch>();
 		new GameObject("mapsigns").transform.SetParent(terrain.transform);
 		var go = new GameObject("SceneLoader");
@@ -269,6 +288,7 @@ public static class Scenes
 		loader.screenShotPrefab = Resources.Load<GameObject>("Prefabs/Battle/ScreenShot");
 		loader.lordaTorUI = Resources.Load<GameObject>("GUI/Prefabs/LordaTorUI");
 		go.SetActive(true);
+		new GameObject("IngameUI").AddComponent<IngameUIController>();
 		return loader;
 	}
 
@@ -364,7 +384,7 @@ public static class Scenes
 	{
 		ScrollRect scroll = page.GetComponentInChildren<ScrollRect>(true);
 		Transform parent = scroll != null ? (Transform)scroll.content : page.transform;
-		Component row = Part(typeof(T), parent);
+		Component row = Part(typeof(T), parent, 2);
 		row.gameObject.SetActive(false);
 		page.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(page, row.transform);
 	}
@@ -383,9 +403,10 @@ public static class Scenes
 	/// <summary>
 	/// A UI part: a child object with the component, whose serialized references are filled as the scene fills them:
 	/// with the component above it that has the type, else a new child object holding it (objects, controls and
-	/// texts three levels down); events and arrays are made empty.
+	/// texts down to the sixth level of the scene, counted from the depth given, a list row's counted as a page's);
+	/// events and arrays are made empty; a selection mark is hidden.
 	/// </summary>
-	public static Component Part(Type type, Transform parent)
+	public static Component Part(Type type, Transform parent, int depth = 0)
 	{
 		GameObject go = Rect(type.Name, parent, Vector2.zero, new Vector2(100, 100));
 		Component c = go.AddComponent(type);
@@ -393,14 +414,13 @@ public static class Scenes
 		{
 			go.AddComponent<Image>();
 		}
-		Wire(c, go.transform);
+		Wire(c, go.transform, depth);
 		return c;
 	}
 
-	static void Wire(Component c, Transform parent)
+	static void Wire(Component c, Transform parent, int depth = 0)
 	{
-		int depth = 0;
-		for (Transform t = parent; t != null; t = t.parent)
+		for (Transform t = depth == 0 ? parent : null; t != null; t = t.parent)
 		{
 			depth++;
 		}
@@ -415,7 +435,9 @@ public static class Scenes
 				Type type = f.FieldType;
 				if (type == typeof(GameObject))
 				{
-					f.SetValue(c, Rect(f.Name, parent, Vector2.zero, new Vector2(100, 100)));
+					GameObject go = Rect(f.Name, parent, Vector2.zero, new Vector2(100, 100));
+					go.SetActive(!f.Name.StartsWith("select"));
+					f.SetValue(c, go);
 				}
 				else if (type == typeof(RectTransform))
 				{
@@ -434,7 +456,7 @@ public static class Scenes
 					}
 					else if (depth < 6)
 					{
-						Component part = Part(type, parent);
+						Component part = Part(type, parent, depth + 1);
 						part.name = f.Name;
 						f.SetValue(c, part);
 					}
@@ -449,5 +471,107 @@ public static class Scenes
 				}
 			}
 		}
+	}
+
+	/// <summary>
+	/// The army camp: Camp2DLoader with its prefabs, and a screen canvas with Camp2DUIController, its pages (hidden),
+	/// windows, menu, static and camp content. The camp loads the globe itself (GlobalMap, additive).
+	/// </summary>
+	public static Camp2DUIController Camp2D()
+	{
+		var loader = new GameObject("Camp2DLoader");
+		loader.SetActive(false);
+		Camp2DLoader camp = loader.AddComponent<Camp2DLoader>();
+		camp.playerPreferencesPrefab = Resources.Load<GameObject>("Prefabs/Camp2D/PlayerPreferences");
+		camp.screenShotPrefab = Resources.Load<GameObject>("Prefabs/Camp2D/ScreenShot");
+		loader.SetActive(true);
+
+		GameObject root = Canvas("Camp2D");
+		root.SetActive(false);
+		var ui = (Camp2DUIController)Part(typeof(Camp2DUIController), root.transform);
+		Camp2DUIController.Pages pages = ui.pages;
+		pages.army = CampPage<UI.Camp2D.Army.RootController>(root);
+		UI.Camp2D.Army.RootController army = pages.army;
+		foreach (Component hidden in new Component[] { army.brigadeInfo, army.brigadeNew, army.corpsInfo, army.corpsNew, army.divisionInfo, army.divisionNew, army.fameShop })
+		{
+			hidden.gameObject.SetActive(false);
+		}
+		Template<UI.Camp2D.Army.CorpsList.CorpsElement>(army.corpsList, "generalPrefab");
+		Template<UI.Camp2D.Army.CorpsContent.DivisionElement>(army.corpsContent, "divisionPrefab");
+		var division = army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionElement>(true);
+		Template<UI.Camp2D.Army.CorpsContent.BrigadeElement>(division, "brigadePrefab");
+		typeof(UI.Camp2D.Army.CorpsContent.DivisionElement).GetField("createBrigade", BindingFlags.Instance | BindingFlags.NonPublic)
+			.SetValue(division, Part(typeof(UI.Camp2D.Army.CorpsContent.NewBrigade.RootController), division.transform));
+		UI.Camp2D.Armory.RootController armory = pages.armory = CampPage<UI.Camp2D.Armory.RootController>(root);
+		Template<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, "weaponPrefab");
+		Template<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, "weaponPrefab");
+		Field<Slider>(armory.actioPanel, "countSlider").onValueChanged.AddListener(value => armory.actioPanel.UpdateCount());
+		Field<Button>(armory.actioPanel, "sellBuyButton").onClick.AddListener(armory.actioPanel.OnSellBuyClick);
+		armory.infantryButton.onClick.AddListener(armory.OnInfantryClick);
+		armory.cavalryButton.onClick.AddListener(armory.OnCavalryClick);
+		armory.artilleryButton.onClick.AddListener(armory.OnArtilleryClick);
+		armory.skirmishersButton.onClick.AddListener(armory.OnSkirmishersClick);
+		UI.Camp2D.Barracks.RootController barracks = pages.barracks = CampPage<UI.Camp2D.Barracks.RootController>(root);
+		Template<UI.Camp2D.Barracks.AcademyOfficerElement>(barracks.academyPanel, "officerPrefab");
+		Template<UI.Camp2D.Barracks.ReserveOfficerElement>(barracks.reservePanel, "officerPrefab");
+		Field<Button>(barracks.actioPanel, "sellBuyButton").onClick.AddListener(barracks.actioPanel.OnSellBuyClick);
+		pages.career = CampPage<UI.Camp2D.Career.RootController>(root);
+		pages.map = CampPage<UI.Camp2D.Map.RootController>(root);
+		pages.campaignWin = CampPage<UI.Camp2D.CampaignWin.RootController>(root);
+		pages.campaignLoss = CampPage<UI.Camp2D.CampaignLoss.RootController>(root);
+		ui.pages = pages;
+		Camp2DUIController.Windows windows = ui.windows;
+		windows.battleReward = CampPage<UI.Camp2D.BattleReward.RootController>(root);
+		windows.newMedal = CampPage<UI.Camp2D.NewMedal.RootController>(root);
+		windows.poster = CampPage<UI.Camp2D.Poster.RootController>(root);
+		ui.windows = windows;
+		CampMenu(ui.menu);
+		foreach (Camp2DUIController.EPage page in new[] { Camp2DUIController.EPage.Army, Camp2DUIController.EPage.Armory, Camp2DUIController.EPage.Barracks, Camp2DUIController.EPage.Career })
+		{
+			var header = (UI.Camp2D.StaticContent.PageHeaderButton)Part(typeof(UI.Camp2D.StaticContent.PageHeaderButton), ui.staticContent.transform);
+			header.name = page.ToString();
+			typeof(UI.Camp2D.StaticContent.PageHeaderButton).GetField("page", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(header, page);
+		}
+		UI.Camp2D.StaticContent.TimePanel time = root.GetComponentInChildren<UI.Camp2D.StaticContent.TimePanel>(true);
+		time.rankNorth = new Sprite[3];
+		time.rankSouth = new Sprite[3];
+		for (int i = 0; i < 3; i++)
+		{
+			time.rankNorth[i] = Resources.Load<Sprite>("GUI/Ranks/North" + i);
+			time.rankSouth[i] = Resources.Load<Sprite>("GUI/Ranks/South" + i);
+		}
+		root.SetActive(true);
+		return ui;
+	}
+
+	/// <summary>
+	/// The camp menu (hidden): its normal, save, load and options panels, each panel's Back to the normal one. The save
+	/// panel holds the save list itself, which shows and hides the menu as it opens and closes.
+	/// </summary>
+	static void CampMenu(UI.Camp2D.Menu.RootController menu)
+	{
+		var save = menu.saveState.gameObject.AddComponent<UI.Shared.SaveGame.RootController>();
+		Wire(save, save.transform, 2);
+		Event(save, "OnBack").AddListener(menu.saveState.OnBackClick);
+		Template<UI.Shared.SaveGame.SlotElement>(save, "slotPrefab");
+		save.saveButton.onClick.AddListener(save.OnSaveClick);
+		var slot = Field<UI.Shared.SaveGame.NewElement>(save, "newElement");
+		Field<InputField>(slot, "nameInput").onValueChanged.AddListener(text => slot.OnNameChanged());
+		Field<InputField>(slot, "nameInput").onEndEdit.AddListener(text => slot.OnEndEdit());
+		var load = (UI.Shared.LoadGame.RootController)Part(typeof(UI.Shared.LoadGame.RootController), menu.loadState.transform, 2);
+		Event(load, "OnBack").AddListener(menu.loadState.OnBackClick);
+		Template<UI.Shared.LoadGame.SlotElement>(load, "slotPrefab");
+		Event(Options(menu.optionsState.transform), "OnCancel").AddListener(menu.optionsState.OnBackClick);
+		foreach (Component state in new Component[] { menu.normalState, menu.loadState, menu.optionsState, menu })
+		{
+			state.gameObject.SetActive(false);
+		}
+	}
+
+	static T CampPage<T>(GameObject root) where T : Component
+	{
+		var page = (T)Part(typeof(T), root.transform);
+		page.gameObject.SetActive(false);
+		return page;
 	}
 }

@@ -107,23 +107,21 @@ namespace UnityEngine
 			return p == null || p.gameObject.activeState;
 		}
 
-		/// <summary>Brings the activation of this object and its children up to date, calling Awake, OnEnable and OnDisable:
-		/// the whole hierarchy's state first, so that a component coming alive finds its children's components in it.</summary>
+		/// <summary>Brings the activation of this object and its children up to date, calling Awake, OnEnable and OnDisable.</summary>
+		/// <summary>Sets the active state of the whole hierarchy first, then tells the components of each object that changed, from the top down.</summary>
 		internal void RefreshActiveState()
 		{
-			var changed = new List<GameObject>();
-			RefreshActiveState(changed);
-			foreach (GameObject go in changed)
+			List<KeyValuePair<GameObject, bool>> changed = new List<KeyValuePair<GameObject, bool>>();
+			UpdateActiveState(changed);
+			foreach (KeyValuePair<GameObject, bool> pair in changed)
 			{
-				if (go.activeState != go.ComputeActive())
-				{
-					continue;
-				}
+				GameObject go = pair.Key;
+				bool now = pair.Value;
 				foreach (Component c in go.components.ToArray())
 				{
-					if (c is Behaviour b)
+					if (c is Behaviour b && go.activeState == now)
 					{
-						if (go.activeState)
+						if (now)
 						{
 							b.OnActivated();
 						}
@@ -136,19 +134,19 @@ namespace UnityEngine
 			}
 		}
 
-		void RefreshActiveState(List<GameObject> changed)
+		void UpdateActiveState(List<KeyValuePair<GameObject, bool>> changed)
 		{
 			bool now = ComputeActive();
 			if (now != activeState)
 			{
 				activeState = now;
-				changed.Add(this);
+				changed.Add(new KeyValuePair<GameObject, bool>(this, now));
 			}
 			if (transform != null)
 			{
 				foreach (Transform child in transform.children.ToArray())
 				{
-					child.gameObject.RefreshActiveState(changed);
+					child.gameObject.UpdateActiveState(changed);
 				}
 			}
 		}
