@@ -68,6 +68,32 @@ public class BattleRunTests : EngineTest
 	}
 
 	[Fact]
+	public void TheUnionTakesAndHoldsTheLandingItsReinforcementComesWhenDueTheDepotRefillsItsGunsAndTheSignalStationIsItsToo()
+	{
+		StartShiloh();
+		MapPoint.ObjectivePoint landing = MapPoint.ObjectivesManager.instance.activePoints.Single(point => point.name == "Pittsburg Landing");
+		MapPoint.SupplyPoint depot = MapPoint.SupplyManager.instance.activePoints.Single();
+		MapPoint.BoostPoint station = MapPoint.BoostManager.instance.activePoints.Single();
+		Assert.Equal(ESide.Neutral, landing.Side);
+		Assert.DoesNotContain(Units(), unit => unit.strID == "NorthThirdBrigade");
+
+		RunUntil(() => Units().Any(unit => unit.strID == "NorthThirdBrigade"), 100);
+		Assert.InRange(BattleLogic.instance.BattleTime, new System.DateTime(1862, 4, 6, 5, 2, 0), new System.DateTime(1862, 4, 6, 5, 2, 10));
+		UnitModel reinforcement = Units().Single(unit => unit.strID == "NorthThirdBrigade");
+		Assert.Equal(ESide.North, reinforcement.side);
+
+		RunUntil(() => landing.Side == ESide.North, 100);
+		Assert.Equal(ESide.North, landing.Side);
+		RunUntil(() => false, 60);
+		Assert.Equal(ESide.North, landing.Side);
+		Assert.Equal(ESide.North, station.Side);
+		UnitModel guns = Units().Single(unit => unit.side == ESide.North && unit.kind == EUnitKind.Artillery);
+		Assert.True(depot.CurrentSupplyCost < depot.MaxSupplyCost);
+		Assert.True(guns.ammunitionFireCost > 0f && guns.ammunitionCurrentCost > guns.ammunitionTotalCost - guns.ammunitionFireCost);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
 	public void TheChurchNotTakenByTheEndOfTheDayIsADefeatAndTheBattleEndWindowLeadsBackToTheMainMenu()
 	{
 		StartShiloh();
