@@ -94,6 +94,64 @@ public class BattleRunTests : EngineTest
 	}
 
 	[Fact]
+	public void TheBattleMenuSavesTheBattleAndTheMainMenusLoadPageLoadsItBackWithTheUnitsWhereTheyStood()
+	{
+		StartShiloh();
+		RunUntil(() => false, 20);
+		UI.Battle.Menu.RootController menu = BattleUIController.instance.windows.menu;
+		Input.SetKey(KeyCode.Escape, true);
+		Frames(1);
+		Input.SetKey(KeyCode.Escape, false);
+		Frames(1);
+		Assert.Same(menu, BattleUIController.instance.windowsController.CurrentWindow);
+		var positions = Units().ToDictionary(unit => unit.strID, unit => unit.position);
+		System.DateTime time = BattleLogic.instance.BattleTime;
+
+		Scenes.Click(menu.normalState.transform.Find("saveButton/button"));
+		var save = menu.saveState.GetComponentInChildren<UI.Shared.SaveGame.RootController>();
+		Scenes.Click(save.saveButton);
+		string[] files = System.IO.Directory.GetFiles(RuntimeVars.savedGameFolder + "HistoricalBattle");
+		Assert.Single(files);
+		Assert.Equal("Shiloh: Union army", Save.Game.LoadSummary(files[0]).slotName);
+
+		Frames(120);
+		Assert.Equal(UI.Battle.Menu.RootController.EState.Normal, menu.State);
+		Assert.DoesNotContain("Exception", log.ToString());
+		Scenes.Click(menu.normalState.transform.Find("exitButton"));
+		Scenes.Click(Object.FindObjectOfType<UI.Shared.Window.Confirmation.RootController>().transform.Find("Ok"));
+		for (int i = 0; i < 600 && (MainMenuUIController.instance == null || Object.FindObjectOfType<LoadingScreen>() != null); i++)
+		{
+			Frames(1);
+		}
+		MainMenuUIController main = MainMenuUIController.instance;
+		Scenes.Click(main.rightPanel.contentGO.transform.Find("Load"));
+		var load = main.pages.load.GetComponentInChildren<UI.Shared.LoadGame.RootController>();
+		Scenes.Click(Scenes.Field<Button>(load, "historicalButton"));
+		var rows = load.GetComponentsInChildren<UI.Shared.LoadGame.SlotElement>();
+		Assert.Equal(new[] { "Shiloh: Union army" }, rows.Select(row => row.Summary.slotName));
+		Scenes.Click(rows[0]);
+		int loaded = log.ToString().Length;
+		Scenes.Click(Scenes.Field<Button>(load, "loadButton"));
+		for (int i = 0; i < 600 && (BattleUIController.instance == null || BattleUIController.instance.CurrentPage != BattleUIController.EPage.General); i++)
+		{
+			Frames(1);
+		}
+
+		Assert.Equal("Shiloh", SceneManager.GetActiveScene().name);
+		Assert.Equal(EStartMode.HistoricalBattle, RuntimeVars.startMode);
+		Assert.Equal(BattleUIController.EPage.General, BattleUIController.instance.CurrentPage);
+		Assert.InRange(BattleLogic.instance.BattleTime, time, time.AddSeconds(1));
+		foreach (UnitModel unit in Units())
+		{
+			Vector3 saved = positions[unit.strID];
+			Assert.True(Vector2.Distance(new Vector2(saved.x, saved.z), new Vector2(unit.position.x, unit.position.z)) < 1f, unit.strID + " at " + unit.position + ", saved at " + saved);
+		}
+		Assert.Equal(positions.Count, Units().Length);
+		Frames(60);
+		Assert.DoesNotContain("Exception", log.ToString().Substring(loaded));
+	}
+
+	[Fact]
 	public void TheChurchNotTakenByTheEndOfTheDayIsADefeatAndTheBattleEndWindowLeadsBackToTheMainMenu()
 	{
 		StartShiloh();

@@ -168,6 +168,14 @@ public static class Scenes
 		var load = (UI.Shared.LoadGame.RootController)Part(typeof(UI.Shared.LoadGame.RootController), pages.load.transform);
 		Event(load, "OnBack").AddListener(pages.load.OnBack);
 		Template<UI.Shared.LoadGame.SlotElement>(load, "slotPrefab");
+		UnityAction[] tabs = { load.OnCampaignClick, load.OnHistoricalClick, load.OnCustomClick, load.OnLoadClick, load.OnDeleteClick };
+		string[] buttons = { "campaignButton", "historicalButton", "customButton", "loadButton", "deleteButton" };
+		for (int i = 0; i < buttons.Length; i++)
+		{
+			Button button = Field<Button>(load, buttons[i]);
+			button.transform.localPosition = new Vector3(-300 + i * 200, 400, 0);
+			button.onClick.AddListener(tabs[i]);
+		}
 		pages.options = Page<UI.MainMenu.Options.RootController>(root);
 		Event(Options(pages.options.transform), "OnCancel").AddListener(pages.options.OnBack);
 		pages.credits = Page<UIPage_MainMenu_Credits>(root);
