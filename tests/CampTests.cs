@@ -55,12 +55,12 @@ public class CampTests : EngineTest
 		Assert.Equal(1000 - 30 * 10, Player.Gold);
 		Click(armory.artilleryButton);
 		Click(Row<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, e => e.Weapon.template.name == "RifledGun"));
-		// Two rifled guns at 600 cost more than the 700 left.
-		count.value = 2;
+		// Three rifled guns at 300 cost more than the 700 left.
+		count.value = 3;
 		Assert.False(trade.interactable);
 		Click(trade);
 		Assert.Equal(700, Player.Gold);
-		count.value = 1;
+		count.value = 2;
 		Click(trade);
 		Assert.Equal(100, Player.Gold);
 
