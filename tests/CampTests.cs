@@ -8,7 +8,7 @@ using UnityEngine.UI;
 using Xunit;
 using EPage = Camp2DUIController.EPage;
 
-/// <summary>The camp's pages through their own buttons, in the camp of an own battle and of a new campaign's second stage.</summary>
+/// <summary>The camp's pages through their own buttons and rows, in the camp of an own battle.</summary>
 public class CampTests : EngineTest
 {
 	static Camp2DUIController Camp => Camp2DUIController.instance;
@@ -41,7 +41,7 @@ public class CampTests : EngineTest
 	}
 
 	[Fact]
-	public void TheArmoryBuysTwoWeaponsSellsOneBackAndRefusesAPurchaseBeyondTheGold()
+	public void TheArmoryBuysTwoWeaponsSellsOneBackRefusesAPurchaseBeyondTheGoldAndABatteryTakesTheNewGun()
 	{
 		ToOwnBattleCamp();
 		Open(EPage.Armory);
@@ -53,23 +53,36 @@ public class CampTests : EngineTest
 		count.value = 30;
 		Click(trade);
 		Assert.Equal(1000 - 30 * 10, Player.Gold);
-		Click(Row<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, e => e.Weapon.template.name == "RifledMusket"));
-		// 40 rifled muskets at 20 cost more than the 700 left.
-		count.value = 40;
+		Click(armory.artilleryButton);
+		Click(Row<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, e => e.Weapon.template.name == "RifledGun"));
+		// Three rifled guns at 300 cost more than the 700 left.
+		count.value = 3;
 		Assert.False(trade.interactable);
 		Click(trade);
 		Assert.Equal(700, Player.Gold);
-		count.value = 10;
+		count.value = 2;
 		Click(trade);
-		Assert.Equal(500, Player.Gold);
-		Assert.Equal(2030, Player.GetStockCount(Row<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, e => e.Weapon.template.name == "SmoothboreMusket").Weapon.template));
+		Assert.Equal(100, Player.Gold);
 
-		Click(Row<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, e => e.Weapon.template.name == "RifledMusket"));
-		count.value = 4;
+		Click(armory.infantryButton);
+		Click(Row<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, e => e.Weapon.template.name == "SmoothboreMusket"));
+		count.value = 30;
 		Click(trade);
 		// Sold back at half the price.
-		Assert.Equal(500 + 4 * 10, Player.Gold);
-		Assert.Equal(6, Row<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, e => e.Weapon.template.name == "RifledMusket").Weapon.stockCount);
+		Assert.Equal(100 + 30 * 5, Player.Gold);
+		Assert.Equal(2000, Row<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, e => e.Weapon.template.name == "SmoothboreMusket").Weapon.stockCount);
+
+		// The battery's stats page: its gun for the one in the armory.
+		Open(EPage.Army);
+		BrigadeModelInitData battery = Player.GetBrigade("NorthBattery");
+		Click(Camp.pages.army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(e => e.Brigade == battery));
+		Click(Camp.pages.army.brigadeInfo.statsState.weaponPanel);
+		UI.Camp2D.Army.BrigadeInfo.WeaponState.RootController weapons = Camp.pages.army.brigadeInfo.weaponState;
+		Click(Row<UI.Camp2D.Army.BrigadeInfo.WeaponState.StockWeaponElement>(weapons, e => e.Weapon.name == "RifledGun"));
+		Click(Scenes.Field<Button>(weapons, "applyButton"));
+		Assert.Equal("RifledGun", battery.weaponTemplate.name);
+		Assert.Equal(0, Player.GetStockCount(battery.weaponTemplate));
+		Assert.Equal(250, Player.Gold);
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
@@ -102,7 +115,7 @@ public class CampTests : EngineTest
 	}
 
 	[Fact]
-	public void TheBarracksHireAnAcademyOfficerAndDismissAReserveOfficerOnlyOnceConfirmed()
+	public void TheBarracksHireAndDismissOfficersAndRecruitsAndVeteransFillABrigade()
 	{
 		ToOwnBattleCamp();
 		Open(EPage.Barracks);
@@ -123,6 +136,141 @@ public class CampTests : EngineTest
 		Click(action);
 		Camp.windowsController.CurrentWindow.GetComponent<UI.Shared.Window.Confirmation.RootController>().OnOkClick();
 		Assert.Null(Player.GetReserveOfficer(cadet.id));
+
+		// Recruits, then veterans for gold, fill a brigade of the army page.
+		Open(EPage.Army);
+		BrigadeModelInitData brigade = Player.GetBrigade("NorthBrigade1");
+		Click(Camp.pages.army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(e => e.Brigade == brigade));
+		UI.Camp2D.Army.BrigadeInfo.StatsState.RootController stats = Camp.pages.army.brigadeInfo.statsState;
+		Slider soldiers = Scenes.Field<Slider>(stats.soldiersPanel, "soldiersSlider");
+		Button apply = Scenes.Field<Button>(stats.upgradePanel, "applyButton");
+		int recruits = Player.Recruits, gold = Player.Gold;
+		soldiers.value = 1200 / brigade.weaponTemplate.cannonRequiredStaff;
+		Click(apply);
+		Assert.Equal(1200, brigade.IntHP);
+		Assert.Equal(recruits - 200, Player.Recruits);
+		Assert.Equal(gold, Player.Gold);
+		Scenes.Field<Toggle>(stats.soldiersPanel, "veteranToggle").isOn = true;
+		soldiers.value = 1300 / brigade.weaponTemplate.cannonRequiredStaff;
+		int cost = stats.upgradePanel.VeteranCost;
+		Click(apply);
+		Assert.Equal(1300, brigade.IntHP);
+		Assert.True(cost > 0);
+		Assert.Equal(gold - cost, Player.Gold);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	static UI.Camp2D.Army.CorpsList.CorpsElement CorpsRow(CorpsController corps)
+	{
+		return Row<UI.Camp2D.Army.CorpsList.CorpsElement>(Camp.pages.army.corpsList, e => Scenes.Field<CorpsController>(e, "corps") == corps);
+	}
+
+	/// <summary>Drags the row and drops it on the target.</summary>
+	static void Drop(Component dragged, Component target)
+	{
+		ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current) { pointerDrag = dragged.gameObject }, ExecuteEvents.dropHandler);
+	}
+
+	[Fact]
+	public void TheArmyPageCreatesACorpsAddsADivisionAndABrigadeMovesAndDisbandsThem()
+	{
+		ToOwnBattleCamp();
+		UI.Camp2D.Army.RootController army = Camp.pages.army;
+		Assert.Equal(EPage.Army, Camp.CurrentPage);
+		CorpsController first = ArmyOrderController.instance.PlayerCorps.Single();
+		Click(army.corpsList.GetComponentInChildren<UI.Camp2D.Army.CorpsList.NewElement>());
+		Click(Scenes.Field<Button>(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.CreatePanel>(), "createButton"));
+		CorpsController second = ArmyOrderController.instance.PlayerCorps[1];
+		Assert.Equal("Meredith", second.Commander.Officer.LastName);
+
+		// A brigade dropped on the new corps finds no division to take it.
+		Click(CorpsRow(first));
+		var brigade = army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().First();
+		uint moved = brigade.Brigade.ID;
+		Drop(brigade, CorpsRow(second));
+		Camp.windowsController.CurrentWindow.GetComponent<UI.Shared.Window.Confirmation.RootController>().OnOkClick();
+		Assert.Contains(moved, first.divisions[0].units);
+
+		Click(CorpsRow(second));
+		Click(army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>());
+		Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
+		Assert.Equal("Cutler", second.divisions.Single().officer.LastName);
+		Click(CorpsRow(first));
+		Drop(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(b => b.Brigade.ID == moved), CorpsRow(second));
+		Assert.Equal(new[] { moved }, second.divisions[0].units);
+
+		// The moved brigade gets the reserve's lieutenant colonel, then is disbanded: soldiers, weapons and officer go back.
+		Click(CorpsRow(second));
+		Click(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single());
+		Click(army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.StatsState.OfficerPanel>());
+		var reserve = army.brigadeInfo.officerState.GetComponentsInChildren<MonoBehaviour>().Single(row => row.GetType().Name == "ReserveElement");
+		GOAP.UnitOfficer cadet = (GOAP.UnitOfficer)reserve.GetType().GetProperty("Officer").GetValue(reserve);
+		((IPointerClickHandler)reserve).OnPointerClick(CampaignStartTests.LeftClick(2));
+		BrigadeModelInitData brigadeData = Player.GetBrigade(moved);
+		Assert.Same(cadet, brigadeData.Officer);
+		Assert.Null(Player.GetReserveOfficer(cadet.id));
+		int recruits = Player.Recruits;
+		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.Header>().OnDismissClick();
+		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.DismissConfirmation>().OnOkClick();
+		Assert.Empty(second.divisions[0].units);
+		Assert.Equal(recruits + brigadeData.IntHP, Player.Recruits);
+		Assert.Same(cadet, Player.GetReserveOfficer(cadet.id));
+
+		// A new infantry brigade for the empty division.
+		Click(army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.NewBrigade.NormalState>());
+		army.brigadeNew.GetComponentInChildren<UI.Camp2D.Army.BrigadeNew.KindState.RootController>().OnInfantryClick();
+		Scenes.Field<Slider>(army.brigadeNew.statsState.soldiersPanel, "soldiersSlider").value = 500;
+		recruits = Player.Recruits;
+		Click(Scenes.Field<Button>(army.brigadeNew.statsState.createPanel, "createButton"));
+		BrigadeModelInitData created = Player.GetBrigade(second.divisions[0].units.Single());
+		Assert.Equal(500, created.IntHP);
+		Assert.Equal(recruits - 500, Player.Recruits);
+		// The reserve's officer leads it.
+		Assert.Same(cadet, created.Officer);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
+	public void TheCareerPageSpendsACareerPointOnASkillAndRefusesWithNoneLeft()
+	{
+		ToOwnBattleCamp();
+		Open(EPage.Career);
+		var stats = Camp.pages.career.GetComponentInChildren<UI.Camp2D.Career.CommanderStats>();
+		Button increase = Scenes.Field<Button>(Scenes.Field<UI.Camp2D.Career.StatElement>(stats, "organization"), "incButton");
+		Button apply = Scenes.Field<Button>(stats, "applyButton");
+		// The commander's points are all spent.
+		Assert.False(increase.interactable);
+		Click(increase);
+		Assert.False(apply.interactable);
+
+		// A battle's reward of one career point.
+		Resources.Load<RewardItem.CommanderPoints>("RewardItem/CommanderPoints").Transfer(1);
+		Open(EPage.Army);
+		Open(EPage.Career);
+		ArmyCapacity before = Player.ArmyCapacity;
+		Click(increase);
+		Assert.False(increase.interactable);
+		Click(apply);
+		Assert.Equal(1, Player.Commander.organization);
+		Assert.Equal(before.brigades + 2, Player.ArmyCapacity.brigades);
+		Assert.False(apply.interactable);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
+	public void TheOwnBattlesStartButtonLeadsTheCampsCorpsIntoItsBattle()
+	{
+		ToOwnBattleCamp();
+		Assert.False(Camp.staticContent.modeSelector.gameObject.activeSelf);
+		Click(Camp.staticContent.battleStartPanel);
+		for (int i = 0; i < 600 && (BattleUIController.instance == null || Object.FindObjectOfType<LoadingScreen>() != null); i++)
+		{
+			Frames(1);
+		}
+		Assert.Equal("BullRun", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Equal("BullRun_North", CampaignController.instance.CurrentBattle.battleSettings.levelDataName);
+		Assert.True(BattleUIController.instance.pages.deploy.gameObject.activeInHierarchy);
+		Assert.Equal("NorthGeneral", ArmyOrderController.instance.PlayerCorps.Single().strID);
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 }
@@ -307,37 +455,13 @@ public class CampRulesTests : EngineTest
 	}
 
 	[Fact]
-	public void CareerPointsBuySkillsThatRaiseTheArmysCapacity()
+	public void OnlyTheRewardsOfStagesBehindRaiseTheArmysCapacity()
 	{
 		CampaignSettings.Stage done = Stage(1862), current = Stage(1863);
 		done.reward.armyCapacity = new ArmyCapacity { brigades = 1 };
 		current.reward.armyCapacity = new ArmyCapacity { brigades = 10 };
 		StartCampaign(1, new PlayerController.CommanderData { politics = 1 }, done, current);
-		Player.CommanderPoints = 2;
-		// The first stage is behind, so its reward counts; the current one's does not.
 		Assert.Equal(4, Player.ArmyCapacity.brigades);
-
-		var go = new GameObject("Career");
-		go.SetActive(false);
-		var career = go.AddComponent<UI.Camp2D.Career.CommanderStats>();
-		Wire(career);
-		go.SetActive(true);
-		var organization = Field<UI.Camp2D.Career.StatElement>(career, "organization");
-		var apply = Field<Button>(career, "applyButton");
-		Assert.False(apply.interactable);
-
-		career.IncOrganization();
-		Assert.False(Field<Button>(organization, "incButton").interactable);
-		Assert.True(Field<Button>(organization, "decButton").interactable);
-		Assert.True(apply.interactable);
-		Assert.Equal(0, Player.Commander.organization);
-
-		career.OnApplyClick();
-		Assert.Equal(1, Player.Commander.organization);
-		Assert.Equal(new ArmyCapacity { corps = 1, divisions = 2, brigades = 6 }, Player.ArmyCapacity);
-		// Applied points cannot be taken back.
-		Assert.False(Field<Button>(organization, "decButton").interactable);
-		Assert.False(apply.interactable);
 	}
 
 	/// <summary>Gives every unset UI field of a screen a plain child object, as the scene would.</summary>
@@ -408,23 +532,6 @@ public class CampRulesTests : EngineTest
 		Assert.Single(offers);
 		Assert.False(elements[0].gameObject.activeSelf);
 		Assert.Null(shop.SelectedElement);
-	}
-
-	static T Screen<T>(Transform parent) where T : Component
-	{
-		var go = new GameObject(typeof(T).Name, typeof(RectTransform));
-		go.SetActive(false);
-		go.transform.SetParent(parent);
-		var screen = go.AddComponent<T>();
-		Wire(screen);
-		return screen;
-	}
-
-	static RectTransform Template<T>(Component list) where T : Component
-	{
-		var element = Screen<T>(list.transform);
-		Field<ScrollRect>(list, "scroll").content = (RectTransform)list.transform;
-		return (RectTransform)element.transform;
 	}
 
 	[Fact]

@@ -7,19 +7,6 @@ using Xunit;
 /// <summary>Deployment before a campaign battle, and orders to the units of a historical battle, given with the mouse, the buttons and the keys.</summary>
 public class DeploymentTests : EngineTest
 {
-	/// <summary>Leaves the battle for the main menu through its menu's Exit, confirmed, so that the next test finds no battle left.</summary>
-	public override void Dispose()
-	{
-		if (BattleUIController.instance != null)
-		{
-			Key(KeyCode.Escape);
-			Scenes.Click(BattleUIController.instance.windows.menu.normalState.transform.Find("Exit"));
-			Scenes.Click(BattleUIController.instance.windowsController.CurrentWindow.transform.Find("Ok"));
-			Frames(120);
-		}
-		base.Dispose();
-	}
-
 	/// <summary>Boots, picks the second historical battle as the North, starts it from the deploy page.</summary>
 	static void StartBattle()
 	{

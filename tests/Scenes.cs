@@ -169,6 +169,14 @@ public static class Scenes
 		var load = (UI.Shared.LoadGame.RootController)Part(typeof(UI.Shared.LoadGame.RootController), pages.load.transform);
 		Event(load, "OnBack").AddListener(pages.load.OnBack);
 		Template<UI.Shared.LoadGame.SlotElement>(load, "slotPrefab");
+		UnityAction[] tabs = { load.OnCampaignClick, load.OnHistoricalClick, load.OnCustomClick, load.OnLoadClick, load.OnDeleteClick };
+		string[] buttons = { "campaignButton", "historicalButton", "customButton", "loadButton", "deleteButton" };
+		for (int i = 0; i < buttons.Length; i++)
+		{
+			Button button = Field<Button>(load, buttons[i]);
+			button.transform.localPosition = new Vector3(-300 + i * 200, 400, 0);
+			button.onClick.AddListener(tabs[i]);
+		}
 		pages.options = Page<UI.MainMenu.Options.RootController>(root);
 		Event(Options(pages.options.transform), "OnCancel").AddListener(pages.options.OnBack);
 		pages.credits = Page<UIPage_MainMenu_Credits>(root);
@@ -383,9 +391,14 @@ public static class Scenes
 	/// <summary>A list row template (inactive) in the field sceneElement or the one named, under the page's first scroll view or the page.</summary>
 	static void Template<T>(Component page, string field = "sceneElement") where T : Component
 	{
+		Template(typeof(T), page, field);
+	}
+
+	static void Template(Type type, Component page, string field)
+	{
 		ScrollRect scroll = page.GetComponentInChildren<ScrollRect>(true);
 		Transform parent = scroll != null ? (Transform)scroll.content : page.transform;
-		Component row = Part(typeof(T), parent, 2);
+		Component row = Part(type, parent, 2);
 		row.gameObject.SetActive(false);
 		page.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(page, row.transform);
 	}
@@ -404,7 +417,7 @@ public static class Scenes
 	/// <summary>
 	/// A UI part: a child object with the component, whose serialized references are filled as the scene fills them:
 	/// with the component above it that has the type, else a new child object holding it (objects, controls and
-	/// texts down to the sixth level of the scene, counted from the depth given, a list row's counted as a page's);
+	/// texts down to the seventh level of the scene, counted from the depth given, a list row's counted as a page's);
 	/// events and arrays are made empty; a selection mark is hidden.
 	/// </summary>
 	public static Component Part(Type type, Transform parent, int depth = 0)
@@ -455,7 +468,7 @@ public static class Scenes
 					{
 						f.SetValue(c, above);
 					}
-					else if (depth < 6)
+					else if (depth < 7)
 					{
 						Component part = Part(type, parent, depth + 1);
 						part.name = f.Name;
@@ -501,8 +514,34 @@ public static class Scenes
 		Template<UI.Camp2D.Army.CorpsContent.DivisionElement>(army.corpsContent, "divisionPrefab");
 		var division = army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionElement>(true);
 		Template<UI.Camp2D.Army.CorpsContent.BrigadeElement>(division, "brigadePrefab");
-		typeof(UI.Camp2D.Army.CorpsContent.DivisionElement).GetField("createBrigade", BindingFlags.Instance | BindingFlags.NonPublic)
-			.SetValue(division, Part(typeof(UI.Camp2D.Army.CorpsContent.NewBrigade.RootController), division.transform));
+		var newBrigade = (UI.Camp2D.Army.CorpsContent.NewBrigade.RootController)Part(typeof(UI.Camp2D.Army.CorpsContent.NewBrigade.RootController), division.transform, 3);
+		Field<GameObject>(newBrigade, "normalState").AddComponent<UI.Camp2D.Army.CorpsContent.NewBrigade.NormalState>();
+		typeof(UI.Camp2D.Army.CorpsContent.DivisionElement).GetField("createBrigade", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(division, newBrigade);
+		UI.Camp2D.Army.BrigadeNew.StatsState.RootController newStats = army.brigadeNew.statsState;
+		Field<Slider>(newStats.soldiersPanel, "soldiersSlider").onValueChanged.AddListener(value => newStats.soldiersPanel.UpdateSoldiersText());
+		Field<Button>(newStats.createPanel, "createButton").onClick.AddListener(newStats.OnCreateClick);
+		Field<Button>(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.CreatePanel>(true), "createButton").onClick.AddListener(army.corpsNew.OnCreateClick);
+		Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(true), "createButton").onClick.AddListener(army.divisionNew.OnCreateClick);
+		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.StatsState.WeaponPanel>(true).gameObject.AddComponent<MouseOver>();
+		UI.Camp2D.Army.BrigadeInfo.StatsState.RootController brigadeStats = army.brigadeInfo.statsState;
+		UI.Camp2D.Army.BrigadeInfo.StatsState.SoldiersPanel soldiers = brigadeStats.soldiersPanel;
+		Field<Slider>(soldiers, "soldiersSlider").onValueChanged.AddListener(value => soldiers.UpdateSoldiersText());
+		Toggle rookie = Field<Toggle>(soldiers, "rookieToggle"), veteran = Field<Toggle>(soldiers, "veteranToggle");
+		rookie.onValueChanged.AddListener(on => { veteran.isOn = !on; soldiers.OnLevelChange(); });
+		veteran.onValueChanged.AddListener(on => { rookie.isOn = !on; soldiers.OnLevelChange(); });
+		Field<Button>(brigadeStats.upgradePanel, "applyButton").onClick.AddListener(brigadeStats.OnApplyClick);
+		Template<UI.Camp2D.Army.BrigadeInfo.WeaponState.StockWeaponElement>(army.brigadeInfo.weaponState, "weaponPrefab");
+		Field<Button>(army.brigadeInfo.weaponState, "applyButton").onClick.AddListener(army.brigadeInfo.weaponState.OnApplyClick);
+		foreach (MonoBehaviour state in army.GetComponentsInChildren<MonoBehaviour>(true))
+		{
+			if (state.GetType().FullName.EndsWith(".OfficerState.RootController"))
+			{
+				var select = (UI.Shared.SelectOfficer.RootController)Part(typeof(UI.Shared.SelectOfficer.RootController), state.transform, 2);
+				Template(typeof(UI.Shared.SelectOfficer.RootController).Assembly.GetType("UI.Shared.SelectOfficer.ReserveElement"), select, "reserveOfficerPrefab");
+				Template(typeof(UI.Shared.SelectOfficer.RootController).Assembly.GetType("UI.Shared.SelectOfficer.AcademyElement"), select, "academyOfficerPrefab");
+				Field<Button>(select, "applyButton").onClick.AddListener(select.OnApplyClick);
+			}
+		}
 		UI.Camp2D.Armory.RootController armory = pages.armory = CampPage<UI.Camp2D.Armory.RootController>(root);
 		Template<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, "weaponPrefab");
 		Template<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, "weaponPrefab");
@@ -517,6 +556,14 @@ public static class Scenes
 		Template<UI.Camp2D.Barracks.ReserveOfficerElement>(barracks.reservePanel, "officerPrefab");
 		Field<Button>(barracks.actioPanel, "sellBuyButton").onClick.AddListener(barracks.actioPanel.OnSellBuyClick);
 		pages.career = CampPage<UI.Camp2D.Career.RootController>(root);
+		var stats = pages.career.GetComponentInChildren<UI.Camp2D.Career.CommanderStats>(true);
+		foreach (string skill in new[] { "Politics", "Economy", "Medicine", "Training", "Organization", "Logistics", "Reconnaissance" })
+		{
+			var element = Field<UI.Camp2D.Career.StatElement>(stats, skill.ToLower());
+			Field<Button>(element, "incButton").onClick.AddListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), stats, "Inc" + skill));
+			Field<Button>(element, "decButton").onClick.AddListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), stats, "Dec" + skill));
+		}
+		Field<Button>(stats, "applyButton").onClick.AddListener(stats.OnApplyClick);
 		pages.map = CampPage<UI.Camp2D.Map.RootController>(root);
 		pages.campaignWin = CampPage<UI.Camp2D.CampaignWin.RootController>(root);
 		pages.campaignLoss = CampPage<UI.Camp2D.CampaignLoss.RootController>(root);
@@ -527,6 +574,8 @@ public static class Scenes
 		windows.poster = CampPage<UI.Camp2D.Poster.RootController>(root);
 		ui.windows = windows;
 		CampMenu(ui.menu);
+		ui.staticContent.modeSelector.gameObject.SetActive(false);
+		ui.staticContent.battleStartPanel.gameObject.SetActive(false);
 		foreach (Camp2DUIController.EPage page in new[] { Camp2DUIController.EPage.Army, Camp2DUIController.EPage.Armory, Camp2DUIController.EPage.Barracks, Camp2DUIController.EPage.Career })
 		{
 			var header = (UI.Camp2D.StaticContent.PageHeaderButton)Part(typeof(UI.Camp2D.StaticContent.PageHeaderButton), ui.staticContent.transform);

@@ -1,0 +1,176 @@
+using System.Linq;
+using GOAP;
+using GOAP.AI;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>A historical battle started from the main menu (Shiloh, as the Union) that runs by itself: the units'
+/// planners and the AI commander, the mission's points and reinforcements, the battle's end, and its save and load.</summary>
+public class BattleRunTests : EngineTest
+{
+	/// <summary>Chooses Shiloh as the Union on normal from the main menu, and starts the battle from the deploy page.</summary>
+	static void StartShiloh()
+	{
+		MainMenuUIController menu = Scenes.BootToMainMenu();
+		Scenes.Click(menu.rightPanel.contentGO.transform.Find("HistoricalBattle"));
+		var page = menu.pages.chooseHistoricalBattle;
+		Scenes.Click(page.GetComponentsInChildren<UIPage_MainMenu_ChooseHistoricalBattle_SceneElement>()[1]);
+		Scenes.Click(Scenes.Field<Button>(page, "continueButton"));
+		Scenes.Click(Scenes.Field<Button>(menu.pages.chooseSideBasic, "northButton"));
+		Scenes.Click(menu.pages.chooseDifficultyBasic.transform.Find("OnNormalClick"));
+		for (int i = 0; i < 600 && (BattleUIController.instance == null || Object.FindObjectOfType<LoadingScreen>() != null); i++)
+		{
+			Frames(1);
+		}
+		Scenes.Click(BattleUIController.instance.pages.deploy.transform.Find("Start"));
+	}
+
+	/// <summary>Runs frames of a quarter second (at the battle's speed of 5, five game seconds each) until the
+	/// condition holds, at most the given count.</summary>
+	static void RunUntil(System.Func<bool> done, int frames)
+	{
+		for (int i = 0; i < frames && !done(); i++)
+		{
+			FrameLoop.Step(0.25f);
+		}
+	}
+
+	static UnitModel[] Units()
+	{
+		return UnitManager.instance.units.Take(UnitManager.instance.unitsCount).ToArray();
+	}
+
+	[Fact]
+	public void BothArmiesFightByThemselvesTheAiCommandingTheConfederatesAndEachSideSeesOnlyWhatItsUnitsSee()
+	{
+		StartShiloh();
+		UnitModel[] start = Units();
+		var hp = start.ToDictionary(unit => unit, unit => unit.hp);
+		var ammunition = start.ToDictionary(unit => unit, unit => unit.ammunitionCurrentCost);
+		RunUntil(() => false, 30);
+
+		UnitModel[] units = Units();
+		UnitModel[] south = units.Where(unit => unit.side == ESide.South).ToArray();
+		UnitModel northInfantry = units.First(unit => unit.side == ESide.North && unit.kind == EUnitKind.Infantry && hp.ContainsKey(unit));
+		UnitModel reinforcement = units.Single(unit => unit.strID == "NorthThirdBrigade");
+		Assert.Contains(south, unit => unit.aiData != null && unit.aiData.assignedGoal != null && unit.aiData.assignedGoal.state == EGoalState.InExecution);
+		Assert.True(northInfantry.ammunitionCurrentCost < ammunition[northInfantry]);
+		Assert.Contains(start, unit => unit.side == ESide.North && unit.hp < hp[unit]);
+		Assert.Contains(start, unit => unit.side == ESide.South && unit.hp < hp[unit]);
+		Assert.Contains(units, unit => unit.side == ESide.North && unit.morale < 1f);
+		Assert.Contains(south, unit => unit.morale < 1f);
+		Assert.True(reinforcement.Condition < 1f);
+		Assert.True(south.Single(unit => unit.kind == EUnitKind.Infantry).State(EUnitState.VisibleToLOS));
+		Assert.True(northInfantry.State(EUnitState.VisibleToEnemy));
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
+	public void TheUnionTakesAndHoldsTheLandingItsReinforcementComesWhenDueTheDepotRefillsItsGunsAndTheSignalStationIsItsToo()
+	{
+		StartShiloh();
+		MapPoint.ObjectivePoint landing = MapPoint.ObjectivesManager.instance.activePoints.Single(point => point.name == "Pittsburg Landing");
+		MapPoint.SupplyPoint depot = MapPoint.SupplyManager.instance.activePoints.Single();
+		MapPoint.BoostPoint station = MapPoint.BoostManager.instance.activePoints.Single();
+		Assert.Equal(ESide.Neutral, landing.Side);
+		Assert.DoesNotContain(Units(), unit => unit.strID == "NorthThirdBrigade");
+
+		RunUntil(() => Units().Any(unit => unit.strID == "NorthThirdBrigade"), 100);
+		Assert.InRange(BattleLogic.instance.BattleTime, new System.DateTime(1862, 4, 6, 5, 2, 0), new System.DateTime(1862, 4, 6, 5, 2, 10));
+		UnitModel reinforcement = Units().Single(unit => unit.strID == "NorthThirdBrigade");
+		Assert.Equal(ESide.North, reinforcement.side);
+
+		RunUntil(() => landing.Side == ESide.North, 100);
+		Assert.Equal(ESide.North, landing.Side);
+		RunUntil(() => false, 60);
+		Assert.Equal(ESide.North, landing.Side);
+		Assert.Equal(ESide.North, station.Side);
+		UnitModel guns = Units().Single(unit => unit.side == ESide.North && unit.kind == EUnitKind.Artillery);
+		Assert.True(depot.CurrentSupplyCost < depot.MaxSupplyCost);
+		Assert.True(guns.ammunitionFireCost > 0f && guns.ammunitionCurrentCost > guns.ammunitionTotalCost - guns.ammunitionFireCost);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
+	public void TheBattleMenuSavesTheBattleAndTheMainMenusLoadPageLoadsItBackWithTheUnitsWhereTheyStood()
+	{
+		StartShiloh();
+		RunUntil(() => false, 20);
+		UI.Battle.Menu.RootController menu = BattleUIController.instance.windows.menu;
+		Input.SetKey(KeyCode.Escape, true);
+		Frames(1);
+		Input.SetKey(KeyCode.Escape, false);
+		Frames(1);
+		Assert.Same(menu, BattleUIController.instance.windowsController.CurrentWindow);
+		var positions = Units().ToDictionary(unit => unit.strID, unit => unit.position);
+		System.DateTime time = BattleLogic.instance.BattleTime;
+
+		Scenes.Click(menu.normalState.transform.Find("saveButton/button"));
+		var save = menu.saveState.GetComponentInChildren<UI.Shared.SaveGame.RootController>();
+		Scenes.Click(save.saveButton);
+		string[] files = System.IO.Directory.GetFiles(RuntimeVars.savedGameFolder + "HistoricalBattle");
+		Assert.Single(files);
+		Assert.Equal("Shiloh: Union army", Save.Game.LoadSummary(files[0]).slotName);
+
+		Frames(120);
+		Assert.Equal(UI.Battle.Menu.RootController.EState.Normal, menu.State);
+		Assert.DoesNotContain("Exception", log.ToString());
+		Scenes.Click(menu.normalState.transform.Find("exitButton"));
+		Scenes.Click(Object.FindObjectOfType<UI.Shared.Window.Confirmation.RootController>().transform.Find("Ok"));
+		for (int i = 0; i < 600 && (MainMenuUIController.instance == null || Object.FindObjectOfType<LoadingScreen>() != null); i++)
+		{
+			Frames(1);
+		}
+		MainMenuUIController main = MainMenuUIController.instance;
+		Scenes.Click(main.rightPanel.contentGO.transform.Find("Load"));
+		var load = main.pages.load.GetComponentInChildren<UI.Shared.LoadGame.RootController>();
+		Scenes.Click(Scenes.Field<Button>(load, "historicalButton"));
+		var rows = load.GetComponentsInChildren<UI.Shared.LoadGame.SlotElement>();
+		Assert.Equal(new[] { "Shiloh: Union army" }, rows.Select(row => row.Summary.slotName));
+		Scenes.Click(rows[0]);
+		int loaded = log.ToString().Length;
+		Scenes.Click(Scenes.Field<Button>(load, "loadButton"));
+		for (int i = 0; i < 600 && (BattleUIController.instance == null || BattleUIController.instance.CurrentPage != BattleUIController.EPage.General); i++)
+		{
+			Frames(1);
+		}
+
+		Assert.Equal("Shiloh", SceneManager.GetActiveScene().name);
+		Assert.Equal(EStartMode.HistoricalBattle, RuntimeVars.startMode);
+		Assert.Equal(BattleUIController.EPage.General, BattleUIController.instance.CurrentPage);
+		Assert.InRange(BattleLogic.instance.BattleTime, time, time.AddSeconds(1));
+		foreach (UnitModel unit in Units())
+		{
+			Vector3 saved = positions[unit.strID];
+			Assert.True(Vector2.Distance(new Vector2(saved.x, saved.z), new Vector2(unit.position.x, unit.position.z)) < 1f, unit.strID + " at " + unit.position + ", saved at " + saved);
+		}
+		Assert.Equal(positions.Count, Units().Length);
+		Frames(60);
+		Assert.DoesNotContain("Exception", log.ToString().Substring(loaded));
+	}
+
+	[Fact]
+	public void TheChurchNotTakenByTheEndOfTheDayIsADefeatAndTheBattleEndWindowLeadsBackToTheMainMenu()
+	{
+		StartShiloh();
+		RunUntil(() => BattleUIController.instance.windowsController.CurrentWindow != null, 1000);
+
+		var window = (UI.Battle.Window.BattleEnd.RootController)BattleUIController.instance.windowsController.CurrentWindow;
+		Assert.Equal(EBattleResult.Defeat, BattleLogic.instance.BattleResult);
+		Assert.Equal(new System.DateTime(1862, 4, 6, 6, 0, 0), BattleLogic.instance.BattleTime);
+		Assert.True(Scenes.Field<GameObject>(window, "defeatGO").activeSelf);
+		Assert.False(Scenes.Field<GameObject>(window, "winGO").activeSelf);
+		Assert.DoesNotContain("Exception", log.ToString());
+
+		Scenes.Click(window.transform.Find("Close"));
+		for (int i = 0; i < 600 && (MainMenuUIController.instance == null || Object.FindObjectOfType<LoadingScreen>() != null); i++)
+		{
+			Frames(1);
+		}
+		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+		Assert.NotNull(MainMenuUIController.instance);
+		Assert.Null(BattleLogic.instance);
+	}
+}
