@@ -4,7 +4,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Deployment before a campaign battle, and orders to the units of a historical battle, given with the mouse, the buttons and the keys.</summary>
+/// <summary>Deployment before a campaign battle, and orders to the units of a historical battle, given with the mouse,
+/// the buttons and the keys.</summary>
 public class DeploymentTests : EngineTest
 {
 	/// <summary>Boots, picks the second historical battle as the North, starts it from the deploy page.</summary>
