@@ -4,20 +4,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Orders to the units of a historical battle started from the main menu, given with the mouse and the keys.</summary>
+/// <summary>Deployment before a campaign battle, and orders to the units of a historical battle, given with the mouse,
+/// the buttons and the keys.</summary>
 public class DeploymentTests : EngineTest
 {
-	/// <summary>Leaves the battle for the main menu, as its menu does, so that the next test finds no battle left.</summary>
-	public override void Dispose()
-	{
-		if (BattleUIController.instance != null)
-		{
-			LevelManager.LoadMainMenu();
-			Frames(60);
-		}
-		base.Dispose();
-	}
-
 	/// <summary>Boots, picks the second historical battle as the North, starts it from the deploy page.</summary>
 	static void StartBattle()
 	{
