@@ -49,9 +49,10 @@ public class BattleRunTests : EngineTest
 		UnitModel[] start = Units();
 		var hp = start.ToDictionary(unit => unit, unit => unit.hp);
 		var ammunition = start.ToDictionary(unit => unit, unit => unit.ammunitionCurrentCost);
-		RunUntil(() => false, 30);
+		RunUntil(() => false, 60);
 
 		UnitModel[] units = Units();
+		Assert.DoesNotContain(units, unit => float.IsNaN(unit.hp) || float.IsNaN(unit.morale) || float.IsNaN(unit.Condition) || float.IsInfinity(unit.currentData.stamina));
 		UnitModel[] south = units.Where(unit => unit.side == ESide.South).ToArray();
 		UnitModel northInfantry = units.First(unit => unit.side == ESide.North && unit.kind == EUnitKind.Infantry && hp.ContainsKey(unit));
 		UnitModel reinforcement = units.Single(unit => unit.strID == "NorthThirdBrigade");
