@@ -4,20 +4,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Orders to the units of a historical battle started from the main menu, given with the mouse and the keys.</summary>
+/// <summary>Deployment before a campaign battle, and orders to the units of a historical battle, given with the mouse,
+/// the buttons and the keys.</summary>
 public class DeploymentTests : EngineTest
 {
-	/// <summary>Leaves the battle for the main menu, as its menu does, so that the next test finds no battle left.</summary>
-	public override void Dispose()
-	{
-		if (BattleUIController.instance != null)
-		{
-			LevelManager.LoadMainMenu();
-			Frames(60);
-		}
-		base.Dispose();
-	}
-
 	/// <summary>Boots, picks the second historical battle as the North, starts it from the deploy page.</summary>
 	static void StartBattle()
 	{
@@ -106,6 +96,24 @@ public class DeploymentTests : EngineTest
 		Assert.All(input.selectedUnits, unit => Assert.True(unit.flags[(int)EFlag.HoldFire]));
 		Key(UserControlsController.currentConfig.holdFire);
 		Assert.All(input.selectedUnits, unit => Assert.False(unit.flags[(int)EFlag.HoldFire]));
+
+		// A line drawn with the right button forms the two up along it, side by side.
+		Vector3 from = RuntimeVars.sceneCamera.WorldToScreenPoint(new Vector3(-100, 0, -40)), to = RuntimeVars.sceneCamera.WorldToScreenPoint(new Vector3(60, 0, -40));
+		float infantryX = infantry.Position.x, cavalryX = cavalry.Position.x, infantryZ = infantry.Position.z, cavalryZ = cavalry.Position.z;
+		Input.SetMousePosition(from);
+		Frames(1);
+		Input.SetMouseButton(1, true);
+		for (int i = 1; i <= 10; i++)
+		{
+			Input.SetMousePosition(Vector3.Lerp(from, to, i / 10f));
+			Frames(1);
+		}
+		Input.SetMouseButton(1, false);
+		Frames(100);
+		Assert.True(Mathf.Abs(infantry.Position.z + 40) < Mathf.Abs(infantryZ + 40) - 1f);
+		Assert.True(Mathf.Abs(cavalry.Position.z + 40) < Mathf.Abs(cavalryZ + 40) - 1f);
+		// Each heads for its own end of the line.
+		Assert.True((infantry.Position.x - infantryX) * (cavalry.Position.x - cavalryX) < 0f);
 
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
