@@ -69,6 +69,36 @@ public class BattleRunTests : EngineTest
 	}
 
 	[Fact]
+	public void TheUnionDivisionChargedFromTheActionsPanelMeetsTheConfederatesInMeleeAndBothLoseMenToIt()
+	{
+		StartShiloh();
+		UnitModel north = Units().Single(unit => unit.strID == "NorthFirstDivision"), south = Units().Single(unit => unit.strID == "SouthFirstDivision");
+		float northMelee = north.currentData.melee, southMelee = south.currentData.melee;
+		Frames(10);
+		Scenes.Click(Object.FindObjectsOfType<BaseHud>().First(hud => hud.Unit == north));
+		// Aimed at the Confederate division with the right button, then the charge from the actions panel.
+		Input.SetMousePosition(Object.FindObjectsOfType<BaseHud>().First(hud => hud.Unit == south).transform.position);
+		Frames(1);
+		Input.SetMouseButton(1, true);
+		Frames(1);
+		Input.SetMouseButton(1, false);
+		Frames(1);
+		Scenes.Click(BattleUIController.instance.pages.general.unitActionsPanel.actionButtons.chargeButton);
+		Frames(1);
+		Assert.True(north.flags[Flag.CHARGING]);
+		Assert.Same(south, north.Target);
+
+		RunUntil(() => north.flags[Flag.INMELEEATTACK], 100);
+		float northHp = north.hp, southHp = south.hp;
+		RunUntil(() => false, 10);
+		Assert.True(north.flags[Flag.INMELEEATTACK] && south.flags[Flag.INMELEEATTACK]);
+		Assert.True(north.hp < northHp && south.hp < southHp);
+		// Each side's melee grows only with the men it cuts down in melee.
+		Assert.True(north.currentData.melee > northMelee && south.currentData.melee > southMelee);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
 	public void TheUnionTakesAndHoldsTheLandingItsReinforcementComesWhenDueTheDepotRefillsItsGunsAndTheSignalStationIsItsToo()
 	{
 		StartShiloh();
