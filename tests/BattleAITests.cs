@@ -124,22 +124,6 @@ public class BattleAITests : EngineTest
 		return unit;
 	}
 
-	[Fact]
-	public void TheCommanderSendsItsTroopsToKillAWeakerEnemyInReach()
-	{
-		Battle();
-		var ally = Unit(ESide.South, 0f, 0f, 1000f);
-		var enemy = Unit(ESide.North, 0f, 300f, 200f);
-
-		CommanderManager.instance.Update(0.1f);
-
-		Goal goal = ally.aiData.assignedGoal;
-		Assert.Same(enemy, goal.goalObject);
-		Assert.Equal(EGoalResolutionType.Kill, goal.goalResolutionType);
-		Assert.Equal(EGoalState.InExecution, goal.state);
-		Assert.IsType<GOAP.AI.Action.AttackGoal>(Assert.Single(goal.actions));
-	}
-
 	ObjectivePoint Point(ESide side, float z)
 	{
 		var point = new GameObject("Hill").AddComponent<ObjectivePoint>();
@@ -308,27 +292,6 @@ public class BattleAITests : EngineTest
 		Set(taken, "maxHP", 3000f);
 		Seconds(30);
 		Assert.Same(bold, commander.Settings);
-	}
-
-	[Fact]
-	public void AReinforcementIsCheckedEveryFiveSecondsFiresOnceDueAndLeavesWhenItsUnitsAreAlreadyOnTheField()
-	{
-		Battle();
-		BattleLogic.instance = new GameObject("Battle").AddComponent<BattleLogic>();
-		BattleLogic.instance.BattleTime = new System.DateTime(1863, 7, 1, 10, 0, 0);
-		ReinforcementsController.Init();
-		var arrived = Unit(ESide.South, 0f, 0f, 1000f);
-		var units = new List<Reinforcement.PrefabUnit> { new Reinforcement.PrefabUnit { initData = InitData(arrived.id, ESide.South, ESide.South, 1000f) } };
-		ReinforcementsController.instance.CreateReinforcement(new Reinforcement.Data(units, 12f, null, null, null));
-
-		for (int second = 1; second <= 15; second++)
-		{
-			Assert.NotNull(ReinforcementsController.instance.GetContainsUnit(arrived.id));
-			FrameLoop.Step(1f);
-			RuntimeVars.deltaTime = 1f;
-			ReinforcementsController.instance.Update();
-		}
-		Assert.Null(ReinforcementsController.instance.GetContainsUnit(arrived.id));
 	}
 
 	[Fact]

@@ -11,7 +11,7 @@ using Xunit;
 public class BattleRunTests : EngineTest
 {
 	/// <summary>Chooses Shiloh as the Union on normal from the main menu, and starts the battle from the deploy page.</summary>
-	static void StartShiloh()
+	internal static void StartShiloh()
 	{
 		MainMenuUIController menu = Scenes.BootToMainMenu();
 		Scenes.Click(menu.rightPanel.contentGO.transform.Find("HistoricalBattle"));
@@ -56,7 +56,12 @@ public class BattleRunTests : EngineTest
 		UnitModel[] south = units.Where(unit => unit.side == ESide.South).ToArray();
 		UnitModel northInfantry = units.First(unit => unit.side == ESide.North && unit.kind == EUnitKind.Infantry && hp.ContainsKey(unit));
 		UnitModel reinforcement = units.Single(unit => unit.strID == "NorthThirdBrigade");
-		Assert.Contains(south, unit => unit.aiData != null && unit.aiData.assignedGoal != null && unit.aiData.assignedGoal.state == EGoalState.InExecution);
+		// The commander sends its troops to kill the weaker Union guns within reach.
+		Goal goal = south.Select(unit => unit.aiData?.assignedGoal).First(g => g != null);
+		Assert.Equal(EGoalState.InExecution, goal.state);
+		Assert.Equal(EGoalResolutionType.Kill, goal.goalResolutionType);
+		Assert.Equal(EUnitKind.Artillery, ((UnitModel)goal.goalObject).kind);
+		Assert.IsType<GOAP.AI.Action.AttackGoal>(Assert.Single(goal.actions));
 		Assert.True(northInfantry.ammunitionCurrentCost < ammunition[northInfantry]);
 		Assert.Contains(start, unit => unit.side == ESide.North && unit.hp < hp[unit]);
 		Assert.Contains(start, unit => unit.side == ESide.South && unit.hp < hp[unit]);

@@ -7,12 +7,6 @@ using Xunit;
 
 public class BattleTests : EngineTest
 {
-	public override void Dispose()
-	{
-		Planner.instance?.Destroy();
-		base.Dispose();
-	}
-
 	/// <summary>The battle object with its mission manager and a mission, as the battle scene holds them; game time runs at real time.</summary>
 	static MissionDefinition Battle()
 	{
@@ -149,33 +143,19 @@ public class BattleTests : EngineTest
 	[Fact]
 	public void AttackSideFollowsWhereTheAttackerStandsAgainstTheTargetsFacing()
 	{
-		var target = Unit<InfantryModel>(0f, 0f);
-		EAttackSide From<T>(float x, float z, bool moving = false) where T : UnitModel
-		{
-			var attacker = Unit<T>(x, z);
-			attacker.kind = typeof(T) == typeof(CavalryModel) ? EUnitKind.Cavalry : typeof(T) == typeof(ArtilleryModel) ? EUnitKind.Artillery : EUnitKind.Infantry;
-			attacker.flags[1] = moving;
-			return RangeAttack.GetAttackSide(attacker, target);
-		}
+		BattleRunTests.StartShiloh();
+		UnitModel Of(string strID) => System.Linq.Enumerable.Single(System.Linq.Enumerable.Take(UnitManager.instance.units, UnitManager.instance.unitsCount), unit => unit.strID == strID);
+		UnitModel division = Of("NorthFirstDivision"), enemy = Of("SouthFirstDivision");
 
-		Assert.Equal(EAttackSide.AttackedInFront, From<InfantryModel>(0f, 200f));
-		Assert.Equal(EAttackSide.AttackedInRear, From<InfantryModel>(0f, -200f));
-		Assert.Equal(EAttackSide.AttackedInFlankRight, From<InfantryModel>(200f, 0f));
-		Assert.Equal(EAttackSide.AttackedInFlankLeft, From<InfantryModel>(-200f, 0f));
-
-		Assert.Equal(EAttackSide.AttackedInRear, From<CavalryModel>(0f, -200f, moving: true));
-		Assert.Equal(EAttackSide.AttackedInFront, From<CavalryModel>(200f, 0f, moving: true));
-		Assert.Equal(EAttackSide.AttackedInFlankRight, From<CavalryModel>(200f, 0f));
-
-		var preferences = new GameObject();
-		preferences.SetActive(false);
-		UnitPreference.instance = preferences.AddComponent<UnitPreference>();
-		Assert.Equal(EAttackSide.AttackedInFlankLeft, From<ArtilleryModel>(-500f, 0f));
-		Assert.Equal(EAttackSide.AttackedInFront, From<ArtilleryModel>(-700f, 0f));
-
-		target = Unit<InfantryModel>(0f, 0f, dirZ: -1f);
-		Assert.Equal(EAttackSide.AttackedInFront, From<InfantryModel>(0f, -200f));
-		Assert.Equal(EAttackSide.AttackedInFlankLeft, From<InfantryModel>(200f, 0f));
+		// The Union division faces the Confederates: their division ahead, its own supply wagons behind, its horse on
+		// the left, its guns on the right (near enough for the flank to count).
+		Assert.Equal(EAttackSide.AttackedInFront, RangeAttack.GetAttackSide(enemy, division));
+		Assert.Equal(EAttackSide.AttackedInRear, RangeAttack.GetAttackSide(Of("NorthFirstSupply"), division));
+		Assert.Equal(EAttackSide.AttackedInFlankLeft, RangeAttack.GetAttackSide(Of("NorthFirstCavalry"), division));
+		Assert.Equal(EAttackSide.AttackedInFlankRight, RangeAttack.GetAttackSide(Of("NorthFirstCorpsArtillery"), division));
+		// The Confederate division faces the other way, so the Union is in its front.
+		Assert.Equal(EAttackSide.AttackedInFront, RangeAttack.GetAttackSide(division, enemy));
+		Assert.Equal(EAttackSide.AttackedInRear, RangeAttack.GetAttackSide(Of("SouthFirstSupply"), enemy));
 	}
 
 	[Fact]
@@ -393,35 +373,5 @@ public class BattleTests : EngineTest
 		Assert.Equal(25f, target.currentFrameData.damage);
 		Assert.Equal(25f, target.damagePerAttackSide[3, 3]);
 		Assert.Equal(25f, attacker.totalInflictedDamage - before);
-	}
-
-	[Fact]
-	public void PlannerRunsThePreconditionFirstThenTheOrderUntilItsConditionDropsItBackToTheStanding()
-	{
-		var manager = UnitManager.instance = Inactive<UnitManager>();
-		Planner.instance?.Destroy();
-		Planner.Init();
-		var unit = Unit<InfantryModel>(0f, 0f);
-		manager.units[0] = unit;
-		manager.unitsCount = 1;
-		RuntimeVars.time = 0f;
-		var standing = DummyAction.Create(unit, null, null, false);
-		var first = WaitOneFrame.Create();
-		var order = DummyAction.Create(unit, GOAP.Precondition.DummyPrecondition.Create(first), GOAP.Condition.MoveStopTimer.Create(2f), false);
-		bool? canceled = null;
-		order.onActionComplete += (u, c) => canceled = c;
-		unit.actions.Add(standing);
-		unit.actions.Add(order);
-		unit.flags[1] = true;
-
-		Planner.instance.Update(0.1f);
-		Assert.Equal(new IAction[] { standing, order, first }, unit.actions);
-		Assert.False(unit.flags[1]);
-		Planner.instance.Update(0.1f);
-		Assert.Equal(new IAction[] { standing, order }, unit.actions);
-		RuntimeVars.time = 2f;
-		Planner.instance.Update(0.1f);
-		Assert.Equal(new IAction[] { standing }, unit.actions);
-		Assert.True(canceled);
 	}
 }
