@@ -15,7 +15,7 @@ public class CampTests : EngineTest
 	static PlayerController Player => PlayerController.instance;
 
 	/// <summary>From the main menu into an own battle's camp on the North side.</summary>
-	static void ToOwnBattleCamp()
+	internal static void ToOwnBattleCamp()
 	{
 		CampaignStartTests.ChooseOwnBattle();
 		CampaignStartTests.Menu.pages.chooseCustomScenario.OnScenarioClick();
@@ -30,7 +30,7 @@ public class CampTests : EngineTest
 	}
 
 	/// <summary>A left click on a button or a list row.</summary>
-	static void Click(Component target)
+	internal static void Click(Component target)
 	{
 		((IPointerClickHandler)target).OnPointerClick(CampaignStartTests.LeftClick(1));
 	}
@@ -160,13 +160,13 @@ public class CampTests : EngineTest
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
-	static UI.Camp2D.Army.CorpsList.CorpsElement CorpsRow(CorpsController corps)
+	internal static UI.Camp2D.Army.CorpsList.CorpsElement CorpsRow(CorpsController corps)
 	{
 		return Row<UI.Camp2D.Army.CorpsList.CorpsElement>(Camp.pages.army.corpsList, e => Scenes.Field<CorpsController>(e, "corps") == corps);
 	}
 
 	/// <summary>Drags the row and drops it on the target.</summary>
-	static void Drop(Component dragged, Component target)
+	internal static void Drop(Component dragged, Component target)
 	{
 		ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current) { pointerDrag = dragged.gameObject }, ExecuteEvents.dropHandler);
 	}

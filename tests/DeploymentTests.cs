@@ -119,52 +119,74 @@ public class DeploymentTests : EngineTest
 	}
 
 	[Fact]
-	public void TheCorpsGoesIntoASlotAndItsUnitsArePlacedOnlyInsideTheirAreaBeforeTheBattleStarts()
+	public void TwoCorpsGoIntoTheSlotsAndTheirUnitsArePlacedOnlyInsideTheirAreasBeforeTheBattleStarts()
 	{
-		MainMenuUIController menu = Scenes.BootToMainMenu();
-		Scenes.Click(menu.rightPanel.contentGO.transform.Find("NewCampaign"));
-		menu.pages.campaignIntro.OnNextClick();
-		menu.pages.chooseWestPointAcademy.OnNextClick();
-		menu.pages.chooseMexicanWar.OnNextClick();
-		menu.pages.choosePeaceTime.OnNextClick();
-		menu.pages.chooseSideCampaign.OnSouthClick();
-		menu.pages.chooseDifficultyCampaign.OnNormalClick();
-		menu.pages.takeALead.nameField.text = "Longstreet";
-		menu.pages.takeALead.OnNextClick();
+		// In the own battle's camp the army page forms a second corps with a division and gives it the battery.
+		CampTests.ToOwnBattleCamp();
+		UI.Camp2D.Army.RootController army = Camp2DUIController.instance.pages.army;
+		CorpsController first = ArmyOrderController.instance.PlayerCorps.Single();
+		CampTests.Click(army.corpsList.GetComponentInChildren<UI.Camp2D.Army.CorpsList.NewElement>());
+		CampTests.Click(Scenes.Field<Button>(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.CreatePanel>(), "createButton"));
+		CorpsController second = ArmyOrderController.instance.PlayerCorps[1];
+		CampTests.Click(CampTests.CorpsRow(second));
+		CampTests.Click(army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>());
+		CampTests.Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
+		CampTests.Click(CampTests.CorpsRow(first));
+		CampTests.Drop(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(b => b.Brigade.strID == "NorthBattery"), CampTests.CorpsRow(second));
+		CampTests.Click(Camp2DUIController.instance.staticContent.battleStartPanel);
 		for (int i = 0; i < 600 && (BattleUIController.instance == null || Object.FindObjectOfType<LoadingScreen>() != null); i++)
 		{
 			Frames(1);
 		}
+
 		UI.Battle.Deploy.RootController deploy = BattleUIController.instance.pages.deploy;
 		var slots = deploy.mapPanel.GetComponentsInChildren<UI.Battle.Deploy.MapPanel.SlotElement>();
-		var corps = deploy.corpsPanel.GetComponentsInChildren<UI.Battle.Deploy.CorpsPanel.CorpsElement>().Single();
+		var corps = deploy.corpsPanel.GetComponentsInChildren<UI.Battle.Deploy.CorpsPanel.CorpsElement>();
 		Button start = Scenes.Field<Button>(deploy, "startButton");
 		Assert.Equal(2, slots.Length);
-		// With the corps in no slot, Start refuses.
+		Assert.Equal(new[] { first, second }, corps.Select(element => element.Corps));
+		// While a corps waits outside the slots, Start refuses.
+		Scenes.Click(corps[0]);
+		Scenes.Click(slots[0]);
 		Scenes.Click(start);
 		Assert.Equal(BattleUIController.EPage.Deploy, BattleUIController.instance.CurrentPage);
-		Scenes.Click(corps);
-		Scenes.Click(slots[0]);
-		Assert.Same(corps.Corps, BattleLogic.instance.missionManager.playerCorps[0]);
+		Scenes.Click(corps[1]);
+		Scenes.Click(slots[1]);
+		Assert.Equal(new[] { first, second }, BattleLogic.instance.missionManager.playerCorps.Take(2));
 		Scenes.Click(start);
 		Frames(30);
 
 		UI.Battle.General.RootController general = BattleUIController.instance.pages.general;
+		UI.Battle.General.Deployment.RootController deployment = general.deployment;
 		Assert.Equal(UI.Battle.General.RootController.EMode.Deployment, general.Mode);
-		Transform area = general.deployment.SelectedArea.Area.transform;
-		// What the area's first placement left out waits in the units list.
-		var battery = general.deployment.unitsList.GetComponentsInChildren<UI.Battle.General.Deployment.UnitsList.BrigadeElement>().Single();
-		Assert.Equal(EUnitKind.Artillery, battery.Unit.kind);
+		// The first corps stands placed whole in its area: its army order entry hides.
+		var corpsEntry = deployment.armyOrder.GetComponentsInChildren<UI.Battle.General.Deployment.ArmyOrder.CorpsElement>(true).Single(entry => entry.Corps != null);
+		Assert.Same(first, corpsEntry.Corps);
+		Assert.False(corpsEntry.gameObject.activeSelf);
+		UnitModel[] firstUnits = UnitManager.instance.units.Take(UnitManager.instance.unitsCount).Where(unit => unit.CorpsId == first.id).ToArray();
+		Assert.Equal(3, firstUnits.Length);
+		Assert.All(firstUnits, unit => Assert.False(unit.Locked));
+		// A click inside the second corps' area selects it: the army order shows that corps, the units list what its first placement left out.
+		Transform area = BattleLogic.instance.missionManager.CurrentMission.GetComponentsInChildren<ManualSpawnArea>().Single(a => a.corpsIndex == 1).transform;
+		Vector3 inside = area.position + new Vector3(70, 0, -30);
+		LeftClick(RuntimeVars.sceneCamera.WorldToScreenPoint(inside));
+		Assert.Same(area, deployment.SelectedArea.Area.transform);
+		Assert.Same(second, corpsEntry.Corps);
+		Assert.True(corpsEntry.gameObject.activeSelf);
+		Assert.All(firstUnits, unit => Assert.True(unit.Locked));
+		var waiting = deployment.unitsList.GetComponentsInChildren<UI.Battle.General.Deployment.UnitsList.BrigadeElement>();
+		Assert.Equal(new[] { EUnitKind.Supply, EUnitKind.Artillery }, waiting.Select(element => element.Unit.kind));
+		var battery = waiting[1];
 		Scenes.Click(battery);
 		int units = UnitManager.instance.unitsCount;
 		LeftClick(RuntimeVars.sceneCamera.WorldToScreenPoint(Vector3.zero));
 		Assert.Equal(units, UnitManager.instance.unitsCount);
-		Vector3 inside = area.position + new Vector3(30, 0, 20);
 		LeftClick(RuntimeVars.sceneCamera.WorldToScreenPoint(inside));
 		Assert.Equal(units + 1, UnitManager.instance.unitsCount);
 		UnitModel placed = UnitManager.instance.units[units];
-		Assert.Equal(battery.Unit.strID, placed.strID);
-		Assert.True(Vector2.Distance(new Vector2(inside.x, inside.z), placed.PositionV2) < 1f);
+		Assert.Equal("NorthBattery", placed.strID);
+		Assert.True(Vector2.Distance(new Vector2(inside.x, inside.z), placed.PositionV2) < 3f);
+		Assert.Equal(new[] { EUnitKind.Supply }, deployment.unitsList.GetComponentsInChildren<UI.Battle.General.Deployment.UnitsList.BrigadeElement>().Select(element => element.Unit.kind));
 
 		Scenes.Click(general.startBattleButton);
 		Frames(30);
