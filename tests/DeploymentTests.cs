@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Deployment before a campaign battle, and orders to the units of a historical battle, given with the mouse,
+/// <summary>Deployment before an own battle, and orders to the units of a historical battle, given with the mouse,
 /// the buttons and the keys.</summary>
 public class DeploymentTests : EngineTest
 {
@@ -48,6 +48,11 @@ public class DeploymentTests : EngineTest
 		Frames(1);
 		Input.SetMouseButton(0, false);
 		Frames(1);
+	}
+
+	static UI.Battle.General.Deployment.UnitsList.BrigadeElement[] Waiting(UI.Battle.General.Deployment.RootController deployment)
+	{
+		return deployment.unitsList.GetComponentsInChildren<UI.Battle.General.Deployment.UnitsList.BrigadeElement>();
 	}
 
 	static void Key(KeyCode key)
@@ -174,10 +179,12 @@ public class DeploymentTests : EngineTest
 		Assert.Same(second, corpsEntry.Corps);
 		Assert.True(corpsEntry.gameObject.activeSelf);
 		Assert.All(firstUnits, unit => Assert.True(unit.Locked));
-		var waiting = deployment.unitsList.GetComponentsInChildren<UI.Battle.General.Deployment.UnitsList.BrigadeElement>();
-		Assert.Equal(new[] { EUnitKind.Supply, EUnitKind.Artillery }, waiting.Select(element => element.Unit.kind));
-		var battery = waiting[1];
-		Scenes.Click(battery);
+		Assert.Equal(new[] { EUnitKind.Supply, EUnitKind.Artillery }, Waiting(deployment).Select(element => element.Unit.kind));
+		// The army order's division entry narrows the list to the division's battery.
+		var division = Object.FindObjectOfType<UI.Battle.General.Deployment.ArmyOrder.DivisionElement>();
+		Scenes.Click(division);
+		Assert.Equal(new[] { EUnitKind.Artillery }, Waiting(deployment).Select(element => element.Unit.kind));
+		Scenes.Click(Waiting(deployment).Single());
 		int units = UnitManager.instance.unitsCount;
 		LeftClick(RuntimeVars.sceneCamera.WorldToScreenPoint(Vector3.zero));
 		Assert.Equal(units, UnitManager.instance.unitsCount);
@@ -186,7 +193,10 @@ public class DeploymentTests : EngineTest
 		UnitModel placed = UnitManager.instance.units[units];
 		Assert.Equal("NorthBattery", placed.strID);
 		Assert.True(Vector2.Distance(new Vector2(inside.x, inside.z), placed.PositionV2) < 3f);
-		Assert.Equal(new[] { EUnitKind.Supply }, deployment.unitsList.GetComponentsInChildren<UI.Battle.General.Deployment.UnitsList.BrigadeElement>().Select(element => element.Unit.kind));
+		// The division has no one left to place: its entry hides and the corps' supply waits alone.
+		Assert.False(division.gameObject.activeSelf);
+		Assert.Same(corpsEntry, deployment.armyOrder.SelectedElement);
+		Assert.Equal(new[] { EUnitKind.Supply }, Waiting(deployment).Select(element => element.Unit.kind));
 
 		Scenes.Click(general.startBattleButton);
 		Frames(30);
