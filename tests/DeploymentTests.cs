@@ -120,6 +120,16 @@ public class DeploymentTests : EngineTest
 		// Each heads for its own end of the line.
 		Assert.True((infantry.Position.x - infantryX) * (cavalry.Position.x - cavalryX) < 0f);
 
+		// The mount key dismounts the cavalry: after the dismount time it fights on foot as skirmishers.
+		Scenes.Click(Hud("NorthFirstCavalry"));
+		Assert.Equal(new[] { cavalry }, input.selectedUnits);
+		Key(UserControlsController.currentConfig.mountDismount);
+		Assert.True(cavalry.flags[(int)EUnitState.Dismounting]);
+		Assert.Equal(EUnitKind.Cavalry, cavalry.kind);
+		Frames(400);
+		Assert.True(cavalry.flags[(int)EUnitState.Dismounted]);
+		Assert.Equal(EUnitKind.Skirmish, cavalry.kind);
+
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
