@@ -195,6 +195,7 @@ public class DeploymentTests : EngineTest
 		Scenes.Click(division);
 		Assert.Equal(new[] { EUnitKind.Artillery }, Waiting(deployment).Select(element => element.Unit.kind));
 		Scenes.Click(Waiting(deployment).Single());
+		// A click between the areas places nothing; one inside places the battery there.
 		int units = UnitManager.instance.unitsCount;
 		LeftClick(RuntimeVars.sceneCamera.WorldToScreenPoint(Vector3.zero));
 		Assert.Equal(units, UnitManager.instance.unitsCount);
