@@ -952,8 +952,8 @@ public class CampaignController
 	}
 
 	/// <summary>
-	/// Past the last stage the campaign-win page opens. A stage whose main battle scene is
-	/// "Development" is a placeholder.
+	/// Past the last stage the campaign-win page opens, or the campaign-loss page when its main
+	/// battle was lost. A stage whose main battle scene is "Development" is a placeholder.
 	/// </summary>
 	private void FinishStage()
 	{
@@ -961,7 +961,7 @@ public class CampaignController
 
 		if( nextStageIndex >= Stages.Length )
 		{
-			Camp2DUIController.startPage = Camp2DUIController.EPage.CampaignWin;
+			Camp2DUIController.startPage = LastBattle.result == EBattleResult.Defeat ? Camp2DUIController.EPage.CampaignLoss : Camp2DUIController.EPage.CampaignWin;
 			LevelManager.LoadArmyCamp2D();
 		}
 		else
