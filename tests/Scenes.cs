@@ -479,7 +479,7 @@ public static class Scenes
 	}
 
 	/// <summary>
-	/// The army camp: Camp2DLoader with its prefabs, and a screen canvas with Camp2DUIController, its pages (hidden),
+	/// The army camp: Camp2DLoader with its prefabs, the camp's sounds, and a screen canvas with Camp2DUIController, its pages (hidden),
 	/// windows, menu, static and camp content. The camp loads the globe itself (GlobalMap, additive).
 	/// </summary>
 	public static Camp2DUIController Camp2D()
@@ -490,6 +490,7 @@ public static class Scenes
 		camp.playerPreferencesPrefab = Resources.Load<GameObject>("Prefabs/Camp2D/PlayerPreferences");
 		camp.screenShotPrefab = Resources.Load<GameObject>("Prefabs/Camp2D/ScreenShot");
 		loader.SetActive(true);
+		new GameObject("CampSound").AddComponent<CampSound>();
 
 		GameObject root = Canvas("Camp2D");
 		root.SetActive(false);
@@ -502,6 +503,11 @@ public static class Scenes
 			hidden.gameObject.SetActive(false);
 		}
 		Template<UI.Camp2D.Army.CorpsList.CorpsElement>(army.corpsList, "generalPrefab");
+		foreach (string offer in new[] { "Officer", "Weapon", "Gold", "Recruits" })
+		{
+			Template(typeof(UI.Camp2D.Army.FameShop.Element).Assembly.GetType("UI.Camp2D.Army.FameShop." + offer + "Element"), army.fameShop, offer.ToLower() + "ElementPrefab");
+		}
+		Field<Button>(army.fameShop, "orderButton").onClick.AddListener(army.fameShop.OnOrderClick);
 		Template<UI.Camp2D.Army.CorpsContent.DivisionElement>(army.corpsContent, "divisionPrefab");
 		var division = army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionElement>(true);
 		Template<UI.Camp2D.Army.CorpsContent.BrigadeElement>(division, "brigadePrefab");
@@ -556,6 +562,11 @@ public static class Scenes
 		}
 		Field<Button>(stats, "applyButton").onClick.AddListener(stats.OnApplyClick);
 		pages.map = CampPage<UI.Camp2D.Map.RootController>(root);
+		foreach (UI.Camp2D.Map.CurrentBattleInfo.StandardReward reward in pages.map.GetComponentsInChildren<UI.Camp2D.Map.CurrentBattleInfo.StandardReward>(true))
+		{
+			typeof(UI.Camp2D.Map.CurrentBattleInfo.StandardReward).GetField("arrowSprites", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(reward, new[] { Resources.Load<Sprite>("GUI/Arrows/Up"), Resources.Load<Sprite>("GUI/Arrows/Down") });
+		}
+		typeof(UI.Camp2D.Map.CurrentBattleInfo.Recon).GetField("flags", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(pages.map.GetComponentInChildren<UI.Camp2D.Map.CurrentBattleInfo.Recon>(true), new[] { Resources.Load<Sprite>("GUI/Flags/South"), Resources.Load<Sprite>("GUI/Flags/North") });
 		pages.campaignWin = CampPage<UI.Camp2D.CampaignWin.RootController>(root);
 		pages.campaignLoss = CampPage<UI.Camp2D.CampaignLoss.RootController>(root);
 		ui.pages = pages;
@@ -563,8 +574,15 @@ public static class Scenes
 		windows.battleReward = CampPage<UI.Camp2D.BattleReward.RootController>(root);
 		windows.newMedal = CampPage<UI.Camp2D.NewMedal.RootController>(root);
 		windows.poster = CampPage<UI.Camp2D.Poster.RootController>(root);
+		Template<UI.Camp2D.Poster.Element>(windows.poster, "elementPrefab");
+		var additional = Field<UI.Camp2D.BattleReward.AdditionalReward>(windows.battleReward, "additionalReward");
+		foreach (string reward in new[] { "Weapon", "Officer", "Brigade", "Captures", "Medal", "Notification" })
+		{
+			Template(typeof(UI.Camp2D.BattleReward.AdditionalReward).Assembly.GetType("UI.Camp2D.BattleReward." + reward + "Element"), additional, reward.ToLower() + "ElementPrefab");
+		}
 		ui.windows = windows;
 		CampMenu(ui.menu);
+		Field<Button>(ui.staticContent.resPanel, "fameShopButton").onClick.AddListener(ui.staticContent.resPanel.OnFameShopClick);
 		ui.staticContent.modeSelector.gameObject.SetActive(false);
 		ui.staticContent.battleStartPanel.gameObject.SetActive(false);
 		foreach (Camp2DUIController.EPage page in new[] { Camp2DUIController.EPage.Army, Camp2DUIController.EPage.Armory, Camp2DUIController.EPage.Barracks, Camp2DUIController.EPage.Career })
