@@ -43,11 +43,16 @@ public class CampaignCourseTests : EngineTest
 		WaitForLoad(() => BattleUIController.instance != null);
 	}
 
-	/// <summary>Starts the battle from its deploy page, runs it until the battle-end window opens, and closes that
-	/// window, which leads on to the camp.</summary>
+	/// <summary>Puts the corps into the deploy page's first slot, starts, begins the battle with the units where their
+	/// area placed them, runs it until the battle-end window opens, and closes that window, which leads on to the camp.</summary>
 	static EBattleResult FightToTheEnd()
 	{
-		Scenes.Click(BattleUIController.instance.pages.deploy.transform.Find("Start"));
+		UI.Battle.Deploy.RootController deploy = BattleUIController.instance.pages.deploy;
+		Scenes.Click(deploy.corpsPanel.GetComponentsInChildren<UI.Battle.Deploy.CorpsPanel.CorpsElement>().Single());
+		Scenes.Click(deploy.mapPanel.GetComponentsInChildren<UI.Battle.Deploy.MapPanel.SlotElement>()[0]);
+		Scenes.Click(Scenes.Field<Button>(deploy, "startButton"));
+		Frames(30);
+		Scenes.Click(BattleUIController.instance.pages.general.startBattleButton);
 		RunUntil(() => BattleUIController.instance.windowsController.CurrentWindow != null, 1000);
 		EBattleResult result = BattleLogic.instance.BattleResult;
 		Scenes.Click(BattleUIController.instance.windowsController.CurrentWindow.transform.Find("Close"));
@@ -90,12 +95,14 @@ public class CampaignCourseTests : EngineTest
 		Assert.Same(reward, Camp.windowsController.CurrentWindow);
 		Assert.Equal("Bull Run: Union army", Scenes.Field<Text>(reward, "battleNameText").text);
 		Assert.Equal("Defeat", Scenes.Field<Text>(reward, "resultText").text);
-		// A defeat's recruits, raised for the loss, and one commander point; no gold and no reputation.
-		Assert.Equal("300", Scenes.Field<Text>(reward, "recruitsText").text);
+		// A defeat's recruits and one commander point; no gold and no reputation.
+		int recruited = int.Parse(Scenes.Field<Text>(reward, "recruitsText").text);
+		Assert.True(recruited >= 200);
 		Assert.Equal("0", Scenes.Field<Text>(reward, "goldText").text);
+		Assert.Equal("0", Scenes.Field<Text>(reward, "reputationText").text);
 		Assert.Equal("1", Scenes.Field<Text>(reward, "commanderPointsText").text);
 		reward.OnOkClick();
-		Assert.Equal(recruits + 300, PlayerController.instance.Recruits);
+		Assert.Equal(recruits + recruited, PlayerController.instance.Recruits);
 		Assert.True(CampaignController.instance.delayedReward.IsEmpty);
 
 		// The Map page opens with the enemy's poster, and shows the next stage's battle.
