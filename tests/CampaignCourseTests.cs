@@ -4,7 +4,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>A new campaign's course as the Union: its battles fought to their end, the camp of the next stage with
+/// <summary>A new campaign's course as the Union: its battles lost by a retreat off the field, the camp of the next stage with
 /// the rewards that wait, the Map page that starts the next battle, and the campaign's end.</summary>
 public class CampaignCourseTests : EngineTest
 {
@@ -44,8 +44,10 @@ public class CampaignCourseTests : EngineTest
 	}
 
 	/// <summary>Puts the corps into the deploy page's first slot, starts, begins the battle with the units where their
-	/// area placed them, runs it until the battle-end window opens, and closes that window, which leads on to the camp.</summary>
-	static EBattleResult FightToTheEnd()
+	/// area placed them, then zooms in and orders each of its units, picked by its flag, to retreat off the field: the
+	/// side that has lost its brigades loses the battle. Runs until the battle-end window opens and closes that window,
+	/// which leads on to the camp.</summary>
+	static EBattleResult RetreatToTheEnd()
 	{
 		UI.Battle.Deploy.RootController deploy = BattleUIController.instance.pages.deploy;
 		Scenes.Click(deploy.corpsPanel.GetComponentsInChildren<UI.Battle.Deploy.CorpsPanel.CorpsElement>().Single());
@@ -53,7 +55,17 @@ public class CampaignCourseTests : EngineTest
 		Scenes.Click(Scenes.Field<Button>(deploy, "startButton"));
 		Frames(30);
 		Scenes.Click(BattleUIController.instance.pages.general.startBattleButton);
+		Input.SetKey(UserControlsController.currentConfig.zoomIn, true);
+		Frames(30);
+		Input.SetKey(UserControlsController.currentConfig.zoomIn, false);
+		foreach (BaseHud flag in Object.FindObjectsOfType<BaseHud>().Where(hud => hud.Unit.side == RuntimeVars.playerSide).ToArray())
+		{
+			Scenes.Click(flag);
+			Assert.Equal(new[] { flag.Unit }, GameInputController.instance.selectedUnits);
+			CampaignStartTests.Press(UserControlsController.currentConfig.retreat);
+		}
 		RunUntil(() => BattleUIController.instance.windowsController.CurrentWindow != null, 1000);
+		Assert.DoesNotContain(GOAP.UnitManager.instance.units.Take(GOAP.UnitManager.instance.unitsCount), unit => unit.side == RuntimeVars.playerSide);
 		EBattleResult result = BattleLogic.instance.BattleResult;
 		Scenes.Click(BattleUIController.instance.windowsController.CurrentWindow.transform.Find("Close"));
 		WaitForLoad(() => Camp != null);
@@ -82,7 +94,7 @@ public class CampaignCourseTests : EngineTest
 	public void BullRunLostLeadsToTheCampOfShilohWithItsRewardsAndTheMapStartsShiloh()
 	{
 		NewCampaign();
-		Assert.Equal(EBattleResult.Defeat, FightToTheEnd());
+		Assert.Equal(EBattleResult.Defeat, RetreatToTheEnd());
 		Assert.Equal(1, CampaignController.instance.CurrentStageIndex);
 		Assert.Equal(Camp2DUIController.EPage.Army, Camp.CurrentPage);
 		int recruits = PlayerController.instance.Recruits;
@@ -135,7 +147,7 @@ public class CampaignCourseTests : EngineTest
 	public void TheFameShopOfTheSecondStageOffersItsItemsButNoneBelowTheReputationKept()
 	{
 		NewCampaign();
-		FightToTheEnd();
+		RetreatToTheEnd();
 		TakeRewards();
 		UI.Camp2D.Army.FameShop.RootController shop = Camp.pages.army.fameShop;
 		Scenes.Field<Button>(Camp.staticContent.resPanel, "fameShopButton").onClick.Invoke();
@@ -154,16 +166,16 @@ public class CampaignCourseTests : EngineTest
 	public void TheLastStagesMainBattleLostEndsTheCampaignOnItsLossPage()
 	{
 		NewCampaign();
-		FightToTheEnd();
+		RetreatToTheEnd();
 		TakeRewards();
 		StartTheNextBattle();
-		Assert.Equal(EBattleResult.Defeat, FightToTheEnd());
+		Assert.Equal(EBattleResult.Defeat, RetreatToTheEnd());
 		Assert.Equal(2, CampaignController.instance.CurrentStageIndex);
 		TakeRewards();
 		StartTheNextBattle();
 		Assert.Equal("BullRun", SceneManager.GetActiveScene().name);
 
-		Assert.Equal(EBattleResult.Defeat, FightToTheEnd());
+		Assert.Equal(EBattleResult.Defeat, RetreatToTheEnd());
 		Assert.Equal(Camp2DUIController.EPage.CampaignLoss, Camp.CurrentPage);
 		Assert.False(Camp.staticContent.gameObject.activeSelf);
 		Assert.Equal("Grant", Scenes.Field<Text>(Camp.pages.campaignLoss, "commanderName").text);
