@@ -1,11 +1,13 @@
 using System.Linq;
+using GOAP;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>A new campaign's course as the Union: its battles lost by a retreat off the field, the camp of the next stage with
-/// the rewards that wait, the Map page that starts the next battle, and the campaign's end.</summary>
+/// <summary>A new campaign's course as the Union: its battles lost by a retreat off the field or won by taking the
+/// enemy's point, the camp of the next stage with the rewards that wait, the fame shop, the Map page that starts the
+/// next battle, and the campaign's end.</summary>
 public class CampaignCourseTests : EngineTest
 {
 	static Camp2DUIController Camp => Camp2DUIController.instance;
@@ -44,10 +46,8 @@ public class CampaignCourseTests : EngineTest
 	}
 
 	/// <summary>Puts the corps into the deploy page's first slot, starts, begins the battle with the units where their
-	/// area placed them, then zooms in and orders each of its units, picked by its flag, to retreat off the field: the
-	/// side that has lost its brigades loses the battle. Runs until the battle-end window opens and closes that window,
-	/// which leads on to the camp.</summary>
-	static EBattleResult RetreatToTheEnd()
+	/// area placed them, and zooms in on them.</summary>
+	static UnitModel[] Deploy()
 	{
 		UI.Battle.Deploy.RootController deploy = BattleUIController.instance.pages.deploy;
 		Scenes.Click(deploy.corpsPanel.GetComponentsInChildren<UI.Battle.Deploy.CorpsPanel.CorpsElement>().Single());
@@ -58,19 +58,59 @@ public class CampaignCourseTests : EngineTest
 		Input.SetKey(UserControlsController.currentConfig.zoomIn, true);
 		Frames(30);
 		Input.SetKey(UserControlsController.currentConfig.zoomIn, false);
-		foreach (BaseHud flag in Object.FindObjectsOfType<BaseHud>().Where(hud => hud.Unit.side == RuntimeVars.playerSide).ToArray())
+		return UnitManager.instance.units.Take(UnitManager.instance.unitsCount).Where(unit => unit.side == RuntimeVars.playerSide).ToArray();
+	}
+
+	/// <summary>Picks the unit by its flag.</summary>
+	static void Select(UnitModel unit)
+	{
+		Scenes.Click(Object.FindObjectsOfType<BaseHud>().Single(hud => hud.Unit == unit));
+		Assert.Equal(new[] { unit }, GameInputController.instance.selectedUnits);
+	}
+
+	/// <summary>Orders each of the army's units to retreat off the field: the side that has lost its brigades loses the
+	/// battle. Closing the battle-end window leads on to the camp.</summary>
+	static void RetreatToTheEnd()
+	{
+		foreach (UnitModel unit in Deploy())
 		{
-			Scenes.Click(flag);
-			Assert.Equal(new[] { flag.Unit }, GameInputController.instance.selectedUnits);
+			Select(unit);
 			CampaignStartTests.Press(UserControlsController.currentConfig.retreat);
 		}
 		RunUntil(() => BattleUIController.instance.windowsController.CurrentWindow != null, 1000);
-		Assert.DoesNotContain(GOAP.UnitManager.instance.units.Take(GOAP.UnitManager.instance.unitsCount), unit => unit.side == RuntimeVars.playerSide);
-		EBattleResult result = BattleLogic.instance.BattleResult;
+		Assert.Equal(EBattleResult.Defeat, BattleLogic.instance.BattleResult);
+		Assert.DoesNotContain(UnitManager.instance.units.Take(UnitManager.instance.unitsCount), unit => unit.side == RuntimeVars.playerSide);
+		ToTheCamp();
+	}
+
+	/// <summary>Sends the army's brigades at the run onto the point that the enemy holds, to take it and hold it for
+	/// the mission's time: the battle is won. Closing the battle-end window leads on to the camp.</summary>
+	static void TakeThePointToTheEnd()
+	{
+		UnitModel[] army = Deploy();
+		MapPoint.ObjectivePoint point = MapPoint.ObjectivesManager.instance.activePoints.Single(p => p.Side == RuntimeVars.playerSide.Opposite());
+		foreach (UnitModel unit in army.Where(unit => unit.kind != EUnitKind.General))
+		{
+			Select(unit);
+			CampaignStartTests.Press(UserControlsController.currentConfig.movementMode);
+			Input.SetMousePosition(RuntimeVars.sceneCamera.WorldToScreenPoint(point.Position + new Vector3(unit.Position.x / 4, 0, 0)));
+			Frames(1);
+			Input.SetMouseButton(1, true);
+			Frames(1);
+			Input.SetMouseButton(1, false);
+			Frames(1);
+		}
+		RunUntil(() => BattleUIController.instance.windowsController.CurrentWindow != null, 1000);
+		Assert.Equal(EBattleResult.Victory, BattleLogic.instance.BattleResult);
+		Assert.Equal(RuntimeVars.playerSide, point.Side);
+		ToTheCamp();
+	}
+
+	static void ToTheCamp()
+	{
 		Scenes.Click(BattleUIController.instance.windowsController.CurrentWindow.transform.Find("Close"));
 		WaitForLoad(() => Camp != null);
 		Assert.Equal("CAMP_2D", SceneManager.GetActiveScene().name);
-		return result;
 	}
 
 	/// <summary>Takes the rewards that wait in the camp: a key closes the new medal, Ok the reward window.</summary>
@@ -94,7 +134,7 @@ public class CampaignCourseTests : EngineTest
 	public void BullRunLostLeadsToTheCampOfShilohWithItsRewardsAndTheMapStartsShiloh()
 	{
 		NewCampaign();
-		Assert.Equal(EBattleResult.Defeat, RetreatToTheEnd());
+		RetreatToTheEnd();
 		Assert.Equal(1, CampaignController.instance.CurrentStageIndex);
 		Assert.Equal(Camp2DUIController.EPage.Army, Camp.CurrentPage);
 		int recruits = PlayerController.instance.Recruits;
@@ -144,22 +184,58 @@ public class CampaignCourseTests : EngineTest
 	}
 
 	[Fact]
-	public void TheFameShopOfTheSecondStageOffersItsItemsButNoneBelowTheReputationKept()
+	public void BullRunWonRaisesTheReputationThatTheFameShopTradesForItsOffersAboveTheReputationKept()
 	{
 		NewCampaign();
-		RetreatToTheEnd();
+		TakeThePointToTheEnd();
+		UI.Camp2D.BattleReward.RootController reward = Camp.windows.battleReward;
+		Assert.Equal("Victory", Scenes.Field<Text>(reward, "resultText").text);
+		Assert.Equal("10", Scenes.Field<Text>(reward, "reputationText").text);
 		TakeRewards();
+		Assert.Equal(30, PlayerController.instance.Reputation);
+		int recruits = PlayerController.instance.Recruits;
+
 		UI.Camp2D.Army.FameShop.RootController shop = Camp.pages.army.fameShop;
 		Scenes.Field<Button>(Camp.staticContent.resPanel, "fameShopButton").onClick.Invoke();
 		Assert.True(shop.gameObject.activeInHierarchy);
 		UI.Camp2D.Army.FameShop.Element[] offers = shop.GetComponentsInChildren<UI.Camp2D.Army.FameShop.Element>();
 		Assert.Equal(new[] { "10", "15", "20" }, offers.Select(offer => Offer<Text>(offer, "costText").text).OrderBy(cost => cost));
-		// Twenty reputation is all the shop keeps back: no offer can be bought.
-		Assert.Equal(20, PlayerController.instance.Reputation);
-		Assert.All(offers, offer => Assert.True(Offer<GameObject>(offer, "disableGo").activeSelf));
-		offers.OfType<UI.Camp2D.Army.FameShop.RecruitsElement>().Single().OnPointerClick(CampaignStartTests.LeftClick(1));
+		// Twenty reputation stays with the commander: only the offer for ten can be had.
+		UI.Camp2D.Army.FameShop.Element gold = offers.OfType<UI.Camp2D.Army.FameShop.GoldElement>().Single();
+		UI.Camp2D.Army.FameShop.Element men = offers.OfType<UI.Camp2D.Army.FameShop.RecruitsElement>().Single();
+		Assert.True(Offer<GameObject>(gold, "disableGo").activeSelf);
+		gold.OnPointerClick(CampaignStartTests.LeftClick(1));
 		Assert.Null(shop.SelectedElement);
-		Assert.False(Scenes.Field<Button>(shop, "orderButton").interactable);
+		Button order = Scenes.Field<Button>(shop, "orderButton");
+		Assert.False(order.interactable);
+		Assert.False(Offer<GameObject>(men, "disableGo").activeSelf);
+		men.OnPointerClick(CampaignStartTests.LeftClick(1));
+		Assert.True(order.interactable);
+		order.onClick.Invoke();
+
+		Assert.Equal(20, PlayerController.instance.Reputation);
+		Assert.Equal(recruits + 400, PlayerController.instance.Recruits);
+		Assert.False(men.gameObject.activeSelf);
+		Assert.Equal(2, CampaignController.instance.CurrentStage.reputationShopItems.Count);
+	}
+
+	[Fact]
+	public void TheLastStagesMainBattleWonEndsTheCampaignOnItsWinPage()
+	{
+		NewCampaign();
+		RetreatToTheEnd();
+		TakeRewards();
+		StartTheNextBattle();
+		RetreatToTheEnd();
+		TakeRewards();
+		StartTheNextBattle();
+
+		TakeThePointToTheEnd();
+		Assert.Equal(Camp2DUIController.EPage.CampaignWin, Camp.CurrentPage);
+		Assert.Equal("Grant", Scenes.Field<Text>(Camp.pages.campaignWin, "commanderName").text);
+		Camp.pages.campaignWin.OnMainMenuClick();
+		WaitForLoad(() => MainMenuUIController.instance != null);
+		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
 	}
 
 	[Fact]
@@ -169,13 +245,13 @@ public class CampaignCourseTests : EngineTest
 		RetreatToTheEnd();
 		TakeRewards();
 		StartTheNextBattle();
-		Assert.Equal(EBattleResult.Defeat, RetreatToTheEnd());
+		RetreatToTheEnd();
 		Assert.Equal(2, CampaignController.instance.CurrentStageIndex);
 		TakeRewards();
 		StartTheNextBattle();
 		Assert.Equal("BullRun", SceneManager.GetActiveScene().name);
 
-		Assert.Equal(EBattleResult.Defeat, RetreatToTheEnd());
+		RetreatToTheEnd();
 		Assert.Equal(Camp2DUIController.EPage.CampaignLoss, Camp.CurrentPage);
 		Assert.False(Camp.staticContent.gameObject.activeSelf);
 		Assert.Equal("Grant", Scenes.Field<Text>(Camp.pages.campaignLoss, "commanderName").text);
