@@ -169,6 +169,9 @@ public class CampaignCourseTests : EngineTest
 		Assert.Equal("Shiloh", Camp.pages.map.CurrentMarker.Battle.battleSettings.sceneName);
 		var header = Scenes.Field<UI.Camp2D.Map.CurrentBattleInfo.Header>(info, "header");
 		Assert.Equal("06 APRIL 1862", Scenes.Field<Text>(header, "dateText").text);
+		// Shiloh's bonus for a Bull Run won is shown, and not earned.
+		Button bonus = Scenes.Field<Button>(info.GetComponentsInChildren<CrossBattleRewardElement>().Single(), "button");
+		Assert.False(bonus.interactable);
 		Assert.DoesNotContain("Exception", log.ToString().Substring(log.ToString().IndexOf("Camp2DUIController")));
 
 		info.OnBattleClick();

@@ -575,6 +575,14 @@ public static class Scenes
 		{
 			typeof(UI.Camp2D.Map.CurrentBattleInfo.StandardReward).GetField("arrowSprites", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(reward, new[] { Resources.Load<Sprite>("GUI/Arrows/Up"), Resources.Load<Sprite>("GUI/Arrows/Down") });
 		}
+		var info = Field<UI.Camp2D.Map.CurrentBattleInfo.RootController>(pages.map, "currentBattleInfo");
+		var crossBattle = new CrossBattleRewardElement[2];
+		for (int i = 0; i < crossBattle.Length; i++)
+		{
+			crossBattle[i] = (CrossBattleRewardElement)Part(typeof(CrossBattleRewardElement), info.transform);
+			crossBattle[i].gameObject.SetActive(false);
+		}
+		typeof(UI.Camp2D.Map.CurrentBattleInfo.RootController).GetField("crossBattleElements", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(info, crossBattle);
 		typeof(UI.Camp2D.Map.CurrentBattleInfo.Recon).GetField("flags", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(pages.map.GetComponentInChildren<UI.Camp2D.Map.CurrentBattleInfo.Recon>(true), new[] { Resources.Load<Sprite>("GUI/Flags/South"), Resources.Load<Sprite>("GUI/Flags/North") });
 		pages.campaignWin = CampPage<UI.Camp2D.CampaignWin.RootController>(root);
 		pages.campaignLoss = CampPage<UI.Camp2D.CampaignLoss.RootController>(root);
