@@ -488,8 +488,8 @@ public static class Scenes
 	}
 
 	/// <summary>
-	/// The army camp: Camp2DLoader with its prefabs, the camp's sounds, and a screen canvas with Camp2DUIController, its pages (hidden),
-	/// windows, menu, static and camp content. The camp loads the globe itself (GlobalMap, additive).
+	/// The army camp: Camp2DLoader with its prefabs, the camp's sounds, and a screen canvas with Camp2DUIController, its
+	/// pages (hidden), windows, menu, static and camp content. The camp loads the globe itself (GlobalMap, additive).
 	/// </summary>
 	public static Camp2DUIController Camp2D()
 	{
