@@ -169,6 +169,10 @@ public class CampaignCourseTests : EngineTest
 		Assert.Equal("Shiloh", Camp.pages.map.CurrentMarker.Battle.battleSettings.sceneName);
 		var header = Scenes.Field<UI.Camp2D.Map.CurrentBattleInfo.Header>(info, "header");
 		Assert.Equal("06 APRIL 1862", Scenes.Field<Text>(header, "dateText").text);
+		// Past the first stage the scouts estimate the enemy's strength.
+		var recon = Scenes.Field<UI.Camp2D.Map.CurrentBattleInfo.Recon>(info, "recon");
+		Assert.True(recon.gameObject.activeSelf);
+		Assert.Matches(@"^\d+-\d+K$", Scenes.Field<Text>(recon, "infantryCount").text);
 		// Shiloh's bonus for a Bull Run won is shown, and not earned.
 		Button bonus = Scenes.Field<Button>(info.GetComponentsInChildren<CrossBattleRewardElement>().Single(), "button");
 		Assert.False(bonus.interactable);
