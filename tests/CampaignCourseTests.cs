@@ -1,0 +1,270 @@
+using System.Linq;
+using GOAP;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>A new campaign's course as the Union: its battles lost by a retreat off the field or won by taking the
+/// enemy's point, the camp of the next stage with the rewards that wait, the fame shop, the Map page that starts the
+/// next battle, and the campaign's end.</summary>
+public class CampaignCourseTests : EngineTest
+{
+	static Camp2DUIController Camp => Camp2DUIController.instance;
+
+	static void RunUntil(System.Func<bool> done, int frames)
+	{
+		for (int i = 0; i < frames && !done(); i++)
+		{
+			FrameLoop.Step(0.25f);
+		}
+	}
+
+	static void WaitForLoad(System.Func<bool> loaded)
+	{
+		for (int i = 0; i < 600 && (!loaded() || Object.FindObjectOfType<LoadingScreen>() != null); i++)
+		{
+			Frames(1);
+		}
+	}
+
+	/// <summary>From the main menu into a new campaign as the Union under Grant: Bull Run's deploy page.</summary>
+	static void NewCampaign()
+	{
+		CampaignStartTests.ToMainMenu();
+		MainMenuUIController menu = CampaignStartTests.Menu;
+		CampaignStartTests.ClickMenu("NewCampaign");
+		menu.pages.campaignIntro.OnNextClick();
+		menu.pages.chooseWestPointAcademy.OnNextClick();
+		menu.pages.chooseMexicanWar.OnNextClick();
+		menu.pages.choosePeaceTime.OnNextClick();
+		menu.pages.chooseSideCampaign.OnNorthClick();
+		menu.pages.chooseDifficultyCampaign.OnNormalClick();
+		menu.pages.takeALead.nameField.text = "Grant";
+		menu.pages.takeALead.OnNextClick();
+		WaitForLoad(() => BattleUIController.instance != null);
+	}
+
+	/// <summary>Puts the corps into the deploy page's first slot, starts, begins the battle with the units where their
+	/// area placed them, and zooms in on them.</summary>
+	static UnitModel[] Deploy()
+	{
+		UI.Battle.Deploy.RootController deploy = BattleUIController.instance.pages.deploy;
+		Scenes.Click(deploy.corpsPanel.GetComponentsInChildren<UI.Battle.Deploy.CorpsPanel.CorpsElement>().Single());
+		Scenes.Click(deploy.mapPanel.GetComponentsInChildren<UI.Battle.Deploy.MapPanel.SlotElement>()[0]);
+		Scenes.Click(Scenes.Field<Button>(deploy, "startButton"));
+		Frames(30);
+		Scenes.Click(BattleUIController.instance.pages.general.startBattleButton);
+		Input.SetKey(UserControlsController.currentConfig.zoomIn, true);
+		Frames(30);
+		Input.SetKey(UserControlsController.currentConfig.zoomIn, false);
+		return UnitManager.instance.units.Take(UnitManager.instance.unitsCount).Where(unit => unit.side == RuntimeVars.playerSide).ToArray();
+	}
+
+	/// <summary>Picks the unit by its flag.</summary>
+	static void Select(UnitModel unit)
+	{
+		Scenes.Click(Object.FindObjectsOfType<BaseHud>().Single(hud => hud.Unit == unit));
+		Assert.Equal(new[] { unit }, GameInputController.instance.selectedUnits);
+	}
+
+	/// <summary>Orders each of the army's units to retreat off the field: the side that has lost its brigades loses the
+	/// battle. Closing the battle-end window leads on to the camp.</summary>
+	static void RetreatToTheEnd()
+	{
+		foreach (UnitModel unit in Deploy())
+		{
+			Select(unit);
+			CampaignStartTests.Press(UserControlsController.currentConfig.retreat);
+		}
+		RunUntil(() => BattleUIController.instance.windowsController.CurrentWindow != null, 1000);
+		Assert.Equal(EBattleResult.Defeat, BattleLogic.instance.BattleResult);
+		Assert.DoesNotContain(UnitManager.instance.units.Take(UnitManager.instance.unitsCount), unit => unit.side == RuntimeVars.playerSide);
+		ToTheCamp();
+	}
+
+	/// <summary>Sends the army's brigades at the run onto the point that the enemy holds, to take it and hold it for
+	/// the mission's time: the battle is won. Closing the battle-end window leads on to the camp.</summary>
+	static void TakeThePointToTheEnd()
+	{
+		UnitModel[] army = Deploy();
+		MapPoint.ObjectivePoint point = MapPoint.ObjectivesManager.instance.activePoints.Single(p => p.Side == RuntimeVars.playerSide.Opposite());
+		foreach (UnitModel unit in army.Where(unit => unit.kind != EUnitKind.General))
+		{
+			Select(unit);
+			CampaignStartTests.Press(UserControlsController.currentConfig.movementMode);
+			Input.SetMousePosition(RuntimeVars.sceneCamera.WorldToScreenPoint(point.Position + new Vector3(unit.Position.x / 4, 0, 0)));
+			Frames(1);
+			Input.SetMouseButton(1, true);
+			Frames(1);
+			Input.SetMouseButton(1, false);
+			Frames(1);
+		}
+		RunUntil(() => BattleUIController.instance.windowsController.CurrentWindow != null, 1000);
+		Assert.Equal(EBattleResult.Victory, BattleLogic.instance.BattleResult);
+		Assert.Equal(RuntimeVars.playerSide, point.Side);
+		ToTheCamp();
+	}
+
+	static void ToTheCamp()
+	{
+		Scenes.Click(BattleUIController.instance.windowsController.CurrentWindow.transform.Find("Close"));
+		WaitForLoad(() => Camp != null);
+		Assert.Equal("CAMP_2D", SceneManager.GetActiveScene().name);
+	}
+
+	/// <summary>Takes the rewards that wait in the camp: a key closes the new medal, Ok the reward window.</summary>
+	static void TakeRewards()
+	{
+		CampaignStartTests.Press(KeyCode.Space);
+		Camp.windows.battleReward.OnOkClick();
+		Assert.Null(Camp.windowsController.CurrentWindow);
+	}
+
+	/// <summary>Switches to the Map page, closes the poster with a key and starts the battle shown.</summary>
+	static void StartTheNextBattle()
+	{
+		Camp.staticContent.modeSelector.OnPointerClick(CampaignStartTests.LeftClick(1));
+		CampaignStartTests.Press(KeyCode.Space);
+		Scenes.Field<UI.Camp2D.Map.CurrentBattleInfo.RootController>(Camp.pages.map, "currentBattleInfo").OnBattleClick();
+		WaitForLoad(() => BattleUIController.instance != null);
+	}
+
+	[Fact]
+	public void BullRunLostLeadsToTheCampOfShilohWithItsRewardsAndTheMapStartsShiloh()
+	{
+		NewCampaign();
+		RetreatToTheEnd();
+		Assert.Equal(1, CampaignController.instance.CurrentStageIndex);
+		Assert.Equal(Camp2DUIController.EPage.Army, Camp.CurrentPage);
+		int recruits = PlayerController.instance.Recruits;
+
+		// The commander's points pass the first medal's cost: it shows first, and a key closes it.
+		var medal = (UI.Camp2D.NewMedal.RootController)Camp.windowsController.CurrentWindow;
+		Assert.Equal("Medal of Merit", Scenes.Field<Text>(medal, "medalName").text);
+		CampaignStartTests.Press(KeyCode.Space);
+		UI.Camp2D.BattleReward.RootController reward = Camp.windows.battleReward;
+		Assert.Same(reward, Camp.windowsController.CurrentWindow);
+		Assert.Equal("Bull Run: Union army", Scenes.Field<Text>(reward, "battleNameText").text);
+		Assert.Equal("Defeat", Scenes.Field<Text>(reward, "resultText").text);
+		// A defeat's recruits and one commander point; no gold and no reputation.
+		int recruited = int.Parse(Scenes.Field<Text>(reward, "recruitsText").text);
+		Assert.True(recruited >= 200);
+		Assert.Equal("0", Scenes.Field<Text>(reward, "goldText").text);
+		Assert.Equal("0", Scenes.Field<Text>(reward, "reputationText").text);
+		Assert.Equal("1", Scenes.Field<Text>(reward, "commanderPointsText").text);
+		reward.OnOkClick();
+		Assert.Equal(recruits + recruited, PlayerController.instance.Recruits);
+		Assert.True(CampaignController.instance.delayedReward.IsEmpty);
+
+		// The Map page opens with the enemy's poster, and shows the next stage's battle.
+		Camp.staticContent.modeSelector.OnPointerClick(CampaignStartTests.LeftClick(1));
+		Assert.Equal(Camp2DUIController.EPage.Map, Camp.CurrentPage);
+		Assert.Same(Camp.windows.poster, Camp.windowsController.CurrentWindow);
+		Assert.Contains("Grant", Camp.windows.poster.GetComponentsInChildren<UI.Camp2D.Poster.Element>().First().GetComponentsInChildren<Text>().Select(text => text.text).Aggregate((a, b) => a + b));
+		CampaignStartTests.Press(KeyCode.Space);
+		Assert.Null(Camp.windowsController.CurrentWindow);
+		var info = Scenes.Field<UI.Camp2D.Map.CurrentBattleInfo.RootController>(Camp.pages.map, "currentBattleInfo");
+		Assert.True(info.gameObject.activeInHierarchy);
+		Assert.Equal("Shiloh", Camp.pages.map.CurrentMarker.Battle.battleSettings.sceneName);
+		var header = Scenes.Field<UI.Camp2D.Map.CurrentBattleInfo.Header>(info, "header");
+		Assert.Equal("06 APRIL 1862", Scenes.Field<Text>(header, "dateText").text);
+		// Past the first stage the scouts estimate the enemy's strength.
+		var recon = Scenes.Field<UI.Camp2D.Map.CurrentBattleInfo.Recon>(info, "recon");
+		Assert.True(recon.gameObject.activeSelf);
+		Assert.Matches(@"^\d+-\d+K$", Scenes.Field<Text>(recon, "infantryCount").text);
+		// Shiloh's bonus for a Bull Run won is shown, and not earned.
+		Button bonus = Scenes.Field<Button>(info.GetComponentsInChildren<CrossBattleRewardElement>().Single(), "button");
+		Assert.False(bonus.interactable);
+		Assert.DoesNotContain("Exception", log.ToString().Substring(log.ToString().IndexOf("Camp2DUIController")));
+
+		info.OnBattleClick();
+		WaitForLoad(() => BattleUIController.instance != null);
+		Assert.Equal("Shiloh", SceneManager.GetActiveScene().name);
+		Assert.Equal("Shiloh_North", CampaignController.instance.CurrentBattle.battleSettings.levelDataName);
+		Assert.Equal(BattleUIController.EPage.Deploy, BattleUIController.instance.CurrentPage);
+	}
+
+	static T Offer<T>(UI.Camp2D.Army.FameShop.Element offer, string field)
+	{
+		return (T)typeof(UI.Camp2D.Army.FameShop.Element).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(offer);
+	}
+
+	[Fact]
+	public void BullRunWonRaisesTheReputationThatTheFameShopTradesForItsOffersAboveTheReputationKept()
+	{
+		NewCampaign();
+		TakeThePointToTheEnd();
+		UI.Camp2D.BattleReward.RootController reward = Camp.windows.battleReward;
+		Assert.Equal("Victory", Scenes.Field<Text>(reward, "resultText").text);
+		Assert.Equal("10", Scenes.Field<Text>(reward, "reputationText").text);
+		TakeRewards();
+		Assert.Equal(30, PlayerController.instance.Reputation);
+		int recruits = PlayerController.instance.Recruits;
+
+		UI.Camp2D.Army.FameShop.RootController shop = Camp.pages.army.fameShop;
+		Scenes.Field<Button>(Camp.staticContent.resPanel, "fameShopButton").onClick.Invoke();
+		Assert.True(shop.gameObject.activeInHierarchy);
+		UI.Camp2D.Army.FameShop.Element[] offers = shop.GetComponentsInChildren<UI.Camp2D.Army.FameShop.Element>();
+		Assert.Equal(new[] { "10", "15", "20" }, offers.Select(offer => Offer<Text>(offer, "costText").text).OrderBy(cost => cost));
+		// Twenty reputation stays with the commander: only the offer for ten can be had.
+		UI.Camp2D.Army.FameShop.Element gold = offers.OfType<UI.Camp2D.Army.FameShop.GoldElement>().Single();
+		UI.Camp2D.Army.FameShop.Element men = offers.OfType<UI.Camp2D.Army.FameShop.RecruitsElement>().Single();
+		Assert.True(Offer<GameObject>(gold, "disableGo").activeSelf);
+		gold.OnPointerClick(CampaignStartTests.LeftClick(1));
+		Assert.Null(shop.SelectedElement);
+		Button order = Scenes.Field<Button>(shop, "orderButton");
+		Assert.False(order.interactable);
+		Assert.False(Offer<GameObject>(men, "disableGo").activeSelf);
+		men.OnPointerClick(CampaignStartTests.LeftClick(1));
+		Assert.True(order.interactable);
+		order.onClick.Invoke();
+
+		Assert.Equal(20, PlayerController.instance.Reputation);
+		Assert.Equal(recruits + 400, PlayerController.instance.Recruits);
+		Assert.False(men.gameObject.activeSelf);
+		Assert.Equal(2, CampaignController.instance.CurrentStage.reputationShopItems.Count);
+	}
+
+	[Fact]
+	public void TheLastStagesMainBattleWonEndsTheCampaignOnItsWinPage()
+	{
+		NewCampaign();
+		RetreatToTheEnd();
+		TakeRewards();
+		StartTheNextBattle();
+		RetreatToTheEnd();
+		TakeRewards();
+		StartTheNextBattle();
+
+		TakeThePointToTheEnd();
+		Assert.Equal(Camp2DUIController.EPage.CampaignWin, Camp.CurrentPage);
+		Assert.Equal("Grant", Scenes.Field<Text>(Camp.pages.campaignWin, "commanderName").text);
+		Camp.pages.campaignWin.OnMainMenuClick();
+		WaitForLoad(() => MainMenuUIController.instance != null);
+		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+	}
+
+	[Fact]
+	public void TheLastStagesMainBattleLostEndsTheCampaignOnItsLossPage()
+	{
+		NewCampaign();
+		RetreatToTheEnd();
+		TakeRewards();
+		StartTheNextBattle();
+		RetreatToTheEnd();
+		Assert.Equal(2, CampaignController.instance.CurrentStageIndex);
+		TakeRewards();
+		StartTheNextBattle();
+		Assert.Equal("BullRun", SceneManager.GetActiveScene().name);
+
+		RetreatToTheEnd();
+		Assert.Equal(Camp2DUIController.EPage.CampaignLoss, Camp.CurrentPage);
+		Assert.False(Camp.staticContent.gameObject.activeSelf);
+		Assert.Equal("Grant", Scenes.Field<Text>(Camp.pages.campaignLoss, "commanderName").text);
+		Camp.pages.campaignLoss.OnMainMenuClick();
+		WaitForLoad(() => MainMenuUIController.instance != null);
+		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
+		Assert.Null(CampaignController.instance);
+	}
+}
