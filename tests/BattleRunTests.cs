@@ -11,7 +11,7 @@ using Xunit;
 public class BattleRunTests : EngineTest
 {
 	/// <summary>Chooses Shiloh as the Union on normal from the main menu, and starts the battle from the deploy page.</summary>
-	static void StartShiloh()
+	internal static void StartShiloh()
 	{
 		MainMenuUIController menu = Scenes.BootToMainMenu();
 		Scenes.Click(menu.rightPanel.contentGO.transform.Find("HistoricalBattle"));
@@ -56,7 +56,12 @@ public class BattleRunTests : EngineTest
 		UnitModel[] south = units.Where(unit => unit.side == ESide.South).ToArray();
 		UnitModel northInfantry = units.First(unit => unit.side == ESide.North && unit.kind == EUnitKind.Infantry && hp.ContainsKey(unit));
 		UnitModel reinforcement = units.Single(unit => unit.strID == "NorthThirdBrigade");
-		Assert.Contains(south, unit => unit.aiData != null && unit.aiData.assignedGoal != null && unit.aiData.assignedGoal.state == EGoalState.InExecution);
+		// The commander sends its troops to kill the weaker Union guns within reach.
+		Goal goal = south.Select(unit => unit.aiData?.assignedGoal).First(g => g != null);
+		Assert.Equal(EGoalState.InExecution, goal.state);
+		Assert.Equal(EGoalResolutionType.Kill, goal.goalResolutionType);
+		Assert.Equal(EUnitKind.Artillery, ((UnitModel)goal.goalObject).kind);
+		Assert.IsType<GOAP.AI.Action.AttackGoal>(Assert.Single(goal.actions));
 		Assert.True(northInfantry.ammunitionCurrentCost < ammunition[northInfantry]);
 		Assert.Contains(start, unit => unit.side == ESide.North && unit.hp < hp[unit]);
 		Assert.Contains(start, unit => unit.side == ESide.South && unit.hp < hp[unit]);
@@ -65,6 +70,36 @@ public class BattleRunTests : EngineTest
 		Assert.True(reinforcement.Condition < 1f);
 		Assert.True(south.Single(unit => unit.kind == EUnitKind.Infantry).State(EUnitState.VisibleToLOS));
 		Assert.True(northInfantry.State(EUnitState.VisibleToEnemy));
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
+	public void TheUnionDivisionChargedFromTheActionsPanelMeetsTheConfederatesInMeleeAndBothLoseMenToIt()
+	{
+		StartShiloh();
+		UnitModel north = Units().Single(unit => unit.strID == "NorthFirstDivision"), south = Units().Single(unit => unit.strID == "SouthFirstDivision");
+		float northMelee = north.currentData.melee, southMelee = south.currentData.melee;
+		Frames(10);
+		Scenes.Click(Object.FindObjectsOfType<BaseHud>().First(hud => hud.Unit == north));
+		// Aimed at the Confederate division with the right button, then the charge from the actions panel.
+		Input.SetMousePosition(Object.FindObjectsOfType<BaseHud>().First(hud => hud.Unit == south).transform.position);
+		Frames(1);
+		Input.SetMouseButton(1, true);
+		Frames(1);
+		Input.SetMouseButton(1, false);
+		Frames(1);
+		Scenes.Click(BattleUIController.instance.pages.general.unitActionsPanel.actionButtons.chargeButton);
+		Frames(1);
+		Assert.True(north.flags[Flag.CHARGING]);
+		Assert.Same(south, north.Target);
+
+		RunUntil(() => north.flags[Flag.INMELEEATTACK], 100);
+		float northHp = north.hp, southHp = south.hp;
+		RunUntil(() => false, 10);
+		Assert.True(north.flags[Flag.INMELEEATTACK] && south.flags[Flag.INMELEEATTACK]);
+		Assert.True(north.hp < northHp && south.hp < southHp);
+		// Each side's melee grows only with the men it cuts down in melee.
+		Assert.True(north.currentData.melee > northMelee && south.currentData.melee > southMelee);
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
