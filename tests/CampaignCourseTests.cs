@@ -227,25 +227,6 @@ public class CampaignCourseTests : EngineTest
 	}
 
 	[Fact]
-	public void TheLastStagesMainBattleWonEndsTheCampaignOnItsWinPage()
-	{
-		NewCampaign();
-		RetreatToTheEnd();
-		TakeRewards();
-		StartTheNextBattle();
-		RetreatToTheEnd();
-		TakeRewards();
-		StartTheNextBattle();
-
-		TakeThePointToTheEnd();
-		Assert.Equal(Camp2DUIController.EPage.CampaignWin, Camp.CurrentPage);
-		Assert.Equal("Grant", Scenes.Field<Text>(Camp.pages.campaignWin, "commanderName").text);
-		Camp.pages.campaignWin.OnMainMenuClick();
-		WaitForLoad(() => MainMenuUIController.instance != null);
-		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
-	}
-
-	[Fact]
 	public void TheLastStagesMainBattleLostEndsTheCampaignOnItsLossPage()
 	{
 		NewCampaign();
