@@ -20,21 +20,8 @@ public class BattleRunTests : EngineTest
 		Scenes.Click(Scenes.Field<Button>(page, "continueButton"));
 		Scenes.Click(Scenes.Field<Button>(menu.pages.chooseSideBasic, "northButton"));
 		Scenes.Click(menu.pages.chooseDifficultyBasic.transform.Find("OnNormalClick"));
-		for (int i = 0; i < 600 && (BattleUIController.instance == null || Object.FindObjectOfType<LoadingScreen>() != null); i++)
-		{
-			Frames(1);
-		}
+		Scenes.WaitForLoad(() => BattleUIController.instance != null);
 		Scenes.Click(BattleUIController.instance.pages.deploy.transform.Find("Start"));
-	}
-
-	/// <summary>Runs frames of a quarter second (at the battle's speed of 5, five game seconds each) until the
-	/// condition holds, at most the given count.</summary>
-	static void RunUntil(System.Func<bool> done, int frames)
-	{
-		for (int i = 0; i < frames && !done(); i++)
-		{
-			FrameLoop.Step(0.25f);
-		}
 	}
 
 	static UnitModel[] Units()
@@ -155,10 +142,7 @@ public class BattleRunTests : EngineTest
 		Assert.DoesNotContain("Exception", log.ToString());
 		Scenes.Click(menu.normalState.transform.Find("exitButton"));
 		Scenes.Click(Object.FindObjectOfType<UI.Shared.Window.Confirmation.RootController>().transform.Find("Ok"));
-		for (int i = 0; i < 600 && (MainMenuUIController.instance == null || Object.FindObjectOfType<LoadingScreen>() != null); i++)
-		{
-			Frames(1);
-		}
+		Scenes.WaitForLoad(() => MainMenuUIController.instance != null);
 		MainMenuUIController main = MainMenuUIController.instance;
 		Scenes.Click(main.rightPanel.contentGO.transform.Find("Load"));
 		var load = main.pages.load.GetComponentInChildren<UI.Shared.LoadGame.RootController>();
@@ -201,10 +185,7 @@ public class BattleRunTests : EngineTest
 		Assert.DoesNotContain("Exception", log.ToString());
 
 		Scenes.Click(window.transform.Find("Close"));
-		for (int i = 0; i < 600 && (MainMenuUIController.instance == null || Object.FindObjectOfType<LoadingScreen>() != null); i++)
-		{
-			Frames(1);
-		}
+		Scenes.WaitForLoad(() => MainMenuUIController.instance != null);
 		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
 		Assert.NotNull(MainMenuUIController.instance);
 		Assert.Null(BattleLogic.instance);

@@ -263,10 +263,7 @@ public class CampTests : EngineTest
 		ToOwnBattleCamp();
 		Assert.False(Camp.staticContent.modeSelector.gameObject.activeSelf);
 		Click(Camp.staticContent.battleStartPanel);
-		for (int i = 0; i < 600 && (BattleUIController.instance == null || Object.FindObjectOfType<LoadingScreen>() != null); i++)
-		{
-			Frames(1);
-		}
+		Scenes.WaitForLoad(() => BattleUIController.instance != null);
 		Assert.Equal("BullRun", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 		Assert.Equal("BullRun_North", CampaignController.instance.CurrentBattle.battleSettings.levelDataName);
 		Assert.True(BattleUIController.instance.pages.deploy.gameObject.activeInHierarchy);

@@ -12,22 +12,6 @@ public class CampaignCourseTests : EngineTest
 {
 	static Camp2DUIController Camp => Camp2DUIController.instance;
 
-	static void RunUntil(System.Func<bool> done, int frames)
-	{
-		for (int i = 0; i < frames && !done(); i++)
-		{
-			FrameLoop.Step(0.25f);
-		}
-	}
-
-	static void WaitForLoad(System.Func<bool> loaded)
-	{
-		for (int i = 0; i < 600 && (!loaded() || Object.FindObjectOfType<LoadingScreen>() != null); i++)
-		{
-			Frames(1);
-		}
-	}
-
 	/// <summary>From the main menu into a new campaign as the Union under Grant: Bull Run's deploy page.</summary>
 	static void NewCampaign()
 	{
@@ -42,7 +26,7 @@ public class CampaignCourseTests : EngineTest
 		menu.pages.chooseDifficultyCampaign.OnNormalClick();
 		menu.pages.takeALead.nameField.text = "Grant";
 		menu.pages.takeALead.OnNextClick();
-		WaitForLoad(() => BattleUIController.instance != null);
+		Scenes.WaitForLoad(() => BattleUIController.instance != null);
 	}
 
 	/// <summary>Puts the corps into the deploy page's first slot, starts, begins the battle with the units where their
@@ -109,7 +93,7 @@ public class CampaignCourseTests : EngineTest
 	static void ToTheCamp()
 	{
 		Scenes.Click(BattleUIController.instance.windowsController.CurrentWindow.transform.Find("Close"));
-		WaitForLoad(() => Camp != null);
+		Scenes.WaitForLoad(() => Camp != null);
 		Assert.Equal("CAMP_2D", SceneManager.GetActiveScene().name);
 	}
 
@@ -127,7 +111,7 @@ public class CampaignCourseTests : EngineTest
 		Camp.staticContent.modeSelector.OnPointerClick(CampaignStartTests.LeftClick(1));
 		CampaignStartTests.Press(KeyCode.Space);
 		Scenes.Field<UI.Camp2D.Map.CurrentBattleInfo.RootController>(Camp.pages.map, "currentBattleInfo").OnBattleClick();
-		WaitForLoad(() => BattleUIController.instance != null);
+		Scenes.WaitForLoad(() => BattleUIController.instance != null);
 	}
 
 	[Fact]
@@ -179,7 +163,7 @@ public class CampaignCourseTests : EngineTest
 		Assert.DoesNotContain("Exception", log.ToString().Substring(log.ToString().IndexOf("Camp2DUIController")));
 
 		info.OnBattleClick();
-		WaitForLoad(() => BattleUIController.instance != null);
+		Scenes.WaitForLoad(() => BattleUIController.instance != null);
 		Assert.Equal("Shiloh", SceneManager.GetActiveScene().name);
 		Assert.Equal("Shiloh_North", CampaignController.instance.CurrentBattle.battleSettings.levelDataName);
 		Assert.Equal(BattleUIController.EPage.Deploy, BattleUIController.instance.CurrentPage);
@@ -244,7 +228,7 @@ public class CampaignCourseTests : EngineTest
 		Assert.False(Camp.staticContent.gameObject.activeSelf);
 		Assert.Equal("Grant", Scenes.Field<Text>(Camp.pages.campaignLoss, "commanderName").text);
 		Camp.pages.campaignLoss.OnMainMenuClick();
-		WaitForLoad(() => MainMenuUIController.instance != null);
+		Scenes.WaitForLoad(() => MainMenuUIController.instance != null);
 		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
 		Assert.Null(CampaignController.instance);
 	}

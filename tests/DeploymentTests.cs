@@ -11,17 +11,7 @@ public class DeploymentTests : EngineTest
 	/// <summary>Boots, picks the second historical battle as the North, starts it from the deploy page.</summary>
 	static void StartBattle()
 	{
-		MainMenuUIController menu = Scenes.BootToMainMenu();
-		Scenes.Click(menu.rightPanel.contentGO.transform.Find("HistoricalBattle"));
-		Scenes.Click(menu.pages.chooseHistoricalBattle.GetComponentsInChildren<UIPage_MainMenu_ChooseHistoricalBattle_SceneElement>()[1]);
-		Scenes.Click(Scenes.Field<Button>(menu.pages.chooseHistoricalBattle, "continueButton"));
-		Scenes.Click(Scenes.Field<Button>(menu.pages.chooseSideBasic, "northButton"));
-		Scenes.Click(menu.pages.chooseDifficultyBasic.transform.Find("OnNormalClick"));
-		for (int i = 0; i < 600 && (BattleUIController.instance == null || Object.FindObjectOfType<LoadingScreen>() != null); i++)
-		{
-			Frames(1);
-		}
-		Scenes.Click(BattleUIController.instance.pages.deploy.transform.Find("Start"));
+		BattleRunTests.StartShiloh();
 		Frames(10);
 	}
 
@@ -149,10 +139,7 @@ public class DeploymentTests : EngineTest
 		CampTests.Click(CampTests.CorpsRow(first));
 		CampTests.Drop(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(b => b.Brigade.strID == "NorthBattery"), CampTests.CorpsRow(second));
 		CampTests.Click(Camp2DUIController.instance.staticContent.battleStartPanel);
-		for (int i = 0; i < 600 && (BattleUIController.instance == null || Object.FindObjectOfType<LoadingScreen>() != null); i++)
-		{
-			Frames(1);
-		}
+		Scenes.WaitForLoad(() => BattleUIController.instance != null);
 
 		UI.Battle.Deploy.RootController deploy = BattleUIController.instance.pages.deploy;
 		var slots = deploy.mapPanel.GetComponentsInChildren<UI.Battle.Deploy.MapPanel.SlotElement>();

@@ -27,6 +27,16 @@ public abstract class EngineTest : IDisposable
 		}
 	}
 
+	/// <summary>Runs frames of a quarter second (at a battle's speed of 5, five game seconds each) until the
+	/// condition holds, at most the given count.</summary>
+	protected static void RunUntil(Func<bool> done, int frames)
+	{
+		for (int i = 0; i < frames && !done(); i++)
+		{
+			FrameLoop.Step(0.25f);
+		}
+	}
+
 	public virtual void Dispose()
 	{
 		// A battle still on is left as the game leaves it, so that its managers are gone before the next test starts one.

@@ -25,10 +25,7 @@ public class HistoricalBattleTests : EngineTest
 		Scenes.Click(proceed);
 		Scenes.Click(Scenes.Field<Button>(menu.pages.chooseSideBasic, "northButton"));
 		Scenes.Click(menu.pages.chooseDifficultyBasic.transform.Find("OnNormalClick"));
-		for (int i = 0; i < 600 && (BattleUIController.instance == null || Object.FindObjectOfType<LoadingScreen>() != null); i++)
-		{
-			Frames(1);
-		}
+		Scenes.WaitForLoad(() => BattleUIController.instance != null);
 		Assert.Equal("Shiloh", SceneManager.GetActiveScene().name);
 		Assert.Equal("Shiloh_North", CampaignController.instance.CurrentBattle.battleSettings.levelDataName);
 		Assert.Equal(EDifficulty.Normal, RuntimeVars.difficultyLevel);

@@ -34,16 +34,6 @@ public class OptionsTests : EngineTest
 		SavedConfigManager.Init();
 	}
 
-	internal static T Field<T>(object target, string name)
-	{
-		return Scenes.Field<T>(target, name);
-	}
-
-	internal static Component Wire(Type type, Transform parent, int depth)
-	{
-		return Scenes.Part(type, parent);
-	}
-
 	/// <summary>Boots to the main menu and clicks its Options button.</summary>
 	static RootController OpenScreen()
 	{
@@ -59,17 +49,17 @@ public class OptionsTests : EngineTest
 		Assert.Equal(0.6f, SavedConfigManager.currentOptions.musicVolume);
 		Assert.False(File.Exists(Config.OPTIONS_FILE));
 		var sound = screen.GetComponentInChildren<UI.Shared.Options.Sound>();
-		Assert.Equal(0.6f, Field<Slider>(sound, "music").value);
-		Assert.False(Field<Button>(screen, "applyButton").interactable);
+		Assert.Equal(0.6f, Scenes.Field<Slider>(sound, "music").value);
+		Assert.False(Scenes.Field<Button>(screen, "applyButton").interactable);
 
-		Field<Slider>(sound, "music").value = 0.25f;
-		Field<Slider>(sound, "sfx").value = 0.75f;
+		Scenes.Field<Slider>(sound, "music").value = 0.25f;
+		Scenes.Field<Slider>(sound, "sfx").value = 0.75f;
 		Video video = screen.GetComponentInChildren<Video>();
-		Field<Dropdown>(video, "resolution").value = 1;
-		Field<Toggle>(video, "windowToggle").isOn = true;
-		Assert.True(Field<Button>(screen, "applyButton").interactable);
-		Scenes.Click(Field<Button>(screen, "applyButton"));
-		Assert.False(Field<Button>(screen, "applyButton").interactable);
+		Scenes.Field<Dropdown>(video, "resolution").value = 1;
+		Scenes.Field<Toggle>(video, "windowToggle").isOn = true;
+		Assert.True(Scenes.Field<Button>(screen, "applyButton").interactable);
+		Scenes.Click(Scenes.Field<Button>(screen, "applyButton"));
+		Assert.False(Scenes.Field<Button>(screen, "applyButton").interactable);
 		Assert.Equal(0.25f, SoundController.musicLevel);
 		Assert.Equal(0.75f, SoundController.volumeLevel);
 		Assert.False(Screen.fullScreen);
@@ -97,13 +87,13 @@ public class OptionsTests : EngineTest
 		Assert.Equal(19, actions.Length);
 		Assert.DoesNotContain(actions, action => action.Key == KeyCode.None);
 		Assert.Equal(actions.Length, actions.Select(action => action.Key).Distinct().Count());
-		HotKeyElement halt = Field<HotKeyElement>(controls, "haltButton");
+		HotKeyElement halt = Scenes.Field<HotKeyElement>(controls, "haltButton");
 		halt.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
 		Input.SetKey(KeyCode.Space, true);
 		Frames(1);
 		Assert.Equal(KeyCode.Space, halt.Key);
-		Assert.Equal(KeyCode.None, Field<HotKeyElement>(controls, "playButton").Key);
-		Scenes.Click(Field<Button>(screen, "applyButton"));
+		Assert.Equal(KeyCode.None, Scenes.Field<HotKeyElement>(controls, "playButton").Key);
+		Scenes.Click(Scenes.Field<Button>(screen, "applyButton"));
 
 		Start();
 		UserControlsController.UserControlsData keys = UserControlsController.currentConfig;
@@ -119,7 +109,7 @@ public class OptionsTests : EngineTest
 	{
 		RootController screen = OpenScreen();
 		var sound = screen.GetComponentInChildren<UI.Shared.Options.Sound>();
-		Field<Slider>(sound, "music").value = 0.1f;
+		Scenes.Field<Slider>(sound, "music").value = 0.1f;
 		Assert.Equal(0.1f, SoundController.musicLevel);
 
 		Input.SetKey(KeyCode.Escape, true);

@@ -200,13 +200,13 @@ public class SaveGameTests : EngineTest
 		File.WriteAllText(IOUtil.GetUniqueRandomFileName(), "junk");
 		var scene = new GameObject("Scene");
 		scene.SetActive(false);
-		var page = (UI.Shared.LoadGame.RootController)OptionsTests.Wire(typeof(UI.Shared.LoadGame.RootController), scene.transform, 0);
-		var slot = OptionsTests.Wire(typeof(UI.Shared.LoadGame.SlotElement), scene.transform, 0);
+		var page = (UI.Shared.LoadGame.RootController)Scenes.Part(typeof(UI.Shared.LoadGame.RootController), scene.transform);
+		var slot = Scenes.Part(typeof(UI.Shared.LoadGame.SlotElement), scene.transform);
 		typeof(UI.Shared.LoadGame.RootController).GetField("slotPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(page, slot.transform);
 		scene.SetActive(true);
 
 		page.GameType = EStartMode.HistoricalBattle;
-		var rows = OptionsTests.Field<List<UI.Shared.LoadGame.SlotElement>>(page, "elements");
+		var rows = Scenes.Field<List<UI.Shared.LoadGame.SlotElement>>(page, "elements");
 		Assert.Equal(new[] { "Newest", "Older", "Oldest" }, rows.ConvertAll(row => row.Summary.slotName));
 		Assert.True(rows.TrueForAll(row => row.gameObject.activeSelf));
 	}

@@ -29,11 +29,17 @@ public static class Scenes
 	public static MainMenuUIController BootToMainMenu()
 	{
 		Boot();
-		for (int i = 0; i < 600 && (MainMenuUIController.instance == null || UnityEngine.Object.FindObjectOfType<LoadingScreen>() != null); i++)
+		WaitForLoad(() => MainMenuUIController.instance != null);
+		return MainMenuUIController.instance;
+	}
+
+	/// <summary>Runs frames until the loaded scene's controller is there and the loading screen has gone (at most ten seconds).</summary>
+	public static void WaitForLoad(Func<bool> loaded)
+	{
+		for (int i = 0; i < 600 && (!loaded() || UnityEngine.Object.FindObjectOfType<LoadingScreen>() != null); i++)
 		{
 			FrameLoop.Step();
 		}
-		return MainMenuUIController.instance;
 	}
 
 	static void Build(Scene scene, LoadSceneMode mode)
