@@ -371,11 +371,6 @@ public class CampRulesTests : EngineTest
 		return data;
 	}
 
-	static T Field<T>(object target, string name)
-	{
-		return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
-	}
-
 	[Fact]
 	public void TheArmoryBuysWeaponsForGoldAndSellsThemBack()
 	{
@@ -461,76 +456,6 @@ public class CampRulesTests : EngineTest
 		Assert.Equal(4, Player.ArmyCapacity.brigades);
 	}
 
-	/// <summary>Gives every unset UI field of a screen a plain child object, as the scene would.</summary>
-	static void Wire(Component screen)
-	{
-		for (var type = screen.GetType(); type.Assembly == typeof(PlayerController).Assembly; type = type.BaseType)
-		foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly))
-		{
-			if (field.GetValue(screen) != null || !field.IsPublic && field.GetCustomAttribute<SerializeField>() == null)
-				continue;
-			if (field.FieldType == typeof(GameObject[]))
-			{
-				field.SetValue(screen, new GameObject[0]);
-				continue;
-			}
-			if (field.FieldType != typeof(GameObject) && !typeof(Component).IsAssignableFrom(field.FieldType))
-				continue;
-			var part = new GameObject(field.Name, typeof(RectTransform));
-			part.SetActive(false);
-			part.transform.SetParent(screen.transform);
-			if (field.FieldType == typeof(GameObject))
-			{
-				field.SetValue(screen, part);
-				continue;
-			}
-			Component component = part.GetComponent(field.FieldType) ?? part.AddComponent(field.FieldType);
-			Wire(component);
-			field.SetValue(screen, component);
-			part.SetActive(true);
-		}
-	}
-
-	[Fact]
-	public void TheFameShopTradesReputationAboveTheMinimumForItsOffers()
-	{
-		Config.gameSettings.other.reputationShopMinLimit = 20;
-		camp.reputation = 50;
-		var stage = Stage(1863);
-		var gold = new Campaign.ReputationShopItem { type = Campaign.EReputationShopItemType.Gold, cost = 20, count = 300 };
-		stage.reputationShopItems = new[] { gold, new Campaign.ReputationShopItem { type = Campaign.EReputationShopItemType.Gold, cost = 40, count = 900 } };
-		StartCampaign(0, default, stage);
-		var offers = CampaignController.instance.CurrentStage.reputationShopItems;
-
-		var go = new GameObject("FameShop");
-		go.SetActive(false);
-		var shop = go.AddComponent<UI.Camp2D.Army.FameShop.RootController>();
-		var template = new GameObject("GoldOffer", typeof(RectTransform), typeof(MouseOver));
-		template.SetActive(false);
-		template.transform.SetParent(go.transform);
-		Wire(template.AddComponent<UI.Camp2D.Army.FameShop.GoldElement>());
-		foreach (string prefab in new[] { "goldElementPrefab", "officerElementPrefab", "weaponElementPrefab", "recruitsElementPrefab" })
-			typeof(UI.Camp2D.Army.FameShop.RootController).GetField(prefab, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(shop, template.transform);
-		Wire(shop);
-		Field<ScrollRect>(shop, "scroll").content = new GameObject("Offers", typeof(RectTransform)).GetComponent<RectTransform>();
-		go.SetActive(true);
-		var elements = Field<System.Collections.Generic.List<UI.Camp2D.Army.FameShop.GoldElement>>(shop, "goldElements");
-		Assert.Equal(2, elements.Count);
-		// The dearer offer would leave less than the minimum: it cannot be picked.
-		elements[1].OnPointerClick(null);
-		Assert.Null(shop.SelectedElement);
-
-		elements[0].OnPointerClick(null);
-		Assert.True(Field<Button>(shop, "orderButton").interactable);
-		shop.OnOrderClick();
-		Assert.Equal(100 + 300, Player.Gold);
-		Assert.Equal(30, Player.Reputation);
-		Assert.DoesNotContain(offers, item => item.cost == 20);
-		Assert.Single(offers);
-		Assert.False(elements[0].gameObject.activeSelf);
-		Assert.Null(shop.SelectedElement);
-	}
-
 	[Fact]
 	public void HiringPrefersTheBestFitReserveOfficerThenTheAcademysLeastExperienced()
 	{
@@ -586,7 +511,7 @@ public class CampRulesTests : EngineTest
 	public void ThePostersProgressReportFollowsTheLastBattlesResult()
 	{
 		StartCampaign(0, new PlayerController.CommanderData(), Stage(1863));
-		var data = Field<CampaignController.Data>(CampaignController.instance, "data");
+		var data = Scenes.Field<CampaignController.Data>(CampaignController.instance, "data");
 		data.currentBattle.battleType = Campaign.EBattleType.Main;
 		data.playedBattles.Add(data.currentBattle);
 		var battle = data.stages[0].mainBattle;
