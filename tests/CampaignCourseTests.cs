@@ -67,8 +67,9 @@ public class CampaignCourseTests : EngineTest
 		ToTheCamp();
 	}
 
-	/// <summary>Sends the army's brigades at the run onto the point that the enemy holds, to take it and hold it for
-	/// the mission's time: the battle is won. Closing the battle-end window leads on to the camp.</summary>
+	/// <summary>Sends the army's brigades at the run onto the point that the enemy holds, and the general out to the
+	/// east flank where the enemy sees him: the enemy goes after the general and leaves the point, the brigades take it
+	/// and hold it for the mission's time, and the battle is won. Closing the battle-end window leads on to the camp.</summary>
 	static void TakeThePointToTheEnd()
 	{
 		UnitModel[] army = Deploy();
@@ -77,17 +78,25 @@ public class CampaignCourseTests : EngineTest
 		{
 			Select(unit);
 			CampaignStartTests.Press(UserControlsController.currentConfig.movementMode);
-			Input.SetMousePosition(RuntimeVars.sceneCamera.WorldToScreenPoint(point.Position + new Vector3(unit.Position.x / 4, 0, 0)));
-			Frames(1);
-			Input.SetMouseButton(1, true);
-			Frames(1);
-			Input.SetMouseButton(1, false);
-			Frames(1);
+			MoveTo(point.Position + new Vector3(unit.Position.x / 4, 0, 0));
 		}
+		Select(army.Single(unit => unit.kind == EUnitKind.General));
+		MoveTo(new Vector3(250, 0, 60));
 		RunUntil(() => BattleUIController.instance.windowsController.CurrentWindow != null, 1000);
 		Assert.Equal(EBattleResult.Victory, BattleLogic.instance.BattleResult);
 		Assert.Equal(RuntimeVars.playerSide, point.Side);
 		ToTheCamp();
+	}
+
+	/// <summary>Right-clicks the ground at the position: the selected unit moves there.</summary>
+	static void MoveTo(Vector3 position)
+	{
+		Input.SetMousePosition(RuntimeVars.sceneCamera.WorldToScreenPoint(position));
+		Frames(1);
+		Input.SetMouseButton(1, true);
+		Frames(1);
+		Input.SetMouseButton(1, false);
+		Frames(1);
 	}
 
 	static void ToTheCamp()
@@ -208,6 +217,25 @@ public class CampaignCourseTests : EngineTest
 		Assert.Equal(recruits + 400, PlayerController.instance.Recruits);
 		Assert.False(men.gameObject.activeSelf);
 		Assert.Equal(2, CampaignController.instance.CurrentStage.reputationShopItems.Count);
+	}
+
+	[Fact]
+	public void TheLastStagesMainBattleWonEndsTheCampaignOnItsWinPage()
+	{
+		NewCampaign();
+		RetreatToTheEnd();
+		TakeRewards();
+		StartTheNextBattle();
+		RetreatToTheEnd();
+		TakeRewards();
+		StartTheNextBattle();
+
+		TakeThePointToTheEnd();
+		Assert.Equal(Camp2DUIController.EPage.CampaignWin, Camp.CurrentPage);
+		Assert.Equal("Grant", Scenes.Field<Text>(Camp.pages.campaignWin, "commanderName").text);
+		Camp.pages.campaignWin.OnMainMenuClick();
+		Scenes.WaitForLoad(() => MainMenuUIController.instance != null);
+		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
 	}
 
 	[Fact]
