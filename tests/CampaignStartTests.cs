@@ -50,6 +50,8 @@ public class CampaignStartTests : EngineTest
 		Assert.Equal("NorthGeneral", corps.strID);
 		Assert.Equal(3, corps.divisions.Single().units.Count);
 		Assert.Equal(5, PlayerController.instance.GetBrigades().Count);
+		// Brigades without a name or officer take theirs from the language's unit names.
+		Assert.Equal("1st Battery", PlayerController.instance.GetBrigade("NorthBattery").name);
 		Assert.Equal(academyOfficers, PlayerController.instance.AcademyOfficers.Count);
 		// The army page, open first, shows the corps and its commander, the player.
 		Assert.Equal(PlayerController.instance.CommanderName, corps.Commander.officer.LastName);
