@@ -159,7 +159,7 @@ public class AdvicerManager : MonoBehaviour
 
     /// <summary>
     /// Queues a caller-supplied advice without the side, probability and duplicate checks of the id
-    /// overload.
+    /// overload. An advice with an id of the available list is left to the id overloads.
     /// </summary>
     public void PostAdvice(Advice advice, Vector3 pos)
     {
@@ -170,7 +170,7 @@ public class AdvicerManager : MonoBehaviour
         for (int i = availableAdvices.Count, j = 0; j < i; j++)
         {
             Advice _advice = availableAdvices[j];
-            if (advice.id != _advice.id)
+            if (advice.id == _advice.id)
             {
                 return;
             }
