@@ -131,6 +131,7 @@ public static class Scenes
 		lead.northFlag = Resources.Load<Sprite>("GUI/Flags/North");
 		lead.southFlag = Resources.Load<Sprite>("GUI/Flags/South");
 		lead.nameField.onValueChanged.AddListener(text => lead.OnNameChanged());
+		lead.advicerToggle.transform.localPosition = new Vector3(0, -300, 0);
 		UIPage_MainMenu_ChooseHistoricalBattle historical = pages.chooseHistoricalBattle = Page<UIPage_MainMenu_ChooseHistoricalBattle>(root);
 		Template<UIPage_MainMenu_ChooseHistoricalBattle_SceneElement>(historical);
 		var list = Field<ScrollRect>(historical, "scenesScroll");
@@ -622,6 +623,37 @@ public static class Scenes
 			time.rankNorth[i] = Resources.Load<Sprite>("GUI/Ranks/North" + i);
 			time.rankSouth[i] = Resources.Load<Sprite>("GUI/Ranks/South" + i);
 		}
+		// The adviser: its advices, each shown by the part of the camp that it speaks of, in the advice panel above a
+		// blocker; the panel's close button hides it.
+		var advicer = new GameObject("AdviceManagerCamp");
+		advicer.SetActive(false);
+		var advices = advicer.AddComponent<AdviceManagerCamp>();
+		advices.showAdvice = true;
+		advices.blocker = Rect("Blocker", root.transform, Vector2.zero, new Vector2(1920, 1080));
+		advices.blocker.AddComponent<Image>();
+		advices.blocker.SetActive(false);
+		var panel = (AdviceCampElement)Part(typeof(AdviceCampElement), root.transform);
+		panel.rectTransform = (RectTransform)panel.transform;
+		panel.minHeight = 60;
+		GameObject close = Rect("Close", panel.transform, new Vector2(40, 40), new Vector2(30, 30));
+		close.AddComponent<Image>();
+		close.AddComponent<Button>().onClick.AddListener(panel.Hide);
+		panel.gameObject.SetActive(false);
+		ui.adviceElements = new[] { panel };
+		Advice Advice(string id, string header, int priority, Component at)
+		{
+			var advice = new Advice { id = id, header = header, priority = priority, uiPosition = (RectTransform)at.transform };
+			typeof(Advice).GetField("message", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(advice, (LocalizedString)("Advice/" + id));
+			return advice;
+		}
+		advices.availableAdvices = new List<Advice>
+		{
+			Advice("checkSupply", "Supplies", 90, ui.staticContent.modeSelector),
+			Advice("officerDeath", "No officer", 70, army.corpsContent),
+			Advice("unitUpdate", "New skill", 50, army.corpsContent),
+			Advice("generalUpdate", "The general's perk", 60, army.corpsList),
+		};
+		advicer.SetActive(true);
 		root.SetActive(true);
 		return ui;
 	}
