@@ -12,8 +12,9 @@ public class CampaignCourseTests : EngineTest
 {
 	static Camp2DUIController Camp => Camp2DUIController.instance;
 
-	/// <summary>From the main menu into a new campaign as the Union under Grant: Bull Run's deploy page.</summary>
-	static void NewCampaign()
+	/// <summary>From the main menu into a new campaign as the Union under Grant, the adviser's toggle clicked on or left off:
+	/// Bull Run's deploy page.</summary>
+	internal static void NewCampaign(bool advicer = false)
 	{
 		CampaignStartTests.ToMainMenu();
 		MainMenuUIController menu = CampaignStartTests.Menu;
@@ -25,13 +26,17 @@ public class CampaignCourseTests : EngineTest
 		menu.pages.chooseSideCampaign.OnNorthClick();
 		menu.pages.chooseDifficultyCampaign.OnNormalClick();
 		menu.pages.takeALead.nameField.text = "Grant";
+		if (advicer)
+		{
+			Scenes.Click(menu.pages.takeALead.advicerToggle);
+		}
 		menu.pages.takeALead.OnNextClick();
 		Scenes.WaitForLoad(() => BattleUIController.instance != null);
 	}
 
 	/// <summary>Puts the corps into the deploy page's first slot, starts, begins the battle with the units where their
 	/// area placed them, and zooms in on them.</summary>
-	static UnitModel[] Deploy()
+	internal static UnitModel[] Deploy()
 	{
 		UI.Battle.Deploy.RootController deploy = BattleUIController.instance.pages.deploy;
 		Scenes.Click(deploy.corpsPanel.GetComponentsInChildren<UI.Battle.Deploy.CorpsPanel.CorpsElement>().Single());
@@ -46,7 +51,7 @@ public class CampaignCourseTests : EngineTest
 	}
 
 	/// <summary>Picks the unit by its flag.</summary>
-	static void Select(UnitModel unit)
+	internal static void Select(UnitModel unit)
 	{
 		Scenes.Click(Object.FindObjectsOfType<BaseHud>().Single(hud => hud.Unit == unit));
 		Assert.Equal(new[] { unit }, GameInputController.instance.selectedUnits);
@@ -54,7 +59,7 @@ public class CampaignCourseTests : EngineTest
 
 	/// <summary>Orders each of the army's units to retreat off the field: the side that has lost its brigades loses the
 	/// battle. Closing the battle-end window leads on to the camp.</summary>
-	static void RetreatToTheEnd()
+	internal static void RetreatToTheEnd()
 	{
 		foreach (UnitModel unit in Deploy())
 		{
@@ -89,7 +94,7 @@ public class CampaignCourseTests : EngineTest
 	}
 
 	/// <summary>Right-clicks the ground at the position: the selected unit moves there.</summary>
-	static void MoveTo(Vector3 position)
+	internal static void MoveTo(Vector3 position)
 	{
 		Input.SetMousePosition(RuntimeVars.sceneCamera.WorldToScreenPoint(position));
 		Frames(1);
@@ -107,7 +112,7 @@ public class CampaignCourseTests : EngineTest
 	}
 
 	/// <summary>Takes the rewards that wait in the camp: a key closes the new medal, Ok the reward window.</summary>
-	static void TakeRewards()
+	internal static void TakeRewards()
 	{
 		CampaignStartTests.Press(KeyCode.Space);
 		Camp.windows.battleReward.OnOkClick();

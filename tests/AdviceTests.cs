@@ -1,0 +1,85 @@
+using System.Linq;
+using GOAP;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The adviser that the take-a-lead page's toggle turns on: its tips in a new campaign's first battle and in
+/// the camp, each shown once.</summary>
+public class AdviceTests : EngineTest
+{
+	/// <summary>Runs the battle on for the game seconds given.</summary>
+	static void Wait(float seconds)
+	{
+		float end = Time.time + seconds;
+		RunUntil(() => Time.time > end, 1000);
+	}
+
+	static AdviceElement Shown(int frames)
+	{
+		AdviceElement[] elements = BattleUIController.instance.adviceElements;
+		RunUntil(() => elements.Any(element => element.gameObject.activeSelf), frames);
+		return elements.SingleOrDefault(element => element.gameObject.activeSelf);
+	}
+
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void TheFirstBattleShowsTheGeneralsAdviceOnceAndTheBridgesWhenABrigadeComesNear(bool advicer)
+	{
+		CampaignCourseTests.NewCampaign(advicer);
+		UnitModel[] army = CampaignCourseTests.Deploy();
+		UnitModel general = army.Single(unit => unit.kind == EUnitKind.General);
+		// The enemy sighted as the battle starts takes the adviser's attention for its delay.
+		Wait(15);
+		CampaignCourseTests.Select(general);
+		AdviceElement shown = Shown(40);
+		if (!advicer)
+		{
+			Assert.Null(AdvicerManager.instance);
+			Assert.Null(shown);
+			return;
+		}
+		Assert.Equal("The general", shown.header.text);
+		Assert.StartsWith("This is your general.", shown.description.text);
+		Assert.Contains("general", PlayerPrefs.GetString("advices").Split('|'));
+
+		Scenes.Click(shown.GetComponentsInChildren<Button>().Single());
+		Assert.Null(Shown(0));
+		Wait(15);
+		// The general's advice is not posted again; the Stone Bridge's is, once a brigade comes near it.
+		CampaignCourseTests.Select(army.Single(unit => unit.strID == "NorthBrigade1"));
+		CampaignCourseTests.MoveTo(new Vector3(-230, 0, -80));
+		CampaignCourseTests.Select(general);
+		shown = Shown(100);
+		Assert.Equal("Stone Bridge", shown.header.text);
+		Assert.StartsWith("The Stone Bridge crosses Bull Run.", shown.description.text);
+	}
+
+	[Fact]
+	public void TheCampShowsItsSupplyAdviceOnceBeforeTheMapOpens()
+	{
+		CampaignCourseTests.NewCampaign(true);
+		CampaignCourseTests.RetreatToTheEnd();
+		CampaignCourseTests.TakeRewards();
+		Camp2DUIController camp = Camp2DUIController.instance;
+		AdviceCampElement panel = camp.adviceElements.Single();
+
+		// The first click on the mode selector keeps the army page and, a frame on, shows the advice to look over the army.
+		camp.staticContent.modeSelector.OnPointerClick(CampaignStartTests.LeftClick(1));
+		Frames(1);
+		Assert.Equal(Camp2DUIController.EPage.Army, camp.CurrentPage);
+		Assert.True(panel.gameObject.activeSelf);
+		Assert.Equal("Supplies", panel.header.text);
+		Assert.StartsWith("Look over the army", panel.description.text);
+		Assert.True(AdviceManagerCamp.instance.blocker.activeSelf);
+
+		Scenes.Click(panel.GetComponentInChildren<Button>());
+		Assert.False(AdviceManagerCamp.instance.blocker.activeSelf);
+		camp.staticContent.modeSelector.OnPointerClick(CampaignStartTests.LeftClick(1));
+		Frames(1);
+		Assert.Equal(Camp2DUIController.EPage.Map, camp.CurrentPage);
+		Assert.False(panel.gameObject.activeSelf);
+		Assert.Contains("checkSupply", PlayerPrefs.GetString("advices").Split('|'));
+	}
+}
