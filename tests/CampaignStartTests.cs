@@ -33,8 +33,10 @@ public class CampaignStartTests : EngineTest
 	{
 		ToMainMenu();
 		ClickMenu("OwnBattle");
-		var row = Menu.pages.chooseOwnBattle.GetComponentsInChildren<UIPage_MainMenu_ChooseOwnBattle_SceneElement>(true).First();
-		row.OnPointerClick(LeftClick(2));
+		UIPage_MainMenu_ChooseOwnBattle page = Menu.pages.chooseOwnBattle;
+		Assert.Equal(new[] { "Bull Run", "Shiloh" }, page.GetComponentsInChildren<UIPage_MainMenu_ChooseOwnBattle_SceneElement>().Select(row => row.battle.BattleName));
+		Scenes.Click(page.GetComponentsInChildren<UIPage_MainMenu_ChooseOwnBattle_SceneElement>().First());
+		Scenes.Click(Scenes.Field<Button>(page, "continueButton"));
 		Assert.Equal(MainMenuUIController.EPage.ChooseSideBasic, Menu.CurrentPage);
 		Menu.pages.chooseSideBasic.OnNorthClick();
 		Menu.pages.chooseDifficultyBasic.OnNormalClick();

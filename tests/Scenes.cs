@@ -96,6 +96,7 @@ public static class Scenes
 		menu.revision = Rect("Revision", root.transform, new Vector2(-860, -520), new Vector2(200, 20)).AddComponent<Text>();
 		Wire(menu, root.transform);
 		menu.windowsController.gameObject.SetActive(false);
+		menu.helpManager.gameObject.SetActive(false);
 		((GameObject)typeof(UI.Controller<MainMenuUIController>).GetField("lockObject", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu)).SetActive(false);
 
 		UIPage_MainMenu_RightPanel panel = menu.rightPanel;
@@ -143,10 +144,20 @@ public static class Scenes
 		Button proceed = Field<Button>(historical, "continueButton");
 		proceed.transform.localPosition = new Vector3(400, -300, 0);
 		proceed.onClick.AddListener(historical.OnContinueClick);
-		pages.chooseOwnBattle = Page<UIPage_MainMenu_ChooseOwnBattle>(root);
-		Template<UIPage_MainMenu_ChooseOwnBattle_SceneElement>(pages.chooseOwnBattle);
-		typeof(UIPage_MainMenu_ChooseOwnBattle_SceneElement).GetField("controller", BindingFlags.Instance | BindingFlags.NonPublic)
-			.SetValue(pages.chooseOwnBattle.GetComponentInChildren<UIPage_MainMenu_ChooseOwnBattle_SceneElement>(true), pages.chooseOwnBattle);
+		UIPage_MainMenu_ChooseOwnBattle own = pages.chooseOwnBattle = Page<UIPage_MainMenu_ChooseOwnBattle>(root);
+		Template<UIPage_MainMenu_ChooseOwnBattle_SceneElement>(own);
+		// The page copies its row as it stands: the row in the scene is shown, in a list of its own.
+		RectTransform ownRow = Field<RectTransform>(own, "sceneElement");
+		ownRow.gameObject.SetActive(true);
+		ownRow.gameObject.AddComponent<LayoutElement>().preferredWidth = 200;
+		GameObject ownList = Rect("List", own.transform, new Vector2(-500, 0), new Vector2(400, 100));
+		ownList.AddComponent<HorizontalLayoutGroup>();
+		ownRow.SetParent(ownList.transform, false);
+		Field<Text>(own, "battleDescriptionText").transform.localPosition = new Vector3(400, 200, 0);
+		Field<RectTransform>(own, "battleDescriptionPanel").localPosition = new Vector3(400, 200, 0);
+		Button ownProceed = Field<Button>(own, "continueButton");
+		ownProceed.transform.localPosition = new Vector3(400, -300, 0);
+		ownProceed.onClick.AddListener(own.OnContinueClick);
 		UIPage_MainMenu_ChooseSide side = pages.chooseSideBasic = Page<UIPage_MainMenu_ChooseSide>(root);
 		Button north = Field<Button>(side, "northButton");
 		north.transform.localPosition = new Vector3(-200, 0, 0);
@@ -363,6 +374,7 @@ public static class Scenes
 		page.previousPage = previous;
 		page.nextPage = next;
 		page.id = id;
+		UnityEngine.Object.DestroyImmediate(page.defaultElement.gameObject);
 		for (int choice = 2; choice >= 0; choice--)
 		{
 			var element = (UIPage_MainMenu_ChooseAncestry_Element)Part(typeof(UIPage_MainMenu_ChooseAncestry_Element), page.transform);
