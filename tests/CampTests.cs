@@ -87,6 +87,23 @@ public class CampTests : EngineTest
 	}
 
 	[Fact]
+	public void ACampLeftOpenForAMinuteWithEachPageShownLogsNoException()
+	{
+		ToOwnBattleCamp();
+		// Each page changes the camp's sounds two seconds after it opens.
+		foreach (EPage page in new[] { EPage.Armory, EPage.Barracks, EPage.Career, EPage.Army })
+		{
+			Open(page);
+			Frames(150);
+		}
+		for (int i = 0; i < 120; i++)
+		{
+			FrameLoop.Step(0.5f);
+		}
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
 	public void TheCampMenuRefusesAnEmptySaveNameOpensTheOptionsAndClosesOnEscape()
 	{
 		ToOwnBattleCamp();
