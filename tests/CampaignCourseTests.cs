@@ -149,6 +149,8 @@ public class CampaignCourseTests : EngineTest
 		reward.OnOkClick();
 		Assert.Equal(recruits + recruited, PlayerController.instance.Recruits);
 		Assert.True(CampaignController.instance.delayedReward.IsEmpty);
+		// The supply train's refill for the new stage leaves gold to spend.
+		Assert.Equal(1000 - 300, PlayerController.instance.Gold);
 
 		// The Map page opens with the enemy's poster, and shows the next stage's battle.
 		Camp.staticContent.modeSelector.OnPointerClick(CampaignStartTests.LeftClick(1));

@@ -105,6 +105,14 @@ public class CampaignStartTests : EngineTest
 		// The stage offers four officers and the custom scenario four more.
 		AssertCampWithStartCorps(8);
 		Assert.Equal(5000, PlayerController.instance.Gold);
+		// The custom camp's capacity lets the corps form a second division below the first.
+		UI.Camp2D.Army.RootController army = Camp2DUIController.instance.pages.army;
+		CampTests.Click(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>().Last());
+		CampTests.Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
+		CorpsController corps = ArmyOrderController.instance.PlayerCorps.Single();
+		Assert.Equal(2, corps.divisions.Count);
+		Assert.NotNull(corps.divisions[1].officer);
+		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
 	/// <summary>Presses a key for one frame.</summary>
