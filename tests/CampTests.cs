@@ -23,7 +23,7 @@ public class CampTests : EngineTest
 	}
 
 	/// <summary>Clicks the page's header button.</summary>
-	static void Open(EPage page)
+	internal static void Open(EPage page)
 	{
 		Camp.staticContent.GetComponentsInChildren<UI.Camp2D.StaticContent.PageHeaderButton>().Single(b => b.name == page.ToString()).OnPointerClick(CampaignStartTests.LeftClick(1));
 		Assert.Equal(page, Camp.CurrentPage);
@@ -188,6 +188,11 @@ public class CampTests : EngineTest
 		ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current) { pointerDrag = dragged.gameObject }, ExecuteEvents.dropHandler);
 	}
 
+	static GOAP.UnitOfficer Officer(MonoBehaviour row)
+	{
+		return (GOAP.UnitOfficer)row.GetType().GetProperty("Officer").GetValue(row);
+	}
+
 	[Fact]
 	public void TheArmyPageCreatesACorpsAddsADivisionAndABrigadeMovesAndDisbandsThem()
 	{
@@ -196,9 +201,17 @@ public class CampTests : EngineTest
 		Assert.Equal(EPage.Army, Camp.CurrentPage);
 		CorpsController first = ArmyOrderController.instance.PlayerCorps.Single();
 		Click(army.corpsList.GetComponentInChildren<UI.Camp2D.Army.CorpsList.NewElement>());
+		// Its commander picked through the officer panel: Apply refuses until a row is picked.
+		Click(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.OfficerPanel>());
+		var select = army.corpsNew.officerState.GetComponentInChildren<UI.Shared.SelectOfficer.RootController>();
+		Button pick = Scenes.Field<Button>(select, "applyButton");
+		Click(pick);
+		Assert.True(select.gameObject.activeInHierarchy);
+		Click(select.GetComponentsInChildren<MonoBehaviour>().Single(row => row.GetType().Name == "ReserveElement" && Officer(row).LastName == "Cutler"));
+		Click(pick);
 		Click(Scenes.Field<Button>(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.CreatePanel>(), "createButton"));
 		CorpsController second = ArmyOrderController.instance.PlayerCorps[1];
-		Assert.Equal("Meredith", second.Commander.Officer.LastName);
+		Assert.Equal("Cutler", second.Commander.Officer.LastName);
 
 		// A brigade dropped on the new corps finds no division to take it.
 		Click(CorpsRow(first));
@@ -211,7 +224,7 @@ public class CampTests : EngineTest
 		Click(CorpsRow(second));
 		Click(army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>());
 		Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
-		Assert.Equal("Cutler", second.divisions.Single().officer.LastName);
+		Assert.Equal("Meredith", second.divisions.Single().officer.LastName);
 		Click(CorpsRow(first));
 		Drop(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(b => b.Brigade.ID == moved), CorpsRow(second));
 		Assert.Equal(new[] { moved }, second.divisions[0].units);
@@ -221,27 +234,37 @@ public class CampTests : EngineTest
 		Click(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single());
 		Click(army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.StatsState.OfficerPanel>());
 		var reserve = army.brigadeInfo.officerState.GetComponentsInChildren<MonoBehaviour>().Single(row => row.GetType().Name == "ReserveElement");
-		GOAP.UnitOfficer cadet = (GOAP.UnitOfficer)reserve.GetType().GetProperty("Officer").GetValue(reserve);
+		GOAP.UnitOfficer cadet = Officer(reserve);
 		((IPointerClickHandler)reserve).OnPointerClick(CampaignStartTests.LeftClick(2));
 		BrigadeModelInitData brigadeData = Player.GetBrigade(moved);
 		Assert.Same(cadet, brigadeData.Officer);
 		Assert.Null(Player.GetReserveOfficer(cadet.id));
 		int recruits = Player.Recruits;
+		BaseUnitData pool = Player.RecruitsData;
 		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.Header>().OnDismissClick();
 		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.DismissConfirmation>().OnOkClick();
 		Assert.Empty(second.divisions[0].units);
 		Assert.Equal(recruits + brigadeData.IntHP, Player.Recruits);
+		// A start brigade's men are no greener than the recruits they join.
+		Assert.True(Player.RecruitsData.morale >= pool.morale && Player.RecruitsData.efficiency >= pool.efficiency);
 		Assert.Same(cadet, Player.GetReserveOfficer(cadet.id));
 
-		// A new infantry brigade for the empty division.
+		// A new battery of two guns for the empty division, its rifled guns bought from the shop.
 		Click(army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.NewBrigade.NormalState>());
-		army.brigadeNew.GetComponentInChildren<UI.Camp2D.Army.BrigadeNew.KindState.RootController>().OnInfantryClick();
-		Scenes.Field<Slider>(army.brigadeNew.statsState.soldiersPanel, "soldiersSlider").value = 500;
+		Click(army.brigadeNew.GetComponentInChildren<UI.Camp2D.Army.BrigadeNew.KindState.RootController>().transform.Find("OnArtilleryClick").GetComponent<Button>());
+		Scenes.Field<Slider>(army.brigadeNew.statsState.soldiersPanel, "soldiersSlider").value = 2;
+		Click(army.brigadeNew.statsState.weaponPanel);
+		UI.Camp2D.Army.BrigadeNew.WeaponState.RootController weapons = army.brigadeNew.weaponState;
+		Click(Row<UI.Camp2D.Army.BrigadeNew.WeaponState.StockWeaponElement>(weapons, e => e.Weapon.name == "RifledGun"));
+		Click(Scenes.Field<Button>(weapons, "applyButton"));
 		recruits = Player.Recruits;
+		int gold = Player.Gold;
 		Click(Scenes.Field<Button>(army.brigadeNew.statsState.createPanel, "createButton"));
 		BrigadeModelInitData created = Player.GetBrigade(second.divisions[0].units.Single());
-		Assert.Equal(500, created.IntHP);
-		Assert.Equal(recruits - 500, Player.Recruits);
+		Assert.Equal("RifledGun", created.weaponTemplate.name);
+		Assert.Equal(40, created.IntHP);
+		Assert.Equal(recruits - 40, Player.Recruits);
+		Assert.Equal(gold - 2 * 300, Player.Gold);
 		// The reserve's officer leads it.
 		Assert.Same(cadet, created.Officer);
 		Assert.DoesNotContain("Exception", log.ToString());

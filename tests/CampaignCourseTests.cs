@@ -152,6 +152,20 @@ public class CampaignCourseTests : EngineTest
 		// The supply train's refill for the new stage leaves gold to spend.
 		Assert.Equal(1000 - 300, PlayerController.instance.Gold);
 
+		// The career page lists the battle lost.
+		CampTests.Open(Camp2DUIController.EPage.Career);
+		UI.Camp2D.Career.BattleElement played = Camp.pages.career.GetComponentsInChildren<UI.Camp2D.Career.BattleElement>().Single();
+		Assert.Equal("Bull Run: Union army", Scenes.Field<Text>(played, "battleName").text);
+		Assert.True(Scenes.Field<GameObject>(played, "defeatGO").activeSelf);
+		// So does the history of a brigade that fought it.
+		CampTests.Open(Camp2DUIController.EPage.Army);
+		UI.Camp2D.Army.RootController army = Camp.pages.army;
+		BrigadeModelInitData brigade = PlayerController.instance.GetBrigade("NorthBrigade1");
+		CampTests.Click(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(e => e.Brigade == brigade));
+		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.Header>().OnStatsClick();
+		var fought = army.brigadeInfo.GetComponentsInChildren<UI.Camp2D.Army.BrigadeInfo.InfoState.BattleElement>().Single();
+		Assert.Equal("Bull Run: Union army", Scenes.Field<Text>(fought, "battleName").text);
+
 		// The Map page opens with the enemy's poster, and shows the next stage's battle.
 		Camp.staticContent.modeSelector.OnPointerClick(CampaignStartTests.LeftClick(1));
 		Assert.Equal(Camp2DUIController.EPage.Map, Camp.CurrentPage);

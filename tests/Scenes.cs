@@ -522,6 +522,7 @@ public static class Scenes
 		GameObject root = Canvas("Camp2D");
 		root.SetActive(false);
 		var ui = (Camp2DUIController)Part(typeof(Camp2DUIController), root.transform);
+		ui.helpManager.gameObject.SetActive(false);
 		Camp2DUIController.Pages pages = ui.pages;
 		pages.army = CampPage<UI.Camp2D.Army.RootController>(root);
 		UI.Camp2D.Army.RootController army = pages.army;
@@ -544,7 +545,18 @@ public static class Scenes
 		UI.Camp2D.Army.BrigadeNew.StatsState.RootController newStats = army.brigadeNew.statsState;
 		Field<Slider>(newStats.soldiersPanel, "soldiersSlider").onValueChanged.AddListener(value => newStats.soldiersPanel.UpdateSoldiersText());
 		Field<Button>(newStats.createPanel, "createButton").onClick.AddListener(newStats.OnCreateClick);
+		var kind = Field<UI.Camp2D.Army.BrigadeNew.KindState.RootController>(army.brigadeNew, "kindState");
+		UnityAction[] kinds = { kind.OnInfantryClick, kind.OnCavalryClick, kind.OnArtilleryClick, kind.OnSkirmisherClick };
+		for (int i = 0; i < kinds.Length; i++)
+		{
+			GameObject button = Rect(kinds[i].Method.Name, kind.transform, new Vector2(-300 + i * 200, 0), new Vector2(180, 44));
+			button.AddComponent<Image>();
+			button.AddComponent<Button>().onClick.AddListener(kinds[i]);
+		}
+		Template<UI.Camp2D.Army.BrigadeNew.WeaponState.StockWeaponElement>(army.brigadeNew.weaponState, "weaponPrefab");
+		Field<Button>(army.brigadeNew.weaponState, "applyButton").onClick.AddListener(army.brigadeNew.weaponState.OnApplyClick);
 		Field<Button>(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.CreatePanel>(true), "createButton").onClick.AddListener(army.corpsNew.OnCreateClick);
+		Part(typeof(UI.Camp2D.Army.CorpsNew.StatsState.OfficerPanel), Field<Component>(army.corpsNew, "statsState").transform);
 		Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(true), "createButton").onClick.AddListener(army.divisionNew.OnCreateClick);
 		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.StatsState.WeaponPanel>(true).gameObject.AddComponent<MouseOver>();
 		UI.Camp2D.Army.BrigadeInfo.StatsState.RootController brigadeStats = army.brigadeInfo.statsState;
@@ -555,6 +567,7 @@ public static class Scenes
 		veteran.onValueChanged.AddListener(on => { rookie.isOn = !on; soldiers.OnLevelChange(); });
 		Field<Button>(brigadeStats.upgradePanel, "applyButton").onClick.AddListener(brigadeStats.OnApplyClick);
 		Template<UI.Camp2D.Army.BrigadeInfo.WeaponState.StockWeaponElement>(army.brigadeInfo.weaponState, "weaponPrefab");
+		Template<UI.Camp2D.Army.BrigadeInfo.InfoState.BattleElement>(Field<Component>(army.brigadeInfo, "infoState"), "battleElement");
 		Field<Button>(army.brigadeInfo.weaponState, "applyButton").onClick.AddListener(army.brigadeInfo.weaponState.OnApplyClick);
 		foreach (MonoBehaviour state in army.GetComponentsInChildren<MonoBehaviour>(true))
 		{
@@ -563,7 +576,9 @@ public static class Scenes
 				var select = (UI.Shared.SelectOfficer.RootController)Part(typeof(UI.Shared.SelectOfficer.RootController), state.transform, 2);
 				Template(typeof(UI.Shared.SelectOfficer.RootController).Assembly.GetType("UI.Shared.SelectOfficer.ReserveElement"), select, "reserveOfficerPrefab");
 				Template(typeof(UI.Shared.SelectOfficer.RootController).Assembly.GetType("UI.Shared.SelectOfficer.AcademyElement"), select, "academyOfficerPrefab");
-				Field<Button>(select, "applyButton").onClick.AddListener(select.OnApplyClick);
+				Button apply = Field<Button>(select, "applyButton");
+				apply.interactable = false;
+				apply.onClick.AddListener(select.OnApplyClick);
 			}
 		}
 		UI.Camp2D.Armory.RootController armory = pages.armory = CampPage<UI.Camp2D.Armory.RootController>(root);
@@ -580,6 +595,7 @@ public static class Scenes
 		Template<UI.Camp2D.Barracks.ReserveOfficerElement>(barracks.reservePanel, "officerPrefab");
 		Field<Button>(barracks.actioPanel, "sellBuyButton").onClick.AddListener(barracks.actioPanel.OnSellBuyClick);
 		pages.career = CampPage<UI.Camp2D.Career.RootController>(root);
+		Template<UI.Camp2D.Career.BattleElement>(pages.career.GetComponentInChildren<UI.Camp2D.Career.BattleStats>(true), "elementPrefab");
 		var stats = pages.career.GetComponentInChildren<UI.Camp2D.Career.CommanderStats>(true);
 		foreach (string skill in new[] { "Politics", "Economy", "Medicine", "Training", "Organization", "Logistics", "Reconnaissance" })
 		{
