@@ -33,8 +33,10 @@ public class CampaignStartTests : EngineTest
 	{
 		ToMainMenu();
 		ClickMenu("OwnBattle");
-		var row = Menu.pages.chooseOwnBattle.GetComponentsInChildren<UIPage_MainMenu_ChooseOwnBattle_SceneElement>(true).First();
-		row.OnPointerClick(LeftClick(2));
+		UIPage_MainMenu_ChooseOwnBattle page = Menu.pages.chooseOwnBattle;
+		Assert.Equal(new[] { "Bull Run", "Shiloh" }, page.GetComponentsInChildren<UIPage_MainMenu_ChooseOwnBattle_SceneElement>().Select(row => row.battle.BattleName));
+		Scenes.Click(page.GetComponentsInChildren<UIPage_MainMenu_ChooseOwnBattle_SceneElement>().First());
+		Scenes.Click(Scenes.Field<Button>(page, "continueButton"));
 		Assert.Equal(MainMenuUIController.EPage.ChooseSideBasic, Menu.CurrentPage);
 		Menu.pages.chooseSideBasic.OnNorthClick();
 		Menu.pages.chooseDifficultyBasic.OnNormalClick();
@@ -103,6 +105,14 @@ public class CampaignStartTests : EngineTest
 		// The stage offers four officers and the custom scenario four more.
 		AssertCampWithStartCorps(8);
 		Assert.Equal(5000, PlayerController.instance.Gold);
+		// The custom camp's capacity lets the corps form a second division below the first.
+		UI.Camp2D.Army.RootController army = Camp2DUIController.instance.pages.army;
+		CampTests.Click(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>().Last());
+		CampTests.Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
+		CorpsController corps = ArmyOrderController.instance.PlayerCorps.Single();
+		Assert.Equal(2, corps.divisions.Count);
+		Assert.NotNull(corps.divisions[1].officer);
+		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
 	/// <summary>Presses a key for one frame.</summary>

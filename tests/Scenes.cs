@@ -96,6 +96,7 @@ public static class Scenes
 		menu.revision = Rect("Revision", root.transform, new Vector2(-860, -520), new Vector2(200, 20)).AddComponent<Text>();
 		Wire(menu, root.transform);
 		menu.windowsController.gameObject.SetActive(false);
+		menu.helpManager.gameObject.SetActive(false);
 		((GameObject)typeof(UI.Controller<MainMenuUIController>).GetField("lockObject", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu)).SetActive(false);
 
 		UIPage_MainMenu_RightPanel panel = menu.rightPanel;
@@ -144,10 +145,20 @@ public static class Scenes
 		Button proceed = Field<Button>(historical, "continueButton");
 		proceed.transform.localPosition = new Vector3(400, -300, 0);
 		proceed.onClick.AddListener(historical.OnContinueClick);
-		pages.chooseOwnBattle = Page<UIPage_MainMenu_ChooseOwnBattle>(root);
-		Template<UIPage_MainMenu_ChooseOwnBattle_SceneElement>(pages.chooseOwnBattle);
-		typeof(UIPage_MainMenu_ChooseOwnBattle_SceneElement).GetField("controller", BindingFlags.Instance | BindingFlags.NonPublic)
-			.SetValue(pages.chooseOwnBattle.GetComponentInChildren<UIPage_MainMenu_ChooseOwnBattle_SceneElement>(true), pages.chooseOwnBattle);
+		UIPage_MainMenu_ChooseOwnBattle own = pages.chooseOwnBattle = Page<UIPage_MainMenu_ChooseOwnBattle>(root);
+		Template<UIPage_MainMenu_ChooseOwnBattle_SceneElement>(own);
+		// The page copies its row as it stands: the row in the scene is shown, in a list of its own.
+		RectTransform ownRow = Field<RectTransform>(own, "sceneElement");
+		ownRow.gameObject.SetActive(true);
+		ownRow.gameObject.AddComponent<LayoutElement>().preferredWidth = 200;
+		GameObject ownList = Rect("List", own.transform, new Vector2(-500, 0), new Vector2(400, 100));
+		ownList.AddComponent<HorizontalLayoutGroup>();
+		ownRow.SetParent(ownList.transform, false);
+		Field<Text>(own, "battleDescriptionText").transform.localPosition = new Vector3(400, 200, 0);
+		Field<RectTransform>(own, "battleDescriptionPanel").localPosition = new Vector3(400, 200, 0);
+		Button ownProceed = Field<Button>(own, "continueButton");
+		ownProceed.transform.localPosition = new Vector3(400, -300, 0);
+		ownProceed.onClick.AddListener(own.OnContinueClick);
 		UIPage_MainMenu_ChooseSide side = pages.chooseSideBasic = Page<UIPage_MainMenu_ChooseSide>(root);
 		Button north = Field<Button>(side, "northButton");
 		north.transform.localPosition = new Vector3(-200, 0, 0);
@@ -364,6 +375,7 @@ public static class Scenes
 		page.previousPage = previous;
 		page.nextPage = next;
 		page.id = id;
+		UnityEngine.Object.DestroyImmediate(page.defaultElement.gameObject);
 		for (int choice = 2; choice >= 0; choice--)
 		{
 			var element = (UIPage_MainMenu_ChooseAncestry_Element)Part(typeof(UIPage_MainMenu_ChooseAncestry_Element), page.transform);
@@ -511,6 +523,7 @@ public static class Scenes
 		GameObject root = Canvas("Camp2D");
 		root.SetActive(false);
 		var ui = (Camp2DUIController)Part(typeof(Camp2DUIController), root.transform);
+		ui.helpManager.gameObject.SetActive(false);
 		Camp2DUIController.Pages pages = ui.pages;
 		pages.army = CampPage<UI.Camp2D.Army.RootController>(root);
 		UI.Camp2D.Army.RootController army = pages.army;
@@ -533,7 +546,18 @@ public static class Scenes
 		UI.Camp2D.Army.BrigadeNew.StatsState.RootController newStats = army.brigadeNew.statsState;
 		Field<Slider>(newStats.soldiersPanel, "soldiersSlider").onValueChanged.AddListener(value => newStats.soldiersPanel.UpdateSoldiersText());
 		Field<Button>(newStats.createPanel, "createButton").onClick.AddListener(newStats.OnCreateClick);
+		var kind = Field<UI.Camp2D.Army.BrigadeNew.KindState.RootController>(army.brigadeNew, "kindState");
+		UnityAction[] kinds = { kind.OnInfantryClick, kind.OnCavalryClick, kind.OnArtilleryClick, kind.OnSkirmisherClick };
+		for (int i = 0; i < kinds.Length; i++)
+		{
+			GameObject button = Rect(kinds[i].Method.Name, kind.transform, new Vector2(-300 + i * 200, 0), new Vector2(180, 44));
+			button.AddComponent<Image>();
+			button.AddComponent<Button>().onClick.AddListener(kinds[i]);
+		}
+		Template<UI.Camp2D.Army.BrigadeNew.WeaponState.StockWeaponElement>(army.brigadeNew.weaponState, "weaponPrefab");
+		Field<Button>(army.brigadeNew.weaponState, "applyButton").onClick.AddListener(army.brigadeNew.weaponState.OnApplyClick);
 		Field<Button>(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.CreatePanel>(true), "createButton").onClick.AddListener(army.corpsNew.OnCreateClick);
+		Part(typeof(UI.Camp2D.Army.CorpsNew.StatsState.OfficerPanel), Field<Component>(army.corpsNew, "statsState").transform);
 		Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(true), "createButton").onClick.AddListener(army.divisionNew.OnCreateClick);
 		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.StatsState.WeaponPanel>(true).gameObject.AddComponent<MouseOver>();
 		UI.Camp2D.Army.BrigadeInfo.StatsState.RootController brigadeStats = army.brigadeInfo.statsState;
@@ -544,6 +568,7 @@ public static class Scenes
 		veteran.onValueChanged.AddListener(on => { rookie.isOn = !on; soldiers.OnLevelChange(); });
 		Field<Button>(brigadeStats.upgradePanel, "applyButton").onClick.AddListener(brigadeStats.OnApplyClick);
 		Template<UI.Camp2D.Army.BrigadeInfo.WeaponState.StockWeaponElement>(army.brigadeInfo.weaponState, "weaponPrefab");
+		Template<UI.Camp2D.Army.BrigadeInfo.InfoState.BattleElement>(Field<Component>(army.brigadeInfo, "infoState"), "battleElement");
 		Field<Button>(army.brigadeInfo.weaponState, "applyButton").onClick.AddListener(army.brigadeInfo.weaponState.OnApplyClick);
 		foreach (MonoBehaviour state in army.GetComponentsInChildren<MonoBehaviour>(true))
 		{
@@ -552,7 +577,9 @@ public static class Scenes
 				var select = (UI.Shared.SelectOfficer.RootController)Part(typeof(UI.Shared.SelectOfficer.RootController), state.transform, 2);
 				Template(typeof(UI.Shared.SelectOfficer.RootController).Assembly.GetType("UI.Shared.SelectOfficer.ReserveElement"), select, "reserveOfficerPrefab");
 				Template(typeof(UI.Shared.SelectOfficer.RootController).Assembly.GetType("UI.Shared.SelectOfficer.AcademyElement"), select, "academyOfficerPrefab");
-				Field<Button>(select, "applyButton").onClick.AddListener(select.OnApplyClick);
+				Button apply = Field<Button>(select, "applyButton");
+				apply.interactable = false;
+				apply.onClick.AddListener(select.OnApplyClick);
 			}
 		}
 		UI.Camp2D.Armory.RootController armory = pages.armory = CampPage<UI.Camp2D.Armory.RootController>(root);
@@ -569,6 +596,7 @@ public static class Scenes
 		Template<UI.Camp2D.Barracks.ReserveOfficerElement>(barracks.reservePanel, "officerPrefab");
 		Field<Button>(barracks.actioPanel, "sellBuyButton").onClick.AddListener(barracks.actioPanel.OnSellBuyClick);
 		pages.career = CampPage<UI.Camp2D.Career.RootController>(root);
+		Template<UI.Camp2D.Career.BattleElement>(pages.career.GetComponentInChildren<UI.Camp2D.Career.BattleStats>(true), "elementPrefab");
 		var stats = pages.career.GetComponentInChildren<UI.Camp2D.Career.CommanderStats>(true);
 		foreach (string skill in new[] { "Politics", "Economy", "Medicine", "Training", "Organization", "Logistics", "Reconnaissance" })
 		{
