@@ -149,8 +149,11 @@ public class BattleRunTests : EngineTest
 		Scenes.Click(Scenes.Field<Button>(load, "historicalButton"));
 		var rows = load.GetComponentsInChildren<UI.Shared.LoadGame.SlotElement>();
 		Assert.Equal(new[] { "Shiloh: Union army" }, rows.Select(row => row.Summary.slotName));
-		Scenes.Click(rows[0]);
+		// Load does nothing before a save is picked.
 		int loaded = log.ToString().Length;
+		Scenes.Click(Scenes.Field<Button>(load, "loadButton"));
+		Assert.DoesNotContain("Exception", log.ToString().Substring(loaded));
+		Scenes.Click(rows[0]);
 		Scenes.Click(Scenes.Field<Button>(load, "loadButton"));
 		for (int i = 0; i < 600 && (BattleUIController.instance == null || BattleUIController.instance.CurrentPage != BattleUIController.EPage.General); i++)
 		{

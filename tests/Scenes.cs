@@ -175,6 +175,10 @@ public static class Scenes
 		var load = (UI.Shared.LoadGame.RootController)Part(typeof(UI.Shared.LoadGame.RootController), pages.load.transform);
 		Event(load, "OnBack").AddListener(pages.load.OnBack);
 		Template<UI.Shared.LoadGame.SlotElement>(load, "slotPrefab");
+		ScrollRect saves = Field<ScrollRect>(load, "scroll");
+		saves.content.sizeDelta = new Vector2(600, 100);
+		saves.content.gameObject.AddComponent<HorizontalLayoutGroup>();
+		Field<RectTransform>(load, "slotPrefab").gameObject.AddComponent<LayoutElement>().preferredWidth = 200;
 		UnityAction[] tabs = { load.OnCampaignClick, load.OnHistoricalClick, load.OnCustomClick, load.OnLoadClick, load.OnDeleteClick };
 		string[] buttons = { "campaignButton", "historicalButton", "customButton", "loadButton", "deleteButton" };
 		for (int i = 0; i < buttons.Length; i++)
@@ -182,6 +186,7 @@ public static class Scenes
 			Button button = Field<Button>(load, buttons[i]);
 			button.transform.localPosition = new Vector3(-300 + i * 200, 400, 0);
 			button.onClick.AddListener(tabs[i]);
+			button.interactable = i < 3;
 		}
 		pages.options = Page<UI.MainMenu.Options.RootController>(root);
 		Event(Options(pages.options.transform), "OnCancel").AddListener(pages.options.OnBack);

@@ -5,8 +5,9 @@ namespace UI.Battle.Menu.Save {
 	[UsedImplicitly]
 	public class RootController : MonoBehaviour {
 		public void Show() {
-			// Rebuilds the shared save-game view each time the Save page opens.
-			GetComponentInChildren<global::UI.Shared.SaveGame.RootController>().Init();
+			// Rebuilds the shared save-game view each time the Save page opens; the view is hidden
+			// since it last closed, and Init shows it again.
+			GetComponentInChildren<global::UI.Shared.SaveGame.RootController>(true).Init();
 		}
 
 		[UsedImplicitly]

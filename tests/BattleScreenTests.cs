@@ -1,0 +1,93 @@
+using System.IO;
+using System.Linq;
+using GOAP;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The battle screen's own buttons and keys, in Shiloh started from the main menu: the battle menu and its
+/// pages, the top panel, the speed buttons, the minimap and the view switch.</summary>
+public class BattleScreenTests : EngineTest
+{
+	static void Key(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		Frames(1);
+		Input.SetKey(key, false);
+		Frames(1);
+	}
+
+	static void ConfirmOk()
+	{
+		Scenes.Click(Object.FindObjectOfType<UI.Shared.Window.Confirmation.RootController>().transform.Find("Ok"));
+	}
+
+	[Fact]
+	public void RestartFromTheBattleMenuAsksAndStartsTheBattleAgainOnItsDeployPage()
+	{
+		BattleRunTests.StartShiloh();
+		RunUntil(() => false, 8);
+		BattleUIController battle = BattleUIController.instance;
+		Key(KeyCode.Escape);
+		Scenes.Click(battle.windows.menu.normalState.transform.Find("restartButton"));
+		Assert.Equal(BattleUIController.EPage.General, battle.CurrentPage);
+		Assert.DoesNotContain("Exception", log.ToString());
+		ConfirmOk();
+		Scenes.WaitForLoad(() => BattleUIController.instance != null && BattleUIController.instance != battle);
+		int loaded = log.ToString().Length;
+		Frames(10);
+
+		Assert.Equal("Shiloh", SceneManager.GetActiveScene().name);
+		Assert.Equal(BattleUIController.EPage.Deploy, BattleUIController.instance.CurrentPage);
+		Assert.Equal(0, UnitManager.instance.unitsCount);
+		Assert.DoesNotContain("Exception", log.ToString().Substring(loaded));
+	}
+
+	[Fact]
+	public void TheBattleMenuSavesUnderANewNameChangesOptionsAndLoadsOnlyAPickedSave()
+	{
+		BattleRunTests.StartShiloh();
+		RunUntil(() => false, 8);
+		UI.Battle.Menu.RootController menu = BattleUIController.instance.windows.menu;
+		Key(KeyCode.Escape);
+		// The name field, not the row of the save before, takes the click: each save is a new one.
+		for (int i = 0; i < 2; i++)
+		{
+			Scenes.Click(menu.normalState.transform.Find("saveButton/button"));
+			var save = menu.saveState.GetComponentInChildren<UI.Shared.SaveGame.RootController>();
+			Scenes.Click(Scenes.Field<InputField>(Scenes.Field<UI.Shared.SaveGame.NewElement>(save, "newElement"), "nameInput"));
+			Scenes.Click(save.saveButton);
+			Frames(120);
+		}
+		Assert.Equal(2, Directory.GetFiles(RuntimeVars.savedGameFolder + "HistoricalBattle").Length);
+
+		Scenes.Click(menu.normalState.transform.Find("optionsButton"));
+		var options = menu.optionsState.GetComponentInChildren<UI.Shared.Options.RootController>();
+		Scenes.Click(Scenes.Field<Slider>(options.GetComponentInChildren<UI.Shared.Options.Sound>(), "music"));
+		Scenes.Click(Scenes.Field<Button>(options, "applyButton"));
+		Assert.Equal(0.5f, SavedConfigManager.currentOptions.musicVolume);
+		Scenes.Click(options.transform.Find("backButton"));
+		Assert.Equal(UI.Battle.Menu.RootController.EState.Normal, menu.State);
+
+		Scenes.Click(menu.normalState.transform.Find("loadButton"));
+		var load = menu.loadState.GetComponentInChildren<UI.Shared.LoadGame.RootController>();
+		Scenes.Click(Scenes.Field<Button>(load, "historicalButton"));
+		var rows = load.GetComponentsInChildren<UI.Shared.LoadGame.SlotElement>();
+		Assert.Equal(2, rows.Length);
+		// Load does nothing before a save is picked.
+		Scenes.Click(Scenes.Field<Button>(load, "loadButton"));
+		Assert.Null(Object.FindObjectOfType<UI.Shared.Window.Confirmation.RootController>());
+		Scenes.Click(rows[1]);
+		Assert.Same(rows[1], load.SelectedElement);
+		BattleUIController battle = BattleUIController.instance;
+		Scenes.Click(Scenes.Field<Button>(load, "loadButton"));
+		Assert.DoesNotContain("Exception", log.ToString());
+		ConfirmOk();
+		Scenes.WaitForLoad(() => BattleUIController.instance != null && BattleUIController.instance != battle && BattleUIController.instance.CurrentPage == BattleUIController.EPage.General);
+		int loaded = log.ToString().Length;
+		Frames(10);
+		Assert.Equal(BattleUIController.EPage.General, BattleUIController.instance.CurrentPage);
+		Assert.DoesNotContain("Exception", log.ToString().Substring(loaded));
+	}
+}
