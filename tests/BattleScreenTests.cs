@@ -90,4 +90,34 @@ public class BattleScreenTests : EngineTest
 		Assert.Equal(BattleUIController.EPage.General, BattleUIController.instance.CurrentPage);
 		Assert.DoesNotContain("Exception", log.ToString().Substring(loaded));
 	}
+
+	[Fact]
+	public void TheTopPanelOpensTheMenuTheHelpAndTheBattleProgress()
+	{
+		BattleRunTests.StartShiloh();
+		BattleUIController battle = BattleUIController.instance;
+		Transform top = battle.pages.general.topPanel.transform;
+		Assert.Equal(5f, BattleLogic.instance.GameSpeed);
+
+		Scenes.Click(top.Find("helpButton"));
+		Assert.True(battle.helpManager.gameObject.activeInHierarchy);
+		Assert.Equal(0f, BattleLogic.instance.GameSpeed);
+		Frames(1);
+		Assert.Equal(battle.helpManager.root + "battle.html", battle.helpManager.browser.Url);
+		Scenes.Click(battle.helpManager.transform.Find("closeButton"));
+		Assert.False(battle.helpManager.gameObject.activeInHierarchy);
+		Assert.Equal(5f, BattleLogic.instance.GameSpeed);
+
+		Scenes.Click(top.Find("battleProgressButton"));
+		var progress = battle.windows.battleProgress;
+		Assert.Same(progress, battle.windowsController.CurrentWindow);
+		Assert.NotEmpty(progress.GetComponentsInChildren<UI.Shared.BattleProgress.GoalElement>());
+		Scenes.Click(progress);
+		Assert.Null(battle.windowsController.CurrentWindow);
+
+		Scenes.Click(top.Find("menuButton"));
+		Assert.Same(battle.windows.menu, battle.windowsController.CurrentWindow);
+		Assert.Equal(0f, BattleLogic.instance.GameSpeed);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
 }

@@ -49,8 +49,9 @@ namespace UI.Battle.Window.BattleProgress
 			background.sprite = ( RuntimeVars.playerSide == ESide.North ) ? backgroundSprites[0] : backgroundSprites[1];
 			battleName.text = CampaignController.instance.CurrentBattle.battleSettings.BattleName;
 			// Content is refreshed before base.Open, so it updates even when the window is already
-			// open.
-			GetComponentInChildren<UI.Shared.BattleProgress.RootController>().UpdateContent();
+			// open; while closed the window is hidden, so the content is looked up among hidden
+			// objects too.
+			GetComponentInChildren<UI.Shared.BattleProgress.RootController>(true).UpdateContent();
 			base.Open( windowsController );
 		}
 	}
