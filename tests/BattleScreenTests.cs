@@ -120,4 +120,41 @@ public class BattleScreenTests : EngineTest
 		Assert.Equal(0f, BattleLogic.instance.GameSpeed);
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
+
+	[Fact]
+	public void TheSpeedButtonsTheMinimapAndTheViewSwitchWorkTheBattleView()
+	{
+		BattleRunTests.StartShiloh();
+		UIPage_Battle_General_RightBottomPanel panel = BattleUIController.instance.pages.general.rightBottomPanel;
+		Assert.True(panel.speedButtons[1].selection.activeSelf);
+		Scenes.Click(panel.transform.Find("speed2Button"));
+		Assert.Equal(10f, BattleLogic.instance.GameSpeed);
+		Assert.Equal(new[] { false, false, true, false }, panel.speedButtons.Select(button => button.selection.activeSelf));
+
+		// A click on the minimap a quarter in from its left and bottom edges brings the camera over that point of the field.
+		RectTransform map = panel.minimap.image.rectTransform;
+		Input.SetMousePosition(map.TransformPoint(new Vector3(map.rect.xMin + map.rect.width / 4, map.rect.yMin + map.rect.height / 4, 0)));
+		Frames(1);
+		Input.SetMouseButton(0, true);
+		Frames(1);
+		Input.SetMouseButton(0, false);
+		Frames(1);
+		Bounds field = TerrainModifiersManager.instance.gameBounds;
+		Vector3 camera = RuntimeVars.sceneCamera.transform.position;
+		Assert.InRange(camera.x, field.min.x + field.size.x / 4 - 1, field.min.x + field.size.x / 4 + 1);
+		Assert.InRange(camera.z, field.min.z + field.size.z / 4 - 1, field.min.z + field.size.z / 4 + 1);
+
+		// The switch turns the view from the fixed one looking down to the free one, and the view key back.
+		CameraSwitcher switcher = CameraSwitcher.instance;
+		Assert.True(switcher.fixedState);
+		Scenes.Click(panel.cameraSwitch);
+		Assert.False(switcher.fixedState);
+		Assert.Same(switcher.freeMode.viewChange, CameraController.instance.viewChange);
+		Frames(60);
+		Assert.True(RuntimeVars.sceneCamera.transform.eulerAngles.x < 89f);
+		Key(UserControlsController.currentConfig.viewMode);
+		Assert.True(switcher.fixedState);
+		Assert.Same(switcher.fixedMode.viewChange, CameraController.instance.viewChange);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
 }

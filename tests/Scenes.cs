@@ -268,7 +268,7 @@ public static class Scenes
 		map.SetActive(true);
 	}
 
-	/// <summary>A battle level's scene: a main camera looking down, a terrain of one patch rising gently from one edge to
+	/// <summary>A battle level's scene: a main camera looking down (the fixed view of its camera switcher; the free one tilts), a terrain of one patch rising gently from one edge to
 	/// the other, with its collider and LOS object, the SceneLoader with the level's prefabs, which starts the battle, and
 	/// the in-game UI on the UI root.</summary>
 	public static SceneLoader BattleLevel()
@@ -280,8 +280,16 @@ public static class Scenes
 		camera.AddComponent<PhysicsRaycaster>();
 		var view = camera.AddComponent<CameraController>();
 		typeof(CameraController).GetField("angle", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, 90f);
+		typeof(CameraController).GetField("maxAngularSpeed", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, 60f);
 		view.viewChange = new AnimationCurve(new Keyframe(0, 90), new Keyframe(10, 90));
 		view.offsetY = 0;
+		var switcher = new GameObject("CameraSwitcher");
+		switcher.SetActive(false);
+		var modes = switcher.AddComponent<CameraSwitcher>();
+		modes.cameraController = view;
+		modes.fixedMode = new CameraSwitcher.CameraMode { viewChange = view.viewChange, offsetY = 0 };
+		modes.freeMode = new CameraSwitcher.CameraMode { viewChange = new AnimationCurve(new Keyframe(0, 40), new Keyframe(10, 70)), offsetY = 300 };
+		switcher.SetActive(true);
 		var los = new GameObject("LOS").AddComponent<LOS>();
 		los.tileSize = 62.5f * 128 / 1500;
 		los.width = 16;
