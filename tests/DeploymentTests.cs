@@ -147,6 +147,7 @@ public class DeploymentTests : EngineTest
 		Button start = Scenes.Field<Button>(deploy, "startButton");
 		Assert.Equal(2, slots.Length);
 		Assert.Equal(new[] { first, second }, corps.Select(element => element.Corps));
+		Assert.Equal("1st Corps", Scenes.Field<Text>(corps[0], "corpsName").text);
 		// While a corps waits outside the slots, Start refuses.
 		Scenes.Click(corps[0]);
 		Scenes.Click(slots[0]);
