@@ -182,6 +182,11 @@ public class DeploymentTests : EngineTest
 		var division = Object.FindObjectOfType<UI.Battle.General.Deployment.ArmyOrder.DivisionElement>();
 		Scenes.Click(division);
 		Assert.Equal(new[] { EUnitKind.Artillery }, Waiting(deployment).Select(element => element.Unit.kind));
+		// The corps entry, beside its division's, lists the whole corps again.
+		Scenes.Click(corpsEntry);
+		Assert.Same(corpsEntry, deployment.armyOrder.SelectedElement);
+		Assert.Equal(new[] { EUnitKind.Supply, EUnitKind.Artillery }, Waiting(deployment).Select(element => element.Unit.kind));
+		Scenes.Click(division);
 		Scenes.Click(Waiting(deployment).Single());
 		// A click between the areas places nothing; one inside places the battery there.
 		int units = UnitManager.instance.unitsCount;
