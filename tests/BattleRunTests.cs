@@ -185,6 +185,10 @@ public class BattleRunTests : EngineTest
 		Assert.Equal(new System.DateTime(1862, 4, 6, 6, 0, 0), BattleLogic.instance.BattleTime);
 		Assert.True(Scenes.Field<GameObject>(window, "defeatGO").activeSelf);
 		Assert.False(Scenes.Field<GameObject>(window, "winGO").activeSelf);
+		// The Units tab lists the units of both sides at once.
+		var listed = window.GetComponentsInChildren<UI.Battle.Window.BattleEnd.Units.UnitElement>();
+		Assert.Contains(listed, row => row.Side == ESide.North);
+		Assert.Contains(listed, row => row.Side == ESide.South);
 		Assert.DoesNotContain("Exception", log.ToString());
 
 		Scenes.Click(window.transform.Find("Close"));
