@@ -10,14 +10,6 @@ using Xunit;
 /// pages, the top panel, the speed buttons, the minimap and the view switch.</summary>
 public class BattleScreenTests : EngineTest
 {
-	static void Key(KeyCode key)
-	{
-		Input.SetKey(key, true);
-		Frames(1);
-		Input.SetKey(key, false);
-		Frames(1);
-	}
-
 	static void ConfirmOk()
 	{
 		Scenes.Click(Object.FindObjectOfType<UI.Shared.Window.Confirmation.RootController>().transform.Find("Ok"));
@@ -29,7 +21,7 @@ public class BattleScreenTests : EngineTest
 		BattleRunTests.StartShiloh();
 		RunUntil(() => false, 8);
 		BattleUIController battle = BattleUIController.instance;
-		Key(KeyCode.Escape);
+		DeploymentTests.Key(KeyCode.Escape);
 		Scenes.Click(battle.windows.menu.normalState.transform.Find("restartButton"));
 		Assert.Equal(BattleUIController.EPage.General, battle.CurrentPage);
 		Assert.DoesNotContain("Exception", log.ToString());
@@ -50,7 +42,7 @@ public class BattleScreenTests : EngineTest
 		BattleRunTests.StartShiloh();
 		RunUntil(() => false, 8);
 		UI.Battle.Menu.RootController menu = BattleUIController.instance.windows.menu;
-		Key(KeyCode.Escape);
+		DeploymentTests.Key(KeyCode.Escape);
 		// The name field, not the row of the save before, takes the click: each save is a new one.
 		for (int i = 0; i < 2; i++)
 		{
@@ -152,7 +144,7 @@ public class BattleScreenTests : EngineTest
 		Assert.Same(switcher.freeMode.viewChange, CameraController.instance.viewChange);
 		Frames(60);
 		Assert.True(RuntimeVars.sceneCamera.transform.eulerAngles.x < 89f);
-		Key(UserControlsController.currentConfig.viewMode);
+		DeploymentTests.Key(UserControlsController.currentConfig.viewMode);
 		Assert.True(switcher.fixedState);
 		Assert.Same(switcher.fixedMode.viewChange, CameraController.instance.viewChange);
 		Assert.DoesNotContain("Exception", log.ToString());

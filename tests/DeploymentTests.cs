@@ -45,7 +45,7 @@ public class DeploymentTests : EngineTest
 		return deployment.unitsList.GetComponentsInChildren<UI.Battle.General.Deployment.UnitsList.BrigadeElement>();
 	}
 
-	static void Key(KeyCode key)
+	internal static void Key(KeyCode key)
 	{
 		Input.SetKey(key, true);
 		Frames(1);
