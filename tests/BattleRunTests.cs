@@ -149,8 +149,11 @@ public class BattleRunTests : EngineTest
 		Scenes.Click(Scenes.Field<Button>(load, "historicalButton"));
 		var rows = load.GetComponentsInChildren<UI.Shared.LoadGame.SlotElement>();
 		Assert.Equal(new[] { "Shiloh: Union army" }, rows.Select(row => row.Summary.slotName));
-		Scenes.Click(rows[0]);
+		// Load does nothing before a save is picked.
 		int loaded = log.ToString().Length;
+		Scenes.Click(Scenes.Field<Button>(load, "loadButton"));
+		Assert.DoesNotContain("Exception", log.ToString().Substring(loaded));
+		Scenes.Click(rows[0]);
 		Scenes.Click(Scenes.Field<Button>(load, "loadButton"));
 		for (int i = 0; i < 600 && (BattleUIController.instance == null || BattleUIController.instance.CurrentPage != BattleUIController.EPage.General); i++)
 		{
@@ -182,6 +185,10 @@ public class BattleRunTests : EngineTest
 		Assert.Equal(new System.DateTime(1862, 4, 6, 6, 0, 0), BattleLogic.instance.BattleTime);
 		Assert.True(Scenes.Field<GameObject>(window, "defeatGO").activeSelf);
 		Assert.False(Scenes.Field<GameObject>(window, "winGO").activeSelf);
+		// The Units tab lists the units of both sides at once.
+		var listed = window.GetComponentsInChildren<UI.Battle.Window.BattleEnd.Units.UnitElement>();
+		Assert.Contains(listed, row => row.Side == ESide.North);
+		Assert.Contains(listed, row => row.Side == ESide.South);
 		Assert.DoesNotContain("Exception", log.ToString());
 
 		Scenes.Click(window.transform.Find("Close"));

@@ -45,7 +45,7 @@ public class DeploymentTests : EngineTest
 		return deployment.unitsList.GetComponentsInChildren<UI.Battle.General.Deployment.UnitsList.BrigadeElement>();
 	}
 
-	static void Key(KeyCode key)
+	internal static void Key(KeyCode key)
 	{
 		Input.SetKey(key, true);
 		Frames(1);
@@ -147,6 +147,7 @@ public class DeploymentTests : EngineTest
 		Button start = Scenes.Field<Button>(deploy, "startButton");
 		Assert.Equal(2, slots.Length);
 		Assert.Equal(new[] { first, second }, corps.Select(element => element.Corps));
+		Assert.Equal("1st Corps", Scenes.Field<Text>(corps[0], "corpsName").text);
 		// While a corps waits outside the slots, Start refuses.
 		Scenes.Click(corps[0]);
 		Scenes.Click(slots[0]);
@@ -181,6 +182,11 @@ public class DeploymentTests : EngineTest
 		var division = Object.FindObjectOfType<UI.Battle.General.Deployment.ArmyOrder.DivisionElement>();
 		Scenes.Click(division);
 		Assert.Equal(new[] { EUnitKind.Artillery }, Waiting(deployment).Select(element => element.Unit.kind));
+		// The corps entry, beside its division's, lists the whole corps again.
+		Scenes.Click(corpsEntry);
+		Assert.Same(corpsEntry, deployment.armyOrder.SelectedElement);
+		Assert.Equal(new[] { EUnitKind.Supply, EUnitKind.Artillery }, Waiting(deployment).Select(element => element.Unit.kind));
+		Scenes.Click(division);
 		Scenes.Click(Waiting(deployment).Single());
 		// A click between the areas places nothing; one inside places the battery there.
 		int units = UnitManager.instance.unitsCount;

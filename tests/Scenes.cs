@@ -187,6 +187,10 @@ public static class Scenes
 		var load = (UI.Shared.LoadGame.RootController)Part(typeof(UI.Shared.LoadGame.RootController), pages.load.transform);
 		Event(load, "OnBack").AddListener(pages.load.OnBack);
 		Template<UI.Shared.LoadGame.SlotElement>(load, "slotPrefab");
+		ScrollRect saves = Field<ScrollRect>(load, "scroll");
+		saves.content.sizeDelta = new Vector2(600, 100);
+		saves.content.gameObject.AddComponent<HorizontalLayoutGroup>();
+		Field<RectTransform>(load, "slotPrefab").gameObject.AddComponent<LayoutElement>().preferredWidth = 200;
 		UnityAction[] tabs = { load.OnCampaignClick, load.OnHistoricalClick, load.OnCustomClick, load.OnLoadClick, load.OnDeleteClick };
 		string[] buttons = { "campaignButton", "historicalButton", "customButton", "loadButton", "deleteButton" };
 		for (int i = 0; i < buttons.Length; i++)
@@ -194,6 +198,7 @@ public static class Scenes
 			Button button = Field<Button>(load, buttons[i]);
 			button.transform.localPosition = new Vector3(-300 + i * 200, 400, 0);
 			button.onClick.AddListener(tabs[i]);
+			button.interactable = i < 3;
 		}
 		pages.options = Page<UI.MainMenu.Options.RootController>(root);
 		Event(Options(pages.options.transform), "OnCancel").AddListener(pages.options.OnBack);
@@ -275,7 +280,7 @@ public static class Scenes
 		map.SetActive(true);
 	}
 
-	/// <summary>A battle level's scene: a main camera looking down, a terrain of one patch rising gently from one edge to
+	/// <summary>A battle level's scene: a main camera looking down (the fixed view of its camera switcher; the free one tilts), a terrain of one patch rising gently from one edge to
 	/// the other, with its collider and LOS object, the SceneLoader with the level's prefabs, which starts the battle, and
 	/// the in-game UI on the UI root.</summary>
 	public static SceneLoader BattleLevel()
@@ -287,8 +292,16 @@ public static class Scenes
 		camera.AddComponent<PhysicsRaycaster>();
 		var view = camera.AddComponent<CameraController>();
 		typeof(CameraController).GetField("angle", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, 90f);
+		typeof(CameraController).GetField("maxAngularSpeed", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(view, 60f);
 		view.viewChange = new AnimationCurve(new Keyframe(0, 90), new Keyframe(10, 90));
 		view.offsetY = 0;
+		var switcher = new GameObject("CameraSwitcher");
+		switcher.SetActive(false);
+		var modes = switcher.AddComponent<CameraSwitcher>();
+		modes.cameraController = view;
+		modes.fixedMode = new CameraSwitcher.CameraMode { viewChange = view.viewChange, offsetY = 0 };
+		modes.freeMode = new CameraSwitcher.CameraMode { viewChange = new AnimationCurve(new Keyframe(0, 40), new Keyframe(10, 70)), offsetY = 300 };
+		switcher.SetActive(true);
 		var los = new GameObject("LOS").AddComponent<LOS>();
 		los.tileSize = 62.5f * 128 / 1500;
 		los.width = 16;

@@ -1,0 +1,152 @@
+using System.IO;
+using System.Linq;
+using GOAP;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The battle screen's own buttons and keys, in Shiloh started from the main menu: the battle menu and its
+/// pages, the top panel, the speed buttons, the minimap and the view switch.</summary>
+public class BattleScreenTests : EngineTest
+{
+	static void ConfirmOk()
+	{
+		Scenes.Click(Object.FindObjectOfType<UI.Shared.Window.Confirmation.RootController>().transform.Find("Ok"));
+	}
+
+	[Fact]
+	public void RestartFromTheBattleMenuAsksAndStartsTheBattleAgainOnItsDeployPage()
+	{
+		BattleRunTests.StartShiloh();
+		RunUntil(() => false, 8);
+		BattleUIController battle = BattleUIController.instance;
+		DeploymentTests.Key(KeyCode.Escape);
+		Scenes.Click(battle.windows.menu.normalState.transform.Find("restartButton"));
+		Assert.Equal(BattleUIController.EPage.General, battle.CurrentPage);
+		Assert.DoesNotContain("Exception", log.ToString());
+		ConfirmOk();
+		Scenes.WaitForLoad(() => BattleUIController.instance != null && BattleUIController.instance != battle);
+		int loaded = log.ToString().Length;
+		Frames(10);
+
+		Assert.Equal("Shiloh", SceneManager.GetActiveScene().name);
+		Assert.Equal(BattleUIController.EPage.Deploy, BattleUIController.instance.CurrentPage);
+		Assert.Equal(0, UnitManager.instance.unitsCount);
+		Assert.DoesNotContain("Exception", log.ToString().Substring(loaded));
+	}
+
+	[Fact]
+	public void TheBattleMenuSavesUnderANewNameChangesOptionsAndLoadsOnlyAPickedSave()
+	{
+		BattleRunTests.StartShiloh();
+		RunUntil(() => false, 8);
+		UI.Battle.Menu.RootController menu = BattleUIController.instance.windows.menu;
+		DeploymentTests.Key(KeyCode.Escape);
+		// The name field, not the row of the save before, takes the click: each save is a new one.
+		for (int i = 0; i < 2; i++)
+		{
+			Scenes.Click(menu.normalState.transform.Find("saveButton/button"));
+			var save = menu.saveState.GetComponentInChildren<UI.Shared.SaveGame.RootController>();
+			Scenes.Click(Scenes.Field<InputField>(Scenes.Field<UI.Shared.SaveGame.NewElement>(save, "newElement"), "nameInput"));
+			Scenes.Click(save.saveButton);
+			Frames(120);
+		}
+		Assert.Equal(2, Directory.GetFiles(RuntimeVars.savedGameFolder + "HistoricalBattle").Length);
+
+		Scenes.Click(menu.normalState.transform.Find("optionsButton"));
+		var options = menu.optionsState.GetComponentInChildren<UI.Shared.Options.RootController>();
+		Scenes.Click(Scenes.Field<Slider>(options.GetComponentInChildren<UI.Shared.Options.Sound>(), "music"));
+		Scenes.Click(Scenes.Field<Button>(options, "applyButton"));
+		Assert.Equal(0.5f, SavedConfigManager.currentOptions.musicVolume);
+		Scenes.Click(options.transform.Find("backButton"));
+		Assert.Equal(UI.Battle.Menu.RootController.EState.Normal, menu.State);
+
+		Scenes.Click(menu.normalState.transform.Find("loadButton"));
+		var load = menu.loadState.GetComponentInChildren<UI.Shared.LoadGame.RootController>();
+		Scenes.Click(Scenes.Field<Button>(load, "historicalButton"));
+		var rows = load.GetComponentsInChildren<UI.Shared.LoadGame.SlotElement>();
+		Assert.Equal(2, rows.Length);
+		// Load does nothing before a save is picked.
+		Scenes.Click(Scenes.Field<Button>(load, "loadButton"));
+		Assert.Null(Object.FindObjectOfType<UI.Shared.Window.Confirmation.RootController>());
+		Scenes.Click(rows[1]);
+		Assert.Same(rows[1], load.SelectedElement);
+		BattleUIController battle = BattleUIController.instance;
+		Scenes.Click(Scenes.Field<Button>(load, "loadButton"));
+		Assert.DoesNotContain("Exception", log.ToString());
+		ConfirmOk();
+		Scenes.WaitForLoad(() => BattleUIController.instance != null && BattleUIController.instance != battle && BattleUIController.instance.CurrentPage == BattleUIController.EPage.General);
+		int loaded = log.ToString().Length;
+		Frames(10);
+		Assert.Equal(BattleUIController.EPage.General, BattleUIController.instance.CurrentPage);
+		Assert.DoesNotContain("Exception", log.ToString().Substring(loaded));
+	}
+
+	[Fact]
+	public void TheTopPanelOpensTheMenuTheHelpAndTheBattleProgress()
+	{
+		BattleRunTests.StartShiloh();
+		BattleUIController battle = BattleUIController.instance;
+		Transform top = battle.pages.general.topPanel.transform;
+		Assert.Equal(5f, BattleLogic.instance.GameSpeed);
+
+		Scenes.Click(top.Find("helpButton"));
+		Assert.True(battle.helpManager.gameObject.activeInHierarchy);
+		Assert.Equal(0f, BattleLogic.instance.GameSpeed);
+		Frames(1);
+		Assert.Equal(battle.helpManager.root + "battle.html", battle.helpManager.browser.Url);
+		Scenes.Click(battle.helpManager.transform.Find("closeButton"));
+		Assert.False(battle.helpManager.gameObject.activeInHierarchy);
+		Assert.Equal(5f, BattleLogic.instance.GameSpeed);
+
+		Scenes.Click(top.Find("battleProgressButton"));
+		var progress = battle.windows.battleProgress;
+		Assert.Same(progress, battle.windowsController.CurrentWindow);
+		Assert.NotEmpty(progress.GetComponentsInChildren<UI.Shared.BattleProgress.GoalElement>());
+		Scenes.Click(progress);
+		Assert.Null(battle.windowsController.CurrentWindow);
+
+		Scenes.Click(top.Find("menuButton"));
+		Assert.Same(battle.windows.menu, battle.windowsController.CurrentWindow);
+		Assert.Equal(0f, BattleLogic.instance.GameSpeed);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
+	public void TheSpeedButtonsTheMinimapAndTheViewSwitchWorkTheBattleView()
+	{
+		BattleRunTests.StartShiloh();
+		UIPage_Battle_General_RightBottomPanel panel = BattleUIController.instance.pages.general.rightBottomPanel;
+		Assert.True(panel.speedButtons[1].selection.activeSelf);
+		Scenes.Click(panel.transform.Find("speed2Button"));
+		Assert.Equal(10f, BattleLogic.instance.GameSpeed);
+		Assert.Equal(new[] { false, false, true, false }, panel.speedButtons.Select(button => button.selection.activeSelf));
+
+		// A click on the minimap a quarter in from its left and bottom edges brings the camera over that point of the field.
+		RectTransform map = panel.minimap.image.rectTransform;
+		Input.SetMousePosition(map.TransformPoint(new Vector3(map.rect.xMin + map.rect.width / 4, map.rect.yMin + map.rect.height / 4, 0)));
+		Frames(1);
+		Input.SetMouseButton(0, true);
+		Frames(1);
+		Input.SetMouseButton(0, false);
+		Frames(1);
+		Bounds field = TerrainModifiersManager.instance.gameBounds;
+		Vector3 camera = RuntimeVars.sceneCamera.transform.position;
+		Assert.InRange(camera.x, field.min.x + field.size.x / 4 - 1, field.min.x + field.size.x / 4 + 1);
+		Assert.InRange(camera.z, field.min.z + field.size.z / 4 - 1, field.min.z + field.size.z / 4 + 1);
+
+		// The switch turns the view from the fixed one looking down to the free one, and the view key back.
+		CameraSwitcher switcher = CameraSwitcher.instance;
+		Assert.True(switcher.fixedState);
+		Scenes.Click(panel.cameraSwitch);
+		Assert.False(switcher.fixedState);
+		Assert.Same(switcher.freeMode.viewChange, CameraController.instance.viewChange);
+		Frames(60);
+		Assert.True(RuntimeVars.sceneCamera.transform.eulerAngles.x < 89f);
+		DeploymentTests.Key(UserControlsController.currentConfig.viewMode);
+		Assert.True(switcher.fixedState);
+		Assert.Same(switcher.fixedMode.viewChange, CameraController.instance.viewChange);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+}
