@@ -122,10 +122,12 @@ public class BattleRunTests : EngineTest
 		StartShiloh();
 		RunUntil(() => false, 20);
 		UI.Battle.Menu.RootController menu = BattleUIController.instance.windows.menu;
-		Input.SetKey(KeyCode.Escape, true);
-		Frames(1);
-		Input.SetKey(KeyCode.Escape, false);
-		Frames(1);
+		// Escape opens the menu, closes it and opens it again.
+		CampaignStartTests.Press(KeyCode.Escape);
+		Assert.Same(menu, BattleUIController.instance.windowsController.CurrentWindow);
+		CampaignStartTests.Press(KeyCode.Escape);
+		Assert.Null(BattleUIController.instance.windowsController.CurrentWindow);
+		CampaignStartTests.Press(KeyCode.Escape);
 		Assert.Same(menu, BattleUIController.instance.windowsController.CurrentWindow);
 		var positions = Units().ToDictionary(unit => unit.strID, unit => unit.position);
 		System.DateTime time = BattleLogic.instance.BattleTime;
@@ -140,9 +142,21 @@ public class BattleRunTests : EngineTest
 		Frames(120);
 		Assert.Equal(UI.Battle.Menu.RootController.EState.Normal, menu.State);
 		Assert.DoesNotContain("Exception", log.ToString());
+		// Leaving the battle, no camera's render callback (the game's OnPostRender) meets an object that the exit destroyed.
+		var rendering = new System.Collections.Generic.List<string>();
+		Application.LogCallback logged = (message, stackTrace, type) =>
+		{
+			if (type == LogType.Exception && stackTrace.Contains(".OnPostRender("))
+			{
+				rendering.Add(message + "\n" + stackTrace);
+			}
+		};
+		Application.logMessageReceived += logged;
 		Scenes.Click(menu.normalState.transform.Find("exitButton"));
 		Scenes.Click(Object.FindObjectOfType<UI.Shared.Window.Confirmation.RootController>().transform.Find("Ok"));
 		Scenes.WaitForLoad(() => MainMenuUIController.instance != null);
+		Application.logMessageReceived -= logged;
+		Assert.Empty(rendering);
 		MainMenuUIController main = MainMenuUIController.instance;
 		Scenes.Click(main.rightPanel.contentGO.transform.Find("Load"));
 		var load = main.pages.load.GetComponentInChildren<UI.Shared.LoadGame.RootController>();

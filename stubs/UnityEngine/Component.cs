@@ -198,6 +198,7 @@ namespace UnityEngine
 		[NonSerialized] internal bool awoken;
 		[NonSerialized] internal bool onEnableCalled;
 		[NonSerialized] internal bool started;
+		[NonSerialized] internal int enabledInPass;
 
 		public MonoBehaviour()
 		{
@@ -218,6 +219,7 @@ namespace UnityEngine
 			if (enabled && !onEnableCalled)
 			{
 				onEnableCalled = true;
+				enabledInPass = FrameLoop.runningPass;
 				Messages.Call(this, "OnEnable");
 			}
 		}

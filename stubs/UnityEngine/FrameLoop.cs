@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's player loop: one Step runs one frame (Start, FixedUpdate, Update, coroutines,
-// Invoke, LateUpdate, camera renders, end of frame, pending destroys) and advances Time. The start and the tests drive it.
+// Invoke, LateUpdate, pending destroys, camera renders, end of frame) and advances Time. The start and the tests drive it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,6 +15,9 @@ namespace UnityEngine
 		public static float frameTime = 1f / 60f;
 
 		internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+		/// <summary>The pass (FixedUpdate, Update, LateUpdate) now running, 0 between passes; a behaviour enabled during a pass joins the next one.</summary>
+		internal static int runningPass;
+		static int passCount;
 		static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
 		static readonly List<KeyValuePair<Object, float>> destroyQueue = new List<KeyValuePair<Object, float>>();
@@ -47,6 +50,7 @@ namespace UnityEngine
 			RunInvokes();
 			ResumeCoroutines(false);
 			CallAll("LateUpdate");
+			RunDestroys();
 			Camera.RenderAll();
 			ResumeCoroutines(true);
 			RunDestroys();
@@ -104,13 +108,15 @@ namespace UnityEngine
 
 		static void CallAll(string message)
 		{
+			runningPass = ++passCount;
 			foreach (MonoBehaviour b in Live())
 			{
-				if (b.started && b.isActiveAndEnabled && !b.isDestroyed)
+				if (b.started && b.isActiveAndEnabled && !b.isDestroyed && b.enabledInPass != runningPass)
 				{
 					Messages.Call(b, message);
 				}
 			}
+			runningPass = 0;
 		}
 
 		/// <summary>Sends a message that the engine raises outside the frame (OnApplicationQuit and the like) to every live behaviour.</summary>
