@@ -99,11 +99,6 @@ namespace UnityEngine.EventSystems
 		void OnDeselect(BaseEventData eventData);
 	}
 
-	public interface ISubmitHandler : IEventSystemHandler
-	{
-		void OnSubmit(BaseEventData eventData);
-	}
-
 	public class BaseEventData
 	{
 		public BaseEventData(EventSystem eventSystem)
@@ -111,6 +106,7 @@ namespace UnityEngine.EventSystems
 		}
 	}
 
+	/// <summary>One mouse button's pointer: where it is and what it moved by this frame, what lies under it, and the press it holds.</summary>
 	public class PointerEventData : BaseEventData
 	{
 		public enum InputButton
@@ -120,46 +116,30 @@ namespace UnityEngine.EventSystems
 			Middle
 		}
 
-		GameObject m_PointerPress;
-
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem)
 		{
 		}
 
-		public List<GameObject> hovered = new List<GameObject>();
-
-		public GameObject pointerEnter { get; set; }
-		public GameObject lastPress { get; private set; }
-		public GameObject pointerDrag { get; set; }
-		public RaycastResult pointerCurrentRaycast { get; set; }
-		public RaycastResult pointerPressRaycast { get; set; }
-		public bool eligibleForClick { get; set; }
-		public int pointerId { get; set; }
+		public InputButton button { get; set; }
 		public Vector2 position { get; set; }
 		public Vector2 delta { get; set; }
+		public RaycastResult pointerCurrentRaycast { get; set; }
+		/// <summary>Where the button went down, and the object that took the press (null once a drag took it over).</summary>
 		public Vector2 pressPosition { get; set; }
-		public float clickTime { get; set; }
+		public GameObject pointerPress { get; internal set; }
+		public GameObject pointerDrag { get; set; }
+		/// <summary>Presses in a quick row on the same object: 2 on a double click.</summary>
 		public int clickCount { get; set; }
-		public bool useDragThreshold { get; set; }
-		public bool dragging { get; set; }
-		public InputButton button { get; set; }
 
-		public GameObject pointerPress
-		{
-			get { return m_PointerPress; }
-			set
-			{
-				if (m_PointerPress != value)
-				{
-					lastPress = m_PointerPress;
-					m_PointerPress = value;
-				}
-			}
-		}
+		internal Camera pressCamera;
+		internal bool clickPending;
+		internal bool dragging;
+		internal GameObject previousPress;
+		internal float previousPressTime;
 
 		public Camera pressEventCamera
 		{
-			get { return pointerPressRaycast.module != null ? pointerPressRaycast.module.eventCamera : null; }
+			get { return pressCamera; }
 		}
 
 		public bool IsPointerMoving()
@@ -168,21 +148,15 @@ namespace UnityEngine.EventSystems
 		}
 	}
 
+	/// <summary>What a raycaster found under a pointer: the object, the point hit, and where it lies in the drawing order.</summary>
 	public struct RaycastResult
 	{
-		GameObject m_GameObject;
-
-		public BaseRaycaster module;
-		public float index;
-		public int depth;
-		public int sortingOrder;
+		public GameObject gameObject;
 		public Vector3 worldPosition;
-
-		public GameObject gameObject
-		{
-			get { return m_GameObject; }
-			set { m_GameObject = value; }
-		}
+		internal Camera camera;
+		/// <summary>The canvas's sorting order (lowest for the scene's colliders), then the drawing order inside it: higher is nearer.</summary>
+		internal int layer;
+		internal int drawOrder;
 	}
 
 	/// <summary>Calls handler interfaces on the enabled components of an object.</summary>
@@ -190,48 +164,44 @@ namespace UnityEngine.EventSystems
 	{
 		public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
 
+		public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d));
+		public static EventFunction<IDropHandler> dropHandler { get; } = (h, d) => h.OnDrop(ValidateEventData<PointerEventData>(d));
+
+		internal static readonly EventFunction<IPointerEnterHandler> enter = (h, d) => h.OnPointerEnter((PointerEventData)d);
+		internal static readonly EventFunction<IPointerExitHandler> exit = (h, d) => h.OnPointerExit((PointerEventData)d);
+		internal static readonly EventFunction<IPointerDownHandler> down = (h, d) => h.OnPointerDown((PointerEventData)d);
+		internal static readonly EventFunction<IPointerUpHandler> up = (h, d) => h.OnPointerUp((PointerEventData)d);
+		internal static readonly EventFunction<IBeginDragHandler> beginDrag = (h, d) => h.OnBeginDrag((PointerEventData)d);
+		internal static readonly EventFunction<IDragHandler> drag = (h, d) => h.OnDrag((PointerEventData)d);
+		internal static readonly EventFunction<IEndDragHandler> endDrag = (h, d) => h.OnEndDrag((PointerEventData)d);
+		internal static readonly EventFunction<ISelectHandler> select = (h, d) => h.OnSelect(d);
+		internal static readonly EventFunction<IDeselectHandler> deselect = (h, d) => h.OnDeselect(d);
+
+		/// <summary>The event data as the handler's kind; another kind is a fault of the caller.</summary>
 		public static T ValidateEventData<T>(BaseEventData data) where T : class
 		{
-			if (!(data is T))
+			T typed = data as T;
+			if (typed == null)
 			{
-				throw new ArgumentException(string.Format("Invalid type: {0} passed to event expecting {1}", data.GetType(), typeof(T)));
+				throw new ArgumentException("The event needs " + typeof(T).Name + ", not " + data.GetType().Name);
 			}
-			return data as T;
+			return typed;
 		}
 
-		public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (h, d) => h.OnPointerEnter(ValidateEventData<PointerEventData>(d));
-		public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, d) => h.OnPointerExit(ValidateEventData<PointerEventData>(d));
-		public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (h, d) => h.OnPointerDown(ValidateEventData<PointerEventData>(d));
-		public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (h, d) => h.OnPointerUp(ValidateEventData<PointerEventData>(d));
-		public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d));
-		public static EventFunction<IBeginDragHandler> beginDragHandler { get; } = (h, d) => h.OnBeginDrag(ValidateEventData<PointerEventData>(d));
-		public static EventFunction<IDragHandler> dragHandler { get; } = (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d));
-		public static EventFunction<IEndDragHandler> endDragHandler { get; } = (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d));
-		public static EventFunction<IDropHandler> dropHandler { get; } = (h, d) => h.OnDrop(ValidateEventData<PointerEventData>(d));
-		public static EventFunction<ISelectHandler> selectHandler { get; } = (h, d) => h.OnSelect(d);
-		public static EventFunction<IDeselectHandler> deselectHandler { get; } = (h, d) => h.OnDeselect(d);
-
-		/// <summary>The components of an active object that implement T and are enabled (components that cannot be disabled always count).</summary>
-		static List<T> GetEventList<T>(GameObject go) where T : IEventSystemHandler
+		/// <summary>The handlers of T on an active object: its components that implement T, if they are enabled or cannot be disabled.</summary>
+		static T[] Handlers<T>(GameObject go) where T : IEventSystemHandler
 		{
-			List<T> results = new List<T>();
 			if (go == null || !go.activeInHierarchy)
 			{
-				return results;
+				return new T[0];
 			}
-			foreach (Component c in go.GetComponents<Component>())
-			{
-				if (c is T handler && (!(c is Behaviour b) || b.isActiveAndEnabled))
-				{
-					results.Add(handler);
-				}
-			}
-			return results;
+			return go.GetComponents<Component>().Where(c => c is T && (!(c is Behaviour b) || b.isActiveAndEnabled)).Cast<T>().ToArray();
 		}
 
+		/// <summary>Calls each handler of T on the object (an exception in one is logged, the others still run); true if there was one.</summary>
 		public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
 		{
-			List<T> handlers = GetEventList<T>(target);
+			T[] handlers = Handlers<T>(target);
 			foreach (T handler in handlers)
 			{
 				try
@@ -243,32 +213,23 @@ namespace UnityEngine.EventSystems
 					Debug.LogException(e);
 				}
 			}
-			return handlers.Count > 0;
+			return handlers.Length > 0;
 		}
 
-		/// <summary>Goes up from root to the first object that handles T, executes the event there and returns it.</summary>
+		/// <summary>Sends the event to the object or else its nearest parent that handles T; returns that object, or null.</summary>
 		public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> callbackFunction) where T : IEventSystemHandler
 		{
-			for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
-			{
-				if (Execute(t.gameObject, eventData, callbackFunction))
-				{
-					return t.gameObject;
-				}
-			}
-			return null;
+			GameObject handler = GetEventHandler<T>(root);
+			Execute(handler, eventData, callbackFunction);
+			return handler;
 		}
 
-		public static bool CanHandleEvent<T>(GameObject go) where T : IEventSystemHandler
-		{
-			return GetEventList<T>(go).Count > 0;
-		}
-
-		public static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
+		/// <summary>The object or its nearest parent that handles T, or null.</summary>
+		internal static GameObject GetEventHandler<T>(GameObject root) where T : IEventSystemHandler
 		{
 			for (Transform t = root != null ? root.transform : null; t != null; t = t.parent)
 			{
-				if (CanHandleEvent<T>(t.gameObject))
+				if (Handlers<T>(t.gameObject).Length > 0)
 				{
 					return t.gameObject;
 				}
@@ -280,106 +241,82 @@ namespace UnityEngine.EventSystems
 	/// <summary>Holds the selection and runs the input module of its object each frame. The first one enabled is current.</summary>
 	public class EventSystem : UIBehaviour
 	{
-		static readonly List<EventSystem> systems = new List<EventSystem>();
+		static readonly List<EventSystem> enabledSystems = new List<EventSystem>();
 
-		public int pixelDragThreshold = 5;
-
-		[NonSerialized] GameObject m_CurrentSelected;
-		[NonSerialized] BaseInputModule m_CurrentInputModule;
-		[NonSerialized] bool m_SelectionGuard;
+		[NonSerialized] GameObject selected;
+		[NonSerialized] bool changingSelection;
 
 		public static EventSystem current
 		{
 			get
 			{
-				systems.RemoveAll(s => s == null);
-				return systems.Count > 0 ? systems[0] : null;
+				enabledSystems.RemoveAll(s => s == null);
+				return enabledSystems.FirstOrDefault();
 			}
 		}
 
 		public GameObject currentSelectedGameObject
 		{
-			get { return m_CurrentSelected; }
+			get { return selected; }
 		}
 
+		/// <summary>The first active input module on the system's object.</summary>
 		public BaseInputModule currentInputModule
 		{
-			get { return m_CurrentInputModule; }
+			get { return isActiveAndEnabled ? GetComponents<BaseInputModule>().FirstOrDefault(m => m.IsActive()) : null; }
 		}
 
+		/// <summary>Sends deselect to the old selection and select to the new one. A change asked for by one of those handlers is refused.</summary>
 		public void SetSelectedGameObject(GameObject selected)
 		{
-			SetSelectedGameObject(selected, new BaseEventData(this));
-		}
-
-		/// <summary>Sends deselect to the old selection and select to the new one.</summary>
-		public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
-		{
-			if (m_SelectionGuard)
+			if (changingSelection)
 			{
-				Debug.LogError("Attempting to select " + selected + " while already selecting an object.");
+				Debug.LogError("Selection of " + selected + " refused: the selection is changing already.");
 				return;
 			}
-			m_SelectionGuard = true;
-			if (selected != m_CurrentSelected)
+			if (selected == this.selected)
 			{
-				ExecuteEvents.Execute(m_CurrentSelected, pointer, ExecuteEvents.deselectHandler);
-				m_CurrentSelected = selected;
-				ExecuteEvents.Execute(m_CurrentSelected, pointer, ExecuteEvents.selectHandler);
+				return;
 			}
-			m_SelectionGuard = false;
+			changingSelection = true;
+			BaseEventData data = new BaseEventData(this);
+			ExecuteEvents.Execute(this.selected, data, ExecuteEvents.deselect);
+			this.selected = selected;
+			ExecuteEvents.Execute(selected, data, ExecuteEvents.select);
+			changingSelection = false;
 		}
 
-		/// <summary>Asks every active raycaster for hits; the topmost comes first.</summary>
-		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+		/// <summary>What the enabled raycasters find at the screen point, the nearest first: null objects when nothing is there.</summary>
+		internal RaycastResult RaycastFirst(Vector2 position)
 		{
-			raycastResults.Clear();
-			foreach (BaseRaycaster raycaster in BaseRaycaster.all.ToArray())
+			List<RaycastResult> hits = new List<RaycastResult>();
+			foreach (BaseRaycaster raycaster in BaseRaycaster.enabledRaycasters.ToArray())
 			{
 				if (raycaster != null && raycaster.IsActive())
 				{
-					raycaster.Raycast(eventData, raycastResults);
+					raycaster.Raycast(position, hits);
 				}
 			}
-			raycastResults.Sort((a, b) => a.sortingOrder != b.sortingOrder ? b.sortingOrder.CompareTo(a.sortingOrder)
-				: a.depth != b.depth ? b.depth.CompareTo(a.depth)
-				: a.index.CompareTo(b.index));
-		}
-
-		/// <summary>Takes the first active input module of this object when none is running.</summary>
-		internal void UpdateModules()
-		{
-			if (m_CurrentInputModule != null && m_CurrentInputModule.IsActive())
-			{
-				return;
-			}
-			m_CurrentInputModule = GetComponents<BaseInputModule>().FirstOrDefault(m => m.IsActive());
+			return hits.OrderByDescending(h => h.layer).ThenByDescending(h => h.drawOrder).FirstOrDefault(h => h.gameObject != null);
 		}
 
 		protected override void OnEnable()
 		{
 			base.OnEnable();
-			systems.Add(this);
-			UpdateModules();
+			enabledSystems.Add(this);
 		}
 
 		protected override void OnDisable()
 		{
-			m_CurrentInputModule = null;
-			systems.Remove(this);
+			enabledSystems.Remove(this);
 			base.OnDisable();
 		}
 
 		protected virtual void Update()
 		{
-			if (current != this)
+			if (current == this)
 			{
-				return;
-			}
-			UpdateModules();
-			if (m_CurrentInputModule != null)
-			{
-				m_CurrentInputModule.Process();
+				currentInputModule?.Process();
 			}
 		}
 	}
@@ -387,21 +324,20 @@ namespace UnityEngine.EventSystems
 	/// <summary>Finds what lies under a pointer. Enabled raycasters register themselves.</summary>
 	public abstract class BaseRaycaster : UIBehaviour
 	{
-		internal static readonly List<BaseRaycaster> all = new List<BaseRaycaster>();
+		internal static readonly List<BaseRaycaster> enabledRaycasters = new List<BaseRaycaster>();
 
-		public abstract Camera eventCamera { get; }
-
-		public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
+		/// <summary>Adds what lies under the screen point to hits.</summary>
+		internal abstract void Raycast(Vector2 position, List<RaycastResult> hits);
 
 		protected override void OnEnable()
 		{
 			base.OnEnable();
-			all.Add(this);
+			enabledRaycasters.Add(this);
 		}
 
 		protected override void OnDisable()
 		{
-			all.Remove(this);
+			enabledRaycasters.Remove(this);
 			base.OnDisable();
 		}
 	}
@@ -409,274 +345,168 @@ namespace UnityEngine.EventSystems
 	/// <summary>Hits the colliders under the pointer through its camera; UI results come before these.</summary>
 	public class PhysicsRaycaster : BaseRaycaster
 	{
-		public override Camera eventCamera
+		internal override void Raycast(Vector2 position, List<RaycastResult> hits)
 		{
-			get { return GetComponent<Camera>(); }
-		}
-
-		public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
-		{
-			Camera cam = eventCamera;
-			if (cam != null && Physics.Raycast(cam.ScreenPointToRay(eventData.position), out RaycastHit hit, cam.farClipPlane, cam.cullingMask))
+			Camera cam = GetComponent<Camera>();
+			if (cam != null && Physics.Raycast(cam.ScreenPointToRay(position), out RaycastHit hit, cam.farClipPlane, cam.cullingMask))
 			{
-				resultAppendList.Add(new RaycastResult
-				{
-					gameObject = hit.collider.gameObject,
-					module = this,
-					index = resultAppendList.Count,
-					sortingOrder = int.MinValue,
-					worldPosition = hit.point
-				});
+				hits.Add(new RaycastResult { gameObject = hit.collider.gameObject, worldPosition = hit.point, camera = cam, layer = int.MinValue });
 			}
 		}
 	}
 
 	public abstract class BaseInputModule : UIBehaviour
 	{
-		[NonSerialized] protected List<RaycastResult> m_RaycastResultCache = new List<RaycastResult>();
-
-		public EventSystem eventSystem
+		internal EventSystem eventSystem
 		{
 			get { return GetComponent<EventSystem>(); }
 		}
 
 		public abstract void Process();
-
-		protected static RaycastResult FindFirstRaycast(List<RaycastResult> candidates)
-		{
-			foreach (RaycastResult r in candidates)
-			{
-				if (r.gameObject != null)
-				{
-					return r;
-				}
-			}
-			return new RaycastResult();
-		}
-
-		static GameObject FindCommonRoot(GameObject a, GameObject b)
-		{
-			if (a == null || b == null)
-			{
-				return null;
-			}
-			for (Transform t = a.transform; t != null; t = t.parent)
-			{
-				if (b.transform.IsChildOf(t))
-				{
-					return t.gameObject;
-				}
-			}
-			return null;
-		}
-
-		/// <summary>Sends exit to the objects the pointer left and enter to those it entered, up to their common parent.</summary>
-		protected void HandlePointerExitAndEnter(PointerEventData currentPointerData, GameObject newEnterTarget)
-		{
-			if (newEnterTarget == null || currentPointerData.pointerEnter == null)
-			{
-				foreach (GameObject h in currentPointerData.hovered.ToArray())
-				{
-					ExecuteEvents.Execute(h, currentPointerData, ExecuteEvents.pointerExitHandler);
-				}
-				currentPointerData.hovered.Clear();
-				if (newEnterTarget == null)
-				{
-					currentPointerData.pointerEnter = null;
-					return;
-				}
-			}
-			if (currentPointerData.pointerEnter == newEnterTarget)
-			{
-				return;
-			}
-			GameObject commonRoot = FindCommonRoot(currentPointerData.pointerEnter, newEnterTarget);
-			if (currentPointerData.pointerEnter != null)
-			{
-				for (Transform t = currentPointerData.pointerEnter.transform; t != null; t = t.parent)
-				{
-					if (commonRoot != null && commonRoot.transform == t)
-					{
-						break;
-					}
-					ExecuteEvents.Execute(t.gameObject, currentPointerData, ExecuteEvents.pointerExitHandler);
-					currentPointerData.hovered.Remove(t.gameObject);
-				}
-			}
-			currentPointerData.pointerEnter = newEnterTarget;
-			for (Transform t = newEnterTarget.transform; t != null && t.gameObject != commonRoot; t = t.parent)
-			{
-				ExecuteEvents.Execute(t.gameObject, currentPointerData, ExecuteEvents.pointerEnterHandler);
-				currentPointerData.hovered.Add(t.gameObject);
-			}
-		}
-
-		protected override void OnEnable()
-		{
-			base.OnEnable();
-			EventSystem system = eventSystem;
-			if (system != null && system.isActiveAndEnabled)
-			{
-				system.UpdateModules();
-			}
-		}
-
-		protected override void OnDisable()
-		{
-			EventSystem system = eventSystem;
-			if (system != null && system.isActiveAndEnabled)
-			{
-				system.UpdateModules();
-			}
-			base.OnDisable();
-		}
 	}
 
+	/// <summary>Keeps a PointerEventData for each mouse button, by the button's number.</summary>
 	public abstract class PointerInputModule : BaseInputModule
 	{
-		public const int kMouseLeftId = -1;
-		public const int kMouseRightId = -2;
-		public const int kMouseMiddleId = -3;
+		public const int kMouseLeftId = 0;
 
-		[NonSerialized] protected Dictionary<int, PointerEventData> m_PointerData = new Dictionary<int, PointerEventData>();
+		[NonSerialized] readonly Dictionary<int, PointerEventData> pointers = new Dictionary<int, PointerEventData>();
 
-		/// <summary>Gets the pointer's data, creating it when asked; returns whether it was created.</summary>
-		protected bool GetPointerData(int id, out PointerEventData data, bool create)
+		/// <summary>The pointer of the button; a new one (when create is set) starts where the mouse is.</summary>
+		protected void GetPointerData(int id, out PointerEventData data, bool create)
 		{
-			if (!m_PointerData.TryGetValue(id, out data) && create)
+			if (!pointers.TryGetValue(id, out data) && create)
 			{
-				data = new PointerEventData(eventSystem) { pointerId = id };
-				m_PointerData.Add(id, data);
-				return true;
+				data = new PointerEventData(eventSystem) { button = (PointerEventData.InputButton)id, position = Input.mousePosition };
+				pointers.Add(id, data);
 			}
-			return false;
 		}
 	}
 
-	/// <summary>Reads the mouse from Input each frame and sends enter, exit, down, up, click, drag and drop events.</summary>
+	/// <summary>
+	/// Reads the mouse from Input each frame. The objects under it get enter and exit as it comes and goes; for each button
+	/// the object pressed gets down and up, and click when the button comes up over it, its count going up for quick presses
+	/// on the same object; a press that moves a few pixels becomes a drag (begin, drag, drop where it ends, end).
+	/// </summary>
 	public class StandaloneInputModule : PointerInputModule
 	{
+		const float doubleClickSeconds = 0.3f;
+		const float dragStartPixels = 5f;
+
+		[NonSerialized] List<GameObject> hovered = new List<GameObject>();
+
 		public override void Process()
 		{
-			PointerEventData left = GetMouseData();
-			ProcessPress(left, 0);
-			HandlePointerExitAndEnter(left, left.pointerCurrentRaycast.gameObject);
-			ProcessDrag(left);
-			for (int button = 1; button < 3; button++)
+			Vector2 mouse = Input.mousePosition;
+			RaycastResult under = eventSystem.RaycastFirst(mouse);
+			for (int button = 0; button < 3; button++)
 			{
-				GetPointerData(button == 1 ? kMouseRightId : kMouseMiddleId, out PointerEventData data, true);
-				data.position = left.position;
-				data.delta = left.delta;
-				data.pointerCurrentRaycast = left.pointerCurrentRaycast;
-				data.pointerEnter = left.pointerEnter;
-				data.button = (PointerEventData.InputButton)button;
-				ProcessPress(data, button);
-				ProcessDrag(data);
+				GetPointerData(button, out PointerEventData pointer, true);
+				pointer.delta = mouse - pointer.position;
+				pointer.position = mouse;
+				pointer.pointerCurrentRaycast = under;
+				if (Input.GetMouseButtonDown(button))
+				{
+					Press(pointer, under);
+				}
+				if (Input.GetMouseButtonUp(button))
+				{
+					Release(pointer, under.gameObject);
+				}
+				if (button == kMouseLeftId)
+				{
+					Hover(pointer, under.gameObject);
+				}
+				Drag(pointer);
 			}
 		}
 
-		PointerEventData GetMouseData()
+		void Press(PointerEventData pointer, RaycastResult under)
 		{
-			bool created = GetPointerData(kMouseLeftId, out PointerEventData data, true);
-			Vector2 pos = Input.mousePosition;
-			if (created)
+			GameObject target = under.gameObject;
+			pointer.delta = Vector2.zero;
+			pointer.pressPosition = pointer.position;
+			pointer.pressCamera = under.camera;
+			pointer.dragging = false;
+			// A press anywhere but on the selected object drops the selection; a selectable takes it in its OnPointerDown.
+			if (ExecuteEvents.GetEventHandler<ISelectHandler>(target) != eventSystem.currentSelectedGameObject)
 			{
-				data.position = pos;
+				eventSystem.SetSelectedGameObject(null);
 			}
-			data.delta = pos - data.position;
-			data.position = pos;
-			data.button = PointerEventData.InputButton.Left;
-			EventSystem system = eventSystem;
-			if (system != null)
-			{
-				system.RaycastAll(data, m_RaycastResultCache);
-			}
-			data.pointerCurrentRaycast = FindFirstRaycast(m_RaycastResultCache);
-			m_RaycastResultCache.Clear();
-			return data;
+			GameObject pressed = ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.down) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
+			float now = Time.unscaledTime;
+			bool again = pressed == pointer.previousPress && now - pointer.previousPressTime < doubleClickSeconds;
+			pointer.clickCount = again ? pointer.clickCount + 1 : 1;
+			pointer.previousPress = pressed;
+			pointer.previousPressTime = now;
+			pointer.pointerPress = pressed;
+			pointer.clickPending = true;
+			pointer.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(target);
 		}
 
-		void ProcessPress(PointerEventData data, int button)
+		void Release(PointerEventData pointer, GameObject target)
 		{
-			GameObject over = data.pointerCurrentRaycast.gameObject;
-			if (Input.GetMouseButtonDown(button))
+			ExecuteEvents.Execute(pointer.pointerPress, pointer, ExecuteEvents.up);
+			if (pointer.clickPending && pointer.pointerPress == ExecuteEvents.GetEventHandler<IPointerClickHandler>(target))
 			{
-				data.eligibleForClick = true;
-				data.delta = Vector2.zero;
-				data.dragging = false;
-				data.useDragThreshold = true;
-				data.pressPosition = data.position;
-				data.pointerPressRaycast = data.pointerCurrentRaycast;
-				EventSystem system = eventSystem;
-				if (system != null && ExecuteEvents.GetEventHandler<ISelectHandler>(over) != system.currentSelectedGameObject)
-				{
-					system.SetSelectedGameObject(null, data);
-				}
-				GameObject pressed = ExecuteEvents.ExecuteHierarchy(over, data, ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
-				float time = Time.unscaledTime;
-				if (pressed == data.lastPress && time - data.clickTime < 0.3f)
-				{
-					data.clickCount++;
-				}
-				else
-				{
-					data.clickCount = 1;
-				}
-				data.pointerPress = pressed;
-				data.clickTime = time;
-				data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(over);
+				ExecuteEvents.Execute(pointer.pointerPress, pointer, ExecuteEvents.pointerClickHandler);
 			}
-			if (Input.GetMouseButtonUp(button))
+			else if (pointer.dragging)
 			{
-				ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
-				GameObject clickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
-				if (data.pointerPress == clickHandler && data.eligibleForClick)
-				{
-					ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerClickHandler);
-				}
-				else if (data.pointerDrag != null && data.dragging)
-				{
-					ExecuteEvents.ExecuteHierarchy(over, data, ExecuteEvents.dropHandler);
-				}
-				data.eligibleForClick = false;
-				data.pointerPress = null;
-				if (data.pointerDrag != null && data.dragging)
-				{
-					ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
-				}
-				data.dragging = false;
-				data.pointerDrag = null;
-				if (button == 0 && over != data.pointerEnter)
-				{
-					HandlePointerExitAndEnter(data, null);
-					HandlePointerExitAndEnter(data, over);
-				}
+				ExecuteEvents.ExecuteHierarchy(target, pointer, ExecuteEvents.dropHandler);
 			}
+			pointer.clickPending = false;
+			pointer.pointerPress = null;
+			if (pointer.dragging)
+			{
+				ExecuteEvents.Execute(pointer.pointerDrag, pointer, ExecuteEvents.endDrag);
+			}
+			pointer.dragging = false;
+			pointer.pointerDrag = null;
 		}
 
-		void ProcessDrag(PointerEventData data)
+		/// <summary>The object under the pointer and its parents are hovered: those no longer under it get exit, the new ones enter, the deepest first.</summary>
+		void Hover(PointerEventData pointer, GameObject target)
 		{
-			if (!data.IsPointerMoving() || data.pointerDrag == null)
+			List<GameObject> now = new List<GameObject>();
+			for (Transform t = target != null ? target.transform : null; t != null; t = t.parent)
+			{
+				now.Add(t.gameObject);
+			}
+			foreach (GameObject left in hovered.Where(go => !now.Contains(go)).ToArray())
+			{
+				ExecuteEvents.Execute(left, pointer, ExecuteEvents.exit);
+			}
+			foreach (GameObject entered in now.Where(go => !hovered.Contains(go)).ToArray())
+			{
+				ExecuteEvents.Execute(entered, pointer, ExecuteEvents.enter);
+			}
+			hovered = now;
+		}
+
+		void Drag(PointerEventData pointer)
+		{
+			if (pointer.pointerDrag == null || !pointer.IsPointerMoving())
 			{
 				return;
 			}
-			EventSystem system = eventSystem;
-			float threshold = system != null ? system.pixelDragThreshold : 0f;
-			if (!data.dragging && (!data.useDragThreshold || (data.position - data.pressPosition).sqrMagnitude >= threshold * threshold))
+			if (!pointer.dragging)
 			{
-				ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.beginDragHandler);
-				data.dragging = true;
-			}
-			if (data.dragging)
-			{
-				if (data.pointerPress != data.pointerDrag)
+				if ((pointer.position - pointer.pressPosition).magnitude < dragStartPixels)
 				{
-					ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
-					data.eligibleForClick = false;
-					data.pointerPress = null;
+					return;
 				}
-				ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.dragHandler);
+				ExecuteEvents.Execute(pointer.pointerDrag, pointer, ExecuteEvents.beginDrag);
+				pointer.dragging = true;
+				// The drag takes the press over from another object: that one gets up and no click.
+				if (pointer.pointerPress != pointer.pointerDrag)
+				{
+					ExecuteEvents.Execute(pointer.pointerPress, pointer, ExecuteEvents.up);
+					pointer.clickPending = false;
+					pointer.pointerPress = null;
+				}
 			}
+			ExecuteEvents.Execute(pointer.pointerDrag, pointer, ExecuteEvents.drag);
 		}
 	}
 }

@@ -648,43 +648,22 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(Canvas))]
 	public class GraphicRaycaster : BaseRaycaster
 	{
-		public override Camera eventCamera
-		{
-			get
-			{
-				Canvas c = GetComponent<Canvas>();
-				return c == null || c.renderMode == RenderMode.ScreenSpaceOverlay ? null : c.worldCamera;
-			}
-		}
-
-		public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
+		internal override void Raycast(Vector2 position, List<RaycastResult> hits)
 		{
 			Canvas c = GetComponent<Canvas>();
 			if (c == null || !c.isActiveAndEnabled)
 			{
 				return;
 			}
-			Camera cam = eventCamera;
+			Camera cam = c.renderMode == RenderMode.ScreenSpaceOverlay ? null : c.worldCamera;
 			Graphic[] graphics = GetComponentsInChildren<Graphic>();
 			for (int i = 0; i < graphics.Length; i++)
 			{
 				Graphic g = graphics[i];
-				if (!g.raycastTarget || !g.IsActive() || g.canvas != c)
+				if (g.raycastTarget && g.IsActive() && g.canvas == c && RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, position, cam) && g.Raycast(position, cam))
 				{
-					continue;
-				}
-				if (RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, eventData.position, cam) && g.Raycast(eventData.position, cam))
-				{
-					RectTransformUtility.ScreenPointToWorldPointInRectangle(g.rectTransform, eventData.position, cam, out Vector3 hit);
-					resultAppendList.Add(new RaycastResult
-					{
-						gameObject = g.gameObject,
-						module = this,
-						depth = i,
-						index = resultAppendList.Count,
-						sortingOrder = c.sortingOrder,
-						worldPosition = hit
-					});
+					RectTransformUtility.ScreenPointToWorldPointInRectangle(g.rectTransform, position, cam, out Vector3 point);
+					hits.Add(new RaycastResult { gameObject = g.gameObject, worldPosition = point, camera = cam, layer = c.sortingOrder, drawOrder = i });
 				}
 			}
 		}
@@ -740,7 +719,7 @@ namespace UnityEngine.UI
 		{
 			if (eventData.button == PointerEventData.InputButton.Left && IsInteractable() && EventSystem.current != null)
 			{
-				EventSystem.current.SetSelectedGameObject(gameObject, eventData);
+				EventSystem.current.SetSelectedGameObject(gameObject);
 			}
 		}
 
@@ -753,8 +732,8 @@ namespace UnityEngine.UI
 		}
 	}
 
-	/// <summary>Fires onClick on a left click or a submit while active and interactable.</summary>
-	public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+	/// <summary>Fires onClick on a left click while active and interactable.</summary>
+	public class Button : Selectable, IPointerClickHandler
 	{
 		[Serializable]
 		public class ButtonClickedEvent : UnityEvent
@@ -782,11 +761,6 @@ namespace UnityEngine.UI
 			{
 				Press();
 			}
-		}
-
-		public virtual void OnSubmit(BaseEventData eventData)
-		{
-			Press();
 		}
 	}
 
