@@ -307,8 +307,8 @@ namespace UnityEngine.UI
 		[SerializeField] float m_LineSpacing = 1f;
 		[SerializeField] protected string m_Text = "";
 
-		[NonSerialized] TextGenerator m_TextCache;
-		[NonSerialized] TextGenerator m_TextCacheForLayout;
+		[NonSerialized] TextGenerator drawn;
+		[NonSerialized] TextGenerator measured;
 
 		public virtual string text
 		{
@@ -333,14 +333,16 @@ namespace UnityEngine.UI
 			}
 		}
 
+		/// <summary>The generator that laid the text out for drawing: its characters and lines are those shown.</summary>
 		public TextGenerator cachedTextGenerator
 		{
-			get { return m_TextCache ?? (m_TextCache = new TextGenerator(m_Text.Length)); }
+			get { return drawn ?? (drawn = new TextGenerator()); }
 		}
 
+		/// <summary>The generator that measures the text for the layout.</summary>
 		public TextGenerator cachedTextGeneratorForLayout
 		{
-			get { return m_TextCacheForLayout ?? (m_TextCacheForLayout = new TextGenerator()); }
+			get { return measured ?? (measured = new TextGenerator()); }
 		}
 
 		void Changed()
@@ -466,47 +468,33 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public virtual void CalculateLayoutInputHorizontal()
+		// Layout: the text wants the width of its lines unwrapped and the height they take wrapped in its own width; it asks
+		// for no minimum and no share of spare room.
+
+		public void CalculateLayoutInputHorizontal()
 		{
 		}
 
-		public virtual void CalculateLayoutInputVertical()
+		public void CalculateLayoutInputVertical()
 		{
 		}
 
-		public virtual float minWidth
-		{
-			get { return 0f; }
-		}
+		public float preferredWidth => Measure(false);
+		public float preferredHeight => Measure(true);
+		public float minWidth => 0f;
+		public float minHeight => 0f;
+		public float flexibleWidth => -1f;
+		public float flexibleHeight => -1f;
+		public int layoutPriority => 0;
 
-		public virtual float preferredWidth
+		/// <summary>The text's height wrapped in its width, or its width unwrapped, in canvas units.</summary>
+		float Measure(bool height)
 		{
-			get { return cachedTextGeneratorForLayout.GetPreferredWidth(m_Text, GetGenerationSettings(Vector2.zero)) / pixelsPerUnit; }
-		}
-
-		public virtual float flexibleWidth
-		{
-			get { return -1f; }
-		}
-
-		public virtual float minHeight
-		{
-			get { return 0f; }
-		}
-
-		public virtual float preferredHeight
-		{
-			get { return cachedTextGeneratorForLayout.GetPreferredHeight(m_Text, GetGenerationSettings(new Vector2(rectTransform.rect.width, 0f))) / pixelsPerUnit; }
-		}
-
-		public virtual float flexibleHeight
-		{
-			get { return -1f; }
-		}
-
-		public virtual int layoutPriority
-		{
-			get { return 0; }
+			TextGenerator generator = cachedTextGeneratorForLayout;
+			float pixels = height
+				? generator.GetPreferredHeight(m_Text, GetGenerationSettings(new Vector2(rectTransform.rect.width, 0f)))
+				: generator.GetPreferredWidth(m_Text, GetGenerationSettings(Vector2.zero));
+			return pixels / pixelsPerUnit;
 		}
 	}
 
@@ -732,7 +720,7 @@ namespace UnityEngine.UI
 		}
 	}
 
-	/// <summary>Fires onClick on a left click while active and interactable.</summary>
+	/// <summary>A left click on the button, while it is active and interactable, fires onClick.</summary>
 	public class Button : Selectable, IPointerClickHandler
 	{
 		[Serializable]
@@ -747,24 +735,16 @@ namespace UnityEngine.UI
 			get { return m_OnClick; }
 		}
 
-		void Press()
+		public void OnPointerClick(PointerEventData eventData)
 		{
-			if (IsActive() && IsInteractable())
+			if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable())
 			{
 				m_OnClick.Invoke();
 			}
 		}
-
-		public virtual void OnPointerClick(PointerEventData eventData)
-		{
-			if (eventData.button == PointerEventData.InputButton.Left)
-			{
-				Press();
-			}
-		}
 	}
 
-	/// <summary>An on/off switch; a left click flips isOn, and every change of isOn fires onValueChanged.</summary>
+	/// <summary>An on/off switch: a left click on it, while it is active and interactable, flips isOn; each change of isOn fires onValueChanged.</summary>
 	public class Toggle : Selectable, IPointerClickHandler
 	{
 		[Serializable]
@@ -781,55 +761,37 @@ namespace UnityEngine.UI
 			get { return m_IsOn; }
 			set
 			{
-				if (m_IsOn == value)
+				if (m_IsOn != value)
 				{
-					return;
+					m_IsOn = value;
+					onValueChanged.Invoke(value);
 				}
-				m_IsOn = value;
-				onValueChanged.Invoke(m_IsOn);
 			}
 		}
 
-		void InternalToggle()
+		public void OnPointerClick(PointerEventData eventData)
 		{
-			if (IsActive() && IsInteractable())
+			if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable())
 			{
-				isOn = !isOn;
-			}
-		}
-
-		public virtual void OnPointerClick(PointerEventData eventData)
-		{
-			if (eventData.button == PointerEventData.InputButton.Left)
-			{
-				InternalToggle();
+				isOn = !m_IsOn;
 			}
 		}
 	}
 
-	/// <summary>A value between minValue and maxValue (whole numbers if asked); every change fires onValueChanged. Dragging sets it.</summary>
+	/// <summary>
+	/// A value kept between minValue and maxValue; each change fires onValueChanged. A left press or drag on the slider,
+	/// while it is interactable, sets the value from where the pointer is along the slider's width, minValue at its left.
+	/// </summary>
 	public class Slider : Selectable, IDragHandler
 	{
-		public enum Direction
-		{
-			LeftToRight,
-			RightToLeft,
-			BottomToTop,
-			TopToBottom
-		}
-
 		[Serializable]
 		public class SliderEvent : UnityEvent<float>
 		{
 		}
 
-		[SerializeField] RectTransform m_FillRect;
-		[SerializeField] RectTransform m_HandleRect;
-		[SerializeField] Direction m_Direction;
 		[SerializeField] float m_MinValue;
 		[SerializeField] float m_MaxValue = 1f;
-		[SerializeField] bool m_WholeNumbers;
-		[SerializeField] protected float m_Value;
+		[SerializeField] float m_Value;
 		[SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
 		public SliderEvent onValueChanged
@@ -843,8 +805,7 @@ namespace UnityEngine.UI
 			set
 			{
 				m_MinValue = value;
-				Set(m_Value);
-				UpdateVisuals();
+				this.value = m_Value;
 			}
 		}
 
@@ -854,117 +815,49 @@ namespace UnityEngine.UI
 			set
 			{
 				m_MaxValue = value;
-				Set(m_Value);
-				UpdateVisuals();
+				this.value = m_Value;
 			}
 		}
 
-		public virtual float value
+		public float value
 		{
-			get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
-			set { Set(value); }
-		}
-
-		public float normalizedValue
-		{
-			get { return m_MinValue == m_MaxValue ? 0f : Mathf.Clamp01((value - m_MinValue) / (m_MaxValue - m_MinValue)); }
-			set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
-		}
-
-		float ClampValue(float input)
-		{
-			float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-			return m_WholeNumbers ? Mathf.Round(v) : v;
-		}
-
-		protected virtual void Set(float input, bool sendCallback = true)
-		{
-			float v = ClampValue(input);
-			if (m_Value == v)
+			get { return m_Value; }
+			set
 			{
-				return;
-			}
-			m_Value = v;
-			UpdateVisuals();
-			if (sendCallback)
-			{
-				m_OnValueChanged.Invoke(v);
-			}
-		}
-
-		int Axis
-		{
-			get { return m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft ? 0 : 1; }
-		}
-
-		bool Reversed
-		{
-			get { return m_Direction == Direction.RightToLeft || m_Direction == Direction.TopToBottom; }
-		}
-
-		void UpdateVisuals()
-		{
-			float n = normalizedValue;
-			if (m_FillRect != null)
-			{
-				Vector2 min = Vector2.zero;
-				Vector2 max = Vector2.one;
-				if (Reversed)
+				float inRange = Mathf.Clamp(value, m_MinValue, m_MaxValue);
+				if (inRange != m_Value)
 				{
-					min[Axis] = 1f - n;
+					m_Value = inRange;
+					m_OnValueChanged.Invoke(inRange);
 				}
-				else
-				{
-					max[Axis] = n;
-				}
-				m_FillRect.anchorMin = min;
-				m_FillRect.anchorMax = max;
-			}
-			if (m_HandleRect != null)
-			{
-				Vector2 min = Vector2.zero;
-				Vector2 max = Vector2.one;
-				min[Axis] = max[Axis] = Reversed ? 1f - n : n;
-				m_HandleRect.anchorMin = min;
-				m_HandleRect.anchorMax = max;
 			}
 		}
 
-		void UpdateDrag(PointerEventData eventData)
+		void FollowPointer(PointerEventData eventData)
 		{
-			RectTransform area = m_HandleRect != null ? m_HandleRect.parent as RectTransform : m_FillRect != null ? m_FillRect.parent as RectTransform : null;
-			if (area == null || !RectTransformUtility.ScreenPointToLocalPointInRectangle(area, eventData.position, eventData.pressEventCamera, out Vector2 local))
+			RectTransform area = (RectTransform)transform;
+			if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable() && area.rect.width > 0f
+				&& RectTransformUtility.ScreenPointToLocalPointInRectangle(area, eventData.position, eventData.pressEventCamera, out Vector2 local))
 			{
-				return;
+				value = Mathf.Lerp(m_MinValue, m_MaxValue, (local.x - area.rect.xMin) / area.rect.width);
 			}
-			Rect r = area.rect;
-			float n = Axis == 0 ? (local.x - r.xMin) / r.width : (local.y - r.yMin) / r.height;
-			normalizedValue = Reversed ? 1f - Mathf.Clamp01(n) : Mathf.Clamp01(n);
 		}
 
 		public override void OnPointerDown(PointerEventData eventData)
 		{
-			if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || !IsInteractable())
-			{
-				return;
-			}
 			base.OnPointerDown(eventData);
-			UpdateDrag(eventData);
+			FollowPointer(eventData);
 		}
 
-		public virtual void OnDrag(PointerEventData eventData)
+		public void OnDrag(PointerEventData eventData)
 		{
-			if (eventData.button == PointerEventData.InputButton.Left && IsActive() && IsInteractable())
-			{
-				UpdateDrag(eventData);
-			}
+			FollowPointer(eventData);
 		}
 
 		protected override void OnEnable()
 		{
 			base.OnEnable();
-			Set(m_Value, false);
-			UpdateVisuals();
+			m_Value = Mathf.Clamp(m_Value, m_MinValue, m_MaxValue);
 		}
 	}
 
@@ -1346,7 +1239,10 @@ namespace UnityEngine.UI
 		bool ignoreLayout { get; }
 	}
 
-	/// <summary>The layout sizes of an object: those of its enabled layout elements with the highest priority that give one, the largest among them.</summary>
+	/// <summary>
+	/// An object's layout sizes come from its enabled layout elements that give one (0 or more): those of the highest
+	/// layoutPriority among them decide, the largest of theirs counting; a size that none gives is 0.
+	/// </summary>
 	internal static class LayoutUtility
 	{
 		internal static List<T> Enabled<T>(RectTransform rect)
@@ -1354,39 +1250,26 @@ namespace UnityEngine.UI
 			return rect.GetComponents<Component>().Where(c => c is T && (!(c is Behaviour b) || b.isActiveAndEnabled)).Cast<T>().ToList();
 		}
 
-		static float GetLayoutProperty(RectTransform rect, Func<ILayoutElement, float> property, float defaultValue)
+		static float Size(RectTransform rect, Func<ILayoutElement, float> size)
 		{
-			float value = defaultValue;
-			int maxPriority = int.MinValue;
-			foreach (ILayoutElement e in Enabled<ILayoutElement>(rect))
-			{
-				int priority = e.layoutPriority;
-				float v = property(e);
-				if (priority < maxPriority || v < 0f)
-				{
-					continue;
-				}
-				if (priority > maxPriority)
-				{
-					value = v;
-					maxPriority = priority;
-				}
-				else if (v > value)
-				{
-					value = v;
-				}
-			}
-			return value;
+			return Enabled<ILayoutElement>(rect)
+				.Select(e => new KeyValuePair<int, float>(e.layoutPriority, size(e)))
+				.Where(given => given.Value >= 0f)
+				.GroupBy(given => given.Key, given => given.Value)
+				.OrderByDescending(level => level.Key)
+				.Select(level => level.Max())
+				.FirstOrDefault();
 		}
 
 		internal static float GetMinSize(RectTransform rect, int axis)
 		{
-			return GetLayoutProperty(rect, e => axis == 0 ? e.minWidth : e.minHeight, 0f);
+			return Size(rect, e => axis == 0 ? e.minWidth : e.minHeight);
 		}
 
+		/// <summary>The preferred size, never below the minimum.</summary>
 		internal static float GetPreferredSize(RectTransform rect, int axis)
 		{
-			return Mathf.Max(GetMinSize(rect, axis), GetLayoutProperty(rect, e => axis == 0 ? e.preferredWidth : e.preferredHeight, 0f));
+			return Mathf.Max(GetMinSize(rect, axis), Size(rect, e => axis == 0 ? e.preferredWidth : e.preferredHeight));
 		}
 	}
 
