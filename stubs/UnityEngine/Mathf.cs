@@ -6,7 +6,7 @@ namespace UnityEngine
 	public struct Mathf
 	{
 		public const float PI = (float)Math.PI;
-		public const float Deg2Rad = PI * 2f / 360f;
+		public const float Deg2Rad = PI / 180f;
 		public const float Rad2Deg = 1f / Deg2Rad;
 		/// <summary>The smallest positive float (denormal), as Unity reports on desktop.</summary>
 		public static readonly float Epsilon = float.Epsilon;
@@ -56,45 +56,9 @@ namespace UnityEngine
 			return a < b ? a : b;
 		}
 
-		public static float Min(params float[] values)
-		{
-			int len = values.Length;
-			if (len == 0)
-			{
-				return 0f;
-			}
-			float m = values[0];
-			for (int i = 1; i < len; i++)
-			{
-				if (values[i] < m)
-				{
-					m = values[i];
-				}
-			}
-			return m;
-		}
-
 		public static int Min(int a, int b)
 		{
 			return a < b ? a : b;
-		}
-
-		public static int Min(params int[] values)
-		{
-			int len = values.Length;
-			if (len == 0)
-			{
-				return 0;
-			}
-			int m = values[0];
-			for (int i = 1; i < len; i++)
-			{
-				if (values[i] < m)
-				{
-					m = values[i];
-				}
-			}
-			return m;
 		}
 
 		public static float Max(float a, float b)
@@ -102,45 +66,9 @@ namespace UnityEngine
 			return a > b ? a : b;
 		}
 
-		public static float Max(params float[] values)
-		{
-			int len = values.Length;
-			if (len == 0)
-			{
-				return 0f;
-			}
-			float m = values[0];
-			for (int i = 1; i < len; i++)
-			{
-				if (values[i] > m)
-				{
-					m = values[i];
-				}
-			}
-			return m;
-		}
-
 		public static int Max(int a, int b)
 		{
 			return a > b ? a : b;
-		}
-
-		public static int Max(params int[] values)
-		{
-			int len = values.Length;
-			if (len == 0)
-			{
-				return 0;
-			}
-			int m = values[0];
-			for (int i = 1; i < len; i++)
-			{
-				if (values[i] > m)
-				{
-					m = values[i];
-				}
-			}
-			return m;
 		}
 
 		public static float Pow(float f, float p)

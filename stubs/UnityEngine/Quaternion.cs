@@ -12,7 +12,8 @@ namespace UnityEngine
 	[Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
 	public struct Quaternion : IEquatable<Quaternion>
 	{
-		const float kEpsilon = 0.000001f;
+		/// <summary>Rotations whose dot product is above this are the same rotation.</summary>
+		const float same = 0.999999f;
 
 		public float x;
 		public float y;
@@ -140,15 +141,11 @@ namespace UnityEngine
 			return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 		}
 
-		/// <summary>The angle in degrees between two rotations, 0..180.</summary>
+		/// <summary>The angle in degrees between two rotations, 0..180: twice the half angle whose cosine is their dot product.</summary>
 		public static float Angle(Quaternion a, Quaternion b)
 		{
-			float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-			if (dot > 1f - kEpsilon)
-			{
-				return 0f;
-			}
-			return (float)(Math.Acos(dot) * 2.0 * (180.0 / Math.PI));
+			float cosine = Math.Abs(Dot(a, b));
+			return cosine > same ? 0f : (float)(2.0 * Math.Acos(cosine) * (180.0 / Math.PI));
 		}
 
 		/// <summary>

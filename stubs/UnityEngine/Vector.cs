@@ -8,8 +8,8 @@ namespace UnityEngine
 	[Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
 	public struct Vector2 : IEquatable<Vector2>
 	{
-		const float kEpsilon = 0.00001f;
-		const float kEpsilonNormalSqrt = 1e-15f;
+		/// <summary>Vectors nearer each other than this are equal; one shorter than this has no direction.</summary>
+		const float tolerance = 1e-5f;
 
 		public float x;
 		public float y;
@@ -51,7 +51,7 @@ namespace UnityEngine
 			get
 			{
 				float mag = magnitude;
-				if (mag > kEpsilon)
+				if (mag > tolerance)
 				{
 					return new Vector2(x / mag, y / mag);
 				}
@@ -103,16 +103,12 @@ namespace UnityEngine
 			return (float)Math.Sqrt(dx * dx + dy * dy);
 		}
 
-		/// <summary>Unsigned angle in degrees, 0..180. Zero when either vector is (nearly) zero.</summary>
+		/// <summary>The unsigned angle between the two directions in degrees, 0 to 180: from the sine (the cross product) and the cosine (the dot product); 0 when either is zero.</summary>
 		public static float Angle(Vector2 from, Vector2 to)
 		{
-			float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-			if (denominator < kEpsilonNormalSqrt)
-			{
-				return 0f;
-			}
-			float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
-			return (float)Math.Acos(dot) * Mathf.Rad2Deg;
+			double sine = (double)from.x * to.y - (double)from.y * to.x;
+			double cosine = (double)from.x * to.x + (double)from.y * to.y;
+			return (float)(Math.Atan2(Math.Abs(sine), cosine) * (180.0 / Math.PI));
 		}
 
 		public static Vector2 Lerp(Vector2 a, Vector2 b, float t)
@@ -180,7 +176,7 @@ namespace UnityEngine
 		{
 			float dx = lhs.x - rhs.x;
 			float dy = lhs.y - rhs.y;
-			return dx * dx + dy * dy < kEpsilon * kEpsilon;
+			return dx * dx + dy * dy < tolerance * tolerance;
 		}
 
 		public static bool operator !=(Vector2 lhs, Vector2 rhs)
@@ -224,8 +220,8 @@ namespace UnityEngine
 	[Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
 	public struct Vector3 : IEquatable<Vector3>
 	{
-		const float kEpsilon = 0.00001f;
-		const float kEpsilonNormalSqrt = 1e-15f;
+		/// <summary>Vectors nearer each other than this are equal; one shorter than this has no direction.</summary>
+		const float tolerance = 1e-5f;
 
 		public float x;
 		public float y;
@@ -316,7 +312,7 @@ namespace UnityEngine
 		static Vector3 NormalizeOf(Vector3 value)
 		{
 			float mag = value.magnitude;
-			if (mag > kEpsilon)
+			if (mag > tolerance)
 			{
 				return value / mag;
 			}
@@ -344,16 +340,14 @@ namespace UnityEngine
 			return (float)Math.Sqrt(dx * dx + dy * dy + dz * dz);
 		}
 
-		/// <summary>Unsigned angle in degrees, 0..180. Zero when either vector is (nearly) zero.</summary>
+		/// <summary>The unsigned angle between the two directions in degrees, 0 to 180: from the sine (the cross product's length) and the cosine (the dot product); 0 when either is zero.</summary>
 		public static float Angle(Vector3 from, Vector3 to)
 		{
-			float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-			if (denominator < kEpsilonNormalSqrt)
-			{
-				return 0f;
-			}
-			float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
-			return (float)Math.Acos(dot) * Mathf.Rad2Deg;
+			double sx = (double)from.y * to.z - (double)from.z * to.y;
+			double sy = (double)from.z * to.x - (double)from.x * to.z;
+			double sz = (double)from.x * to.y - (double)from.y * to.x;
+			double cosine = (double)from.x * to.x + (double)from.y * to.y + (double)from.z * to.z;
+			return (float)(Math.Atan2(Math.Sqrt(sx * sx + sy * sy + sz * sz), cosine) * (180.0 / Math.PI));
 		}
 
 		public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
@@ -409,7 +403,7 @@ namespace UnityEngine
 			float dx = lhs.x - rhs.x;
 			float dy = lhs.y - rhs.y;
 			float dz = lhs.z - rhs.z;
-			return dx * dx + dy * dy + dz * dz < kEpsilon * kEpsilon;
+			return dx * dx + dy * dy + dz * dz < tolerance * tolerance;
 		}
 
 		public static bool operator !=(Vector3 lhs, Vector3 rhs)
