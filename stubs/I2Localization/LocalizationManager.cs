@@ -29,7 +29,8 @@ namespace I2.Loc
 
 		public static List<ILocalizationParamsManager> ParamManagers = new List<ILocalizationParamsManager>();
 
-		const string languagePref = "I2 Language";
+		/// <summary>The PlayerPrefs key of the language the player chose.</summary>
+		const string chosenLanguageKey = "Localization.Language";
 		static readonly string[] rightToLeftLanguages = { "Arabic", "Hebrew", "Persian", "Urdu" };
 
 		static Source source;
@@ -64,7 +65,7 @@ namespace I2.Loc
 			{
 				Source data = Data;
 				if (currentLanguage == null)
-					currentLanguage = FindLanguage(PlayerPrefs.GetString(languagePref), false)
+					currentLanguage = FindLanguage(PlayerPrefs.GetString(chosenLanguageKey), false)
 						?? FindLanguage(Application.systemLanguage.ToString(), true)
 						?? (data.languages.Count > 0 ? data.languages[0] : string.Empty);
 				return currentLanguage;
@@ -80,7 +81,7 @@ namespace I2.Loc
 				if (language == CurrentLanguage)
 					return;
 				currentLanguage = language;
-				PlayerPrefs.SetString(languagePref, language);
+				PlayerPrefs.SetString(chosenLanguageKey, language);
 				SetCultureInfo();
 				LocalizeAll();
 			}
@@ -97,23 +98,22 @@ namespace I2.Loc
 		}
 
 		/// <summary>
-		/// With AllowDiscartingRegion, "English (Canada)" is found as "English" and the other way
-		/// round. Without Initialize, only an already loaded source is asked.
+		/// Whether the source knows the language; with anyRegion, "English (Canada)" is found as "English" and the
+		/// other way round. Unless load is set, only a source already read is asked.
 		/// </summary>
-		public static bool HasLanguage(string Language, bool AllowDiscartingRegion = true, bool Initialize = true)
+		public static bool HasLanguage(string language, bool anyRegion, bool load)
 		{
-			if (!Initialize && source == null)
-				return false;
-			return FindLanguage(Language, AllowDiscartingRegion) != null;
+			return (load || source != null) && FindLanguage(language, anyRegion) != null;
 		}
 
-		public static string GetTermTranslation(string Term, bool FixForRTL = true, int maxLineLengthForRTL = 0, bool ignoreRTLnumbers = true)
+		/// <summary>The term's text in the current language. The right-to-left options change nothing: no language here needs them.</summary>
+		public static string GetTermTranslation(string term, bool fixRightToLeft = true, int rightToLeftLineLength = 0, bool rightToLeftKeepsNumbers = true)
 		{
 			string[] texts;
 			int index = Data.languages.IndexOf(CurrentLanguage);
-			if (Term != null && Data.terms.TryGetValue(Term, out texts) && index >= 0 && index < texts.Length && !string.IsNullOrEmpty(texts[index]))
+			if (term != null && Data.terms.TryGetValue(term, out texts) && index >= 0 && index < texts.Length && !string.IsNullOrEmpty(texts[index]))
 				return texts[index];
-			Debug.LogWarning("I2 Localization: missing term " + Term + " in " + CurrentLanguage);
+			Debug.LogWarning("I2 Localization: missing term " + term + " in " + CurrentLanguage);
 			return string.Empty;
 		}
 
@@ -145,10 +145,10 @@ namespace I2.Loc
 			}
 		}
 
-		public static void LocalizeAll(bool Force = false)
+		public static void LocalizeAll(bool force = false)
 		{
 			foreach (Localize localize in UnityEngine.Object.FindObjectsOfType<Localize>())
-				localize.OnLocalize(Force);
+				localize.OnLocalize(force);
 			if (OnLocalizeEvent != null)
 				OnLocalizeEvent();
 		}
@@ -157,9 +157,9 @@ namespace I2.Loc
 		/// While enabled, the thread's culture follows the current language, where one has its
 		/// English name.
 		/// </summary>
-		public static void EnableChangingCultureInfo(bool bEnable)
+		public static void EnableChangingCultureInfo(bool enable)
 		{
-			changeCultureInfo = bEnable;
+			changeCultureInfo = enable;
 			SetCultureInfo();
 		}
 
@@ -178,14 +178,14 @@ namespace I2.Loc
 			}
 		}
 
-		static string FindLanguage(string language, bool allowDiscartingRegion)
+		static string FindLanguage(string language, bool anyRegion)
 		{
 			if (string.IsNullOrEmpty(language))
 				return null;
 			List<string> languages = Data.languages;
 			if (languages.Contains(language))
 				return language;
-			if (allowDiscartingRegion)
+			if (anyRegion)
 				foreach (string known in languages)
 					if (WithoutRegion(known) == WithoutRegion(language))
 						return known;
