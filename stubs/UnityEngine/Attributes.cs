@@ -53,17 +53,8 @@ namespace UnityEngine
 
 	public sealed class TextAreaAttribute : PropertyAttribute
 	{
-		public readonly int minLines;
-		public readonly int maxLines;
-
-		public TextAreaAttribute() : this(3, 3)
-		{
-		}
-
 		public TextAreaAttribute(int minLines, int maxLines)
 		{
-			this.minLines = minLines;
-			this.maxLines = maxLines;
 		}
 	}
 
@@ -113,13 +104,8 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class AddComponentMenu : Attribute
 	{
-		public readonly string componentMenu;
-		public readonly int componentOrder;
-
-		public AddComponentMenu(string menuName, int order = 0)
+		public AddComponentMenu(string menuName)
 		{
-			componentMenu = menuName;
-			componentOrder = order;
 		}
 	}
 
@@ -142,9 +128,6 @@ namespace UnityEngine.Serialization
 	{
 		public FormerlySerializedAsAttribute(string oldName)
 		{
-			this.oldName = oldName;
 		}
-
-		public string oldName { get; }
 	}
 }

@@ -41,11 +41,6 @@ namespace UnityEngine
 			set { gameObject.tag = value; }
 		}
 
-		public bool CompareTag(string value)
-		{
-			return gameObject.CompareTag(value);
-		}
-
 		public T GetComponent<T>()
 		{
 			return gameObject.GetComponent<T>();

@@ -151,11 +151,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool CompareTag(string value)
-		{
-			return tag == value;
-		}
-
 		// Components
 
 		public T AddComponent<T>() where T : Component

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's Input, Screen, Cursor and Event. There are no devices: the start or a test sets the
-// state through the stand-in's own calls (Input.SetKey, SetMouseButton, SetMousePosition, SetAxis; Screen.SetResolution).
-// A key or button set between frames is seen from the next frame on, and GetKeyDown / GetKeyUp are true in that frame only.
+// state through the stand-in's own calls (Input.SetKey, SetMouseButton, SetMousePosition; Screen.SetResolution); no axis
+// moves. A key or button set between frames is seen from the next frame on, and its Down / Up are true in that frame only.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,7 +17,6 @@ namespace UnityEngine
 		}
 
 		static readonly Dictionary<KeyCode, KeyState> keys = new Dictionary<KeyCode, KeyState>();
-		static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
 		public static Vector3 mousePosition { get; private set; }
 		public static bool simulateMouseWithTouches { get; set; } = true;
@@ -46,17 +45,10 @@ namespace UnityEngine
 			mousePosition = position;
 		}
 
-		/// <summary>Sets the value that GetAxis gives for the axis (for example "Mouse ScrollWheel").</summary>
-		public static void SetAxis(string axisName, float value)
-		{
-			axes[axisName] = value;
-		}
-
-		/// <summary>Releases every key and button and zeroes the axes: a fresh input state, for tests.</summary>
+		/// <summary>Releases every key and button: a fresh input state, for tests.</summary>
 		public static void Reset()
 		{
 			keys.Clear();
-			axes.Clear();
 			mousePosition = Vector3.zero;
 		}
 
@@ -93,11 +85,6 @@ namespace UnityEngine
 			return keys.TryGetValue(key, out KeyState s) && Time.frameCount == s.frame && s.after && !s.before;
 		}
 
-		public static bool GetKeyUp(KeyCode key)
-		{
-			return keys.TryGetValue(key, out KeyState s) && Time.frameCount == s.frame && !s.after && s.before;
-		}
-
 		public static bool GetMouseButton(int button)
 		{
 			return GetKey(KeyCode.Mouse0 + button);
@@ -110,7 +97,7 @@ namespace UnityEngine
 
 		public static bool GetMouseButtonUp(int button)
 		{
-			return GetKeyUp(KeyCode.Mouse0 + button);
+			return keys.TryGetValue(KeyCode.Mouse0 + button, out KeyState s) && Time.frameCount == s.frame && !s.after && s.before;
 		}
 
 		public static bool anyKey
@@ -125,7 +112,7 @@ namespace UnityEngine
 
 		public static float GetAxis(string axisName)
 		{
-			return axes.TryGetValue(axisName, out float v) ? v : 0f;
+			return 0f;
 		}
 	}
 

@@ -42,7 +42,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				Camera tagged = enabledCameras.FirstOrDefault(c => c && c.CompareTag("MainCamera"));
+				Camera tagged = enabledCameras.FirstOrDefault(c => c && c.tag == "MainCamera");
 				return tagged ?? enabledCameras.FirstOrDefault(c => c);
 			}
 		}
