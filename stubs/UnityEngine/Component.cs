@@ -41,11 +41,6 @@ namespace UnityEngine
 			set { gameObject.tag = value; }
 		}
 
-		public bool CompareTag(string value)
-		{
-			return gameObject.CompareTag(value);
-		}
-
 		public T GetComponent<T>()
 		{
 			return gameObject.GetComponent<T>();
@@ -198,6 +193,7 @@ namespace UnityEngine
 		[NonSerialized] internal bool awoken;
 		[NonSerialized] internal bool onEnableCalled;
 		[NonSerialized] internal bool started;
+		[NonSerialized] internal int enabledInPass;
 
 		public MonoBehaviour()
 		{
@@ -218,6 +214,7 @@ namespace UnityEngine
 			if (enabled && !onEnableCalled)
 			{
 				onEnableCalled = true;
+				enabledInPass = FrameLoop.runningPass;
 				Messages.Call(this, "OnEnable");
 			}
 		}
