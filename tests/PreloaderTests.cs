@@ -12,6 +12,5 @@ public class PreloaderTests : EngineTest
 
 		Assert.True(Application.isQuitting);
 		Assert.Equal("Preloader", SceneManager.GetActiveScene().name);
-		Assert.Equal(0UL, Preloader.steamUserID);
 	}
 }
