@@ -76,6 +76,7 @@ public class DeploymentTests : EngineTest
 		Assert.True(infantry.flags[(int)EUnitState.Fallback]);
 		Assert.NotEqual(before, infantry.Position);
 
+		// A Ctrl-click adds to the selection and starts a selection rectangle, which the UI library's stage ends on the mouse's release.
 		Input.SetKey(KeyCode.LeftControl, true);
 		Scenes.Click(Hud("NorthFirstCavalry"));
 		Input.SetKey(KeyCode.LeftControl, false);
