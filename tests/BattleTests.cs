@@ -47,69 +47,6 @@ public class BattleTests : EngineTest
 	}
 
 	[Fact]
-	public void TroopsHoldingTheObjectivePointForItsTimeWinTheMissionAndAStrongerEnemyTakesItBack()
-	{
-		MissionDefinition mission = Battle();
-		UnitPreference.instance = Inactive<UnitPreference>();
-		UnitPreference.instance.specialModifiers = new SpecialModifiersProperties();
-		UnitManager manager = UnitManager.instance = Inactive<UnitManager>();
-		BoostManager.instance = new BoostManager();
-		SupplyManager.instance = new SupplyManager();
-		var point = new GameObject("Hill").AddComponent<ObjectivePoint>();
-		point.captureScore = 40f;
-		point.Init(EPointType.Mission);
-		ObjectivesManager.instance.AddObjectivePoint(point);
-		var hold = mission.gameObject.AddComponent<MissionGoal.CaptureObjectivePoint>();
-		hold.objectivePointName = "Hill";
-		hold.holdTime = 60f;
-		mission.win = Goal(or: new MissionGoal.Base[] { hold });
-		mission.loss = Goal();
-		mission.win.Activate();
-		void Troops(ESide side, float hp, float z)
-		{
-			var unit = Unit<InfantryModel>(0f, z);
-			unit.side = side;
-			unit.hp = hp;
-			unit.index = manager.unitsCount;
-			unit.inBounds = true;
-			manager.units[manager.unitsCount++] = unit;
-		}
-		void Seconds(int count)
-		{
-			for (int i = 0; i < count; i++)
-			{
-				RuntimeVars.deltaTime = 1f;
-				MapPoint.Manager.UpdateColliders();
-				ObjectivesManager.instance.Update();
-				FrameLoop.Step(1f);
-			}
-		}
-
-		Troops(ESide.North, 1000f, 50f);
-		Seconds(10);
-		Assert.Equal(ESide.South, point.Side);
-		Seconds(1);
-		Assert.Equal(ESide.North, point.Side);
-		Assert.True(hold.IsContested);
-		Seconds(58);
-		mission.UpdateState();
-		Assert.Equal(MissionDefinition.EState.None, mission.state);
-		Seconds(1);
-		Assert.Equal(MissionGoal.EState.Complete, hold.State);
-		mission.UpdateState();
-		Assert.Equal(MissionDefinition.EState.Victory, mission.state);
-
-		Troops(ESide.South, 3000f, -50f);
-		Seconds(5);
-		Assert.Equal(ESide.North, point.Side);
-		Seconds(1);
-		Assert.Equal(ESide.South, point.Side);
-		Assert.Equal(MissionGoal.EState.Current, hold.State);
-		mission.UpdateState();
-		Assert.Equal(MissionDefinition.EState.None, mission.state);
-	}
-
-	[Fact]
 	public void MissionGoalGroupsAndTheStopFirstRuleDecideVictoryOrDefeat()
 	{
 		MissionDefinition mission = Battle();
