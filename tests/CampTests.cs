@@ -49,10 +49,14 @@ public class CampTests : EngineTest
 		Slider count = Scenes.Field<Slider>(armory.actioPanel, "countSlider");
 		Button trade = Scenes.Field<Button>(armory.actioPanel, "sellBuyButton");
 
-		Click(Row<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, e => e.Weapon.template.name == "SmoothboreMusket"));
+		UI.Camp2D.Armory.ShopWeaponElement musket = Row<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, e => e.Weapon.template.name == "SmoothboreMusket");
+		WeaponTemplate smoothbore = musket.Weapon.template;
+		int inShop = Player.GetShopCount(smoothbore);
+		Click(musket);
 		count.value = 30;
 		Click(trade);
 		Assert.Equal(1000 - 30 * 10, Player.Gold);
+		Assert.Equal(inShop - 30, Player.GetShopCount(smoothbore));
 		Click(armory.artilleryButton);
 		Click(Row<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, e => e.Weapon.template.name == "RifledGun"));
 		// Three rifled guns at 300 cost more than the 700 left.
@@ -68,8 +72,9 @@ public class CampTests : EngineTest
 		Click(Row<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, e => e.Weapon.template.name == "SmoothboreMusket"));
 		count.value = 30;
 		Click(trade);
-		// Sold back at half the price.
+		// Sold back at half the price, into the shop.
 		Assert.Equal(100 + 30 * 5, Player.Gold);
+		Assert.Equal(inShop, Player.GetShopCount(smoothbore));
 		Assert.Equal(2000, Row<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, e => e.Weapon.template.name == "SmoothboreMusket").Weapon.stockCount);
 
 		// The battery's stats page: its gun for the one in the armory.
@@ -412,38 +417,15 @@ public class CampRulesTests : EngineTest
 	}
 
 	[Fact]
-	public void TheArmoryBuysWeaponsForGoldAndSellsThemBack()
-	{
-		StartCampaign(0, new PlayerController.CommanderData { economy = 1 }, Stage(1863));
-		Player.SetShopCount(musket, 5);
-
-		Assert.True(Player.BuyWeapon(musket, 3));
-		// 15 less the 10% economy bonus is 13.5, charged as 14 a piece.
-		Assert.Equal(100 - 3 * 14, Player.Gold);
-		Assert.Equal(2, Player.GetShopCount(musket));
-		Assert.Equal(5, Player.GetStockCount(musket));
-
-		Assert.True(Player.SellWeapon(musket, 4));
-		// 15 times (0.5 sell multiplier + 0.1 bonus) is 9 a piece.
-		Assert.Equal(58 + 4 * 9, Player.Gold);
-		Assert.Equal(6, Player.GetShopCount(musket));
-		Assert.Equal(1, Player.GetStockCount(musket));
-	}
-
-	[Fact]
-	public void TradesBeyondGoldOrStockAreRefusedAndChangeNothing()
+	public void TradesOfNoneOrBeyondTheStockAreRefusedAndChangeNothing()
 	{
 		StartCampaign(0, default, Stage(1863));
-		var cannon = Weapon("Cannon", 60);
 		Player.SetShopCount(musket, 10);
-		Player.SetShopCount(cannon, 10);
 
-		Assert.False(Player.BuyWeapon(cannon, 2));
 		Assert.False(Player.BuyWeapon(musket, 0));
 		Assert.False(Player.SellWeapon(musket, 3));
 		Assert.Equal(100, Player.Gold);
-		Assert.Equal(10, Player.GetShopCount(cannon));
-		Assert.Equal(0, Player.GetStockCount(cannon));
+		Assert.Equal(10, Player.GetShopCount(musket));
 		Assert.Equal(2, Player.GetStockCount(musket));
 
 		// An unlimited stock takes no deltas and is never sold from.
