@@ -149,6 +149,8 @@ public class BattleRunTests : EngineTest
 		Scenes.Click(Scenes.Field<Button>(load, "historicalButton"));
 		var rows = load.GetComponentsInChildren<UI.Shared.LoadGame.SlotElement>();
 		Assert.Equal(new[] { "Shiloh: Union army" }, rows.Select(row => row.Summary.slotName));
+		// The row shows the battle's date, which the save's summary holds.
+		Assert.Equal(time.ToString("d MMM yyyy"), Scenes.Field<Text>(rows[0], "inGameTime").text);
 		// Load does nothing before a save is picked.
 		int loaded = log.ToString().Length;
 		Scenes.Click(Scenes.Field<Button>(load, "loadButton"));

@@ -135,19 +135,25 @@ public class CampaignStartTests : EngineTest
 		campMenu.normalState.OnSaveClick();
 		var save = campMenu.saveState.GetComponentInChildren<UI.Shared.SaveGame.RootController>();
 		Scenes.Field<InputField>(Scenes.Field<UI.Shared.SaveGame.NewElement>(save, "newElement"), "nameInput").text = "Before Bull Run";
-		save.saveButton.onClick.Invoke();
+		Scenes.Click(save.saveButton);
 		// The saved message closes the menu.
 		Frames(120);
 		Press(KeyCode.Escape);
 		campMenu.normalState.OnExitClick();
-		Camp2DUIController.instance.windowsController.CurrentWindow.GetComponent<UI.Shared.Window.Confirmation.RootController>().OnOkClick();
+		Scenes.Click(Camp2DUIController.instance.windowsController.CurrentWindow.transform.Find("Ok"));
 		Frames(120);
 
 		ClickMenu("Load");
 		var load = Menu.pages.load.GetComponentInChildren<UI.Shared.LoadGame.RootController>();
-		load.OnCustomClick();
-		load.GetComponentsInChildren<UI.Shared.LoadGame.SlotElement>().Single().OnPointerClick(LeftClick(2));
+		Scenes.Click(Scenes.Field<Button>(load, "customButton"));
+		// A double click on the row loads it.
+		UI.Shared.LoadGame.SlotElement row = load.GetComponentsInChildren<UI.Shared.LoadGame.SlotElement>().Single();
+		Scenes.Click(row);
+		Scenes.Click(row);
 		AssertCampWithStartCorps(1);
 		Assert.Equal("North", CampaignController.instance.CampSettings.name);
+		Assert.Equal(1000, PlayerController.instance.Gold);
+		// The ids go on from the saved ones: a new one is none of the army's.
+		Assert.True(IDManager.instance.ReserveID() > PlayerController.instance.GetBrigades().Max(brigade => brigade.ID));
 	}
 }

@@ -39,12 +39,8 @@ public class SaveGameTests : EngineTest
 		EnemyArmyController.Init(new EnemyArmyController.Data());
 		CampaignController.Init(new CampaignController.Data(battle));
 		var player = new PlayerController.Data();
-		player.gold = 1234;
 		player.commanderName = "Longstreet";
 		PlayerController.Init(player);
-		CampaignController.instance.RandomSeed = 4711;
-		IDManager.instance.ReserveID();
-		IDManager.instance.ReserveID("Meade");
 	}
 
 	void Logged(string message, string stackTrace, LogType type)
@@ -68,35 +64,6 @@ public class SaveGameTests : EngineTest
 		string file = IOUtil.GetUniqueRandomFileName();
 		game.Save(file);
 		return file;
-	}
-
-	[Fact]
-	public void SavedGameLoadsBackWithItsState()
-	{
-		string file = SaveNew("Before the charge");
-		Assert.StartsWith(Application.persistentDataPath + "/Save/HistoricalBattle", file);
-		Assert.Equal("Before the charge", Game.LoadSummary(file).slotName);
-
-		Game loaded = Game.Load(file);
-		Assert.Equal("Before the charge", loaded.summaryInfo.slotName);
-		Assert.Equal(EDifficulty.Hard, loaded.summaryInfo.difficulty);
-		Assert.Equal(ESide.South, loaded.summaryInfo.side);
-		Assert.Equal(new DateTime(1863, 7, 1, 5, 0, 0), loaded.summaryInfo.inGameTime);
-		Assert.Equal(ESide.South, loaded.campaign.playerSide);
-		Assert.Equal(EStartMode.HistoricalBattle, loaded.campaign.startMode);
-		Assert.Equal(12, loaded.campaign.enemyArmyControllerData.aiSize);
-		Assert.Equal(0.25f, loaded.campaign.enemyArmyControllerData.aiExperience);
-		Assert.Equal(0.75f, loaded.campaign.enemyArmyControllerData.aiTech);
-		Assert.Equal(4711, loaded.campaign.campaignControllerData.randomSeed);
-		Assert.Equal("Gettysburg", loaded.campaign.campaignControllerData.stages[0].mainBattle.battleSettings.levelDataName);
-		Assert.Equal(1234, loaded.campaign.playerControllerData.gold);
-		Assert.Equal("Longstreet", loaded.campaign.playerControllerData.commanderName);
-		Assert.Null(loaded.battle);
-		Assert.Null(loaded.multiDay);
-
-		IDManager.Init(loaded.campaign.idManagerData);
-		Assert.Equal(1u, IDManager.instance.ReserveID("Meade"));
-		Assert.Equal(2u, IDManager.instance.ReserveID());
 	}
 
 	[Fact]

@@ -695,6 +695,8 @@ public static class Scenes
 			Advice("generalUpdate", "The general's perk", 60, army.corpsList),
 		};
 		advicer.SetActive(true);
+		// The menu opens over the pages.
+		ui.menu.transform.SetParent(root.transform, false);
 		root.SetActive(true);
 		return ui;
 	}
@@ -709,6 +711,7 @@ public static class Scenes
 		Wire(save, save.transform, 2);
 		Event(save, "OnBack").AddListener(menu.saveState.OnBackClick);
 		Template<UI.Shared.SaveGame.SlotElement>(save, "slotPrefab");
+		save.saveButton.transform.localPosition = new Vector3(300, -300, 0);
 		save.saveButton.onClick.AddListener(save.OnSaveClick);
 		var slot = Field<UI.Shared.SaveGame.NewElement>(save, "newElement");
 		Field<InputField>(slot, "nameInput").onValueChanged.AddListener(text => slot.OnNameChanged());
