@@ -20,9 +20,7 @@ public class CampaignCourseTests : EngineTest
 		MainMenuUIController menu = CampaignStartTests.Menu;
 		CampaignStartTests.ClickMenu("NewCampaign");
 		menu.pages.campaignIntro.OnNextClick();
-		menu.pages.chooseWestPointAcademy.OnNextClick();
-		menu.pages.chooseMexicanWar.OnNextClick();
-		menu.pages.choosePeaceTime.OnNextClick();
+		CampaignStartTests.ChoosePaths();
 		menu.pages.chooseSideCampaign.OnNorthClick();
 		menu.pages.chooseDifficultyCampaign.OnNormalClick();
 		menu.pages.takeALead.nameField.text = "Grant";
@@ -30,7 +28,7 @@ public class CampaignCourseTests : EngineTest
 		{
 			Scenes.Click(menu.pages.takeALead.advicerToggle);
 		}
-		menu.pages.takeALead.OnNextClick();
+		Scenes.Click(menu.pages.takeALead.applyButton);
 		Scenes.WaitForLoad(() => BattleUIController.instance != null);
 	}
 

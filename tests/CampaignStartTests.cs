@@ -38,9 +38,18 @@ public class CampaignStartTests : EngineTest
 		Scenes.Click(page.GetComponentsInChildren<UIPage_MainMenu_ChooseOwnBattle_SceneElement>().First());
 		Scenes.Click(Scenes.Field<Button>(page, "continueButton"));
 		Assert.Equal(MainMenuUIController.EPage.ChooseSideBasic, Menu.CurrentPage);
-		Menu.pages.chooseSideBasic.OnNorthClick();
-		Menu.pages.chooseDifficultyBasic.OnNormalClick();
+		Scenes.Click(Scenes.Field<Button>(Menu.pages.chooseSideBasic, "northButton"));
+		Scenes.Click(Menu.pages.chooseDifficultyBasic.transform.Find("OnNormalClick"));
 		Assert.Equal(MainMenuUIController.EPage.ChooseCustomScenario, Menu.CurrentPage);
+	}
+
+	/// <summary>Clicks the first choice of each campaign path page (the academy, the Mexican War, peace time).</summary>
+	internal static void ChoosePaths()
+	{
+		foreach (UIPage_MainMenu_ChooseAncestry path in new[] { Menu.pages.chooseWestPointAcademy, Menu.pages.chooseMexicanWar, Menu.pages.choosePeaceTime })
+		{
+			Scenes.Click(path.GetComponentsInChildren<UIPage_MainMenu_ChooseAncestry_Element>().Single(choice => choice.choice == 0));
+		}
 	}
 
 	void AssertCampWithStartCorps(int academyOfficers)
@@ -66,17 +75,25 @@ public class CampaignStartTests : EngineTest
 		ToMainMenu();
 		ClickMenu("NewCampaign");
 		Menu.pages.campaignIntro.OnNextClick();
-		Menu.pages.chooseWestPointAcademy.OnNextClick();
-		Menu.pages.chooseMexicanWar.OnNextClick();
-		Menu.pages.choosePeaceTime.OnNextClick();
+		ChoosePaths();
 		Menu.pages.chooseSideCampaign.OnSouthClick();
 		Menu.pages.chooseDifficultyCampaign.OnNormalClick();
 		UIPage_MainMenu_TakeALead lead = Menu.pages.takeALead;
+		// The page shows the difficulty's rank and the side's flag, and the commander that the three paths' choices
+		// sum to, with the game settings' bonuses for those points.
+		Assert.Same(Menu.pages.chooseDifficultyCampaign.rankSouth[1], lead.rankImg.sprite);
+		Assert.Same(lead.southFlag, lead.sideFlag.sprite);
+		Assert.Equal("2", lead.training.valueText.text);
+		Assert.Equal("-6%", lead.veteranCostValueText.text);
+		Assert.Equal("5%", lead.unitRestoreValueText.text);
+		Assert.Equal("0%", lead.discountValueText.text);
+		Assert.Equal("5 %", lead.ammoValueText.text);
+		Assert.Equal(I2.Loc.ScriptLocalization.Get("Shared/CommanderBonus/EnemyInfoNone"), lead.enemyInfoValueText.text);
 		// Without a name there is nothing to apply.
 		Assert.False(lead.applyButton.gameObject.activeSelf);
 		lead.nameField.text = "Longstreet";
 		Assert.True(lead.applyButton.gameObject.activeSelf);
-		lead.OnNextClick();
+		Scenes.Click(lead.applyButton);
 		Frames(120);
 
 		Assert.Equal("BullRun", SceneManager.GetActiveScene().name);

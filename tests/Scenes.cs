@@ -133,6 +133,8 @@ public static class Scenes
 		lead.southFlag = Resources.Load<Sprite>("GUI/Flags/South");
 		lead.nameField.onValueChanged.AddListener(text => lead.OnNameChanged());
 		lead.advicerToggle.transform.localPosition = new Vector3(0, -300, 0);
+		lead.applyButton.transform.localPosition = new Vector3(400, -300, 0);
+		lead.applyButton.onClick.AddListener(lead.OnNextClick);
 		UIPage_MainMenu_ChooseHistoricalBattle historical = pages.chooseHistoricalBattle = Page<UIPage_MainMenu_ChooseHistoricalBattle>(root);
 		Template<UIPage_MainMenu_ChooseHistoricalBattle_SceneElement>(historical);
 		var list = Field<ScrollRect>(historical, "scenesScroll");
