@@ -110,9 +110,14 @@ public class BattleRunTests : EngineTest
 		RunUntil(() => false, 60);
 		Assert.Equal(ESide.North, landing.Side);
 		Assert.Equal(ESide.North, station.Side);
+		// The guns fire, and the depot fills them up again.
 		UnitModel guns = Units().Single(unit => unit.side == ESide.North && unit.kind == EUnitKind.Artillery);
-		Assert.True(depot.CurrentSupplyCost < depot.MaxSupplyCost);
-		Assert.True(guns.ammunitionFireCost > 0f && guns.ammunitionCurrentCost > guns.ammunitionTotalCost - guns.ammunitionFireCost);
+		RunUntil(() => guns.ammunitionCurrentCost < guns.ammunitionTotalCost, 100);
+		Assert.True(guns.ammunitionCurrentCost < guns.ammunitionTotalCost);
+		float supply = depot.CurrentSupplyCost;
+		RunUntil(() => guns.ammunitionCurrentCost == guns.ammunitionTotalCost, 20);
+		Assert.Equal(guns.ammunitionTotalCost, guns.ammunitionCurrentCost);
+		Assert.True(depot.CurrentSupplyCost < supply);
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
