@@ -66,7 +66,7 @@ public class AdviceTests : EngineTest
 		AdviceCampElement panel = camp.adviceElements.Single();
 
 		// The first click on the mode selector keeps the army page and, a frame on, shows the advice to look over the army.
-		camp.staticContent.modeSelector.OnPointerClick(CampaignStartTests.LeftClick(1));
+		Scenes.Click(camp.staticContent.modeSelector);
 		Frames(1);
 		Assert.Equal(Camp2DUIController.EPage.Army, camp.CurrentPage);
 		Assert.True(panel.gameObject.activeSelf);
@@ -76,7 +76,7 @@ public class AdviceTests : EngineTest
 
 		Scenes.Click(panel.GetComponentInChildren<Button>());
 		Assert.False(AdviceManagerCamp.instance.blocker.activeSelf);
-		camp.staticContent.modeSelector.OnPointerClick(CampaignStartTests.LeftClick(1));
+		Scenes.Click(camp.staticContent.modeSelector);
 		Frames(1);
 		Assert.Equal(Camp2DUIController.EPage.Map, camp.CurrentPage);
 		Assert.False(panel.gameObject.activeSelf);

@@ -25,14 +25,8 @@ public class CampTests : EngineTest
 	/// <summary>Clicks the page's header button.</summary>
 	internal static void Open(EPage page)
 	{
-		Camp.staticContent.GetComponentsInChildren<UI.Camp2D.StaticContent.PageHeaderButton>().Single(b => b.name == page.ToString()).OnPointerClick(CampaignStartTests.LeftClick(1));
+		Scenes.Click(Camp.staticContent.GetComponentsInChildren<UI.Camp2D.StaticContent.PageHeaderButton>().Single(b => b.name == page.ToString()));
 		Assert.Equal(page, Camp.CurrentPage);
-	}
-
-	/// <summary>A left click on a button or a list row.</summary>
-	internal static void Click(Component target)
-	{
-		((IPointerClickHandler)target).OnPointerClick(CampaignStartTests.LeftClick(1));
 	}
 
 	static T Row<T>(Component list, System.Func<T, bool> match) where T : Component
@@ -52,26 +46,26 @@ public class CampTests : EngineTest
 		UI.Camp2D.Armory.ShopWeaponElement musket = Row<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, e => e.Weapon.template.name == "SmoothboreMusket");
 		WeaponTemplate smoothbore = musket.Weapon.template;
 		int inShop = Player.GetShopCount(smoothbore);
-		Click(musket);
+		Scenes.Click(musket);
 		count.value = 30;
-		Click(trade);
+		Scenes.Click(trade);
 		Assert.Equal(1000 - 30 * 10, Player.Gold);
 		Assert.Equal(inShop - 30, Player.GetShopCount(smoothbore));
-		Click(armory.artilleryButton);
-		Click(Row<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, e => e.Weapon.template.name == "RifledGun"));
+		Scenes.Click(armory.artilleryButton);
+		Scenes.Click(Row<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, e => e.Weapon.template.name == "RifledGun"));
 		// Three rifled guns at 300 cost more than the 700 left.
 		count.value = 3;
 		Assert.False(trade.interactable);
-		Click(trade);
+		Scenes.Click(trade);
 		Assert.Equal(700, Player.Gold);
 		count.value = 2;
-		Click(trade);
+		Scenes.Click(trade);
 		Assert.Equal(100, Player.Gold);
 
-		Click(armory.infantryButton);
-		Click(Row<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, e => e.Weapon.template.name == "SmoothboreMusket"));
+		Scenes.Click(armory.infantryButton);
+		Scenes.Click(Row<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, e => e.Weapon.template.name == "SmoothboreMusket"));
 		count.value = 30;
-		Click(trade);
+		Scenes.Click(trade);
 		// Sold back at half the price, into the shop.
 		Assert.Equal(100 + 30 * 5, Player.Gold);
 		Assert.Equal(inShop, Player.GetShopCount(smoothbore));
@@ -80,11 +74,11 @@ public class CampTests : EngineTest
 		// The battery's stats page: its gun for the one in the armory.
 		Open(EPage.Army);
 		BrigadeModelInitData battery = Player.GetBrigade("NorthBattery");
-		Click(Camp.pages.army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(e => e.Brigade == battery));
-		Click(Camp.pages.army.brigadeInfo.statsState.weaponPanel);
+		Scenes.Click(Camp.pages.army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(e => e.Brigade == battery));
+		Scenes.Click(Camp.pages.army.brigadeInfo.statsState.weaponPanel);
 		UI.Camp2D.Army.BrigadeInfo.WeaponState.RootController weapons = Camp.pages.army.brigadeInfo.weaponState;
-		Click(Row<UI.Camp2D.Army.BrigadeInfo.WeaponState.StockWeaponElement>(weapons, e => e.Weapon.name == "RifledGun"));
-		Click(Scenes.Field<Button>(weapons, "applyButton"));
+		Scenes.Click(Row<UI.Camp2D.Army.BrigadeInfo.WeaponState.StockWeaponElement>(weapons, e => e.Weapon.name == "RifledGun"));
+		Scenes.Click(Scenes.Field<Button>(weapons, "applyButton"));
 		Assert.Equal("RifledGun", battery.weaponTemplate.name);
 		Assert.Equal(0, Player.GetStockCount(battery.weaponTemplate));
 		Assert.Equal(250, Player.Gold);
@@ -120,7 +114,7 @@ public class CampTests : EngineTest
 		Assert.Equal("North camp", name.text);
 		name.text = "";
 		Assert.False(save.saveButton.interactable);
-		Click(save.saveButton);
+		Scenes.Click(save.saveButton);
 		Assert.False(Directory.Exists(RuntimeVars.savedGameFolder));
 
 		// Back from the save list closes the menu; Escape opens it again.
@@ -145,37 +139,37 @@ public class CampTests : EngineTest
 		Button action = Scenes.Field<Button>(barracks.actioPanel, "sellBuyButton");
 		GOAP.UnitOfficer cadet = Player.AcademyOfficers.Single();
 
-		Click(Row<UI.Camp2D.Barracks.AcademyOfficerElement>(barracks.academyPanel, e => e.Officer == cadet));
-		Click(action);
+		Scenes.Click(Row<UI.Camp2D.Barracks.AcademyOfficerElement>(barracks.academyPanel, e => e.Officer == cadet));
+		Scenes.Click(action);
 		Assert.Equal(1000 - Config.gameSettings.officer.GetBuyPrice(cadet.Experience), Player.Gold);
 		Assert.Same(cadet, Player.GetReserveOfficer(cadet.id));
 		Assert.Empty(Player.AcademyOfficers);
 
-		Click(Row<UI.Camp2D.Barracks.ReserveOfficerElement>(barracks.reservePanel, e => e.Officer == cadet));
-		Click(action);
-		Camp.windowsController.CurrentWindow.GetComponent<UI.Shared.Window.Confirmation.RootController>().OnCancelClick();
+		Scenes.Click(Row<UI.Camp2D.Barracks.ReserveOfficerElement>(barracks.reservePanel, e => e.Officer == cadet));
+		Scenes.Click(action);
+		Scenes.Click(Camp.windowsController.CurrentWindow.transform.Find("Cancel"));
 		Assert.Same(cadet, Player.GetReserveOfficer(cadet.id));
-		Click(action);
-		Camp.windowsController.CurrentWindow.GetComponent<UI.Shared.Window.Confirmation.RootController>().OnOkClick();
+		Scenes.Click(action);
+		Scenes.Click(Camp.windowsController.CurrentWindow.transform.Find("Ok"));
 		Assert.Null(Player.GetReserveOfficer(cadet.id));
 
 		// Recruits, then veterans for gold, fill a brigade of the army page.
 		Open(EPage.Army);
 		BrigadeModelInitData brigade = Player.GetBrigade("NorthBrigade1");
-		Click(Camp.pages.army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(e => e.Brigade == brigade));
+		Scenes.Click(Camp.pages.army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(e => e.Brigade == brigade));
 		UI.Camp2D.Army.BrigadeInfo.StatsState.RootController stats = Camp.pages.army.brigadeInfo.statsState;
 		Slider soldiers = Scenes.Field<Slider>(stats.soldiersPanel, "soldiersSlider");
 		Button apply = Scenes.Field<Button>(stats.upgradePanel, "applyButton");
 		int recruits = Player.Recruits, gold = Player.Gold;
 		soldiers.value = 1200 / brigade.weaponTemplate.cannonRequiredStaff;
-		Click(apply);
+		Scenes.Click(apply);
 		Assert.Equal(1200, brigade.IntHP);
 		Assert.Equal(recruits - 200, Player.Recruits);
 		Assert.Equal(gold, Player.Gold);
 		Scenes.Field<Toggle>(stats.soldiersPanel, "veteranToggle").isOn = true;
 		soldiers.value = 1300 / brigade.weaponTemplate.cannonRequiredStaff;
 		int cost = stats.upgradePanel.VeteranCost;
-		Click(apply);
+		Scenes.Click(apply);
 		Assert.Equal(1300, brigade.IntHP);
 		Assert.True(cost > 0);
 		Assert.Equal(gold - cost, Player.Gold);
@@ -205,49 +199,52 @@ public class CampTests : EngineTest
 		UI.Camp2D.Army.RootController army = Camp.pages.army;
 		Assert.Equal(EPage.Army, Camp.CurrentPage);
 		CorpsController first = ArmyOrderController.instance.PlayerCorps.Single();
-		Click(army.corpsList.GetComponentInChildren<UI.Camp2D.Army.CorpsList.NewElement>());
+		Scenes.Click(army.corpsList.GetComponentInChildren<UI.Camp2D.Army.CorpsList.NewElement>());
 		// Its commander picked through the officer panel: Apply refuses until a row is picked.
-		Click(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.OfficerPanel>());
+		Scenes.Click(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.OfficerPanel>());
 		var select = army.corpsNew.officerState.GetComponentInChildren<UI.Shared.SelectOfficer.RootController>();
 		Button pick = Scenes.Field<Button>(select, "applyButton");
-		Click(pick);
+		Scenes.Click(pick);
 		Assert.True(select.gameObject.activeInHierarchy);
-		Click(select.GetComponentsInChildren<MonoBehaviour>().Single(row => row.GetType().Name == "ReserveElement" && Officer(row).LastName == "Cutler"));
-		Click(pick);
-		Click(Scenes.Field<Button>(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.CreatePanel>(), "createButton"));
+		Scenes.Click(select.GetComponentsInChildren<MonoBehaviour>().Single(row => row.GetType().Name == "ReserveElement" && Officer(row).LastName == "Cutler"));
+		Scenes.Click(pick);
+		Scenes.Click(Scenes.Field<Button>(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.CreatePanel>(), "createButton"));
 		CorpsController second = ArmyOrderController.instance.PlayerCorps[1];
 		Assert.Equal("Cutler", second.Commander.Officer.LastName);
 
 		// A brigade dropped on the new corps finds no division to take it.
-		Click(CorpsRow(first));
+		Scenes.Click(CorpsRow(first));
 		var brigade = army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().First();
 		uint moved = brigade.Brigade.ID;
 		Drop(brigade, CorpsRow(second));
-		Camp.windowsController.CurrentWindow.GetComponent<UI.Shared.Window.Confirmation.RootController>().OnOkClick();
+		Scenes.Click(Camp.windowsController.CurrentWindow.transform.Find("Ok"));
 		Assert.Contains(moved, first.divisions[0].units);
 
-		Click(CorpsRow(second));
-		Click(army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>());
-		Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
+		Scenes.Click(CorpsRow(second));
+		Scenes.Click(army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>());
+		Scenes.Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
 		Assert.Equal("Meredith", second.divisions.Single().officer.LastName);
-		Click(CorpsRow(first));
+		Scenes.Click(CorpsRow(first));
 		Drop(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(b => b.Brigade.ID == moved), CorpsRow(second));
 		Assert.Equal(new[] { moved }, second.divisions[0].units);
 
 		// The moved brigade gets the reserve's lieutenant colonel, then is disbanded: soldiers, weapons and officer go back.
-		Click(CorpsRow(second));
-		Click(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single());
-		Click(army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.StatsState.OfficerPanel>());
+		Scenes.Click(CorpsRow(second));
+		Scenes.Click(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single());
+		Scenes.Click(army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.StatsState.OfficerPanel>());
 		var reserve = army.brigadeInfo.officerState.GetComponentsInChildren<MonoBehaviour>().Single(row => row.GetType().Name == "ReserveElement");
 		GOAP.UnitOfficer cadet = Officer(reserve);
-		((IPointerClickHandler)reserve).OnPointerClick(CampaignStartTests.LeftClick(2));
+		Scenes.Click(reserve);
+		Scenes.Click(reserve);
 		BrigadeModelInitData brigadeData = Player.GetBrigade(moved);
 		Assert.Same(cadet, brigadeData.Officer);
 		Assert.Null(Player.GetReserveOfficer(cadet.id));
 		int recruits = Player.Recruits;
 		BaseUnitData pool = Player.RecruitsData;
-		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.Header>().OnDismissClick();
+		Scenes.Click(Scenes.Field<Button>(army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.Header>(), "deleteButon"));
 		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.DismissConfirmation>().OnOkClick();
+		// A frame lays the division out again without the brigade.
+		Frames(1);
 		Assert.Empty(second.divisions[0].units);
 		Assert.Equal(recruits + brigadeData.IntHP, Player.Recruits);
 		// A start brigade's men are no greener than the recruits they join.
@@ -255,16 +252,16 @@ public class CampTests : EngineTest
 		Assert.Same(cadet, Player.GetReserveOfficer(cadet.id));
 
 		// A new battery of two guns for the empty division, its rifled guns bought from the shop.
-		Click(army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.NewBrigade.NormalState>());
-		Click(army.brigadeNew.GetComponentInChildren<UI.Camp2D.Army.BrigadeNew.KindState.RootController>().transform.Find("OnArtilleryClick").GetComponent<Button>());
+		Scenes.Click(army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.NewBrigade.NormalState>());
+		Scenes.Click(army.brigadeNew.GetComponentInChildren<UI.Camp2D.Army.BrigadeNew.KindState.RootController>().transform.Find("OnArtilleryClick").GetComponent<Button>());
 		Scenes.Field<Slider>(army.brigadeNew.statsState.soldiersPanel, "soldiersSlider").value = 2;
-		Click(army.brigadeNew.statsState.weaponPanel);
+		Scenes.Click(army.brigadeNew.statsState.weaponPanel);
 		UI.Camp2D.Army.BrigadeNew.WeaponState.RootController weapons = army.brigadeNew.weaponState;
-		Click(Row<UI.Camp2D.Army.BrigadeNew.WeaponState.StockWeaponElement>(weapons, e => e.Weapon.name == "RifledGun"));
-		Click(Scenes.Field<Button>(weapons, "applyButton"));
+		Scenes.Click(Row<UI.Camp2D.Army.BrigadeNew.WeaponState.StockWeaponElement>(weapons, e => e.Weapon.name == "RifledGun"));
+		Scenes.Click(Scenes.Field<Button>(weapons, "applyButton"));
 		recruits = Player.Recruits;
 		int gold = Player.Gold;
-		Click(Scenes.Field<Button>(army.brigadeNew.statsState.createPanel, "createButton"));
+		Scenes.Click(Scenes.Field<Button>(army.brigadeNew.statsState.createPanel, "createButton"));
 		BrigadeModelInitData created = Player.GetBrigade(second.divisions[0].units.Single());
 		Assert.Equal("RifledGun", created.weaponTemplate.name);
 		Assert.Equal(40, created.IntHP);
@@ -285,7 +282,7 @@ public class CampTests : EngineTest
 		Button apply = Scenes.Field<Button>(stats, "applyButton");
 		// The commander's points are all spent.
 		Assert.False(increase.interactable);
-		Click(increase);
+		Scenes.Click(increase);
 		Assert.False(apply.interactable);
 
 		// A battle's reward of one career point.
@@ -293,9 +290,9 @@ public class CampTests : EngineTest
 		Open(EPage.Army);
 		Open(EPage.Career);
 		ArmyCapacity before = Player.ArmyCapacity;
-		Click(increase);
+		Scenes.Click(increase);
 		Assert.False(increase.interactable);
-		Click(apply);
+		Scenes.Click(apply);
 		Assert.Equal(1, Player.Commander.organization);
 		Assert.Equal(before.brigades + 2, Player.ArmyCapacity.brigades);
 		Assert.False(apply.interactable);
@@ -307,7 +304,7 @@ public class CampTests : EngineTest
 	{
 		ToOwnBattleCamp();
 		Assert.False(Camp.staticContent.modeSelector.gameObject.activeSelf);
-		Click(Camp.staticContent.battleStartPanel);
+		Scenes.Click(Camp.staticContent.battleStartPanel);
 		Scenes.WaitForLoad(() => BattleUIController.instance != null);
 		Assert.Equal("BullRun", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 		Assert.Equal("BullRun_North", CampaignController.instance.CurrentBattle.battleSettings.levelDataName);

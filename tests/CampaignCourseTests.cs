@@ -120,7 +120,7 @@ public class CampaignCourseTests : EngineTest
 	/// <summary>Switches to the Map page, closes the poster with a key and starts the battle shown.</summary>
 	static void StartTheNextBattle()
 	{
-		Camp.staticContent.modeSelector.OnPointerClick(CampaignStartTests.LeftClick(1));
+		Scenes.Click(Camp.staticContent.modeSelector);
 		CampaignStartTests.Press(KeyCode.Space);
 		Scenes.Field<UI.Camp2D.Map.CurrentBattleInfo.RootController>(Camp.pages.map, "currentBattleInfo").OnBattleClick();
 		Scenes.WaitForLoad(() => BattleUIController.instance != null);
@@ -164,13 +164,13 @@ public class CampaignCourseTests : EngineTest
 		CampTests.Open(Camp2DUIController.EPage.Army);
 		UI.Camp2D.Army.RootController army = Camp.pages.army;
 		BrigadeModelInitData brigade = PlayerController.instance.GetBrigade("NorthBrigade1");
-		CampTests.Click(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(e => e.Brigade == brigade));
+		Scenes.Click(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(e => e.Brigade == brigade));
 		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.Header>().OnStatsClick();
 		var fought = army.brigadeInfo.GetComponentsInChildren<UI.Camp2D.Army.BrigadeInfo.InfoState.BattleElement>().Single();
 		Assert.Equal("Bull Run: Union army", Scenes.Field<Text>(fought, "battleName").text);
 
 		// The Map page opens with the enemy's poster, and shows the next stage's battle.
-		Camp.staticContent.modeSelector.OnPointerClick(CampaignStartTests.LeftClick(1));
+		Scenes.Click(Camp.staticContent.modeSelector);
 		Assert.Equal(Camp2DUIController.EPage.Map, Camp.CurrentPage);
 		Assert.Same(Camp.windows.poster, Camp.windowsController.CurrentWindow);
 		Assert.Contains("Grant", Camp.windows.poster.GetComponentsInChildren<UI.Camp2D.Poster.Element>().First().GetComponentsInChildren<Text>().Select(text => text.text).Aggregate((a, b) => a + b));
@@ -215,7 +215,7 @@ public class CampaignCourseTests : EngineTest
 		int recruits = PlayerController.instance.Recruits;
 
 		UI.Camp2D.Army.FameShop.RootController shop = Camp.pages.army.fameShop;
-		Scenes.Field<Button>(Camp.staticContent.resPanel, "fameShopButton").onClick.Invoke();
+		Scenes.Click(Scenes.Field<Button>(Camp.staticContent.resPanel, "fameShopButton"));
 		Assert.True(shop.gameObject.activeInHierarchy);
 		UI.Camp2D.Army.FameShop.Element[] offers = shop.GetComponentsInChildren<UI.Camp2D.Army.FameShop.Element>();
 		Assert.Equal(new[] { "10", "15", "20" }, offers.Select(offer => Offer<Text>(offer, "costText").text).OrderBy(cost => cost));
@@ -223,14 +223,14 @@ public class CampaignCourseTests : EngineTest
 		UI.Camp2D.Army.FameShop.Element gold = offers.OfType<UI.Camp2D.Army.FameShop.GoldElement>().Single();
 		UI.Camp2D.Army.FameShop.Element men = offers.OfType<UI.Camp2D.Army.FameShop.RecruitsElement>().Single();
 		Assert.True(Offer<GameObject>(gold, "disableGo").activeSelf);
-		gold.OnPointerClick(CampaignStartTests.LeftClick(1));
+		Scenes.Click(gold);
 		Assert.Null(shop.SelectedElement);
 		Button order = Scenes.Field<Button>(shop, "orderButton");
 		Assert.False(order.interactable);
 		Assert.False(Offer<GameObject>(men, "disableGo").activeSelf);
-		men.OnPointerClick(CampaignStartTests.LeftClick(1));
+		Scenes.Click(men);
 		Assert.True(order.interactable);
-		order.onClick.Invoke();
+		Scenes.Click(order);
 
 		Assert.Equal(20, PlayerController.instance.Reputation);
 		Assert.Equal(recruits + 400, PlayerController.instance.Recruits);

@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -21,11 +20,6 @@ public class CampaignStartTests : EngineTest
 	internal static void ClickMenu(string button)
 	{
 		Scenes.Click(Menu.rightPanel.contentGO.transform.Find(button));
-	}
-
-	internal static PointerEventData LeftClick(int count)
-	{
-		return new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = count };
 	}
 
 	/// <summary>Own Battle, the first battle of the list, the North side, Normal: the custom scenario page is open.</summary>
@@ -124,8 +118,8 @@ public class CampaignStartTests : EngineTest
 		Assert.Equal(5000, PlayerController.instance.Gold);
 		// The custom camp's capacity lets the corps form a second division below the first.
 		UI.Camp2D.Army.RootController army = Camp2DUIController.instance.pages.army;
-		CampTests.Click(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>().Last());
-		CampTests.Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
+		Scenes.Click(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>().Last());
+		Scenes.Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
 		CorpsController corps = ArmyOrderController.instance.PlayerCorps.Single();
 		Assert.Equal(2, corps.divisions.Count);
 		Assert.NotNull(corps.divisions[1].officer);

@@ -131,15 +131,15 @@ public class DeploymentTests : EngineTest
 		CampTests.ToOwnBattleCamp();
 		UI.Camp2D.Army.RootController army = Camp2DUIController.instance.pages.army;
 		CorpsController first = ArmyOrderController.instance.PlayerCorps.Single();
-		CampTests.Click(army.corpsList.GetComponentInChildren<UI.Camp2D.Army.CorpsList.NewElement>());
-		CampTests.Click(Scenes.Field<Button>(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.CreatePanel>(), "createButton"));
+		Scenes.Click(army.corpsList.GetComponentInChildren<UI.Camp2D.Army.CorpsList.NewElement>());
+		Scenes.Click(Scenes.Field<Button>(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.CreatePanel>(), "createButton"));
 		CorpsController second = ArmyOrderController.instance.PlayerCorps[1];
-		CampTests.Click(CampTests.CorpsRow(second));
-		CampTests.Click(army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>());
-		CampTests.Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
-		CampTests.Click(CampTests.CorpsRow(first));
+		Scenes.Click(CampTests.CorpsRow(second));
+		Scenes.Click(army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>());
+		Scenes.Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
+		Scenes.Click(CampTests.CorpsRow(first));
 		CampTests.Drop(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(b => b.Brigade.strID == "NorthBattery"), CampTests.CorpsRow(second));
-		CampTests.Click(Camp2DUIController.instance.staticContent.battleStartPanel);
+		Scenes.Click(Camp2DUIController.instance.staticContent.battleStartPanel);
 		Scenes.WaitForLoad(() => BattleUIController.instance != null);
 
 		UI.Battle.Deploy.RootController deploy = BattleUIController.instance.pages.deploy;

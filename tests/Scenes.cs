@@ -545,22 +545,36 @@ public static class Scenes
 		foreach (Component hidden in new Component[] { army.brigadeInfo, army.brigadeNew, army.corpsInfo, army.corpsNew, army.divisionInfo, army.divisionNew, army.fameShop })
 		{
 			hidden.gameObject.SetActive(false);
+			hidden.transform.localPosition = new Vector3(500, 0, 0);
 		}
 		Template<UI.Camp2D.Army.CorpsList.CorpsElement>(army.corpsList, "generalPrefab");
+		Rows(army.corpsList, "generalPrefab", -900, 420, 150);
+		GameObject newCorps = army.corpsList.GetComponentInChildren<UI.Camp2D.Army.CorpsList.NewElement>(true).gameObject;
+		newCorps.AddComponent<Image>();
+		newCorps.AddComponent<LayoutElement>().preferredWidth = 150;
 		foreach (string offer in new[] { "Officer", "Weapon", "Gold", "Recruits" })
 		{
 			Template(typeof(UI.Camp2D.Army.FameShop.Element).Assembly.GetType("UI.Camp2D.Army.FameShop." + offer + "Element"), army.fameShop, offer.ToLower() + "ElementPrefab");
+			Rows(army.fameShop, offer.ToLower() + "ElementPrefab", 200, 0);
 		}
 		Field<Button>(army.fameShop, "orderButton").onClick.AddListener(army.fameShop.OnOrderClick);
+		Field<Button>(army.fameShop, "orderButton").transform.localPosition = new Vector3(0, -300, 0);
 		Template<UI.Camp2D.Army.CorpsContent.DivisionElement>(army.corpsContent, "divisionPrefab");
 		var division = army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionElement>(true);
 		Template<UI.Camp2D.Army.CorpsContent.BrigadeElement>(division, "brigadePrefab");
 		var newBrigade = (UI.Camp2D.Army.CorpsContent.NewBrigade.RootController)Part(typeof(UI.Camp2D.Army.CorpsContent.NewBrigade.RootController), division.transform, 3);
 		Field<GameObject>(newBrigade, "normalState").AddComponent<UI.Camp2D.Army.CorpsContent.NewBrigade.NormalState>();
+		Field<GameObject>(newBrigade, "normalState").AddComponent<Image>();
+		Rows(army.corpsContent, "divisionPrefab", -900, 150, 600);
+		Rows(division, "brigadePrefab", 0, 0, 100);
+		newBrigade.gameObject.AddComponent<LayoutElement>().preferredWidth = 100;
+		division.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>(true).gameObject.AddComponent<LayoutElement>().preferredWidth = 100;
 		typeof(UI.Camp2D.Army.CorpsContent.DivisionElement).GetField("createBrigade", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(division, newBrigade);
 		UI.Camp2D.Army.BrigadeNew.StatsState.RootController newStats = army.brigadeNew.statsState;
 		Field<Slider>(newStats.soldiersPanel, "soldiersSlider").onValueChanged.AddListener(value => newStats.soldiersPanel.UpdateSoldiersText());
 		Field<Button>(newStats.createPanel, "createButton").onClick.AddListener(newStats.OnCreateClick);
+		Field<Button>(newStats.createPanel, "createButton").transform.localPosition = new Vector3(0, -300, 0);
+		newStats.weaponPanel.transform.localPosition = new Vector3(-150, 250, 0);
 		var kind = Field<UI.Camp2D.Army.BrigadeNew.KindState.RootController>(army.brigadeNew, "kindState");
 		UnityAction[] kinds = { kind.OnInfantryClick, kind.OnCavalryClick, kind.OnArtilleryClick, kind.OnSkirmisherClick };
 		for (int i = 0; i < kinds.Length; i++)
@@ -570,10 +584,14 @@ public static class Scenes
 			button.AddComponent<Button>().onClick.AddListener(kinds[i]);
 		}
 		Template<UI.Camp2D.Army.BrigadeNew.WeaponState.StockWeaponElement>(army.brigadeNew.weaponState, "weaponPrefab");
+		Rows(army.brigadeNew.weaponState, "weaponPrefab", -300, 250);
 		Field<Button>(army.brigadeNew.weaponState, "applyButton").onClick.AddListener(army.brigadeNew.weaponState.OnApplyClick);
+		Field<Button>(army.brigadeNew.weaponState, "applyButton").transform.localPosition = new Vector3(300, -300, 0);
 		Field<Button>(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.CreatePanel>(true), "createButton").onClick.AddListener(army.corpsNew.OnCreateClick);
-		Part(typeof(UI.Camp2D.Army.CorpsNew.StatsState.OfficerPanel), Field<Component>(army.corpsNew, "statsState").transform);
+		Field<Button>(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.CreatePanel>(true), "createButton").transform.localPosition = new Vector3(0, -300, 0);
+		Part(typeof(UI.Camp2D.Army.CorpsNew.StatsState.OfficerPanel), Field<Component>(army.corpsNew, "statsState").transform).transform.localPosition = new Vector3(150, 250, 0);
 		Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(true), "createButton").onClick.AddListener(army.divisionNew.OnCreateClick);
+		Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(true), "createButton").transform.localPosition = new Vector3(0, -300, 0);
 		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.StatsState.WeaponPanel>(true).gameObject.AddComponent<MouseOver>();
 		UI.Camp2D.Army.BrigadeInfo.StatsState.RootController brigadeStats = army.brigadeInfo.statsState;
 		UI.Camp2D.Army.BrigadeInfo.StatsState.SoldiersPanel soldiers = brigadeStats.soldiersPanel;
@@ -582,7 +600,15 @@ public static class Scenes
 		rookie.onValueChanged.AddListener(on => { veteran.isOn = !on; soldiers.OnLevelChange(); });
 		veteran.onValueChanged.AddListener(on => { rookie.isOn = !on; soldiers.OnLevelChange(); });
 		Field<Button>(brigadeStats.upgradePanel, "applyButton").onClick.AddListener(brigadeStats.OnApplyClick);
+		Field<Button>(brigadeStats.upgradePanel, "applyButton").transform.localPosition = new Vector3(0, -300, 0);
+		brigadeStats.weaponPanel.transform.localPosition = new Vector3(-150, 250, 0);
+		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.StatsState.OfficerPanel>(true).transform.localPosition = new Vector3(150, 250, 0);
+		var brigadeHeader = army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.Header>(true);
+		Field<Button>(brigadeHeader, "deleteButon").transform.localPosition = new Vector3(0, 400, 0);
+		Field<Button>(brigadeHeader, "deleteButon").onClick.AddListener(brigadeHeader.OnDismissClick);
 		Template<UI.Camp2D.Army.BrigadeInfo.WeaponState.StockWeaponElement>(army.brigadeInfo.weaponState, "weaponPrefab");
+		Rows(army.brigadeInfo.weaponState, "weaponPrefab", -300, 250);
+		Field<Button>(army.brigadeInfo.weaponState, "applyButton").transform.localPosition = new Vector3(300, -300, 0);
 		Template<UI.Camp2D.Army.BrigadeInfo.InfoState.BattleElement>(Field<Component>(army.brigadeInfo, "infoState"), "battleElement");
 		Field<Button>(army.brigadeInfo.weaponState, "applyButton").onClick.AddListener(army.brigadeInfo.weaponState.OnApplyClick);
 		foreach (MonoBehaviour state in army.GetComponentsInChildren<MonoBehaviour>(true))
@@ -592,34 +618,54 @@ public static class Scenes
 				var select = (UI.Shared.SelectOfficer.RootController)Part(typeof(UI.Shared.SelectOfficer.RootController), state.transform, 2);
 				Template(typeof(UI.Shared.SelectOfficer.RootController).Assembly.GetType("UI.Shared.SelectOfficer.ReserveElement"), select, "reserveOfficerPrefab");
 				Template(typeof(UI.Shared.SelectOfficer.RootController).Assembly.GetType("UI.Shared.SelectOfficer.AcademyElement"), select, "academyOfficerPrefab");
+				Rows(select, "reserveOfficerPrefab", -300, 250);
+				Rows(select, "academyOfficerPrefab", -300, 250);
 				Button apply = Field<Button>(select, "applyButton");
 				apply.interactable = false;
+				apply.transform.localPosition = new Vector3(300, -300, 0);
 				apply.onClick.AddListener(select.OnApplyClick);
 			}
 		}
 		UI.Camp2D.Armory.RootController armory = pages.armory = CampPage<UI.Camp2D.Armory.RootController>(root);
 		Template<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, "weaponPrefab");
 		Template<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, "weaponPrefab");
+		Rows(armory.shopPanel, "weaponPrefab", -800, 100);
+		Rows(armory.armoryPanel, "weaponPrefab", -800, -150);
+		armory.actioPanel.transform.localPosition = new Vector3(400, 0, 0);
+		Field<Button>(armory.actioPanel, "sellBuyButton").transform.localPosition = new Vector3(0, -150, 0);
 		Field<Slider>(armory.actioPanel, "countSlider").onValueChanged.AddListener(value => armory.actioPanel.UpdateCount());
 		Field<Button>(armory.actioPanel, "sellBuyButton").onClick.AddListener(armory.actioPanel.OnSellBuyClick);
 		armory.infantryButton.onClick.AddListener(armory.OnInfantryClick);
 		armory.cavalryButton.onClick.AddListener(armory.OnCavalryClick);
 		armory.artilleryButton.onClick.AddListener(armory.OnArtilleryClick);
 		armory.skirmishersButton.onClick.AddListener(armory.OnSkirmishersClick);
+		Button[] categories = { armory.infantryButton, armory.cavalryButton, armory.artilleryButton, armory.skirmishersButton };
+		for (int i = 0; i < categories.Length; i++)
+		{
+			categories[i].transform.localPosition = new Vector3(-300 + i * 200, 350, 0);
+		}
 		UI.Camp2D.Barracks.RootController barracks = pages.barracks = CampPage<UI.Camp2D.Barracks.RootController>(root);
 		Template<UI.Camp2D.Barracks.AcademyOfficerElement>(barracks.academyPanel, "officerPrefab");
 		Template<UI.Camp2D.Barracks.ReserveOfficerElement>(barracks.reservePanel, "officerPrefab");
+		Rows(barracks.academyPanel, "officerPrefab", -800, 100);
+		Rows(barracks.reservePanel, "officerPrefab", -800, -150);
+		barracks.actioPanel.transform.localPosition = new Vector3(400, 0, 0);
+		Field<Button>(barracks.actioPanel, "sellBuyButton").transform.localPosition = new Vector3(0, -150, 0);
 		Field<Button>(barracks.actioPanel, "sellBuyButton").onClick.AddListener(barracks.actioPanel.OnSellBuyClick);
 		pages.career = CampPage<UI.Camp2D.Career.RootController>(root);
 		Template<UI.Camp2D.Career.BattleElement>(pages.career.GetComponentInChildren<UI.Camp2D.Career.BattleStats>(true), "elementPrefab");
 		var stats = pages.career.GetComponentInChildren<UI.Camp2D.Career.CommanderStats>(true);
-		foreach (string skill in new[] { "Politics", "Economy", "Medicine", "Training", "Organization", "Logistics", "Reconnaissance" })
+		string[] skills = { "Politics", "Economy", "Medicine", "Training", "Organization", "Logistics", "Reconnaissance" };
+		foreach (string skill in skills)
 		{
 			var element = Field<UI.Camp2D.Career.StatElement>(stats, skill.ToLower());
+			element.transform.localPosition = new Vector3(-600 + Array.IndexOf(skills, skill) * 200, 0, 0);
+			Field<Button>(element, "decButton").transform.localPosition = new Vector3(0, -120, 0);
 			Field<Button>(element, "incButton").onClick.AddListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), stats, "Inc" + skill));
 			Field<Button>(element, "decButton").onClick.AddListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), stats, "Dec" + skill));
 		}
 		Field<Button>(stats, "applyButton").onClick.AddListener(stats.OnApplyClick);
+		Field<Button>(stats, "applyButton").transform.localPosition = new Vector3(0, -300, 0);
 		pages.map = CampPage<UI.Camp2D.Map.RootController>(root);
 		foreach (UI.Camp2D.Map.CurrentBattleInfo.StandardReward reward in pages.map.GetComponentsInChildren<UI.Camp2D.Map.CurrentBattleInfo.StandardReward>(true))
 		{
@@ -650,12 +696,16 @@ public static class Scenes
 		ui.windows = windows;
 		CampMenu(ui.menu);
 		Field<Button>(ui.staticContent.resPanel, "fameShopButton").onClick.AddListener(ui.staticContent.resPanel.OnFameShopClick);
+		Field<Button>(ui.staticContent.resPanel, "fameShopButton").transform.localPosition = new Vector3(800, 480, 0);
 		ui.staticContent.modeSelector.gameObject.SetActive(false);
 		ui.staticContent.battleStartPanel.gameObject.SetActive(false);
+		ui.staticContent.modeSelector.transform.localPosition = ui.staticContent.battleStartPanel.transform.localPosition = new Vector3(800, -480, 0);
 		foreach (Camp2DUIController.EPage page in new[] { Camp2DUIController.EPage.Army, Camp2DUIController.EPage.Armory, Camp2DUIController.EPage.Barracks, Camp2DUIController.EPage.Career })
 		{
 			var header = (UI.Camp2D.StaticContent.PageHeaderButton)Part(typeof(UI.Camp2D.StaticContent.PageHeaderButton), ui.staticContent.transform);
 			header.name = page.ToString();
+			header.transform.localPosition = new Vector3(-300 + (int)page * 200, 480, 0);
+			header.gameObject.AddComponent<Image>();
 			typeof(UI.Camp2D.StaticContent.PageHeaderButton).GetField("page", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(header, page);
 		}
 		UI.Camp2D.StaticContent.TimePanel time = root.GetComponentInChildren<UI.Camp2D.StaticContent.TimePanel>(true);
@@ -725,6 +775,21 @@ public static class Scenes
 		foreach (Component state in new Component[] { menu.normalState, menu.loadState, menu.optionsState, menu })
 		{
 			state.gameObject.SetActive(false);
+		}
+	}
+
+	/// <summary>Sets the list at the place given and lays its rows (copies of the template in the field), each as wide as given, side by side from there.</summary>
+	static void Rows(Component list, string template, float x, float y, float width = 120)
+	{
+		list.transform.localPosition = new Vector3(x, y, 0);
+		Transform row = Field<Transform>(list, template);
+		row.gameObject.AddComponent<LayoutElement>().preferredWidth = width;
+		var rows = (RectTransform)row.parent;
+		if (rows.GetComponent<HorizontalLayoutGroup>() == null)
+		{
+			rows.gameObject.AddComponent<HorizontalLayoutGroup>();
+			rows.pivot = new Vector2(0, 0.5f);
+			rows.sizeDelta = new Vector2(6 * width, 100);
 		}
 	}
 
