@@ -110,9 +110,14 @@ public class BattleRunTests : EngineTest
 		RunUntil(() => false, 60);
 		Assert.Equal(ESide.North, landing.Side);
 		Assert.Equal(ESide.North, station.Side);
+		// The guns fire, and the depot fills them up again.
 		UnitModel guns = Units().Single(unit => unit.side == ESide.North && unit.kind == EUnitKind.Artillery);
-		Assert.True(depot.CurrentSupplyCost < depot.MaxSupplyCost);
-		Assert.True(guns.ammunitionFireCost > 0f && guns.ammunitionCurrentCost > guns.ammunitionTotalCost - guns.ammunitionFireCost);
+		RunUntil(() => guns.ammunitionCurrentCost < guns.ammunitionTotalCost, 100);
+		Assert.True(guns.ammunitionCurrentCost < guns.ammunitionTotalCost);
+		float supply = depot.CurrentSupplyCost;
+		RunUntil(() => guns.ammunitionCurrentCost == guns.ammunitionTotalCost, 20);
+		Assert.Equal(guns.ammunitionTotalCost, guns.ammunitionCurrentCost);
+		Assert.True(depot.CurrentSupplyCost < supply);
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
@@ -163,6 +168,8 @@ public class BattleRunTests : EngineTest
 		Scenes.Click(Scenes.Field<Button>(load, "historicalButton"));
 		var rows = load.GetComponentsInChildren<UI.Shared.LoadGame.SlotElement>();
 		Assert.Equal(new[] { "Shiloh: Union army" }, rows.Select(row => row.Summary.slotName));
+		// The row shows the battle's date, which the save's summary holds.
+		Assert.Equal(time.ToString("d MMM yyyy"), Scenes.Field<Text>(rows[0], "inGameTime").text);
 		// Load does nothing before a save is picked.
 		int loaded = log.ToString().Length;
 		Scenes.Click(Scenes.Field<Button>(load, "loadButton"));

@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -23,11 +22,6 @@ public class CampaignStartTests : EngineTest
 		Scenes.Click(Menu.rightPanel.contentGO.transform.Find(button));
 	}
 
-	internal static PointerEventData LeftClick(int count)
-	{
-		return new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = count };
-	}
-
 	/// <summary>Own Battle, the first battle of the list, the North side, Normal: the custom scenario page is open.</summary>
 	internal static void ChooseOwnBattle()
 	{
@@ -38,9 +32,18 @@ public class CampaignStartTests : EngineTest
 		Scenes.Click(page.GetComponentsInChildren<UIPage_MainMenu_ChooseOwnBattle_SceneElement>().First());
 		Scenes.Click(Scenes.Field<Button>(page, "continueButton"));
 		Assert.Equal(MainMenuUIController.EPage.ChooseSideBasic, Menu.CurrentPage);
-		Menu.pages.chooseSideBasic.OnNorthClick();
-		Menu.pages.chooseDifficultyBasic.OnNormalClick();
+		Scenes.Click(Scenes.Field<Button>(Menu.pages.chooseSideBasic, "northButton"));
+		Scenes.Click(Menu.pages.chooseDifficultyBasic.transform.Find("OnNormalClick"));
 		Assert.Equal(MainMenuUIController.EPage.ChooseCustomScenario, Menu.CurrentPage);
+	}
+
+	/// <summary>Clicks the first choice of each campaign path page (the academy, the Mexican War, peace time).</summary>
+	internal static void ChoosePaths()
+	{
+		foreach (UIPage_MainMenu_ChooseAncestry path in new[] { Menu.pages.chooseWestPointAcademy, Menu.pages.chooseMexicanWar, Menu.pages.choosePeaceTime })
+		{
+			Scenes.Click(path.GetComponentsInChildren<UIPage_MainMenu_ChooseAncestry_Element>().Single(choice => choice.choice == 0));
+		}
 	}
 
 	void AssertCampWithStartCorps(int academyOfficers)
@@ -66,17 +69,25 @@ public class CampaignStartTests : EngineTest
 		ToMainMenu();
 		ClickMenu("NewCampaign");
 		Menu.pages.campaignIntro.OnNextClick();
-		Menu.pages.chooseWestPointAcademy.OnNextClick();
-		Menu.pages.chooseMexicanWar.OnNextClick();
-		Menu.pages.choosePeaceTime.OnNextClick();
+		ChoosePaths();
 		Menu.pages.chooseSideCampaign.OnSouthClick();
 		Menu.pages.chooseDifficultyCampaign.OnNormalClick();
 		UIPage_MainMenu_TakeALead lead = Menu.pages.takeALead;
+		// The page shows the difficulty's rank and the side's flag, and the commander that the three paths' choices
+		// sum to, with the game settings' bonuses for those points.
+		Assert.Same(Menu.pages.chooseDifficultyCampaign.rankSouth[1], lead.rankImg.sprite);
+		Assert.Same(lead.southFlag, lead.sideFlag.sprite);
+		Assert.Equal("2", lead.training.valueText.text);
+		Assert.Equal("-6%", lead.veteranCostValueText.text);
+		Assert.Equal("5%", lead.unitRestoreValueText.text);
+		Assert.Equal("0%", lead.discountValueText.text);
+		Assert.Equal("5 %", lead.ammoValueText.text);
+		Assert.Equal(I2.Loc.ScriptLocalization.Get("Shared/CommanderBonus/EnemyInfoNone"), lead.enemyInfoValueText.text);
 		// Without a name there is nothing to apply.
 		Assert.False(lead.applyButton.gameObject.activeSelf);
 		lead.nameField.text = "Longstreet";
 		Assert.True(lead.applyButton.gameObject.activeSelf);
-		lead.OnNextClick();
+		Scenes.Click(lead.applyButton);
 		Frames(120);
 
 		Assert.Equal("BullRun", SceneManager.GetActiveScene().name);
@@ -107,8 +118,8 @@ public class CampaignStartTests : EngineTest
 		Assert.Equal(5000, PlayerController.instance.Gold);
 		// The custom camp's capacity lets the corps form a second division below the first.
 		UI.Camp2D.Army.RootController army = Camp2DUIController.instance.pages.army;
-		CampTests.Click(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>().Last());
-		CampTests.Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
+		Scenes.Click(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>().Last());
+		Scenes.Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
 		CorpsController corps = ArmyOrderController.instance.PlayerCorps.Single();
 		Assert.Equal(2, corps.divisions.Count);
 		Assert.NotNull(corps.divisions[1].officer);
@@ -135,19 +146,25 @@ public class CampaignStartTests : EngineTest
 		campMenu.normalState.OnSaveClick();
 		var save = campMenu.saveState.GetComponentInChildren<UI.Shared.SaveGame.RootController>();
 		Scenes.Field<InputField>(Scenes.Field<UI.Shared.SaveGame.NewElement>(save, "newElement"), "nameInput").text = "Before Bull Run";
-		save.saveButton.onClick.Invoke();
+		Scenes.Click(save.saveButton);
 		// The saved message closes the menu.
 		Frames(120);
 		Press(KeyCode.Escape);
 		campMenu.normalState.OnExitClick();
-		Camp2DUIController.instance.windowsController.CurrentWindow.GetComponent<UI.Shared.Window.Confirmation.RootController>().OnOkClick();
+		Scenes.Click(Camp2DUIController.instance.windowsController.CurrentWindow.transform.Find("Ok"));
 		Frames(120);
 
 		ClickMenu("Load");
 		var load = Menu.pages.load.GetComponentInChildren<UI.Shared.LoadGame.RootController>();
-		load.OnCustomClick();
-		load.GetComponentsInChildren<UI.Shared.LoadGame.SlotElement>().Single().OnPointerClick(LeftClick(2));
+		Scenes.Click(Scenes.Field<Button>(load, "customButton"));
+		// A double click on the row loads it.
+		UI.Shared.LoadGame.SlotElement row = load.GetComponentsInChildren<UI.Shared.LoadGame.SlotElement>().Single();
+		Scenes.Click(row);
+		Scenes.Click(row);
 		AssertCampWithStartCorps(1);
 		Assert.Equal("North", CampaignController.instance.CampSettings.name);
+		Assert.Equal(1000, PlayerController.instance.Gold);
+		// The ids go on from the saved ones: a new one is none of the army's.
+		Assert.True(IDManager.instance.ReserveID() > PlayerController.instance.GetBrigades().Max(brigade => brigade.ID));
 	}
 }
