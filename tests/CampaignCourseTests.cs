@@ -31,7 +31,7 @@ public class CampaignCourseTests : EngineTest
 
 	/// <summary>Puts the corps into the deploy page's first slot, starts, begins the battle with the units where their
 	/// area placed them, and zooms in on them.</summary>
-	static UnitModel[] Deploy()
+	internal static UnitModel[] Deploy()
 	{
 		UI.Battle.Deploy.RootController deploy = BattleUIController.instance.pages.deploy;
 		Scenes.Click(deploy.corpsPanel.GetComponentsInChildren<UI.Battle.Deploy.CorpsPanel.CorpsElement>().Single());

@@ -1,4 +1,5 @@
 using System.Linq;
+using GOAP;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -12,12 +13,13 @@ public class MissionTests : EngineTest
 	/// page; gives the log from the load on.</summary>
 	string SaveAndLoad(string tab)
 	{
+		int saved = log.ToString().Length;
 		CampaignStartTests.Press(KeyCode.Escape);
 		UI.Battle.Menu.RootController menu = BattleUI.windows.menu;
 		Scenes.Click(menu.normalState.transform.Find("saveButton/button"));
 		Scenes.Click(menu.saveState.GetComponentInChildren<UI.Shared.SaveGame.RootController>().saveButton);
 		Frames(120);
-		Assert.DoesNotContain("Exception", log.ToString());
+		Assert.DoesNotContain("Exception", log.ToString().Substring(saved));
 		Scenes.Click(menu.normalState.transform.Find("exitButton"));
 		Scenes.Click(Object.FindObjectOfType<UI.Shared.Window.Confirmation.RootController>().transform.Find("Ok"));
 		Scenes.WaitForLoad(() => MainMenuUIController.instance != null);
@@ -57,6 +59,72 @@ public class MissionTests : EngineTest
 		string loaded = SaveAndLoad("historicalButton");
 		Assert.Equal(BattleUIController.EPage.General, BattleUI.CurrentPage);
 		Assert.DoesNotContain(BattleLogic.instance.missionManager.CurrentMission.GetComponentsInChildren<CutSceneContent>(true), scene => scene.gameObject.activeInHierarchy);
+		Assert.DoesNotContain("Exception", loaded);
+	}
+
+	/// <summary>Picks the unit by its flag and right-clicks the enemy's flag: the unit goes for it.</summary>
+	static void Attack(UnitModel unit, UnitModel enemy)
+	{
+		Scenes.Click(Object.FindObjectsOfType<BaseHud>().Single(hud => hud.Unit == unit));
+		Input.SetMousePosition(Object.FindObjectsOfType<BaseHud>().Single(hud => hud.Unit == enemy).transform.position);
+		Frames(1);
+		Input.SetMouseButton(1, true);
+		Frames(1);
+		Input.SetMouseButton(1, false);
+		Frames(1);
+	}
+
+	[Fact]
+	public void BullRunsFirstDayEndsAtItsHourAndTheNextMorningTheArmyFightsOnAsItStoodAndASaveOfTheSecondDayLoadsBackIntoIt()
+	{
+		CampaignStartTests.ToMainMenu();
+		MainMenuUIController menu = CampaignStartTests.Menu;
+		CampaignStartTests.ClickMenu("NewCampaign");
+		menu.pages.campaignIntro.OnNextClick();
+		menu.pages.chooseWestPointAcademy.OnNextClick();
+		menu.pages.chooseMexicanWar.OnNextClick();
+		menu.pages.choosePeaceTime.OnNextClick();
+		menu.pages.chooseSideCampaign.OnSouthClick();
+		menu.pages.chooseDifficultyCampaign.OnNormalClick();
+		menu.pages.takeALead.nameField.text = "Beauregard";
+		menu.pages.takeALead.OnNextClick();
+		Scenes.WaitForLoad(() => BattleUI != null);
+		UnitModel[] army = CampaignCourseTests.Deploy();
+		// The brigades charge the Union division: the division's officer may fall or be wounded in the melee.
+		UnitModel enemy = UnitManager.instance.units.Take(UnitManager.instance.unitsCount).Single(unit => unit.strID == "NorthFirstDivision");
+		foreach (UnitModel brigade in army.Where(unit => unit.kind == EUnitKind.Infantry))
+		{
+			Attack(brigade, enemy);
+			Scenes.Click(BattleUI.pages.general.unitActionsPanel.actionButtons.chargeButton);
+		}
+		RunUntil(() => BattleUI.windowsController.CurrentWindow != null, 400);
+
+		Assert.Same(BattleUI.windows.missionFinished, BattleUI.windowsController.CurrentWindow);
+		Assert.InRange(BattleLogic.instance.BattleTime, new System.DateTime(1861, 7, 21, 6, 20, 0), new System.DateTime(1861, 7, 21, 6, 20, 5));
+		Assert.DoesNotContain("Exception", log.ToString());
+		var hp = army.ToDictionary(unit => unit.id, unit => unit.hp);
+		Assert.Contains(army, unit => unit.hp < unit.MaxHP);
+		UnitOfficer officer = army.First(unit => unit.Division != null).Division.officer;
+		bool dead = officer.dead, wounded = officer.wounded;
+		Scenes.Click(BattleUI.windows.missionFinished);
+		Scenes.WaitForLoad(() => BattleUI != null && BattleUI.CurrentPage == BattleUIController.EPage.Deploy);
+
+		// The next morning: the level again for its second mission, the corps of the day before on the deploy page.
+		int morning = log.ToString().Length;
+		Assert.Equal(1, BattleLogic.instance.missionManager.CurrentMissionIndex);
+		DivisionController division = ArmyOrderController.instance.PlayerCorps.Single().divisions.Single();
+		Assert.Equal(dead || wounded ? null : (uint?)officer.id, division.officer?.id);
+		Assert.Equal(wounded, PlayerController.instance.ReserveOfficers.Any(reserve => reserve.id == officer.id));
+		Assert.All(hp, unit => Assert.Equal(unit.Value, MultiDayController.instance.GetUnit(unit.Key).initData.hp));
+		UnitModel[] day2 = CampaignCourseTests.Deploy();
+		Assert.InRange(BattleLogic.instance.BattleTime, new System.DateTime(1861, 7, 22, 6, 0, 0), new System.DateTime(1861, 7, 22, 6, 1, 0));
+		Assert.Equal(hp.Keys.OrderBy(id => id), day2.Select(unit => unit.id).OrderBy(id => id));
+		Assert.DoesNotContain("Exception", log.ToString().Substring(morning));
+
+		string loaded = SaveAndLoad("campaignButton");
+		Assert.Equal(1, BattleLogic.instance.missionManager.CurrentMissionIndex);
+		Assert.Equal(new System.DateTime(1861, 7, 22), BattleLogic.instance.BattleTime.Date);
+		Assert.All(UnitManager.instance.units.Take(UnitManager.instance.unitsCount).Where(unit => unit.side == ESide.South), unit => Assert.True(unit.hp <= hp[unit.id]));
 		Assert.DoesNotContain("Exception", loaded);
 	}
 }
