@@ -36,7 +36,14 @@ public class BattleRunTests : EngineTest
 		UnitModel[] start = Units();
 		var hp = start.ToDictionary(unit => unit, unit => unit.hp);
 		var ammunition = start.ToDictionary(unit => unit, unit => unit.ammunitionCurrentCost);
-		RunUntil(() => false, 60);
+		UnitModel southInfantry = start.Single(unit => unit.side == ESide.South && unit.kind == EUnitKind.Infantry);
+		UnitModel northDivision = start.Single(unit => unit.strID == "NorthFirstDivision");
+		Assert.False(southInfantry.InArea(northDivision, ERange.InRangeAttackArea));
+		// The AI's infantry closes in on the Union line until it is in range, and fires.
+		RunUntil(() => southInfantry.ammunitionCurrentCost < ammunition[southInfantry], 200);
+		Assert.True(southInfantry.InArea(northDivision, ERange.InRangeAttackArea));
+		Assert.True(southInfantry.ammunitionCurrentCost < ammunition[southInfantry]);
+		Assert.Equal(ESide.North, southInfantry.Target.side);
 
 		UnitModel[] units = Units();
 		Assert.DoesNotContain(units, unit => float.IsNaN(unit.hp) || float.IsNaN(unit.morale) || float.IsNaN(unit.Condition) || float.IsInfinity(unit.currentData.stamina));

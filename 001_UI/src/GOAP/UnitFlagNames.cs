@@ -63,7 +63,7 @@ namespace GOAP
 	{
 		SoftController = (int)EUnitState.Charging,
 		Swordsman = (int)EUnitState.MeleeCombat,
-		Shooter = (int)EUnitState.Shooting,
+		Shooter = (int)EUnitState.Idle,
 		Controllable = (int)EUnitState.VisibleToEnemy
 	}
 }
