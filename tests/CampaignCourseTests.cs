@@ -67,21 +67,22 @@ public class CampaignCourseTests : EngineTest
 		ToTheCamp();
 	}
 
-	/// <summary>Sends the army's brigades at the run onto the point that the enemy holds, and the general out to the
-	/// east flank where the enemy sees him: the enemy goes after the general and leaves the point, the brigades take it
-	/// and hold it for the mission's time, and the battle is won. Closing the battle-end window leads on to the camp.</summary>
+	/// <summary>Sends the general out to the east flank where the enemy sees him, and once the enemy has gone after him
+	/// and left the point, the army's brigades at the run onto the point: they take it and hold it for the mission's
+	/// time, and the battle is won. Closing the battle-end window leads on to the camp.</summary>
 	static void TakeThePointToTheEnd()
 	{
 		UnitModel[] army = Deploy();
 		MapPoint.ObjectivePoint point = MapPoint.ObjectivesManager.instance.activePoints.Single(p => p.Side == RuntimeVars.playerSide.Opposite());
+		Select(army.Single(unit => unit.kind == EUnitKind.General));
+		MoveTo(new Vector3(250, 0, 60));
+		RunUntil(() => false, 40);
 		foreach (UnitModel unit in army.Where(unit => unit.kind != EUnitKind.General))
 		{
 			Select(unit);
 			CampaignStartTests.Press(UserControlsController.currentConfig.movementMode);
 			MoveTo(point.Position + new Vector3(unit.Position.x / 4, 0, 0));
 		}
-		Select(army.Single(unit => unit.kind == EUnitKind.General));
-		MoveTo(new Vector3(250, 0, 60));
 		RunUntil(() => BattleUIController.instance.windowsController.CurrentWindow != null, 1000);
 		Assert.Equal(EBattleResult.Victory, BattleLogic.instance.BattleResult);
 		Assert.Equal(RuntimeVars.playerSide, point.Side);
