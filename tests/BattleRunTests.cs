@@ -10,15 +10,16 @@ using Xunit;
 /// planners and the AI commander, the mission's points and reinforcements, the battle's end, and its save and load.</summary>
 public class BattleRunTests : EngineTest
 {
-	/// <summary>Chooses Shiloh as the Union on normal from the main menu, and starts the battle from the deploy page.</summary>
-	internal static void StartShiloh()
+	/// <summary>Chooses Shiloh on normal from the main menu, as the Union or the side whose button is named, and starts the
+	/// battle from the deploy page.</summary>
+	internal static void StartShiloh(string sideButton = "northButton")
 	{
 		MainMenuUIController menu = Scenes.BootToMainMenu();
 		Scenes.Click(menu.rightPanel.contentGO.transform.Find("HistoricalBattle"));
 		var page = menu.pages.chooseHistoricalBattle;
 		Scenes.Click(page.GetComponentsInChildren<UIPage_MainMenu_ChooseHistoricalBattle_SceneElement>()[1]);
 		Scenes.Click(Scenes.Field<Button>(page, "continueButton"));
-		Scenes.Click(Scenes.Field<Button>(menu.pages.chooseSideBasic, "northButton"));
+		Scenes.Click(Scenes.Field<Button>(menu.pages.chooseSideBasic, sideButton));
 		Scenes.Click(menu.pages.chooseDifficultyBasic.transform.Find("OnNormalClick"));
 		Scenes.WaitForLoad(() => BattleUIController.instance != null);
 		Scenes.Click(BattleUIController.instance.pages.deploy.transform.Find("Start"));
@@ -76,12 +77,7 @@ public class BattleRunTests : EngineTest
 		Frames(10);
 		Scenes.Click(Object.FindObjectsOfType<BaseHud>().First(hud => hud.Unit == north));
 		// Aimed at the Confederate division with the right button, then the charge from the actions panel.
-		Input.SetMousePosition(Object.FindObjectsOfType<BaseHud>().First(hud => hud.Unit == south).transform.position);
-		Frames(1);
-		Input.SetMouseButton(1, true);
-		Frames(1);
-		Input.SetMouseButton(1, false);
-		Frames(1);
+		Scenes.Click(Object.FindObjectsOfType<BaseHud>().First(hud => hud.Unit == south).transform.position, 1);
 		Scenes.Click(BattleUIController.instance.pages.general.unitActionsPanel.actionButtons.chargeButton);
 		Frames(1);
 		Assert.True(north.flags[Flag.CHARGING]);

@@ -21,7 +21,7 @@ public class BattleScreenTests : EngineTest
 		BattleRunTests.StartShiloh();
 		RunUntil(() => false, 8);
 		BattleUIController battle = BattleUIController.instance;
-		DeploymentTests.Key(KeyCode.Escape);
+		CampaignStartTests.Press(KeyCode.Escape);
 		Scenes.Click(battle.windows.menu.normalState.transform.Find("restartButton"));
 		Assert.Equal(BattleUIController.EPage.General, battle.CurrentPage);
 		Assert.DoesNotContain("Exception", log.ToString());
@@ -42,7 +42,7 @@ public class BattleScreenTests : EngineTest
 		BattleRunTests.StartShiloh();
 		RunUntil(() => false, 8);
 		UI.Battle.Menu.RootController menu = BattleUIController.instance.windows.menu;
-		DeploymentTests.Key(KeyCode.Escape);
+		CampaignStartTests.Press(KeyCode.Escape);
 		// The name field, not the row of the save before, takes the click: each save is a new one.
 		for (int i = 0; i < 2; i++)
 		{
@@ -125,12 +125,7 @@ public class BattleScreenTests : EngineTest
 
 		// A click on the minimap a quarter in from its left and bottom edges brings the camera over that point of the field.
 		RectTransform map = panel.minimap.image.rectTransform;
-		Input.SetMousePosition(map.TransformPoint(new Vector3(map.rect.xMin + map.rect.width / 4, map.rect.yMin + map.rect.height / 4, 0)));
-		Frames(1);
-		Input.SetMouseButton(0, true);
-		Frames(1);
-		Input.SetMouseButton(0, false);
-		Frames(1);
+		Scenes.Click(map.TransformPoint(new Vector3(map.rect.xMin + map.rect.width / 4, map.rect.yMin + map.rect.height / 4, 0)));
 		Bounds field = TerrainModifiersManager.instance.gameBounds;
 		Vector3 camera = RuntimeVars.sceneCamera.transform.position;
 		Assert.InRange(camera.x, field.min.x + field.size.x / 4 - 1, field.min.x + field.size.x / 4 + 1);
@@ -144,7 +139,7 @@ public class BattleScreenTests : EngineTest
 		Assert.Same(switcher.freeMode.viewChange, CameraController.instance.viewChange);
 		Frames(60);
 		Assert.True(RuntimeVars.sceneCamera.transform.eulerAngles.x < 89f);
-		DeploymentTests.Key(UserControlsController.currentConfig.viewMode);
+		CampaignStartTests.Press(UserControlsController.currentConfig.viewMode);
 		Assert.True(switcher.fixedState);
 		Assert.Same(switcher.fixedMode.viewChange, CameraController.instance.viewChange);
 		Assert.DoesNotContain("Exception", log.ToString());

@@ -12,18 +12,25 @@ public class CampaignCourseTests : EngineTest
 {
 	static Camp2DUIController Camp => Camp2DUIController.instance;
 
-	/// <summary>From the main menu into a new campaign as the Union under Grant, the adviser's toggle clicked on or left off:
-	/// Bull Run's deploy page.</summary>
-	internal static void NewCampaign(bool advicer = false)
+	/// <summary>From the main menu into a new campaign as the Union under Grant (or the Confederates under Beauregard), the
+	/// adviser's toggle clicked on or left off: Bull Run's deploy page.</summary>
+	internal static void NewCampaign(bool advicer = false, ESide side = ESide.North)
 	{
 		CampaignStartTests.ToMainMenu();
 		MainMenuUIController menu = CampaignStartTests.Menu;
 		CampaignStartTests.ClickMenu("NewCampaign");
 		menu.pages.campaignIntro.OnNextClick();
 		CampaignStartTests.ChoosePaths();
-		menu.pages.chooseSideCampaign.OnNorthClick();
+		if (side == ESide.North)
+		{
+			menu.pages.chooseSideCampaign.OnNorthClick();
+		}
+		else
+		{
+			menu.pages.chooseSideCampaign.OnSouthClick();
+		}
 		menu.pages.chooseDifficultyCampaign.OnNormalClick();
-		menu.pages.takeALead.nameField.text = "Grant";
+		menu.pages.takeALead.nameField.text = side == ESide.North ? "Grant" : "Beauregard";
 		if (advicer)
 		{
 			Scenes.Click(menu.pages.takeALead.advicerToggle);
@@ -95,12 +102,7 @@ public class CampaignCourseTests : EngineTest
 	/// <summary>Right-clicks the ground at the position: the selected unit moves there.</summary>
 	internal static void MoveTo(Vector3 position)
 	{
-		Input.SetMousePosition(RuntimeVars.sceneCamera.WorldToScreenPoint(position));
-		Frames(1);
-		Input.SetMouseButton(1, true);
-		Frames(1);
-		Input.SetMouseButton(1, false);
-		Frames(1);
+		Scenes.Click(RuntimeVars.sceneCamera.WorldToScreenPoint(position), 1);
 	}
 
 	static void ToTheCamp()

@@ -20,37 +20,9 @@ public class DeploymentTests : EngineTest
 		return Object.FindObjectsOfType<BaseHud>().First(hud => hud.Unit.strID == strID);
 	}
 
-	static void RightClick(Vector3 screen)
-	{
-		Input.SetMousePosition(screen);
-		Frames(1);
-		Input.SetMouseButton(1, true);
-		Frames(1);
-		Input.SetMouseButton(1, false);
-		Frames(1);
-	}
-
-	static void LeftClick(Vector3 screen)
-	{
-		Input.SetMousePosition(screen);
-		Frames(1);
-		Input.SetMouseButton(0, true);
-		Frames(1);
-		Input.SetMouseButton(0, false);
-		Frames(1);
-	}
-
 	static UI.Battle.General.Deployment.UnitsList.BrigadeElement[] Waiting(UI.Battle.General.Deployment.RootController deployment)
 	{
 		return deployment.unitsList.GetComponentsInChildren<UI.Battle.General.Deployment.UnitsList.BrigadeElement>();
-	}
-
-	internal static void Key(KeyCode key)
-	{
-		Input.SetKey(key, true);
-		Frames(1);
-		Input.SetKey(key, false);
-		Frames(1);
 	}
 
 	[Fact]
@@ -61,11 +33,11 @@ public class DeploymentTests : EngineTest
 		UnitModel infantry = Hud("NorthFirstDivision").Unit, cavalry = Hud("NorthFirstCavalry").Unit, enemy = Hud("SouthFirstDivision").Unit;
 		Scenes.Click(Hud("NorthFirstDivision"));
 		Assert.Equal(new[] { infantry }, input.selectedUnits);
-		Key(UserControlsController.currentConfig.movementMode);
+		CampaignStartTests.Press(UserControlsController.currentConfig.movementMode);
 		Assert.Equal(EMovementMode.Run, infantry.movementMode);
 
 		float enemyHp = enemy.hp;
-		RightClick(Hud("SouthFirstDivision").transform.position);
+		Scenes.Click(Hud("SouthFirstDivision").transform.position, 1);
 		Assert.Contains(infantry.actions, action => action is GOAP.Action.RangeAttack);
 		Frames(100);
 		Assert.True(enemy.hp < enemyHp);
@@ -83,14 +55,14 @@ public class DeploymentTests : EngineTest
 		Assert.Equal(new[] { infantry, cavalry }, input.selectedUnits);
 		var ground = new Vector3(-50, 0, -60);
 		float infantryFrom = Vector3.Distance(infantry.Position, ground), cavalryFrom = Vector3.Distance(cavalry.Position, ground);
-		RightClick(RuntimeVars.sceneCamera.WorldToScreenPoint(ground));
+		Scenes.Click(RuntimeVars.sceneCamera.WorldToScreenPoint(ground), 1);
 		Frames(100);
 		Assert.True(Vector3.Distance(infantry.Position, ground) < infantryFrom - 1f);
 		Assert.True(Vector3.Distance(cavalry.Position, ground) < cavalryFrom - 1f);
 
-		Key(UserControlsController.currentConfig.holdFire);
+		CampaignStartTests.Press(UserControlsController.currentConfig.holdFire);
 		Assert.All(input.selectedUnits, unit => Assert.True(unit.flags[(int)EFlag.HoldFire]));
-		Key(UserControlsController.currentConfig.holdFire);
+		CampaignStartTests.Press(UserControlsController.currentConfig.holdFire);
 		Assert.All(input.selectedUnits, unit => Assert.False(unit.flags[(int)EFlag.HoldFire]));
 
 		// A line drawn with the right button forms the two up along it, side by side.
@@ -114,7 +86,7 @@ public class DeploymentTests : EngineTest
 		// The mount key dismounts the cavalry: after the dismount time it fights on foot as skirmishers.
 		Scenes.Click(Hud("NorthFirstCavalry"));
 		Assert.Equal(new[] { cavalry }, input.selectedUnits);
-		Key(UserControlsController.currentConfig.mountDismount);
+		CampaignStartTests.Press(UserControlsController.currentConfig.mountDismount);
 		Assert.True(cavalry.flags[(int)EUnitState.Dismounting]);
 		Assert.Equal(EUnitKind.Cavalry, cavalry.kind);
 		Frames(400);
@@ -173,7 +145,7 @@ public class DeploymentTests : EngineTest
 		// A click inside the second corps' area selects it: the army order shows that corps, the units list what its first placement left out.
 		Transform area = BattleLogic.instance.missionManager.CurrentMission.GetComponentsInChildren<ManualSpawnArea>().Single(a => a.corpsIndex == 1).transform;
 		Vector3 inside = area.position + new Vector3(70, 0, -30);
-		LeftClick(RuntimeVars.sceneCamera.WorldToScreenPoint(inside));
+		Scenes.Click(RuntimeVars.sceneCamera.WorldToScreenPoint(inside));
 		Assert.Same(area, deployment.SelectedArea.Area.transform);
 		Assert.Same(second, corpsEntry.Corps);
 		Assert.True(corpsEntry.gameObject.activeSelf);
@@ -191,9 +163,9 @@ public class DeploymentTests : EngineTest
 		Scenes.Click(Waiting(deployment).Single());
 		// A click between the areas places nothing; one inside places the battery there.
 		int units = UnitManager.instance.unitsCount;
-		LeftClick(RuntimeVars.sceneCamera.WorldToScreenPoint(Vector3.zero));
+		Scenes.Click(RuntimeVars.sceneCamera.WorldToScreenPoint(Vector3.zero));
 		Assert.Equal(units, UnitManager.instance.unitsCount);
-		LeftClick(RuntimeVars.sceneCamera.WorldToScreenPoint(inside));
+		Scenes.Click(RuntimeVars.sceneCamera.WorldToScreenPoint(inside));
 		Assert.Equal(units + 1, UnitManager.instance.unitsCount);
 		UnitModel placed = UnitManager.instance.units[units];
 		Assert.Equal("NorthBattery", placed.strID);

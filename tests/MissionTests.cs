@@ -37,15 +37,7 @@ public class MissionTests : EngineTest
 	[Fact]
 	public void ShilohAsTheConfederatesOpensOnItsCutSceneWhoseSkipStartsTheBattleAndALoadedSaveDoesNotShowItAgain()
 	{
-		MainMenuUIController menu = Scenes.BootToMainMenu();
-		Scenes.Click(menu.rightPanel.contentGO.transform.Find("HistoricalBattle"));
-		var page = menu.pages.chooseHistoricalBattle;
-		Scenes.Click(page.GetComponentsInChildren<UIPage_MainMenu_ChooseHistoricalBattle_SceneElement>()[1]);
-		Scenes.Click(Scenes.Field<Button>(page, "continueButton"));
-		Scenes.Click(Scenes.Field<Button>(menu.pages.chooseSideBasic, "southButton"));
-		Scenes.Click(menu.pages.chooseDifficultyBasic.transform.Find("OnNormalClick"));
-		Scenes.WaitForLoad(() => BattleUI != null);
-		Scenes.Click(BattleUI.pages.deploy.transform.Find("Start"));
+		BattleRunTests.StartShiloh("southButton");
 
 		Assert.Equal(BattleUIController.EPage.CutScene, BattleUI.CurrentPage);
 		CutSceneContent content = BattleLogic.instance.missionManager.CurrentMission.GetComponentInChildren<CutSceneContent>(true);
@@ -66,29 +58,13 @@ public class MissionTests : EngineTest
 	static void Attack(UnitModel unit, UnitModel enemy)
 	{
 		Scenes.Click(Object.FindObjectsOfType<BaseHud>().Single(hud => hud.Unit == unit));
-		Input.SetMousePosition(Object.FindObjectsOfType<BaseHud>().Single(hud => hud.Unit == enemy).transform.position);
-		Frames(1);
-		Input.SetMouseButton(1, true);
-		Frames(1);
-		Input.SetMouseButton(1, false);
-		Frames(1);
+		Scenes.Click(Object.FindObjectsOfType<BaseHud>().Single(hud => hud.Unit == enemy).transform.position, 1);
 	}
 
 	[Fact]
 	public void BullRunsFirstDayEndsAtItsHourAndTheNextMorningTheArmyFightsOnAsItStoodAndASaveOfTheSecondDayLoadsBackIntoIt()
 	{
-		CampaignStartTests.ToMainMenu();
-		MainMenuUIController menu = CampaignStartTests.Menu;
-		CampaignStartTests.ClickMenu("NewCampaign");
-		menu.pages.campaignIntro.OnNextClick();
-		menu.pages.chooseWestPointAcademy.OnNextClick();
-		menu.pages.chooseMexicanWar.OnNextClick();
-		menu.pages.choosePeaceTime.OnNextClick();
-		menu.pages.chooseSideCampaign.OnSouthClick();
-		menu.pages.chooseDifficultyCampaign.OnNormalClick();
-		menu.pages.takeALead.nameField.text = "Beauregard";
-		menu.pages.takeALead.OnNextClick();
-		Scenes.WaitForLoad(() => BattleUI != null);
+		CampaignCourseTests.NewCampaign(side: ESide.South);
 		UnitModel[] army = CampaignCourseTests.Deploy();
 		// The brigades charge the Union division: the division's officer may fall or be wounded in the melee.
 		UnitModel enemy = UnitManager.instance.units.Take(UnitManager.instance.unitsCount).Single(unit => unit.strID == "NorthFirstDivision");

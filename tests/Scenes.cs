@@ -338,11 +338,17 @@ public static class Scenes
 	public static void Click(Component target)
 	{
 		var rect = (RectTransform)target.transform;
-		Input.SetMousePosition(rect.TransformPoint(new Vector3(rect.rect.x + rect.rect.width / 2, rect.rect.y + rect.rect.height / 2, 0)));
+		Click(rect.TransformPoint(new Vector3(rect.rect.x + rect.rect.width / 2, rect.rect.y + rect.rect.height / 2, 0)));
+	}
+
+	/// <summary>Moves the mouse to the screen point and clicks there with the button (0 left, 1 right): three frames.</summary>
+	public static void Click(Vector3 screen, int button = 0)
+	{
+		Input.SetMousePosition(screen);
 		FrameLoop.Step();
-		Input.SetMouseButton(0, true);
+		Input.SetMouseButton(button, true);
 		FrameLoop.Step();
-		Input.SetMouseButton(0, false);
+		Input.SetMouseButton(button, false);
 		FrameLoop.Step();
 	}
 
