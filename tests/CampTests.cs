@@ -85,16 +85,38 @@ public class CampTests : EngineTest
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
+	/// <summary>Moves the mouse onto the part over two frames and rests it there for two seconds: the camp's text hint
+	/// shows; its text.</summary>
+	internal static string Hint(Component part)
+	{
+		var rect = (RectTransform)part.transform;
+		Vector3 centre = rect.TransformPoint(new Vector3(rect.rect.x + rect.rect.width / 2, rect.rect.y + rect.rect.height / 2, 0));
+		Input.SetMousePosition(centre + Vector3.left);
+		Frames(1);
+		Input.SetMousePosition(centre);
+		Frames(120);
+		MouseHint.TextHint hint = Camp.mouseHint.textHint;
+		Assert.True(hint.gameObject.activeInHierarchy);
+		return Scenes.Field<Text>(hint, "description").text;
+	}
+
 	[Fact]
-	public void ACampLeftOpenForAMinuteWithEachPageShownLogsNoException()
+	public void ACampLeftOpenForAMinuteWithEachPageShownAndTheMouseOnItsHintedRowsLogsNoException()
 	{
 		ToOwnBattleCamp();
-		// Each page changes the camp's sounds two seconds after it opens.
-		foreach (EPage page in new[] { EPage.Armory, EPage.Barracks, EPage.Career, EPage.Army })
+		// Each page changes the camp's sounds two seconds after it opens. The armory's rows and the new corps row
+		// show their hints.
+		Open(EPage.Armory);
+		var shop = Row<UI.Camp2D.Armory.ShopWeaponElement>(Camp.pages.armory.shopPanel, e => e.Weapon.template.name == "RifledMusket");
+		Assert.Equal(shop.Weapon.template.PrepareHint(), Hint(shop));
+		var stock = Row<UI.Camp2D.Armory.StockWeaponElement>(Camp.pages.armory.armoryPanel, e => e.Weapon.template.name == "SmoothboreMusket");
+		Assert.Equal(stock.Weapon.template.PrepareHint(), Hint(stock));
+		foreach (EPage page in new[] { EPage.Barracks, EPage.Career, EPage.Army })
 		{
 			Open(page);
 			Frames(150);
 		}
+		Assert.Equal(I2.Loc.ScriptLocalization.Get("Camp/Army/CorpsList/NewElementHint"), Hint(Camp.pages.army.corpsList.GetComponentInChildren<UI.Camp2D.Army.CorpsList.NewElement>()));
 		for (int i = 0; i < 120; i++)
 		{
 			FrameLoop.Step(0.5f);
@@ -103,12 +125,13 @@ public class CampTests : EngineTest
 	}
 
 	[Fact]
-	public void TheCampMenuRefusesAnEmptySaveNameOpensTheOptionsAndClosesOnEscape()
+	public void TheCampMenuRefusesAnEmptySaveNameOpensTheOptionsSavesAndLoadsTheSaveBack()
 	{
 		ToOwnBattleCamp();
 		UI.Camp2D.Menu.RootController menu = Camp.menu;
-		Camp.staticContent.menuPanel.OnMenuClick();
-		menu.normalState.OnSaveClick();
+		Transform normal = menu.normalState.transform;
+		CampaignStartTests.Press(KeyCode.Escape);
+		Scenes.Click(normal.Find("OnSaveClick"));
 		var save = menu.saveState.GetComponent<UI.Shared.SaveGame.RootController>();
 		InputField name = Scenes.Field<InputField>(Scenes.Field<UI.Shared.SaveGame.NewElement>(save, "newElement"), "nameInput");
 		Assert.Equal("North camp", name.text);
@@ -117,16 +140,40 @@ public class CampTests : EngineTest
 		Scenes.Click(save.saveButton);
 		Assert.False(Directory.Exists(RuntimeVars.savedGameFolder));
 
-		// Back from the save list closes the menu; Escape opens it again.
-		save.OnBackClick();
+		// Escape leaves the save list and the menu; Escape opens it again, and the options.
+		CampaignStartTests.Press(KeyCode.Escape);
 		Assert.False(menu.gameObject.activeSelf);
 		CampaignStartTests.Press(KeyCode.Escape);
-		menu.normalState.OnOptionsClick();
+		Scenes.Click(normal.Find("OnOptionsClick"));
 		Assert.True(menu.optionsState.GetComponentInChildren<UI.Shared.Options.RootController>().gameObject.activeInHierarchy);
-		menu.optionsState.GetComponentInChildren<UI.Shared.Options.RootController>().OnBackClick();
-		Assert.Equal(UI.Camp2D.Menu.RootController.EState.Normal, menu.State);
 		CampaignStartTests.Press(KeyCode.Escape);
+		Assert.Equal(UI.Camp2D.Menu.RootController.EState.Normal, menu.State);
+		Scenes.Click(normal.Find("OnBackClick"));
 		Assert.False(menu.gameObject.activeSelf);
+
+		// A save under a name, loaded back from the menu's load list: Load refuses until the row is picked.
+		CampaignStartTests.Press(KeyCode.Escape);
+		Scenes.Click(normal.Find("OnSaveClick"));
+		name.text = "Before Bull Run";
+		Scenes.Click(save.saveButton);
+		Frames(120);
+		CampaignStartTests.Press(KeyCode.Escape);
+		Scenes.Click(normal.Find("OnLoadClick"));
+		var load = menu.loadState.GetComponentInChildren<UI.Shared.LoadGame.RootController>();
+		Scenes.Click(Scenes.Field<Button>(load, "customButton"));
+		Button loadButton = Scenes.Field<Button>(load, "loadButton");
+		Scenes.Click(loadButton);
+		Assert.Null(Camp.windowsController.CurrentWindow);
+		UI.Shared.LoadGame.SlotElement row = load.GetComponentsInChildren<UI.Shared.LoadGame.SlotElement>().Single();
+		Assert.Equal("Before Bull Run", Scenes.Field<Text>(row, "slotNameText").text);
+		Scenes.Click(row);
+		Scenes.Click(loadButton);
+		// The campaign's progress is lost on Ok.
+		Camp2DUIController before = Camp;
+		Scenes.Click(Camp.windowsController.CurrentWindow.transform.Find("Ok"));
+		Scenes.WaitForLoad(() => Camp != null && Camp != before);
+		Assert.NotSame(before, Camp);
+		Assert.Equal("North", CampaignController.instance.CampSettings.name);
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
@@ -222,6 +269,11 @@ public class CampTests : EngineTest
 
 		Scenes.Click(CorpsRow(second));
 		Scenes.Click(army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>());
+		// Its officer picked through its officer panel too: the reserve's one colonel or above.
+		Scenes.Click(army.divisionNew.statsState.officerPanel);
+		select = army.divisionNew.officerState.GetComponentInChildren<UI.Shared.SelectOfficer.RootController>();
+		Scenes.Click(select.GetComponentsInChildren<MonoBehaviour>().Single(row => row.GetType().Name == "ReserveElement" && Officer(row).LastName == "Meredith"));
+		Scenes.Click(Scenes.Field<Button>(select, "applyButton"));
 		Scenes.Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
 		Assert.Equal("Meredith", second.divisions.Single().officer.LastName);
 		Scenes.Click(CorpsRow(first));
@@ -241,8 +293,14 @@ public class CampTests : EngineTest
 		Assert.Null(Player.GetReserveOfficer(cadet.id));
 		int recruits = Player.Recruits;
 		BaseUnitData pool = Player.RecruitsData;
-		Scenes.Click(Scenes.Field<Button>(army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.Header>(), "deleteButon"));
-		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.DismissConfirmation>().OnOkClick();
+		Button dismiss = Scenes.Field<Button>(army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.Header>(), "deleteButon");
+		var confirmation = army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.DismissConfirmation>(true);
+		Scenes.Click(dismiss);
+		Scenes.Click(confirmation.transform.Find("OnCancelClick"));
+		Assert.False(confirmation.gameObject.activeSelf);
+		Assert.Equal(new[] { moved }, second.divisions[0].units);
+		Scenes.Click(dismiss);
+		Scenes.Click(confirmation.transform.Find("OnOkClick"));
 		// A frame lays the division out again without the brigade.
 		Frames(1);
 		Assert.Empty(second.divisions[0].units);

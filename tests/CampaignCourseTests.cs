@@ -116,7 +116,7 @@ public class CampaignCourseTests : EngineTest
 	internal static void TakeRewards()
 	{
 		CampaignStartTests.Press(KeyCode.Space);
-		Camp.windows.battleReward.OnOkClick();
+		Scenes.Click(Camp.windows.battleReward.transform.Find("OnOkClick"));
 		Assert.Null(Camp.windowsController.CurrentWindow);
 	}
 
@@ -125,7 +125,7 @@ public class CampaignCourseTests : EngineTest
 	{
 		Scenes.Click(Camp.staticContent.modeSelector);
 		CampaignStartTests.Press(KeyCode.Space);
-		Scenes.Field<UI.Camp2D.Map.CurrentBattleInfo.RootController>(Camp.pages.map, "currentBattleInfo").OnBattleClick();
+		Scenes.Click(Scenes.Field<UI.Camp2D.Map.CurrentBattleInfo.RootController>(Camp.pages.map, "currentBattleInfo").transform.Find("OnBattleClick"));
 		Scenes.WaitForLoad(() => BattleUIController.instance != null);
 	}
 
@@ -152,7 +152,7 @@ public class CampaignCourseTests : EngineTest
 		Assert.Equal("0", Scenes.Field<Text>(reward, "goldText").text);
 		Assert.Equal("0", Scenes.Field<Text>(reward, "reputationText").text);
 		Assert.Equal("1", Scenes.Field<Text>(reward, "commanderPointsText").text);
-		reward.OnOkClick();
+		Scenes.Click(reward.transform.Find("OnOkClick"));
 		Assert.Equal(recruits + recruited, PlayerController.instance.Recruits);
 		Assert.True(CampaignController.instance.delayedReward.IsEmpty);
 		// The supply train's refill for the new stage leaves gold to spend.
@@ -168,11 +168,12 @@ public class CampaignCourseTests : EngineTest
 		UI.Camp2D.Army.RootController army = Camp.pages.army;
 		BrigadeModelInitData brigade = PlayerController.instance.GetBrigade("NorthBrigade1");
 		Scenes.Click(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(e => e.Brigade == brigade));
-		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.Header>().OnStatsClick();
+		Scenes.Click(army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.Header>().transform.Find("OnStatsClick"));
 		var fought = army.brigadeInfo.GetComponentsInChildren<UI.Camp2D.Army.BrigadeInfo.InfoState.BattleElement>().Single();
 		Assert.Equal("Bull Run: Union army", Scenes.Field<Text>(fought, "battleName").text);
 
 		// The Map page opens with the enemy's poster, and shows the next stage's battle.
+		Assert.Equal(I2.Loc.ScriptLocalization.Get("Camp/StaticContent/ButtonModeHint"), CampTests.Hint(Camp.staticContent.modeSelector));
 		Scenes.Click(Camp.staticContent.modeSelector);
 		Assert.Equal(Camp2DUIController.EPage.Map, Camp.CurrentPage);
 		Assert.Same(Camp.windows.poster, Camp.windowsController.CurrentWindow);
@@ -193,7 +194,7 @@ public class CampaignCourseTests : EngineTest
 		Assert.False(bonus.interactable);
 		Assert.DoesNotContain("Exception", log.ToString().Substring(log.ToString().IndexOf("Camp2DUIController")));
 
-		info.OnBattleClick();
+		Scenes.Click(info.transform.Find("OnBattleClick"));
 		Scenes.WaitForLoad(() => BattleUIController.instance != null);
 		Assert.Equal("Shiloh", SceneManager.GetActiveScene().name);
 		Assert.Equal("Shiloh_North", CampaignController.instance.CurrentBattle.battleSettings.levelDataName);
@@ -255,7 +256,7 @@ public class CampaignCourseTests : EngineTest
 		TakeThePointToTheEnd();
 		Assert.Equal(Camp2DUIController.EPage.CampaignWin, Camp.CurrentPage);
 		Assert.Equal("Grant", Scenes.Field<Text>(Camp.pages.campaignWin, "commanderName").text);
-		Camp.pages.campaignWin.OnMainMenuClick();
+		Scenes.Click(Camp.pages.campaignWin.transform.Find("OnMainMenuClick"));
 		Scenes.WaitForLoad(() => MainMenuUIController.instance != null);
 		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
 	}
@@ -277,7 +278,7 @@ public class CampaignCourseTests : EngineTest
 		Assert.Equal(Camp2DUIController.EPage.CampaignLoss, Camp.CurrentPage);
 		Assert.False(Camp.staticContent.gameObject.activeSelf);
 		Assert.Equal("Grant", Scenes.Field<Text>(Camp.pages.campaignLoss, "commanderName").text);
-		Camp.pages.campaignLoss.OnMainMenuClick();
+		Scenes.Click(Camp.pages.campaignLoss.transform.Find("OnMainMenuClick"));
 		Scenes.WaitForLoad(() => MainMenuUIController.instance != null);
 		Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
 		Assert.Null(CampaignController.instance);

@@ -143,14 +143,14 @@ public class CampaignStartTests : EngineTest
 		Frames(120);
 		UI.Camp2D.Menu.RootController campMenu = Camp2DUIController.instance.menu;
 		Press(KeyCode.Escape);
-		campMenu.normalState.OnSaveClick();
+		Scenes.Click(campMenu.normalState.transform.Find("OnSaveClick"));
 		var save = campMenu.saveState.GetComponentInChildren<UI.Shared.SaveGame.RootController>();
 		Scenes.Field<InputField>(Scenes.Field<UI.Shared.SaveGame.NewElement>(save, "newElement"), "nameInput").text = "Before Bull Run";
 		Scenes.Click(save.saveButton);
 		// The saved message closes the menu.
 		Frames(120);
 		Press(KeyCode.Escape);
-		campMenu.normalState.OnExitClick();
+		Scenes.Click(campMenu.normalState.transform.Find("OnExitClick"));
 		Scenes.Click(Camp2DUIController.instance.windowsController.CurrentWindow.transform.Find("Ok"));
 		Frames(120);
 

@@ -186,22 +186,7 @@ public static class Scenes
 		pages.chooseCommander = Page<UIPage_MainMenu_ChooseCommander>(root);
 		pages.chooseCustomScenario = Page<UIPage_MainMenu_ChooseCustomScenario>(root);
 		pages.load = Page<UI.MainMenu.Load.RootController>(root);
-		var load = (UI.Shared.LoadGame.RootController)Part(typeof(UI.Shared.LoadGame.RootController), pages.load.transform);
-		Event(load, "OnBack").AddListener(pages.load.OnBack);
-		Template<UI.Shared.LoadGame.SlotElement>(load, "slotPrefab");
-		ScrollRect saves = Field<ScrollRect>(load, "scroll");
-		saves.content.sizeDelta = new Vector2(600, 100);
-		saves.content.gameObject.AddComponent<HorizontalLayoutGroup>();
-		Field<RectTransform>(load, "slotPrefab").gameObject.AddComponent<LayoutElement>().preferredWidth = 200;
-		UnityAction[] tabs = { load.OnCampaignClick, load.OnHistoricalClick, load.OnCustomClick, load.OnLoadClick, load.OnDeleteClick };
-		string[] buttons = { "campaignButton", "historicalButton", "customButton", "loadButton", "deleteButton" };
-		for (int i = 0; i < buttons.Length; i++)
-		{
-			Button button = Field<Button>(load, buttons[i]);
-			button.transform.localPosition = new Vector3(-300 + i * 200, 400, 0);
-			button.onClick.AddListener(tabs[i]);
-			button.interactable = i < 3;
-		}
+		LoadGame(pages.load.transform, pages.load.OnBack);
 		pages.options = Page<UI.MainMenu.Options.RootController>(root);
 		Event(Options(pages.options.transform), "OnCancel").AddListener(pages.options.OnBack);
 		pages.credits = Page<UIPage_MainMenu_Credits>(root);
@@ -598,6 +583,7 @@ public static class Scenes
 		Part(typeof(UI.Camp2D.Army.CorpsNew.StatsState.OfficerPanel), Field<Component>(army.corpsNew, "statsState").transform).transform.localPosition = new Vector3(150, 250, 0);
 		Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(true), "createButton").onClick.AddListener(army.divisionNew.OnCreateClick);
 		Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(true), "createButton").transform.localPosition = new Vector3(0, -300, 0);
+		army.divisionNew.statsState.officerPanel.transform.localPosition = new Vector3(150, 250, 0);
 		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.StatsState.WeaponPanel>(true).gameObject.AddComponent<MouseOver>();
 		UI.Camp2D.Army.BrigadeInfo.StatsState.RootController brigadeStats = army.brigadeInfo.statsState;
 		UI.Camp2D.Army.BrigadeInfo.StatsState.SoldiersPanel soldiers = brigadeStats.soldiersPanel;
@@ -612,6 +598,10 @@ public static class Scenes
 		var brigadeHeader = army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.Header>(true);
 		Field<Button>(brigadeHeader, "deleteButon").transform.localPosition = new Vector3(0, 400, 0);
 		Field<Button>(brigadeHeader, "deleteButon").onClick.AddListener(brigadeHeader.OnDismissClick);
+		HandlerButton(brigadeHeader.transform, new Vector2(250, 400), brigadeHeader.OnStatsClick);
+		var dismiss = army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.DismissConfirmation>(true);
+		HandlerButton(dismiss.transform, new Vector2(-120, -150), dismiss.OnOkClick);
+		HandlerButton(dismiss.transform, new Vector2(120, -150), dismiss.OnCancelClick);
 		Template<UI.Camp2D.Army.BrigadeInfo.WeaponState.StockWeaponElement>(army.brigadeInfo.weaponState, "weaponPrefab");
 		Rows(army.brigadeInfo.weaponState, "weaponPrefab", -300, 250);
 		Field<Button>(army.brigadeInfo.weaponState, "applyButton").transform.localPosition = new Vector3(300, -300, 0);
@@ -685,14 +675,18 @@ public static class Scenes
 			crossBattle[i].gameObject.SetActive(false);
 		}
 		typeof(UI.Camp2D.Map.CurrentBattleInfo.RootController).GetField("crossBattleElements", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(info, crossBattle);
+		HandlerButton(info.transform, new Vector2(0, -400), info.OnBattleClick);
 		typeof(UI.Camp2D.Map.CurrentBattleInfo.Recon).GetField("flags", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(pages.map.GetComponentInChildren<UI.Camp2D.Map.CurrentBattleInfo.Recon>(true), new[] { Resources.Load<Sprite>("GUI/Flags/South"), Resources.Load<Sprite>("GUI/Flags/North") });
 		pages.campaignWin = CampPage<UI.Camp2D.CampaignWin.RootController>(root);
 		pages.campaignLoss = CampPage<UI.Camp2D.CampaignLoss.RootController>(root);
+		HandlerButton(pages.campaignWin.transform, new Vector2(0, -400), pages.campaignWin.OnMainMenuClick);
+		HandlerButton(pages.campaignLoss.transform, new Vector2(0, -400), pages.campaignLoss.OnMainMenuClick);
 		ui.pages = pages;
 		Camp2DUIController.Windows windows = ui.windows;
 		windows.battleReward = CampPage<UI.Camp2D.BattleReward.RootController>(root);
 		windows.newMedal = CampPage<UI.Camp2D.NewMedal.RootController>(root);
 		windows.poster = CampPage<UI.Camp2D.Poster.RootController>(root);
+		HandlerButton(windows.battleReward.transform, new Vector2(0, -300), windows.battleReward.OnOkClick);
 		Template<UI.Camp2D.Poster.Element>(windows.poster, "elementPrefab");
 		var additional = Field<UI.Camp2D.BattleReward.AdditionalReward>(windows.battleReward, "additionalReward");
 		foreach (string reward in new[] { "Weapon", "Officer", "Brigade", "Captures", "Medal", "Notification" })
@@ -753,6 +747,13 @@ public static class Scenes
 			Advice("generalUpdate", "The general's perk", 60, army.corpsList),
 		};
 		advicer.SetActive(true);
+		ui.mouseHint = new UI.Controller.StandartMouseHint
+		{
+			textHint = Hint<MouseHint.TextHint>(root.transform),
+			extendingHint = Hint<MouseHint.ExtendingHint>(root.transform),
+			perkHint = Hint<MouseHint.PerkHint>(root.transform),
+			medalHint = Hint<MouseHint.MedalHint>(root.transform),
+		};
 		// The menu opens over the pages.
 		ui.menu.transform.SetParent(root.transform, false);
 		root.SetActive(true);
@@ -760,11 +761,18 @@ public static class Scenes
 	}
 
 	/// <summary>
-	/// The camp menu (hidden): its normal, save, load and options panels, each panel's Back to the normal one. The save
-	/// panel holds the save list itself, which shows and hides the menu as it opens and closes.
+	/// The camp menu (hidden): its normal panel's buttons one under another, its save, load and options panels, each
+	/// panel's Back to the normal one. The save panel holds the save list itself, which shows and hides the menu as it
+	/// opens and closes.
 	/// </summary>
 	static void CampMenu(UI.Camp2D.Menu.RootController menu)
 	{
+		UI.Camp2D.Menu.Normal.RootController normal = menu.normalState;
+		UnityAction[] clicks = { normal.OnSaveClick, normal.OnLoadClick, normal.OnOptionsClick, normal.OnExitClick, normal.OnBackClick };
+		for (int i = 0; i < clicks.Length; i++)
+		{
+			HandlerButton(normal.transform, new Vector2(-600, 160 - i * 80), clicks[i]);
+		}
 		var save = menu.saveState.gameObject.AddComponent<UI.Shared.SaveGame.RootController>();
 		Wire(save, save.transform, 2);
 		Event(save, "OnBack").AddListener(menu.saveState.OnBackClick);
@@ -774,14 +782,58 @@ public static class Scenes
 		var slot = Field<UI.Shared.SaveGame.NewElement>(save, "newElement");
 		Field<InputField>(slot, "nameInput").onValueChanged.AddListener(text => slot.OnNameChanged());
 		Field<InputField>(slot, "nameInput").onEndEdit.AddListener(text => slot.OnEndEdit());
-		var load = (UI.Shared.LoadGame.RootController)Part(typeof(UI.Shared.LoadGame.RootController), menu.loadState.transform, 2);
-		Event(load, "OnBack").AddListener(menu.loadState.OnBackClick);
-		Template<UI.Shared.LoadGame.SlotElement>(load, "slotPrefab");
+		LoadGame(menu.loadState.transform, menu.loadState.OnBackClick, 2);
 		Event(Options(menu.optionsState.transform), "OnCancel").AddListener(menu.optionsState.OnBackClick);
 		foreach (Component state in new Component[] { menu.normalState, menu.loadState, menu.optionsState, menu })
 		{
 			state.gameObject.SetActive(false);
 		}
+	}
+
+	/// <summary>The shared load list under the parent: its rows side by side, its tabs, Load and Delete joined and side by side
+	/// above them, Load and Delete off until a row is picked; its Back calls the action given.</summary>
+	static void LoadGame(Transform parent, UnityAction back, int depth = 0)
+	{
+		var load = (UI.Shared.LoadGame.RootController)Part(typeof(UI.Shared.LoadGame.RootController), parent, depth);
+		Event(load, "OnBack").AddListener(back);
+		Template<UI.Shared.LoadGame.SlotElement>(load, "slotPrefab");
+		ScrollRect saves = Field<ScrollRect>(load, "scroll");
+		saves.content.sizeDelta = new Vector2(600, 100);
+		saves.content.gameObject.AddComponent<HorizontalLayoutGroup>();
+		Field<RectTransform>(load, "slotPrefab").gameObject.AddComponent<LayoutElement>().preferredWidth = 200;
+		UnityAction[] tabs = { load.OnCampaignClick, load.OnHistoricalClick, load.OnCustomClick, load.OnLoadClick, load.OnDeleteClick };
+		string[] buttons = { "campaignButton", "historicalButton", "customButton", "loadButton", "deleteButton" };
+		for (int i = 0; i < buttons.Length; i++)
+		{
+			Button button = Field<Button>(load, buttons[i]);
+			button.transform.localPosition = new Vector3(-300 + i * 200, 400, 0);
+			button.onClick.AddListener(tabs[i]);
+			button.interactable = i < 3;
+		}
+	}
+
+	/// <summary>A button under the parent at the place given, named after the handler that it calls.</summary>
+	static Button HandlerButton(Transform parent, Vector2 position, UnityAction click)
+	{
+		GameObject go = Rect(click.Method.Name, parent, position, new Vector2(200, 50));
+		go.AddComponent<Image>();
+		Button button = go.AddComponent<Button>();
+		button.onClick.AddListener(click);
+		return button;
+	}
+
+	/// <summary>A mouse hint of the camp (hidden): the controller shows its own rectangle at the mouse, it takes no clicks, and
+	/// its text wraps at 300.</summary>
+	static T Hint<T>(Transform parent) where T : Component
+	{
+		GameObject go = Rect(typeof(T).Name, parent, Vector2.zero, new Vector2(300, 60));
+		go.SetActive(false);
+		T hint = go.AddComponent<T>();
+		typeof(T).GetField("rectTransform")?.SetValue(hint, go.transform);
+		typeof(T).GetField("maxWidth", BindingFlags.Instance | BindingFlags.NonPublic)?.SetValue(hint, 300f);
+		go.AddComponent<CanvasGroup>().blocksRaycasts = false;
+		Wire(hint, go.transform);
+		return hint;
 	}
 
 	/// <summary>Sets the list at the place given and lays its rows (copies of the template in the field), each as wide as given, side by side from there.</summary>
