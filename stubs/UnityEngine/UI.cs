@@ -1096,8 +1096,13 @@ namespace UnityEngine.UI
 		}
 	}
 
-	/// <summary>A choice among options; setting value clamps it, shows the option in the caption and fires onValueChanged.</summary>
-	public class Dropdown : Selectable
+	/// <summary>
+	/// A choice among options; setting value clamps it, shows the option in the caption and fires onValueChanged. A left
+	/// click, while it is active and interactable, shows the list over everything: a copy of the template (kept inactive)
+	/// beside it, whose first toggle is the item, copied once for each option one below another, the chosen one on; a
+	/// click on an item picks its option and hides the list, a click elsewhere hides it.
+	/// </summary>
+	public class Dropdown : Selectable, IPointerClickHandler
 	{
 		[Serializable]
 		public class OptionData
@@ -1146,6 +1151,15 @@ namespace UnityEngine.UI
 		[SerializeField] int m_Value;
 		[SerializeField] OptionDataList m_Options = new OptionDataList();
 		[SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
+		[SerializeField] RectTransform m_Template;
+		[NonSerialized] GameObject m_Dropdown;
+		[NonSerialized] GameObject m_Blocker;
+
+		public RectTransform template
+		{
+			get { return m_Template; }
+			set { m_Template = value; }
+		}
 
 		public Text captionText
 		{
@@ -1175,6 +1189,79 @@ namespace UnityEngine.UI
 				RefreshShownValue();
 				m_OnValueChanged.Invoke(m_Value);
 			}
+		}
+
+		public void OnPointerClick(PointerEventData eventData)
+		{
+			if (eventData.button == PointerEventData.InputButton.Left)
+			{
+				Show();
+			}
+		}
+
+		public void Show()
+		{
+			if (!IsActive() || !IsInteractable() || m_Dropdown != null || m_Template == null || m_Template.GetComponentInChildren<Toggle>(true) == null)
+			{
+				return;
+			}
+			m_Dropdown = Instantiate(m_Template.gameObject, m_Template.parent);
+			m_Dropdown.name = "Dropdown List";
+			Canvas list = m_Dropdown.AddComponent<Canvas>();
+			list.overrideSorting = true;
+			list.sortingOrder = 30000;
+			m_Dropdown.AddComponent<GraphicRaycaster>();
+			m_Dropdown.SetActive(true);
+			Toggle item = m_Dropdown.GetComponentInChildren<Toggle>(true);
+			for (int i = 0; i < options.Count; i++)
+			{
+				Toggle row = Instantiate(item, item.transform.parent);
+				row.name = "Item " + i + ": " + options[i].text;
+				row.transform.localPosition = item.transform.localPosition - new Vector3(0, i * ((RectTransform)item.transform).rect.height, 0);
+				Text label = row.GetComponentInChildren<Text>(true);
+				if (label != null)
+				{
+					label.text = options[i].text;
+				}
+				row.isOn = i == m_Value;
+				int index = i;
+				row.onValueChanged.AddListener(on => { value = index; Hide(); });
+				row.gameObject.SetActive(true);
+			}
+			item.gameObject.SetActive(false);
+
+			Transform root = GetComponentsInParent<Canvas>().Last().transform;
+			m_Blocker = new GameObject("Blocker");
+			RectTransform area = m_Blocker.AddComponent<RectTransform>();
+			area.SetParent(root, false);
+			area.anchorMin = Vector2.zero;
+			area.anchorMax = Vector2.one;
+			area.sizeDelta = Vector2.zero;
+			Canvas behind = m_Blocker.AddComponent<Canvas>();
+			behind.overrideSorting = true;
+			behind.sortingOrder = 29999;
+			m_Blocker.AddComponent<GraphicRaycaster>();
+			m_Blocker.AddComponent<Image>();
+			m_Blocker.AddComponent<Button>().onClick.AddListener(Hide);
+		}
+
+		public void Hide()
+		{
+			if (m_Dropdown != null)
+			{
+				Destroy(m_Dropdown);
+			}
+			if (m_Blocker != null)
+			{
+				Destroy(m_Blocker);
+			}
+			m_Dropdown = m_Blocker = null;
+		}
+
+		protected override void OnDisable()
+		{
+			Hide();
+			base.OnDisable();
 		}
 
 		public void RefreshShownValue()
