@@ -18,7 +18,7 @@ public class CampTests : EngineTest
 	internal static void ToOwnBattleCamp()
 	{
 		CampaignStartTests.ChooseOwnBattle();
-		CampaignStartTests.Menu.pages.chooseCustomScenario.OnScenarioClick();
+		Scenes.Click(CampaignStartTests.Menu.pages.chooseCustomScenario.transform.Find("OnScenarioClick"));
 		Frames(120);
 	}
 

@@ -16,20 +16,8 @@ public class CampaignCourseTests : EngineTest
 	/// adviser's toggle clicked on or left off: Bull Run's deploy page.</summary>
 	internal static void NewCampaign(bool advicer = false, ESide side = ESide.North)
 	{
-		CampaignStartTests.ToMainMenu();
+		CampaignStartTests.ChooseCampaign(side);
 		MainMenuUIController menu = CampaignStartTests.Menu;
-		CampaignStartTests.ClickMenu("NewCampaign");
-		menu.pages.campaignIntro.OnNextClick();
-		CampaignStartTests.ChoosePaths();
-		if (side == ESide.North)
-		{
-			menu.pages.chooseSideCampaign.OnNorthClick();
-		}
-		else
-		{
-			menu.pages.chooseSideCampaign.OnSouthClick();
-		}
-		menu.pages.chooseDifficultyCampaign.OnNormalClick();
 		menu.pages.takeALead.nameField.text = side == ESide.North ? "Grant" : "Beauregard";
 		if (advicer)
 		{

@@ -37,6 +37,17 @@ public class CampaignStartTests : EngineTest
 		Assert.Equal(MainMenuUIController.EPage.ChooseCustomScenario, Menu.CurrentPage);
 	}
 
+	/// <summary>New Campaign, the intro's Next, the first choice of each path page, the side and Normal: the take-a-lead page is open.</summary>
+	internal static void ChooseCampaign(ESide side)
+	{
+		ToMainMenu();
+		ClickMenu("NewCampaign");
+		Scenes.Click(Menu.pages.campaignIntro.transform.Find("OnNextClick"));
+		ChoosePaths();
+		Scenes.Click(Menu.pages.chooseSideCampaign.transform.Find(side == ESide.North ? "OnNorthClick" : "OnSouthClick"));
+		Scenes.Click(Menu.pages.chooseDifficultyCampaign.transform.Find("OnNormalClick"));
+	}
+
 	/// <summary>Clicks the first choice of each campaign path page (the academy, the Mexican War, peace time).</summary>
 	internal static void ChoosePaths()
 	{
@@ -66,12 +77,7 @@ public class CampaignStartTests : EngineTest
 	[Fact]
 	public void ANamedCommanderLeadsTheNewCampaignIntoItsFirstBattle()
 	{
-		ToMainMenu();
-		ClickMenu("NewCampaign");
-		Menu.pages.campaignIntro.OnNextClick();
-		ChoosePaths();
-		Menu.pages.chooseSideCampaign.OnSouthClick();
-		Menu.pages.chooseDifficultyCampaign.OnNormalClick();
+		ChooseCampaign(ESide.South);
 		UIPage_MainMenu_TakeALead lead = Menu.pages.takeALead;
 		// The page shows the difficulty's rank and the side's flag, and the commander that the three paths' choices
 		// sum to, with the game settings' bonuses for those points.
@@ -103,7 +109,7 @@ public class CampaignStartTests : EngineTest
 	public void AnOwnBattleOpensTheCampWithTheStartCorps()
 	{
 		ChooseOwnBattle();
-		Menu.pages.chooseCustomScenario.OnScenarioClick();
+		Scenes.Click(Menu.pages.chooseCustomScenario.transform.Find("OnScenarioClick"));
 		AssertCampWithStartCorps(1);
 		Assert.Equal(1000, PlayerController.instance.Gold);
 	}
@@ -112,7 +118,7 @@ public class CampaignStartTests : EngineTest
 	public void ACustomScenarioOpensTheCampWithItsOwnCampAndTheAcademyOfficers()
 	{
 		ChooseOwnBattle();
-		Menu.pages.chooseCustomScenario.OnCustomClick();
+		Scenes.Click(Menu.pages.chooseCustomScenario.transform.Find("OnCustomClick"));
 		// The stage offers four officers and the custom scenario four more.
 		AssertCampWithStartCorps(8);
 		Assert.Equal(5000, PlayerController.instance.Gold);
@@ -139,7 +145,7 @@ public class CampaignStartTests : EngineTest
 	public void AGameSavedAtTheCampLoadsBackIntoTheCampFromTheMainMenu()
 	{
 		ChooseOwnBattle();
-		Menu.pages.chooseCustomScenario.OnScenarioClick();
+		Scenes.Click(Menu.pages.chooseCustomScenario.transform.Find("OnScenarioClick"));
 		Frames(120);
 		UI.Camp2D.Menu.RootController campMenu = Camp2DUIController.instance.menu;
 		Press(KeyCode.Escape);

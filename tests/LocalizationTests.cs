@@ -18,7 +18,8 @@ public class LocalizationTests : EngineTest
 		var screen = menu.pages.options.GetComponentInChildren<UI.Shared.Options.RootController>();
 		Dropdown language = Scenes.Field<Dropdown>(screen.GetComponentInChildren<UI.Shared.Options.Language>(), "language");
 		Assert.Equal("English", language.captionText.text);
-		language.value = 1;
+		Scenes.Click(language);
+		Scenes.Click(language.GetComponentsInChildren<Toggle>()[1]);
 		Scenes.Click(Scenes.Field<Button>(screen, "applyButton"));
 		Input.SetKey(KeyCode.Escape, true);
 		Frames(1);

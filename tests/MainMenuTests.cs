@@ -19,34 +19,41 @@ public class MainMenuTests : EngineTest
 		base.Dispose();
 	}
 
+	static void Click(Component page, string handler)
+	{
+		Scenes.Click(page.transform.Find(handler));
+	}
+
 	[Fact]
 	public void TheDifficultyTogglesChooseTheNoAdaptationLevelsAndBackStepsReturnAlongTheWay()
 	{
 		CampaignStartTests.ClickMenu("NewCampaign");
-		menu.pages.chooseSideCampaign.OnNorthClick();
+		Click(menu.pages.campaignIntro, "OnNextClick");
+		CampaignStartTests.ChoosePaths();
+		Click(menu.pages.chooseSideCampaign, "OnNorthClick");
 		var difficulty = menu.pages.chooseDifficultyCampaign;
 		Assert.Same(difficulty.rankNorth[0], difficulty.rankImage[0].sprite);
 
-		difficulty.noAdaptationToggle.isOn = true;
-		difficulty.OnEasyClick();
+		Scenes.Click(difficulty.noAdaptationToggle);
+		Click(difficulty, "OnEasyClick");
 		Assert.Equal(EDifficulty.EasyNoAdaptation, RuntimeVars.difficultyLevel);
-		menu.pages.takeALead.OnBackClick();
-		difficulty.toggle.isOn = false;
-		difficulty.OnHardClick();
+		Click(menu.pages.takeALead, "OnBackClick");
+		Click(difficulty, "OnHardClick");
 		Assert.Equal(EDifficulty.Hard, RuntimeVars.difficultyLevel);
-		difficulty.toggle.isOn = true;
-		menu.pages.takeALead.OnBackClick();
-		difficulty.OnHardClick();
+		Click(menu.pages.takeALead, "OnBackClick");
+		Scenes.Click(difficulty.toggle);
+		Click(difficulty, "OnHardClick");
 		Assert.Equal(EDifficulty.HardNoAdaptation, RuntimeVars.difficultyLevel);
 
-		menu.pages.takeALead.OnBackClick();
+		Click(menu.pages.takeALead, "OnBackClick");
 		Assert.Equal(EPage.ChooseDifficultyCampaign, menu.CurrentPage);
-		difficulty.OnBackClick();
+		Click(difficulty, "OnBackClick");
 		Assert.Equal(EPage.ChooseSideCampaign, menu.CurrentPage);
-		menu.pages.chooseSideCampaign.OnBackClick();
-		menu.pages.choosePeaceTime.OnBackClick();
-		menu.pages.chooseMexicanWar.OnBackClick();
-		menu.pages.chooseWestPointAcademy.OnBackClick();
+		Click(menu.pages.chooseSideCampaign, "OnBackClick");
+		Assert.Equal(EPage.PeaceTime, menu.CurrentPage);
+		Click(menu.pages.choosePeaceTime, "OnBackClick");
+		Click(menu.pages.chooseMexicanWar, "OnBackClick");
+		Click(menu.pages.chooseWestPointAcademy, "OnBackClick");
 		Assert.Equal(EPage.CampaignIntro, menu.CurrentPage);
 		// Escape is the intro's back button.
 		Input.SetKey(KeyCode.Escape, true);
@@ -64,22 +71,34 @@ public class MainMenuTests : EngineTest
 		Assert.Equal(EPage.ChooseHistoricalBattle, menu.CurrentPage);
 		Assert.True(menu.rightPanel.gameObject.activeSelf);
 		Assert.False(menu.rightPanel.contentGO.activeSelf);
-		// Escape goes back to the right panel's buttons from each page.
+		// Escape goes back to the right panel's buttons, as Back does.
 		CampaignStartTests.Press(KeyCode.Escape);
 
 		CampaignStartTests.ClickMenu("OwnBattle");
 		Assert.Equal(EStartMode.OwnBattle, RuntimeVars.startMode);
 		Assert.True(menu.pages.chooseOwnBattle.gameObject.activeSelf);
 		Assert.False(menu.rightPanel.contentGO.activeSelf);
-		CampaignStartTests.Press(KeyCode.Escape);
+		// Back steps from the custom scenario page along the own battle's pages to the right panel's buttons.
+		Scenes.Click(menu.pages.chooseOwnBattle.GetComponentInChildren<UIPage_MainMenu_ChooseOwnBattle_SceneElement>());
+		Scenes.Click(Scenes.Field<UnityEngine.UI.Button>(menu.pages.chooseOwnBattle, "continueButton"));
+		Scenes.Click(Scenes.Field<UnityEngine.UI.Button>(menu.pages.chooseSideBasic, "northButton"));
+		Click(menu.pages.chooseDifficultyBasic, "OnNormalClick");
+		Click(menu.pages.chooseCustomScenario, "OnBackClick");
+		Click(menu.pages.chooseDifficultyBasic, "OnBackClick");
+		Click(menu.pages.chooseSideBasic, "OnBackClick");
+		Assert.Equal(EPage.ChooseOwnBattle, menu.CurrentPage);
+		Click(menu.pages.chooseOwnBattle, "OnBackClick");
+		Assert.Equal(EPage.None, menu.CurrentPage);
 
 		CampaignStartTests.ClickMenu("Load");
 		Assert.Equal(EPage.Load, menu.CurrentPage);
 		Assert.False(menu.rightPanel.contentGO.activeSelf);
-		CampaignStartTests.Press(KeyCode.Escape);
+		Click(menu.pages.load.GetComponentInChildren<UI.Shared.LoadGame.RootController>(), "OnBackClick");
 		CampaignStartTests.ClickMenu("Credits");
 		Assert.Equal(EStartMode.OwnBattle, RuntimeVars.startMode);
 		Assert.True(menu.pages.credits.gameObject.activeSelf);
 		Assert.False(menu.rightPanel.gameObject.activeSelf);
+		Click(menu.pages.credits, "OnBackClick");
+		Assert.True(menu.rightPanel.contentGO.activeSelf);
 	}
 }

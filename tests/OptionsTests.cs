@@ -5,7 +5,6 @@ using System.Reflection;
 using UI.Shared.Options;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -42,6 +41,13 @@ public class OptionsTests : EngineTest
 		return menu.pages.options.GetComponentInChildren<RootController>();
 	}
 
+	/// <summary>Clicks the slider at the fraction of its width from its left end.</summary>
+	static void Click(Slider slider, float fraction)
+	{
+		var rect = (RectTransform)slider.transform;
+		Scenes.Click(rect.TransformPoint(new Vector3(rect.rect.xMin + rect.rect.width * fraction, rect.rect.y + rect.rect.height / 2, 0)));
+	}
+
 	[Fact]
 	public void AppliedOptionsComeBackAtTheNextStart()
 	{
@@ -52,11 +58,18 @@ public class OptionsTests : EngineTest
 		Assert.Equal(0.6f, Scenes.Field<Slider>(sound, "music").value);
 		Assert.False(Scenes.Field<Button>(screen, "applyButton").interactable);
 
-		Scenes.Field<Slider>(sound, "music").value = 0.25f;
-		Scenes.Field<Slider>(sound, "sfx").value = 0.75f;
+		Click(Scenes.Field<Slider>(sound, "music"), 0.25f);
+		Click(Scenes.Field<Slider>(sound, "sfx"), 0.75f);
 		Video video = screen.GetComponentInChildren<Video>();
-		Scenes.Field<Dropdown>(video, "resolution").value = 1;
-		Scenes.Field<Toggle>(video, "windowToggle").isOn = true;
+		// The resolution's list shows the modes from 1366 x 768 up.
+		Dropdown resolution = Scenes.Field<Dropdown>(video, "resolution");
+		Scenes.Click(resolution);
+		Toggle[] modes = resolution.GetComponentsInChildren<Toggle>();
+		Assert.Equal(new[] { false, false, true }, modes.Select(mode => mode.isOn));
+		Scenes.Click(modes[1]);
+		Assert.Equal("1600 x 900", resolution.captionText.text);
+		Assert.Empty(resolution.GetComponentsInChildren<Toggle>());
+		Scenes.Click(Scenes.Field<Toggle>(video, "windowToggle"));
 		Assert.True(Scenes.Field<Button>(screen, "applyButton").interactable);
 		Scenes.Click(Scenes.Field<Button>(screen, "applyButton"));
 		Assert.False(Scenes.Field<Button>(screen, "applyButton").interactable);
@@ -88,7 +101,7 @@ public class OptionsTests : EngineTest
 		Assert.DoesNotContain(actions, action => action.Key == KeyCode.None);
 		Assert.Equal(actions.Length, actions.Select(action => action.Key).Distinct().Count());
 		HotKeyElement halt = Scenes.Field<HotKeyElement>(controls, "haltButton");
-		halt.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+		Scenes.Click(halt);
 		Input.SetKey(KeyCode.Space, true);
 		Frames(1);
 		Assert.Equal(KeyCode.Space, halt.Key);
@@ -109,11 +122,10 @@ public class OptionsTests : EngineTest
 	{
 		RootController screen = OpenScreen();
 		var sound = screen.GetComponentInChildren<UI.Shared.Options.Sound>();
-		Scenes.Field<Slider>(sound, "music").value = 0.1f;
+		Click(Scenes.Field<Slider>(sound, "music"), 0.1f);
 		Assert.Equal(0.1f, SoundController.musicLevel);
 
-		Input.SetKey(KeyCode.Escape, true);
-		Frames(1);
+		Scenes.Click(screen.transform.Find("OnBackClick"));
 		Assert.Equal(0.6f, SoundController.musicLevel);
 		Assert.Equal(MainMenuUIController.EPage.None, MainMenuUIController.instance.CurrentPage);
 		Assert.False(File.Exists(Config.OPTIONS_FILE));

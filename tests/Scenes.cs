@@ -85,8 +85,8 @@ public static class Scenes
 	}
 
 	/// <summary>
-	/// The main menu: a screen canvas with MainMenuUIController, its pages (hidden), the right panel with its buttons, the
-	/// revision label, the windows layer and the lock. The menu loads the globe itself (GlobalMap, additive).
+	/// The main menu: a screen canvas with MainMenuUIController, its pages (hidden) with their buttons and each one's Back,
+	/// the right panel with its buttons, the revision label, the windows layer and the lock. The menu loads the globe itself (GlobalMap, additive).
 	/// </summary>
 	public static MainMenuUIController MainMenu()
 	{
@@ -112,22 +112,30 @@ public static class Scenes
 
 		MainMenuUIController.Pages pages = menu.pages;
 		pages.campaignIntro = Page<UIPage_MainMenu_CampaignIntro>(root);
+		Button(pages.campaignIntro, pages.campaignIntro.OnNextClick, 400, -300);
 		pages.chooseWestPointAcademy = Ancestry(root, EPage.WestPointAcademy, EPage.CampaignIntro, EPage.MexicanWar, 1);
 		pages.chooseMexicanWar = Ancestry(root, EPage.MexicanWar, EPage.WestPointAcademy, EPage.PeaceTime, 2);
 		pages.choosePeaceTime = Ancestry(root, EPage.PeaceTime, EPage.MexicanWar, EPage.ChooseSideCampaign, 3);
 		pages.chooseSideCampaign = Page<UIPage_MainMenu_ChooseSideCampaign>(root);
 		pages.chooseSideCampaign.id = 4;
+		Button(pages.chooseSideCampaign, pages.chooseSideCampaign.OnNorthClick, -200, 0);
+		Button(pages.chooseSideCampaign, pages.chooseSideCampaign.OnSouthClick, 200, 0);
 		UIPage_MainMenu_ChooseDifficultyCampaign difficulty = pages.chooseDifficultyCampaign = Page<UIPage_MainMenu_ChooseDifficultyCampaign>(root);
 		difficulty.id = 5;
 		difficulty.rankImage = new Image[3];
 		difficulty.rankNorth = new Sprite[3];
 		difficulty.rankSouth = new Sprite[3];
+		UnityAction[] campaignLevels = { difficulty.OnEasyClick, difficulty.OnNormalClick, difficulty.OnHardClick };
 		for (int i = 0; i < 3; i++)
 		{
-			difficulty.rankImage[i] = Rect("Rank" + i, difficulty.transform, Vector2.zero, new Vector2(64, 64)).AddComponent<Image>();
+			difficulty.rankImage[i] = Rect("Rank" + i, difficulty.transform, new Vector2(-300 + i * 300, 200), new Vector2(64, 64)).AddComponent<Image>();
 			difficulty.rankNorth[i] = Resources.Load<Sprite>("GUI/Ranks/North" + i);
 			difficulty.rankSouth[i] = Resources.Load<Sprite>("GUI/Ranks/South" + i);
+			Button(difficulty, campaignLevels[i], -300 + i * 300, 0);
 		}
+		// The no-adaptation toggles under Easy and Hard.
+		difficulty.noAdaptationToggle.transform.localPosition = new Vector3(-300, -100, 0);
+		difficulty.toggle.transform.localPosition = new Vector3(300, -100, 0);
 		UIPage_MainMenu_TakeALead lead = pages.takeALead = Page<UIPage_MainMenu_TakeALead>(root);
 		lead.northFlag = Resources.Load<Sprite>("GUI/Flags/North");
 		lead.southFlag = Resources.Load<Sprite>("GUI/Flags/South");
@@ -179,12 +187,12 @@ public static class Scenes
 		UnityAction[] levels = { basic.OnEasyClick, basic.OnNormalClick, basic.OnHardClick };
 		for (int i = 0; i < 3; i++)
 		{
-			GameObject level = Rect(levels[i].Method.Name, basic.transform, new Vector2(-300 + i * 300, 0), new Vector2(260, 44));
-			level.AddComponent<Image>();
-			level.AddComponent<Button>().onClick.AddListener(levels[i]);
+			Button(basic, levels[i], -300 + i * 300, 0);
 		}
 		pages.chooseCommander = Page<UIPage_MainMenu_ChooseCommander>(root);
 		pages.chooseCustomScenario = Page<UIPage_MainMenu_ChooseCustomScenario>(root);
+		Button(pages.chooseCustomScenario, pages.chooseCustomScenario.OnScenarioClick, -200, 0);
+		Button(pages.chooseCustomScenario, pages.chooseCustomScenario.OnCustomClick, 200, 0);
 		pages.load = Page<UI.MainMenu.Load.RootController>(root);
 		var load = (UI.Shared.LoadGame.RootController)Part(typeof(UI.Shared.LoadGame.RootController), pages.load.transform);
 		Event(load, "OnBack").AddListener(pages.load.OnBack);
@@ -202,20 +210,66 @@ public static class Scenes
 			button.onClick.AddListener(tabs[i]);
 			button.interactable = i < 3;
 		}
+		Button(load, load.OnBackClick, -400, -300);
 		pages.options = Page<UI.MainMenu.Options.RootController>(root);
 		Event(Options(pages.options.transform), "OnCancel").AddListener(pages.options.OnBack);
 		pages.credits = Page<UIPage_MainMenu_Credits>(root);
 		menu.pages = pages;
+		// Each page's Back, at its lower left.
+		foreach (UIPage_Base page in root.GetComponentsInChildren<UIPage_Base>(true))
+		{
+			if (page.GetType().GetMethod("OnBackClick") != null)
+			{
+				Button(page, (UnityAction)Delegate.CreateDelegate(typeof(UnityAction), page, "OnBackClick"), -400, -300);
+			}
+		}
 
 		root.SetActive(true);
 		return menu;
 	}
 
-	/// <summary>The options screen under the parent: each control's change previews (the volumes) and refreshes Apply, Apply applies.</summary>
+	/// <summary>
+	/// The options screen under the parent, laid out as the battle's: the panels in the scroll view, the language, video
+	/// and sound rows, the input scheme, the key buttons in four columns and the charge toggle, Back and Apply below. Each
+	/// control's change previews (the volumes) and refreshes Apply, Apply applies; each dropdown's template holds its list's item.
+	/// </summary>
 	public static UI.Shared.Options.RootController Options(Transform parent)
 	{
 		var screen = (UI.Shared.Options.RootController)Part(typeof(UI.Shared.Options.RootController), parent, 3);
+		((RectTransform)screen.transform).sizeDelta = new Vector2(900, 800);
+		void Place(Component part, float x, float y, float width, float height)
+		{
+			part.transform.localPosition = new Vector3(x, y, 0);
+			((RectTransform)part.transform).sizeDelta = new Vector2(width, height);
+		}
+		ScrollRect scroll = Field<ScrollRect>(screen, "scroll");
+		Place(scroll, 0, 40, 860, 640);
+		Place(scroll.viewport, 0, 0, 860, 640);
+		Place(scroll.content, 0, 0, 860, 640);
+		foreach (string panel in new[] { "languagePanel", "videoPanel", "soundPanel", "controlsPanel" })
+		{
+			Field<Component>(screen, panel).transform.SetParent(scroll.content, false);
+		}
+		Place(Field<Dropdown>(screen.GetComponentInChildren<UI.Shared.Options.Language>(true), "language"), 0, 280, 300, 40);
+		var video = screen.GetComponentInChildren<UI.Shared.Options.Video>(true);
+		Place(Field<Dropdown>(video, "resolution"), -200, 220, 300, 40);
+		Place(Field<Toggle>(video, "windowToggle"), 100, 220, 40, 40);
+		Place(Field<Toggle>(video, "vSyncToggle"), 200, 220, 40, 40);
 		var sound = screen.GetComponentInChildren<UI.Shared.Options.Sound>(true);
+		Place(Field<Slider>(sound, "music"), -200, 160, 300, 30);
+		Place(Field<Slider>(sound, "sfx"), 200, 160, 300, 30);
+		var controls = screen.GetComponentInChildren<UI.Shared.Options.Controls>(true);
+		Place(Field<Slider>(controls, "legacyStandart"), 0, 100, 300, 30);
+		UI.Shared.Options.HotKeyElement[] keys = controls.GetComponentsInChildren<UI.Shared.Options.HotKeyElement>(true);
+		for (int i = 0; i < keys.Length; i++)
+		{
+			keys[i].gameObject.AddComponent<Image>();
+			Place(keys[i], -315 + i % 4 * 210, 50 - i / 4 * 50, 200, 40);
+			Place(Field<Text>(keys[i], "text"), 0, 0, 200, 40);
+		}
+		Place(Field<Toggle>(controls, "chargeOnRDC"), 0, -210, 40, 40);
+		Place(Field<Button>(screen, "applyButton"), 250, -360, 200, 50);
+		Place(Button(screen, screen.OnBackClick, 0, 0), -250, -360, 200, 50);
 		Field<Slider>(sound, "music").onValueChanged.AddListener(value => sound.UpdateMusic());
 		Field<Slider>(sound, "sfx").onValueChanged.AddListener(value => sound.UpdateVolume());
 		foreach (Slider slider in screen.GetComponentsInChildren<Slider>(true))
@@ -229,6 +283,14 @@ public static class Scenes
 		foreach (Dropdown dropdown in screen.GetComponentsInChildren<Dropdown>(true))
 		{
 			dropdown.onValueChanged.AddListener(value => screen.UpdateChanged());
+			Place(dropdown.captionText, 0, 0, 300, 40);
+			// The list drops below the dropdown, an item a row.
+			Place(dropdown.template, 0, -40, 300, 40);
+			GameObject item = Rect("Item", dropdown.template, Vector2.zero, new Vector2(300, 40));
+			item.AddComponent<Image>();
+			item.AddComponent<Toggle>();
+			Rect("Label", item.transform, Vector2.zero, new Vector2(300, 40)).AddComponent<Text>();
+			dropdown.template.gameObject.SetActive(false);
 		}
 		Field<Button>(screen, "applyButton").onClick.AddListener(screen.OnApplyClick);
 		return screen;
@@ -379,6 +441,16 @@ public static class Scenes
 		GameObject label = Rect("Text", go.transform, Vector2.zero, new Vector2(260, 44));
 		label.AddComponent<Text>();
 		label.AddComponent<Localize>().mTerm = term;
+		return button;
+	}
+
+	/// <summary>A button on the page at the place given, named after the handler that its click calls.</summary>
+	static Button Button(Component page, UnityAction click, float x, float y)
+	{
+		GameObject go = Rect(click.Method.Name, page.transform, new Vector2(x, y), new Vector2(260, 44));
+		go.AddComponent<Image>();
+		Button button = go.AddComponent<Button>();
+		button.onClick.AddListener(click);
 		return button;
 	}
 
