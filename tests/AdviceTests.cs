@@ -57,6 +57,39 @@ public class AdviceTests : EngineTest
 	}
 
 	[Fact]
+	public void AConfirmationsOkTakesItsClickWhileATipLiesOverIt()
+	{
+		CampaignCourseTests.NewCampaign(true);
+		UnitModel[] army = CampaignCourseTests.Deploy();
+		Wait(15);
+		CampaignCourseTests.Select(army.Single(unit => unit.kind == EUnitKind.General));
+		AdviceElement shown = Shown(40);
+		UI.Battle.Menu.RootController menu = BattleUIController.instance.windows.menu;
+		Transform Exit()
+		{
+			CampaignStartTests.Press(KeyCode.Escape);
+			Scenes.Click(menu.normalState.transform.Find("exitButton"));
+			return Object.FindObjectOfType<UI.Shared.Window.Confirmation.RootController>().transform;
+		}
+		// Where the Exit confirmation's Ok lies, asked once and cancelled; the minimap then brings the tip over it.
+		Transform confirmation = Exit();
+		Vector3 ok = confirmation.Find("Ok").position;
+		Scenes.Click(confirmation.Find("Cancel"));
+		CampaignStartTests.Press(KeyCode.Escape);
+		Camera camera = RuntimeVars.sceneCamera;
+		Vector3 shift = (ok - shown.hintPanel.position) / (camera.WorldToScreenPoint(Vector3.right) - camera.WorldToScreenPoint(Vector3.zero)).x;
+		Vector3 target = camera.transform.position - new Vector3(shift.x, 0, shift.y);
+		Bounds field = TerrainModifiersManager.instance.gameBounds;
+		RectTransform map = BattleUIController.instance.pages.general.rightBottomPanel.minimap.image.rectTransform;
+		Scenes.Click(map.TransformPoint(new Vector3(map.rect.xMin + map.rect.width * (target.x - field.min.x) / field.size.x, map.rect.yMin + map.rect.height * (target.z - field.min.z) / field.size.z, 0)));
+		Assert.True(shown.gameObject.activeSelf && RectTransformUtility.RectangleContainsScreenPoint(shown.hintPanel, ok, null));
+
+		Scenes.Click(Exit().Find("Ok"));
+		Scenes.WaitForLoad(() => MainMenuUIController.instance != null);
+		Assert.NotNull(MainMenuUIController.instance);
+	}
+
+	[Fact]
 	public void TheCampShowsItsSupplyAdviceOnceBeforeTheMapOpens()
 	{
 		CampaignCourseTests.NewCampaign(true);

@@ -210,9 +210,22 @@ public class BattleRunTests : EngineTest
 		Assert.True(Scenes.Field<GameObject>(window, "defeatGO").activeSelf);
 		Assert.False(Scenes.Field<GameObject>(window, "winGO").activeSelf);
 		// The Units tab lists the units of both sides at once.
-		var listed = window.GetComponentsInChildren<UI.Battle.Window.BattleEnd.Units.UnitElement>();
-		Assert.Contains(listed, row => row.Side == ESide.North);
-		Assert.Contains(listed, row => row.Side == ESide.South);
+		ESide[] Listed() => window.GetComponentsInChildren<UI.Battle.Window.BattleEnd.Units.UnitElement>().Select(row => row.Side).Distinct().OrderBy(side => side).ToArray();
+		Assert.Equal(new[] { ESide.South, ESide.North }, Listed());
+		// Each of its toggles takes its own click; a side's toggle lists that side's units alone.
+		Transform tab = window.transform.Find("unitsTab");
+		foreach (string name in new[] { "anyToggle", "southToggle", "northToggle", "infantryToggle", "skirmishToggle", "artilleryToggle", "cavalryToggle" })
+		{
+			var toggle = tab.Find(name).GetComponent<Toggle>();
+			bool on = toggle.isOn;
+			Scenes.Click(toggle);
+			Assert.NotEqual(on, toggle.isOn);
+			if (name == "southToggle")
+			{
+				Assert.Equal(new[] { ESide.South }, Listed());
+			}
+		}
+		Assert.Equal(new[] { ESide.North }, Listed());
 		Assert.DoesNotContain("Exception", log.ToString());
 
 		Scenes.Click(window.transform.Find("Close"));

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The battle screen's own buttons and keys, in Shiloh started from the main menu: the battle menu and its
-/// pages, the top panel, the speed buttons, the minimap and the view switch.</summary>
+/// pages, the top panel, the speed buttons, the minimap and the view switch, the army order and the AI button.</summary>
 public class BattleScreenTests : EngineTest
 {
 	static void ConfirmOk()
@@ -104,12 +104,50 @@ public class BattleScreenTests : EngineTest
 		var progress = battle.windows.battleProgress;
 		Assert.Same(progress, battle.windowsController.CurrentWindow);
 		Assert.NotEmpty(progress.GetComponentsInChildren<UI.Shared.BattleProgress.GoalElement>());
-		Scenes.Click(progress);
+		// A click on the window's blank part, by its top right corner, closes it.
+		var frame = (RectTransform)progress.transform;
+		Scenes.Click(frame.TransformPoint(new Vector3(frame.rect.xMax - 10, frame.rect.yMax - 10, 0)));
 		Assert.Null(battle.windowsController.CurrentWindow);
 
 		Scenes.Click(top.Find("menuButton"));
 		Assert.Same(battle.windows.menu, battle.windowsController.CurrentWindow);
 		Assert.Equal(0f, BattleLogic.instance.GameSpeed);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
+	public void TheArmyOrdersCorpsEntrySelectsTheCorpsAndTheAiButtonsChoicesSetTheDivisionsAiControl()
+	{
+		BattleRunTests.StartShiloh();
+		Frames(2);
+		Transform order = BattleUIController.instance.pages.general.armyOrder.transform;
+		CorpsController corps = ArmyOrderController.instance.PlayerCorps.Single();
+		// The corps entry, beside its division's, selects the corps' general with the division's units.
+		Scenes.Click(order.GetComponentInChildren<UI.Battle.General.ArmyOrder.CorpsHeader>());
+		var division = order.GetComponentInChildren<UI.Battle.General.ArmyOrder.DivisionElement>();
+		UnitModel[] units = UnitManager.instance.units.Take(UnitManager.instance.unitsCount).ToArray();
+		UnitModel general = units.Single(unit => unit.id == corps.id);
+		Assert.Equal(units.Where(unit => unit == general || unit.Division == division.Division).OrderBy(unit => unit.id), GameInputController.instance.selectedUnits.OrderBy(unit => unit.id));
+
+		// The division's entry shows the AI button; over it, its dropdown offers the three choices.
+		Scenes.Click(division);
+		UI.Battle.General.Actions.ButtonsContainer buttons = BattleUIController.instance.pages.general.unitActionsPanel.actionButtons;
+		UI.Battle.General.Actions.AiButton ai = buttons.aiButton;
+		AISettings choose(Component choice)
+		{
+			var rect = (RectTransform)ai.transform;
+			Input.SetMousePosition(rect.position);
+			Frames(1);
+			Scenes.Click(choice);
+			return GOAP.AI.CommanderManager.instance.GetCommander(division.Division.id)?.Settings;
+		}
+		Assert.Null(choose(ai.manualButton));
+		Assert.Equal(new[] { true, false, false }, new[] { ai.manualButton, ai.attackButton, ai.defendButton }.Select(choice => choice.Highlight));
+		Assert.Same(Config.gameSettings.ai.playerAttacker, choose(ai.attackButton));
+		// The mode panel that takes the AI button's place gives the division back.
+		Scenes.Click(buttons.manualAIButton);
+		Assert.Null(GOAP.AI.CommanderManager.instance.GetCommander(division.Division.id));
+		Assert.Same(Config.gameSettings.ai.playerDefender, choose(ai.defendButton));
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
