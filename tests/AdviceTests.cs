@@ -56,6 +56,47 @@ public class AdviceTests : EngineTest
 		Assert.StartsWith("The Stone Bridge crosses Bull Run.", shown.description.text);
 	}
 
+	/// <summary>The headers of the tips shown.</summary>
+	static string[] Headers()
+	{
+		return BattleUIController.instance.adviceElements.Where(element => element.gameObject.activeSelf).Select(element => element.header.text).ToArray();
+	}
+
+	[Fact]
+	public void TheHistoricalBattleShowsTheBridgesTipWhenTheCavalryComesNearAndLaterTheEnemySightedWhereTheCameraReaches()
+	{
+		// Bull Run as the Union from the main menu: with no saved choice the adviser is on.
+		MainMenuUIController menu = Scenes.BootToMainMenu();
+		Scenes.Click(menu.rightPanel.contentGO.transform.Find("HistoricalBattle"));
+		var page = menu.pages.chooseHistoricalBattle;
+		Scenes.Click(page.GetComponentsInChildren<UIPage_MainMenu_ChooseHistoricalBattle_SceneElement>()[0]);
+		Scenes.Click(Scenes.Field<Button>(page, "continueButton"));
+		Scenes.Click(Scenes.Field<Button>(menu.pages.chooseSideBasic, "northButton"));
+		Scenes.Click(menu.pages.chooseDifficultyBasic.transform.Find("OnNormalClick"));
+		Scenes.WaitForLoad(() => BattleUIController.instance != null);
+		Scenes.Click(BattleUIController.instance.pages.deploy.transform.Find("Start"));
+		Frames(30);
+
+		// The Stone Bridge lies beyond the cavalry's reach as it stands; its tip comes once the cavalry rides near it.
+		UnitModel[] units = UnitManager.instance.units.Take(UnitManager.instance.unitsCount).ToArray();
+		CampaignCourseTests.Select(units.Single(unit => unit.strID == "NorthFirstCavalry"));
+		CampaignCourseTests.MoveTo(new Vector3(-280, 0, -60));
+		RunUntil(() => Headers().Length > 0, 60);
+		Assert.Equal(new[] { "Stone Bridge" }, Headers());
+		Scenes.Click(Shown(0).GetComponentsInChildren<Button>().Single());
+
+		// The enemy sighted at the start is the Confederates' supply wagon; a minute and more on it is still on the field,
+		// where the camera scrolled towards the enemy shows it.
+		Wait(80);
+		Assert.Empty(Headers());
+		Input.SetKey(UserControlsController.currentConfig.up, true);
+		Frames(60);
+		Input.SetKey(UserControlsController.currentConfig.up, false);
+		RunUntil(() => Headers().Length > 0, 4);
+		Assert.Contains("Enemy sighted", Headers());
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
 	[Fact]
 	public void TheCampShowsItsSupplyAdviceOnceBeforeTheMapOpens()
 	{
