@@ -82,6 +82,12 @@ public class MissionTests : EngineTest
 		Assert.Contains(army, unit => unit.hp < unit.MaxHP);
 		UnitOfficer officer = army.First(unit => unit.Division != null).Division.officer;
 		bool dead = officer.dead, wounded = officer.wounded;
+		// The Union's division fights as one unit over its brigades' data; the next morning they hold its men and its officer
+		// as he stood.
+		var union = (DivisionModel)enemy;
+		float unionHp = union.hp;
+		uint[] unionBrigades = union.brigades.Select(brigade => brigade.id).ToArray();
+		bool[] unionOfficer = { union.officer.dead, union.officer.wounded };
 		Scenes.Click(BattleUI.windows.missionFinished);
 		Scenes.WaitForLoad(() => BattleUI != null && BattleUI.CurrentPage == BattleUIController.EPage.Deploy);
 
@@ -92,7 +98,10 @@ public class MissionTests : EngineTest
 		Assert.Equal(dead || wounded ? null : (uint?)officer.id, division.officer?.id);
 		Assert.Equal(wounded, PlayerController.instance.ReserveOfficers.Any(reserve => reserve.id == officer.id));
 		Assert.All(hp, unit => Assert.Equal(unit.Value, MultiDayController.instance.GetUnit(unit.Key).initData.hp));
+		Assert.Equal(unionHp, unionBrigades.Sum(id => MultiDayController.instance.GetUnit(id).initData.hp), 0.01f);
 		UnitModel[] day2 = CampaignCourseTests.Deploy();
+		UnitOfficer unionDay2 = UnitManager.instance.units.Take(UnitManager.instance.unitsCount).First(unit => unionBrigades.Contains(unit.id)).Division.officer;
+		Assert.Equal(unionOfficer, new[] { unionDay2.dead, unionDay2.wounded });
 		Assert.InRange(BattleLogic.instance.BattleTime, new System.DateTime(1861, 7, 22, 6, 0, 0), new System.DateTime(1861, 7, 22, 6, 1, 0));
 		Assert.Equal(hp.Keys.OrderBy(id => id), day2.Select(unit => unit.id).OrderBy(id => id));
 		Assert.DoesNotContain("Exception", log.ToString().Substring(morning));

@@ -631,6 +631,7 @@ public class BattleController
             else if (unit is DivisionModel)
             {
                 var division = (DivisionModel)unit;
+                division.UpdateBrigades();
                 for (int j = division.brigades.Count - 1; j >= 0; j--)
                 {
                     brigadeUnits.Add(new BattleUnit(division.brigades[j], division));
