@@ -9,7 +9,7 @@ using System.Text;
 using System.Threading;
 using BugReporter.BugReporterShared;
 using UnityEngine;
-using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 public class BugReporterTests : EngineTest
@@ -50,31 +50,27 @@ public class BugReporterTests : EngineTest
 		}
 	}
 
-	/// <summary>Behind the licence gate: the GameLoader scene boots to the main menu.</summary>
-	static BugReporterUI Boot()
-	{
-		Scenes.Boot();
-		Frames(5);
-		return BugReporterUI.instance;
-	}
-
-	/// <summary>F11 opens the panel; the summary and description are typed.</summary>
+	/// <summary>F11 opens the panel over the screen shown; the summary and description are clicked into and typed.</summary>
 	static BugReporterUI Open(string summary)
 	{
-		BugReporterUI ui = Boot();
-		Input.SetKey(KeyCode.F11, true);
-		Frames(2);
+		BugReporterUI ui = BugReporterUI.instance;
+		CampaignStartTests.Press(KeyCode.F11);
 		Assert.True(ui.reportPanel.activeSelf);
-		ui.header.text = summary;
-		ui.description.text = "Units stop at the bridge";
-		Frames(1);
+		Type(ui.header, summary);
+		Type(ui.description, "Units stop at the bridge");
 		return ui;
 	}
 
-	static void Click(string button)
+	static void Type(InputField field, string text)
 	{
-		GameObject target = BugReporterUI.instance.reportPanel.transform.Find(button).gameObject;
-		ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left }, ExecuteEvents.pointerClickHandler);
+		Scenes.Click(field);
+		Assert.True(field.isFocused);
+		field.text = text;
+	}
+
+	static void Click(string part)
+	{
+		Scenes.Click(BugReporterUI.instance.reportPanel.transform.Find(part));
 	}
 
 	[Fact]
@@ -85,8 +81,15 @@ public class BugReporterTests : EngineTest
 			File.WriteAllText(Path.Combine(Application.persistentDataPath, "output.log"), "units stuck");
 			UnityBugReporter prefab = Resources.Load<GameObject>("GUI/Prefabs/BugReporter").GetComponent<UnityBugReporter>();
 			typeof(UnityBugReporter).GetField("jiraLink", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(prefab, jira.Link);
+			Scenes.BootToMainMenu();
 			BugReporterUI ui = Open("Stuck units");
-			ui.dropDown.value = 1;
+			// The type's list opens under it; a click on an item picks it and closes the list.
+			Click("Type");
+			Click("Type/Dropdown List/Viewport/Content/Item 1: Graphics");
+			Assert.Equal(1, ui.dropDown.value);
+			Assert.Equal("Graphics", ui.dropDown.captionText.text);
+			Frames(1);
+			Assert.Null(ui.reportPanel.transform.Find("Type/Dropdown List"));
 			Click("Send");
 			Assert.False(ui.reportPanel.activeSelf);
 
@@ -111,6 +114,7 @@ public class BugReporterTests : EngineTest
 	[Fact]
 	public void SendWithAnEmptySummaryIsRefused()
 	{
+		Scenes.BootToMainMenu();
 		BugReporterUI ui = Open("");
 		Click("Send");
 		Assert.True(ui.reportPanel.activeSelf);
@@ -118,12 +122,18 @@ public class BugReporterTests : EngineTest
 	}
 
 	[Fact]
-	public void CancelClosesThePanel()
+	public void CancelClosesThePanelOverTheBattleWhichGoesOnAtItsSpeed()
 	{
+		BattleRunTests.StartShiloh();
+		Frames(30);
+		float speed = BattleLogic.instance.GameSpeed;
+		// The panel lies over the battle's flags and takes the clicks; the battle waits while it is open.
 		BugReporterUI ui = Open("Stuck units");
+		Assert.Equal(0f, BattleLogic.instance.GameSpeed);
 		Click("Cancel");
 		Assert.False(ui.reportPanel.activeSelf);
 		Assert.Equal("", ui.header.text);
+		Assert.Equal(speed, BattleLogic.instance.GameSpeed);
 	}
 
 	[Fact]

@@ -1096,8 +1096,13 @@ namespace UnityEngine.UI
 		}
 	}
 
-	/// <summary>A choice among options; setting value clamps it, shows the option in the caption and fires onValueChanged.</summary>
-	public class Dropdown : Selectable
+	/// <summary>
+	/// A choice among options; setting value clamps it, shows the option in the caption and fires onValueChanged. A left
+	/// click opens the list: a copy of the template beside it ("Dropdown List"), with a copy of the template's toggle for
+	/// each option ("Item i: text") placed one under the other, its label the one at the item text's place; a click on an
+	/// item picks its option and closes the list.
+	/// </summary>
+	public class Dropdown : Selectable, IPointerClickHandler
 	{
 		[Serializable]
 		public class OptionData
@@ -1141,11 +1146,14 @@ namespace UnityEngine.UI
 		{
 		}
 
+		[SerializeField] RectTransform m_Template;
 		[SerializeField] Text m_CaptionText;
 		[SerializeField] Image m_CaptionImage;
+		[SerializeField] Text m_ItemText;
 		[SerializeField] int m_Value;
 		[SerializeField] OptionDataList m_Options = new OptionDataList();
 		[SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
+		[NonSerialized] GameObject m_Dropdown;
 
 		public Text captionText
 		{
@@ -1208,6 +1216,69 @@ namespace UnityEngine.UI
 		{
 			base.Start();
 			RefreshShownValue();
+		}
+
+		public void OnPointerClick(PointerEventData eventData)
+		{
+			if (eventData.button == PointerEventData.InputButton.Left)
+			{
+				Show();
+			}
+		}
+
+		public void Show()
+		{
+			if (!IsActive() || !IsInteractable() || m_Dropdown != null || m_Template == null || m_ItemText == null)
+			{
+				return;
+			}
+			// The item is the toggle above the item text; both are found in the copy by their paths.
+			Transform template = m_ItemText.transform;
+			string label = "";
+			for (; template.GetComponent<Toggle>() == null; template = template.parent)
+			{
+				label = label.Length == 0 ? template.name : template.name + "/" + label;
+			}
+			string item = "";
+			for (Transform t = template; t != m_Template; t = t.parent)
+			{
+				item = item.Length == 0 ? t.name : t.name + "/" + item;
+			}
+			m_Dropdown = Instantiate(m_Template.gameObject, m_Template.parent, false);
+			m_Dropdown.name = "Dropdown List";
+			m_Dropdown.SetActive(true);
+			RectTransform itemTemplate = (RectTransform)m_Dropdown.transform.Find(item);
+			for (int i = 0; i < options.Count; i++)
+			{
+				int index = i;
+				RectTransform row = Instantiate(itemTemplate, itemTemplate.parent, false);
+				row.name = "Item " + i + ": " + options[i].text;
+				row.anchoredPosition = itemTemplate.anchoredPosition - new Vector2(0, i * itemTemplate.rect.height);
+				row.Find(label).GetComponent<Text>().text = options[i].text;
+				Toggle toggle = row.GetComponent<Toggle>();
+				toggle.isOn = i == m_Value;
+				toggle.onValueChanged.AddListener(on =>
+				{
+					value = index;
+					Hide();
+				});
+			}
+			itemTemplate.gameObject.SetActive(false);
+		}
+
+		public void Hide()
+		{
+			if (m_Dropdown != null)
+			{
+				Destroy(m_Dropdown);
+				m_Dropdown = null;
+			}
+		}
+
+		protected override void OnDisable()
+		{
+			Hide();
+			base.OnDisable();
 		}
 	}
 

@@ -51,7 +51,14 @@ namespace UnityEngine
 		public RenderMode renderMode { get; set; }
 		public Camera worldCamera { get; set; }
 		public float scaleFactor { get; set; } = 1f;
-		public int sortingOrder { get; set; }
+		[SerializeField] int m_SortingOrder;
+
+		/// <summary>Canvases of a higher order are drawn over the others and take the pointer first.</summary>
+		public int sortingOrder
+		{
+			get { return m_SortingOrder; }
+			set { m_SortingOrder = value; }
+		}
 		public bool overrideSorting { get; set; }
 	}
 
