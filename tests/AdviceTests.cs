@@ -121,8 +121,7 @@ public class AdviceTests : EngineTest
 		Vector3 shift = (ok - shown.hintPanel.position) / (camera.WorldToScreenPoint(Vector3.right) - camera.WorldToScreenPoint(Vector3.zero)).x;
 		Vector3 target = camera.transform.position - new Vector3(shift.x, 0, shift.y);
 		Bounds field = TerrainModifiersManager.instance.gameBounds;
-		RectTransform map = BattleUIController.instance.pages.general.rightBottomPanel.minimap.image.rectTransform;
-		Scenes.Click(map.TransformPoint(new Vector3(map.rect.xMin + map.rect.width * (target.x - field.min.x) / field.size.x, map.rect.yMin + map.rect.height * (target.z - field.min.z) / field.size.z, 0)));
+		Scenes.Click(Scenes.Point(BattleUIController.instance.pages.general.rightBottomPanel.minimap.image, (target.x - field.min.x) / field.size.x, (target.z - field.min.z) / field.size.z));
 		Assert.True(shown.gameObject.activeSelf && RectTransformUtility.RectangleContainsScreenPoint(shown.hintPanel, ok, null));
 
 		Scenes.Click(Exit().Find("Ok"));

@@ -135,8 +135,7 @@ public class BattleScreenTests : EngineTest
 		UI.Battle.General.Actions.AiButton ai = buttons.aiButton;
 		AISettings choose(Component choice)
 		{
-			var rect = (RectTransform)ai.transform;
-			Input.SetMousePosition(rect.position);
+			Input.SetMousePosition(ai.transform.position);
 			Frames(1);
 			Scenes.Click(choice);
 			return GOAP.AI.CommanderManager.instance.GetCommander(division.Division.id)?.Settings;
@@ -162,8 +161,7 @@ public class BattleScreenTests : EngineTest
 		Assert.Equal(new[] { false, false, true, false }, panel.speedButtons.Select(button => button.selection.activeSelf));
 
 		// A click on the minimap a quarter in from its left and bottom edges brings the camera over that point of the field.
-		RectTransform map = panel.minimap.image.rectTransform;
-		Scenes.Click(map.TransformPoint(new Vector3(map.rect.xMin + map.rect.width / 4, map.rect.yMin + map.rect.height / 4, 0)));
+		Scenes.Click(Scenes.Point(panel.minimap.image, 0.25f, 0.25f));
 		Bounds field = TerrainModifiersManager.instance.gameBounds;
 		Vector3 camera = RuntimeVars.sceneCamera.transform.position;
 		Assert.InRange(camera.x, field.min.x + field.size.x / 4 - 1, field.min.x + field.size.x / 4 + 1);

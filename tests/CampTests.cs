@@ -89,8 +89,7 @@ public class CampTests : EngineTest
 	/// shows; its text.</summary>
 	internal static string Hint(Component part)
 	{
-		var rect = (RectTransform)part.transform;
-		Vector3 centre = rect.TransformPoint(new Vector3(rect.rect.x + rect.rect.width / 2, rect.rect.y + rect.rect.height / 2, 0));
+		Vector3 centre = Scenes.Point(part);
 		Input.SetMousePosition(centre + Vector3.left);
 		Frames(1);
 		Input.SetMousePosition(centre);

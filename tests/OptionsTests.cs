@@ -44,8 +44,7 @@ public class OptionsTests : EngineTest
 	/// <summary>Clicks the slider at the fraction of its width from its left end.</summary>
 	static void Click(Slider slider, float fraction)
 	{
-		var rect = (RectTransform)slider.transform;
-		Scenes.Click(rect.TransformPoint(new Vector3(rect.rect.xMin + rect.rect.width * fraction, rect.rect.y + rect.rect.height / 2, 0)));
+		Scenes.Click(Scenes.Point(slider, fraction));
 	}
 
 	[Fact]

@@ -383,8 +383,14 @@ public static class Scenes
 	/// <summary>Moves the mouse onto the object and clicks it with the left button: three frames.</summary>
 	public static void Click(Component target)
 	{
+		Click(Point(target));
+	}
+
+	/// <summary>The screen point at the fractions of the object's width and height from its lower left corner (its centre by default).</summary>
+	public static Vector3 Point(Component target, float x = 0.5f, float y = 0.5f)
+	{
 		var rect = (RectTransform)target.transform;
-		Click(rect.TransformPoint(new Vector3(rect.rect.x + rect.rect.width / 2, rect.rect.y + rect.rect.height / 2, 0)));
+		return rect.TransformPoint(new Vector3(rect.rect.xMin + rect.rect.width * x, rect.rect.yMin + rect.rect.height * y, 0));
 	}
 
 	/// <summary>Moves the mouse to the screen point and clicks there with the button (0 left, 1 right): three frames.</summary>
