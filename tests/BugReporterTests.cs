@@ -61,9 +61,11 @@ public class BugReporterTests : EngineTest
 		return ui;
 	}
 
-	static void Type(InputField field, string text)
+	/// <summary>Clicks into the field, which takes the selection and the focus, and types the text.</summary>
+	internal static void Type(InputField field, string text)
 	{
 		Scenes.Click(field);
+		Assert.Same(field.gameObject, UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
 		Assert.True(field.isFocused);
 		field.text = text;
 	}

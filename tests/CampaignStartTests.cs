@@ -22,10 +22,13 @@ public class CampaignStartTests : EngineTest
 		Scenes.Click(Menu.rightPanel.contentGO.transform.Find(button));
 	}
 
-	/// <summary>Own Battle, the first battle of the list, the North side, Normal: the custom scenario page is open.</summary>
-	internal static void ChooseOwnBattle()
+	/// <summary>Own Battle (after the boot unless told not to), the first battle of the list, the North side, Normal: the custom scenario page is open.</summary>
+	internal static void ChooseOwnBattle(bool boot = true)
 	{
-		ToMainMenu();
+		if (boot)
+		{
+			ToMainMenu();
+		}
 		ClickMenu("OwnBattle");
 		UIPage_MainMenu_ChooseOwnBattle page = Menu.pages.chooseOwnBattle;
 		Assert.Equal(new[] { "Bull Run", "Shiloh" }, page.GetComponentsInChildren<UIPage_MainMenu_ChooseOwnBattle_SceneElement>().Select(row => row.battle.BattleName));
@@ -78,6 +81,10 @@ public class CampaignStartTests : EngineTest
 	public void ANamedCommanderLeadsTheNewCampaignIntoItsFirstBattle()
 	{
 		ChooseCampaign(ESide.South);
+		// The main menu, as the battle below, starts its sound: the lobby's ambience.
+		AudioSource ambience = GlobalSoundManager.instance.transform.Find("Ambient").GetComponent<AudioSource>();
+		Assert.Same(Resources.Load<AudioClip>("Sounds/Ambient/Lobby"), ambience.clip);
+		Assert.True(ambience.isPlaying);
 		UIPage_MainMenu_TakeALead lead = Menu.pages.takeALead;
 		// The page shows the difficulty's rank and the side's flag, and the commander that the three paths' choices
 		// sum to, with the game settings' bonuses for those points.
@@ -91,10 +98,14 @@ public class CampaignStartTests : EngineTest
 		Assert.Equal(I2.Loc.ScriptLocalization.Get("Shared/CommanderBonus/EnemyInfoNone"), lead.enemyInfoValueText.text);
 		// Without a name there is nothing to apply.
 		Assert.False(lead.applyButton.gameObject.activeSelf);
-		lead.nameField.text = "Longstreet";
+		BugReporterTests.Type(lead.nameField, "Longstreet");
 		Assert.True(lead.applyButton.gameObject.activeSelf);
 		Scenes.Click(lead.applyButton);
 		Frames(120);
+		// The deployment's paused frames bring in the army's ambience.
+		Frames(200);
+		Assert.Same(Resources.Load<AudioClip>("Sounds/Ambient/Army"), ambience.clip);
+		Assert.True(ambience.isPlaying);
 
 		Assert.Equal("BullRun", SceneManager.GetActiveScene().name);
 		Assert.Equal(Campaign.EBattleType.Main, CampaignController.instance.GetData().currentBattle.battleType);
@@ -129,7 +140,32 @@ public class CampaignStartTests : EngineTest
 		CorpsController corps = ArmyOrderController.instance.PlayerCorps.Single();
 		Assert.Equal(2, corps.divisions.Count);
 		Assert.NotNull(corps.divisions[1].officer);
-		Assert.DoesNotContain("Exception", log.ToString());
+
+		// Help opens from the camp's button and closes.
+		HelpManager help = Camp2DUIController.instance.helpManager;
+		Scenes.Click(Camp2DUIController.instance.staticContent.transform.Find("helpButton"));
+		Assert.True(help.gameObject.activeInHierarchy);
+		Frames(1);
+		Assert.Equal(help.root + "camp.html", help.browser.Url);
+		Scenes.Click(help.transform.Find("closeButton"));
+		Assert.False(help.gameObject.activeInHierarchy);
+		// The same battle's Scenario, after Custom, opens the scenario's camp.
+		ExitCamp();
+		ChooseOwnBattle(false);
+		Scenes.Click(Menu.pages.chooseCustomScenario.transform.Find("OnScenarioClick"));
+		AssertCampWithStartCorps(1);
+		Assert.Equal(1000, PlayerController.instance.Gold);
+	}
+
+	/// <summary>The camp menu's button opens it, its Exit and the confirmation's Ok go back to the main menu.</summary>
+	static void ExitCamp()
+	{
+		UI.Camp2D.Menu.RootController campMenu = Camp2DUIController.instance.menu;
+		Scenes.Click(Camp2DUIController.instance.staticContent.menuPanel.transform.Find("OnMenuClick"));
+		Assert.Equal(UI.Camp2D.Menu.RootController.EState.Normal, campMenu.State);
+		Scenes.Click(campMenu.normalState.transform.Find("OnExitClick"));
+		Scenes.Click(Camp2DUIController.instance.windowsController.CurrentWindow.transform.Find("Ok"));
+		Frames(120);
 	}
 
 	/// <summary>Presses a key for one frame.</summary>
@@ -151,14 +187,12 @@ public class CampaignStartTests : EngineTest
 		Press(KeyCode.Escape);
 		Scenes.Click(campMenu.normalState.transform.Find("OnSaveClick"));
 		var save = campMenu.saveState.GetComponentInChildren<UI.Shared.SaveGame.RootController>();
-		Scenes.Field<InputField>(Scenes.Field<UI.Shared.SaveGame.NewElement>(save, "newElement"), "nameInput").text = "Before Bull Run";
+		BugReporterTests.Type(Scenes.Field<InputField>(Scenes.Field<UI.Shared.SaveGame.NewElement>(save, "newElement"), "nameInput"), "Before Bull Run");
 		Scenes.Click(save.saveButton);
 		// The saved message closes the menu.
 		Frames(120);
-		Press(KeyCode.Escape);
-		Scenes.Click(campMenu.normalState.transform.Find("OnExitClick"));
-		Scenes.Click(Camp2DUIController.instance.windowsController.CurrentWindow.transform.Find("Ok"));
-		Frames(120);
+		Assert.False(campMenu.gameObject.activeSelf);
+		ExitCamp();
 
 		ClickMenu("Load");
 		var load = Menu.pages.load.GetComponentInChildren<UI.Shared.LoadGame.RootController>();

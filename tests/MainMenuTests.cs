@@ -1,4 +1,6 @@
+using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using EPage = MainMenuUIController.EPage;
 
@@ -33,10 +35,15 @@ public class MainMenuTests : EngineTest
 		Click(menu.pages.chooseSideCampaign, "OnNorthClick");
 		var difficulty = menu.pages.chooseDifficultyCampaign;
 		Assert.Same(difficulty.rankNorth[0], difficulty.rankImage[0].sprite);
+		// The stack panel shows the paths, the side and the rank chosen so far.
+		StackPanel stack = Object.FindObjectOfType<StackPanel>();
+		Assert.Equal(new[] { "Tactics", "Artillery", "Army" }, new[] { 1, 2, 3 }.Select(i => Scenes.Field<Text>(stack, "choice" + i + "Text").text));
+		Assert.Same(menu.pages.takeALead.northFlag, Scenes.Field<Image>(stack, "choice4Image").sprite);
 
 		Scenes.Click(difficulty.noAdaptationToggle);
 		Click(difficulty, "OnEasyClick");
 		Assert.Equal(EDifficulty.EasyNoAdaptation, RuntimeVars.difficultyLevel);
+		Assert.Same(difficulty.rankNorth[0], Scenes.Field<Image>(stack, "choice5Image").sprite);
 		Click(menu.pages.takeALead, "OnBackClick");
 		Click(difficulty, "OnHardClick");
 		Assert.Equal(EDifficulty.Hard, RuntimeVars.difficultyLevel);
@@ -55,6 +62,7 @@ public class MainMenuTests : EngineTest
 		Click(menu.pages.chooseMexicanWar, "OnBackClick");
 		Click(menu.pages.chooseWestPointAcademy, "OnBackClick");
 		Assert.Equal(EPage.CampaignIntro, menu.CurrentPage);
+		Assert.DoesNotContain(new[] { 1, 2, 3, 4, 5 }, i => Scenes.Field<GameObject>(stack, "choice" + i).activeSelf);
 		// Escape is the intro's back button.
 		Input.SetKey(KeyCode.Escape, true);
 		Frames(1);
@@ -93,6 +101,7 @@ public class MainMenuTests : EngineTest
 		CampaignStartTests.ClickMenu("Load");
 		Assert.Equal(EPage.Load, menu.CurrentPage);
 		Assert.False(menu.rightPanel.contentGO.activeSelf);
+		Assert.Single(menu.pages.load.GetComponentsInChildren<Button>(), button => button.name == "OnBackClick");
 		Click(menu.pages.load.GetComponentInChildren<UI.Shared.LoadGame.RootController>(), "OnBackClick");
 		CampaignStartTests.ClickMenu("Credits");
 		Assert.Equal(EStartMode.OwnBattle, RuntimeVars.startMode);
@@ -100,5 +109,18 @@ public class MainMenuTests : EngineTest
 		Assert.False(menu.rightPanel.gameObject.activeSelf);
 		Click(menu.pages.credits, "OnBackClick");
 		Assert.True(menu.rightPanel.contentGO.activeSelf);
+	}
+
+	[Fact]
+	public void HelpOpensFromTheMainMenuMutedAndClosesWithTheVolumesBack()
+	{
+		Scenes.Click(menu.transform.Find("helpButton"));
+		Assert.True(menu.helpManager.gameObject.activeInHierarchy);
+		Assert.Equal(0f, SoundController.musicLevel);
+		Frames(1);
+		Assert.Equal(menu.helpManager.root + "mainmenu.html", menu.helpManager.browser.Url);
+		Scenes.Click(menu.helpManager.transform.Find("closeButton"));
+		Assert.False(menu.helpManager.gameObject.activeInHierarchy);
+		Assert.Equal(0.6f, SoundController.musicLevel);
 	}
 }

@@ -106,6 +106,13 @@ public class OptionsTests : EngineTest
 		Assert.Equal(KeyCode.Space, halt.Key);
 		Assert.Equal(KeyCode.None, Scenes.Field<HotKeyElement>(controls, "playButton").Key);
 		Scenes.Click(Scenes.Field<Button>(screen, "applyButton"));
+		// Default shows the default keys, to be applied; Reload shows the kept ones again.
+		Scenes.Click(screen.transform.Find("OnDefaultClick"));
+		Assert.Equal(KeyCode.H, halt.Key);
+		Assert.True(Scenes.Field<Button>(screen, "applyButton").interactable);
+		Scenes.Click(screen.transform.Find("OnReloadClick"));
+		Assert.Equal(KeyCode.Space, halt.Key);
+		Assert.False(Scenes.Field<Button>(screen, "applyButton").interactable);
 
 		Start();
 		UserControlsController.UserControlsData keys = UserControlsController.currentConfig;

@@ -85,11 +85,13 @@ public static class Scenes
 	}
 
 	/// <summary>
-	/// The main menu: a screen canvas with MainMenuUIController, its pages (hidden) with their buttons and each one's Back,
-	/// the right panel with its buttons, the revision label, the windows layer and the lock. The menu loads the globe itself (GlobalMap, additive).
+	/// The main menu: the lobby's sound, a screen canvas with MainMenuUIController, its pages (hidden) with their buttons and each one's Back,
+	/// the right panel with its buttons, the stack panel of the campaign's choices, the help button and window, the revision label, the
+	/// windows layer and the lock. The menu loads the globe itself (GlobalMap, additive).
 	/// </summary>
 	public static MainMenuUIController MainMenu()
 	{
+		new GameObject("LobbySound").AddComponent<LobbySound>();
 		GameObject root = Canvas("MainMenu");
 		root.SetActive(false);
 		MainMenuUIController menu = root.AddComponent<MainMenuUIController>();
@@ -140,9 +142,25 @@ public static class Scenes
 		lead.northFlag = Resources.Load<Sprite>("GUI/Flags/North");
 		lead.southFlag = Resources.Load<Sprite>("GUI/Flags/South");
 		lead.nameField.onValueChanged.AddListener(text => lead.OnNameChanged());
+		lead.nameField.transform.localPosition = new Vector3(0, -180, 0);
+		((RectTransform)lead.nameField.transform).sizeDelta = ((RectTransform)Field<Text>(lead.nameField, "m_TextComponent").transform).sizeDelta = new Vector2(300, 40);
 		lead.advicerToggle.transform.localPosition = new Vector3(0, -300, 0);
 		lead.applyButton.transform.localPosition = new Vector3(400, -300, 0);
 		lead.applyButton.onClick.AddListener(lead.OnNextClick);
+		// The choices so far at the left, one under another, each hidden until it is made: the three paths' names, the side's flag and the rank.
+		var stack = (StackPanel)Part(typeof(StackPanel), root.transform);
+		stack.transform.localPosition = new Vector3(-760, 0, 0);
+		for (int i = 1; i <= 5; i++)
+		{
+			GameObject choice = Field<GameObject>(stack, "choice" + i);
+			choice.transform.localPosition = new Vector3(0, 300 - i * 100, 0);
+			Field<Component>(stack, i <= 3 ? "choice" + i + "Text" : "choice" + i + "Image").transform.SetParent(choice.transform, false);
+			choice.SetActive(false);
+		}
+		foreach (var (field, sprites) in new[] { ("sides", new[] { lead.southFlag, lead.northFlag }), ("ranksNorth", difficulty.rankNorth), ("rankSouth", difficulty.rankSouth) })
+		{
+			typeof(StackPanel).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(stack, sprites);
+		}
 		UIPage_MainMenu_ChooseHistoricalBattle historical = pages.chooseHistoricalBattle = Page<UIPage_MainMenu_ChooseHistoricalBattle>(root);
 		Template<UIPage_MainMenu_ChooseHistoricalBattle_SceneElement>(historical);
 		var list = Field<ScrollRect>(historical, "scenesScroll");
@@ -196,20 +214,41 @@ public static class Scenes
 		pages.load = Page<UI.MainMenu.Load.RootController>(root);
 		LoadGame(pages.load.transform, pages.load.OnBack);
 		pages.options = Page<UI.MainMenu.Options.RootController>(root);
-		Event(Options(pages.options.transform), "OnCancel").AddListener(pages.options.OnBack);
+		UI.Shared.Options.RootController options = Options(pages.options.transform);
+		Event(options, "OnCancel").AddListener(pages.options.OnBack);
+		// Default and Reload between Back and Apply.
+		((RectTransform)Button(options, options.OnDefaultClick, -75, -360).transform).sizeDelta = new Vector2(140, 50);
+		((RectTransform)Button(options, options.OnReloadClick, 75, -360).transform).sizeDelta = new Vector2(140, 50);
 		pages.credits = Page<UIPage_MainMenu_Credits>(root);
 		menu.pages = pages;
-		// Each page's Back, at its lower left.
+		// Each page's Back, at its lower left, unless the page has its own (the load list).
 		foreach (UIPage_Base page in root.GetComponentsInChildren<UIPage_Base>(true))
 		{
-			if (page.GetType().GetMethod("OnBackClick") != null)
+			if (page.GetType().GetMethod("OnBackClick") != null && page.transform.Find("OnBackClick") == null)
 			{
 				Button(page, (UnityAction)Delegate.CreateDelegate(typeof(UnityAction), page, "OnBackClick"), -400, -300);
 			}
 		}
+		Button(menu, () => menu.OnHelpClick("mainmenu.html"), -800, 500).name = "helpButton";
+		Help(menu.helpManager, root.transform);
 
 		root.SetActive(true);
 		return menu;
+	}
+
+	/// <summary>The help window (hidden) over the rest of the screen, as the battle's: the manager sizes its own rectangle, its backing
+	/// takes the clicks under it, and its close button is at the top right.</summary>
+	static void Help(HelpManager help, Transform root)
+	{
+		UnityEngine.Object.DestroyImmediate(Field<RectTransform>(help, "rectTransform").gameObject);
+		typeof(HelpManager).GetField("rectTransform", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(help, help.transform);
+		help.transform.SetParent(root, false);
+		help.transform.SetAsLastSibling();
+		((RectTransform)help.transform).sizeDelta = new Vector2(1200, 800);
+		help.gameObject.AddComponent<Image>();
+		Button close = Button(help, help.Hide, 560, 370);
+		close.name = "closeButton";
+		((RectTransform)close.transform).sizeDelta = new Vector2(60, 40);
 	}
 
 	/// <summary>
@@ -329,7 +368,7 @@ public static class Scenes
 	}
 
 	/// <summary>A battle level's scene: a main camera looking down (the fixed view of its camera switcher; the free one tilts), a terrain of one patch rising gently from one edge to
-	/// the other, with its collider and LOS object, the SceneLoader with the level's prefabs, which starts the battle, and
+	/// the other, with its collider and LOS object, the SceneLoader with the level's prefabs, which starts the battle, the battle's sound and
 	/// the in-game UI on the UI root.</summary>
 	public static SceneLoader BattleLevel()
 	{
@@ -376,6 +415,7 @@ public static class Scenes
 		loader.screenShotPrefab = Resources.Load<GameObject>("Prefabs/Battle/ScreenShot");
 		loader.lordaTorUI = Resources.Load<GameObject>("GUI/Prefabs/LordaTorUI");
 		go.SetActive(true);
+		new GameObject("BattleSound").AddComponent<BattleSound>();
 		new GameObject("IngameUI").AddComponent<IngameUIController>();
 		return loader;
 	}
@@ -459,6 +499,7 @@ public static class Scenes
 		page.nextPage = next;
 		page.id = id;
 		UnityEngine.Object.DestroyImmediate(page.defaultElement.gameObject);
+		string[] names = { "Tactics", "Strategy", "Logistics", "Artillery", "Infantry", "Cavalry", "Army", "Business", "Politics" };
 		for (int choice = 2; choice >= 0; choice--)
 		{
 			var element = (UIPage_MainMenu_ChooseAncestry_Element)Part(typeof(UIPage_MainMenu_ChooseAncestry_Element), page.transform);
@@ -466,6 +507,7 @@ public static class Scenes
 			element.id = id;
 			element.choice = choice;
 			element.commander = Path(id, choice);
+			Field<Text>(element, "header").gameObject.AddComponent<Localize>().mTerm = "MainMenu/" + present + "/" + names[id * 3 + choice - 3];
 			page.defaultElement = element;
 		}
 		return page;
@@ -591,7 +633,7 @@ public static class Scenes
 
 	/// <summary>
 	/// The army camp: Camp2DLoader with its prefabs, the camp's sounds, and a screen canvas with Camp2DUIController, its
-	/// pages (hidden), windows, menu, static and camp content. The camp loads the globe itself (GlobalMap, additive).
+	/// pages (hidden), windows, menu, static and camp content, the menu's and the help's buttons and the help window. The camp loads the globe itself (GlobalMap, additive).
 	/// </summary>
 	public static Camp2DUIController Camp2D()
 	{
@@ -831,8 +873,13 @@ public static class Scenes
 			perkHint = Hint<MouseHint.PerkHint>(root.transform),
 			medalHint = Hint<MouseHint.MedalHint>(root.transform),
 		};
-		// The menu opens over the pages.
+		// The menu opens over the pages, and the help over all; their buttons are at the top left.
 		ui.menu.transform.SetParent(root.transform, false);
+		UI.Camp2D.StaticContent.RootController content = ui.staticContent;
+		content.menuPanel.transform.localPosition = new Vector3(-780, 500, 0);
+		Button(content.menuPanel, content.menuPanel.OnMenuClick, 0, 0);
+		Button(content, () => content.OnHelpClick("camp.html"), -500, 500).name = "helpButton";
+		Help(ui.helpManager, root.transform);
 		root.SetActive(true);
 		return ui;
 	}
@@ -840,7 +887,7 @@ public static class Scenes
 	/// <summary>
 	/// The camp menu (hidden): its normal panel's buttons one under another, its save, load and options panels, each
 	/// panel's Back to the normal one. The save panel holds the save list itself, which shows and hides the menu as it
-	/// opens and closes.
+	/// opens and closes, and its saved notification (hidden).
 	/// </summary>
 	static void CampMenu(UI.Camp2D.Menu.RootController menu)
 	{
@@ -853,6 +900,7 @@ public static class Scenes
 		var save = menu.saveState.gameObject.AddComponent<UI.Shared.SaveGame.RootController>();
 		Wire(save, save.transform, 2);
 		Event(save, "OnBack").AddListener(menu.saveState.OnBackClick);
+		Field<UI.Shared.SaveGame.Notification>(save, "notification").gameObject.SetActive(false);
 		Template<UI.Shared.SaveGame.SlotElement>(save, "slotPrefab");
 		save.saveButton.transform.localPosition = new Vector3(300, -300, 0);
 		save.saveButton.onClick.AddListener(save.OnSaveClick);

@@ -12,7 +12,8 @@ public class UIPage_MainMenu_ChooseCustomScenario : UIPage_Base {
     }
 
     public void OnScenarioClick() {
-        // Loads the same selected battle without touching the flag.
+        // Clears the custom flag on the selected battle's shared settings object before loading it.
+        MonoBehaviourSingleton<MainMenuUIController>.instance.pages.chooseOwnBattle.CurrentScene.battle.customScenario = false;
         LevelManager.LoadOwnBattle(MonoBehaviourSingleton<MainMenuUIController>.instance.pages.chooseOwnBattle.CurrentScene.battle);
     }
 
