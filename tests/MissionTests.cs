@@ -88,6 +88,7 @@ public class MissionTests : EngineTest
 		float unionHp = union.hp;
 		uint[] unionBrigades = union.brigades.Select(brigade => brigade.id).ToArray();
 		bool[] unionOfficer = { union.officer.dead, union.officer.wounded };
+		var points = MapPoint.ObjectivesManager.instance.activePoints.ToDictionary(point => point.name, point => (point.Side, point.Score));
 		Scenes.Click(BattleUI.windows.missionFinished);
 		Scenes.WaitForLoad(() => BattleUI != null && BattleUI.CurrentPage == BattleUIController.EPage.Deploy);
 
@@ -110,6 +111,9 @@ public class MissionTests : EngineTest
 		Assert.Equal(1, BattleLogic.instance.missionManager.CurrentMissionIndex);
 		Assert.Equal(new System.DateTime(1861, 7, 22), BattleLogic.instance.BattleTime.Date);
 		Assert.All(UnitManager.instance.units.Take(UnitManager.instance.unitsCount).Where(unit => unit.side == ESide.South), unit => Assert.True(unit.hp <= hp[unit.id]));
+		// The points stand the next morning as the first day left them, and the save loads them so (but for a few frames of capture).
+		Assert.Equal(points.Keys.OrderBy(name => name), MapPoint.ObjectivesManager.instance.activePoints.Select(point => point.name).OrderBy(name => name));
+		Assert.All(MapPoint.ObjectivesManager.instance.activePoints, point => { Assert.Equal(points[point.name].Side, point.Side); Assert.Equal(points[point.name].Score, point.Score, 1f); });
 		Assert.DoesNotContain("Exception", loaded);
 	}
 }
