@@ -7,12 +7,21 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The battle screen's own buttons and keys, in Shiloh started from the main menu: the battle menu and its
-/// pages, the top panel, the speed buttons, the minimap and the view switch, the army order and the AI button.</summary>
+/// pages, the top panel, the speed buttons, the minimap and the view switch, the army order (of two corps in an own
+/// battle too) and the AI button.</summary>
 public class BattleScreenTests : EngineTest
 {
 	static void ConfirmOk()
 	{
 		Scenes.Click(Object.FindObjectOfType<UI.Shared.Window.Confirmation.RootController>().transform.Find("Ok"));
+	}
+
+	/// <summary>Moves the mouse over the AI button, which opens its choices, and clicks the choice.</summary>
+	static void ChooseAi(Component choice)
+	{
+		Input.SetMousePosition(BattleUIController.instance.pages.general.unitActionsPanel.actionButtons.aiButton.transform.position);
+		Frames(1);
+		Scenes.Click(choice);
 	}
 
 	[Fact]
@@ -84,6 +93,39 @@ public class BattleScreenTests : EngineTest
 	}
 
 	[Fact]
+	public void TheBattleOptionsPickTheLanguageAndResolutionFromTheirListsAndDefaultAndReloadAct()
+	{
+		BattleRunTests.StartShiloh();
+		UI.Battle.Menu.RootController menu = BattleUIController.instance.windows.menu;
+		CampaignStartTests.Press(KeyCode.Escape);
+		Scenes.Click(menu.normalState.transform.Find("optionsButton"));
+		var options = menu.optionsState.GetComponentInChildren<UI.Shared.Options.RootController>();
+		Dropdown language = Scenes.Field<Dropdown>(options.GetComponentInChildren<UI.Shared.Options.Language>(), "language");
+		Dropdown resolution = Scenes.Field<Dropdown>(options.GetComponentInChildren<UI.Shared.Options.Video>(), "resolution");
+		foreach (Dropdown dropdown in new[] { language, resolution })
+		{
+			Scenes.Click(dropdown);
+			Scenes.Click(dropdown.GetComponentsInChildren<Toggle>()[1]);
+		}
+		Assert.Equal(("German", "1600 x 900"), (language.captionText.text, resolution.captionText.text));
+		Button apply = Scenes.Field<Button>(options, "applyButton");
+		Assert.True(apply.interactable);
+
+		// Default gives the keys their defaults back and leaves the rest; Reload takes all back to what is kept.
+		var halt = Scenes.Field<UI.Shared.Options.HotKeyElement>(options.GetComponentInChildren<UI.Shared.Options.Controls>(), "haltButton");
+		Scenes.Click(halt);
+		CampaignStartTests.Press(KeyCode.F5);
+		Assert.Equal(KeyCode.F5, halt.Key);
+		Scenes.Click(options.transform.Find("defaultButton"));
+		Assert.Equal(KeyCode.H, halt.Key);
+		Assert.Equal("German", language.captionText.text);
+		Scenes.Click(options.transform.Find("reloadButton"));
+		Assert.Equal(("English", "1920 x 1080"), (language.captionText.text, resolution.captionText.text));
+		Assert.False(apply.interactable);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
 	public void TheTopPanelOpensTheMenuTheHelpAndTheBattleProgress()
 	{
 		BattleRunTests.StartShiloh();
@@ -104,9 +146,9 @@ public class BattleScreenTests : EngineTest
 		var progress = battle.windows.battleProgress;
 		Assert.Same(progress, battle.windowsController.CurrentWindow);
 		Assert.NotEmpty(progress.GetComponentsInChildren<UI.Shared.BattleProgress.GoalElement>());
-		// A click on the window's blank part, by its top right corner, closes it.
-		var frame = (RectTransform)progress.transform;
-		Scenes.Click(frame.TransformPoint(new Vector3(frame.rect.xMax - 10, frame.rect.yMax - 10, 0)));
+		// It opens in the screen's centre; a click outside it, on the field, closes it.
+		Assert.Equal(new Vector3(960, 540, 0), Scenes.Point(progress));
+		Scenes.Click(new Vector3(960, 200, 0));
 		Assert.Null(battle.windowsController.CurrentWindow);
 
 		Scenes.Click(top.Find("menuButton"));
@@ -135,9 +177,7 @@ public class BattleScreenTests : EngineTest
 		UI.Battle.General.Actions.AiButton ai = buttons.aiButton;
 		AISettings choose(Component choice)
 		{
-			Input.SetMousePosition(ai.transform.position);
-			Frames(1);
-			Scenes.Click(choice);
+			ChooseAi(choice);
 			return GOAP.AI.CommanderManager.instance.GetCommander(division.Division.id)?.Settings;
 		}
 		Assert.Null(choose(ai.manualButton));
@@ -178,6 +218,40 @@ public class BattleScreenTests : EngineTest
 		CampaignStartTests.Press(UserControlsController.currentConfig.viewMode);
 		Assert.True(switcher.fixedState);
 		Assert.Same(switcher.fixedMode.viewChange, CameraController.instance.viewChange);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
+	public void InAnOwnBattleWithTwoCorpsEachCorpsRowAndDivisionEntryOfTheArmyOrderSelectsItsOwnUnits()
+	{
+		CampTests.ToOwnBattleCamp();
+		CorpsController first = ArmyOrderController.instance.PlayerCorps.Single();
+		CorpsController second = CampTests.NewCorps("Cutler");
+		CampTests.NewDivision(second, "Meredith");
+		Scenes.Click(CampTests.CorpsRow(first));
+		CampTests.Drop(Camp2DUIController.instance.pages.army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>(), CampTests.CorpsRow(second));
+		Scenes.Click(Camp2DUIController.instance.staticContent.battleStartPanel);
+		Scenes.WaitForLoad(() => BattleUIController.instance != null);
+		UnitModel[] units = CampaignCourseTests.Deploy();
+		var rows = BattleUIController.instance.pages.general.armyOrder.GetComponentsInChildren<UI.Battle.General.ArmyOrder.CorpsElement>();
+		var headers = rows.Select(row => row.GetComponentInChildren<UI.Battle.General.ArmyOrder.CorpsHeader>()).ToArray();
+		var divisions = rows.Select(row => row.GetComponentInChildren<UI.Battle.General.ArmyOrder.DivisionElement>()).ToArray();
+		Assert.Equal(new[] { first, second }, headers.Select(header => header.Corps));
+		// The second division under the AI shows its marker within its entry, off the first's.
+		Scenes.Click(divisions[1]);
+		ChooseAi(BattleUIController.instance.pages.general.unitActionsPanel.actionButtons.aiButton.attackButton);
+		Assert.True(divisions[1].aiMarker.gameObject.activeInHierarchy);
+		void Selects(Component entry, System.Func<UnitModel, bool> own)
+		{
+			Scenes.Click(entry);
+			Assert.Equal(units.Where(own).OrderBy(unit => unit.id), GameInputController.instance.selectedUnits.OrderBy(unit => unit.id));
+		}
+		for (int i = 0; i < rows.Length; i++)
+		{
+			CorpsController corps = headers[i].Corps;
+			Selects(headers[i], unit => unit.id == corps.id || corps.divisions.Contains(unit.Division));
+			Selects(divisions[i], unit => unit.Division == divisions[i].Division);
+		}
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 }

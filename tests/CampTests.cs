@@ -238,6 +238,39 @@ public class CampTests : EngineTest
 		return (GOAP.UnitOfficer)row.GetType().GetProperty("Officer").GetValue(row);
 	}
 
+	/// <summary>Picks the reserve officer of that name in the officer list under the state: its Apply refuses until a row is picked.</summary>
+	static void PickOfficer(Component state, string lastName)
+	{
+		var select = state.GetComponentInChildren<UI.Shared.SelectOfficer.RootController>();
+		Button pick = Scenes.Field<Button>(select, "applyButton");
+		Scenes.Click(pick);
+		Assert.True(select.gameObject.activeInHierarchy);
+		Scenes.Click(select.GetComponentsInChildren<MonoBehaviour>().Single(row => row.GetType().Name == "ReserveElement" && Officer(row).LastName == lastName));
+		Scenes.Click(pick);
+	}
+
+	/// <summary>Creates a corps on the army page, the reserve officer of that name its commander picked through the officer panel.</summary>
+	internal static CorpsController NewCorps(string commander)
+	{
+		UI.Camp2D.Army.RootController army = Camp.pages.army;
+		Scenes.Click(army.corpsList.GetComponentInChildren<UI.Camp2D.Army.CorpsList.NewElement>());
+		Scenes.Click(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.OfficerPanel>());
+		PickOfficer(army.corpsNew.officerState, commander);
+		Scenes.Click(Scenes.Field<Button>(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.CreatePanel>(), "createButton"));
+		return ArmyOrderController.instance.PlayerCorps.Last();
+	}
+
+	/// <summary>Adds a division to the corps on the army page, the reserve officer of that name picked through its officer panel.</summary>
+	internal static void NewDivision(CorpsController corps, string officer)
+	{
+		UI.Camp2D.Army.RootController army = Camp.pages.army;
+		Scenes.Click(CorpsRow(corps));
+		Scenes.Click(army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>());
+		Scenes.Click(army.divisionNew.statsState.officerPanel);
+		PickOfficer(army.divisionNew.officerState, officer);
+		Scenes.Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
+	}
+
 	[Fact]
 	public void TheArmyPageCreatesACorpsAddsADivisionAndABrigadeMovesAndDisbandsThem()
 	{
@@ -245,17 +278,7 @@ public class CampTests : EngineTest
 		UI.Camp2D.Army.RootController army = Camp.pages.army;
 		Assert.Equal(EPage.Army, Camp.CurrentPage);
 		CorpsController first = ArmyOrderController.instance.PlayerCorps.Single();
-		Scenes.Click(army.corpsList.GetComponentInChildren<UI.Camp2D.Army.CorpsList.NewElement>());
-		// Its commander picked through the officer panel: Apply refuses until a row is picked.
-		Scenes.Click(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.OfficerPanel>());
-		var select = army.corpsNew.officerState.GetComponentInChildren<UI.Shared.SelectOfficer.RootController>();
-		Button pick = Scenes.Field<Button>(select, "applyButton");
-		Scenes.Click(pick);
-		Assert.True(select.gameObject.activeInHierarchy);
-		Scenes.Click(select.GetComponentsInChildren<MonoBehaviour>().Single(row => row.GetType().Name == "ReserveElement" && Officer(row).LastName == "Cutler"));
-		Scenes.Click(pick);
-		Scenes.Click(Scenes.Field<Button>(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.CreatePanel>(), "createButton"));
-		CorpsController second = ArmyOrderController.instance.PlayerCorps[1];
+		CorpsController second = NewCorps("Cutler");
 		Assert.Equal("Cutler", second.Commander.Officer.LastName);
 
 		// A brigade dropped on the new corps finds no division to take it.
@@ -266,14 +289,8 @@ public class CampTests : EngineTest
 		Scenes.Click(Camp.windowsController.CurrentWindow.transform.Find("Ok"));
 		Assert.Contains(moved, first.divisions[0].units);
 
-		Scenes.Click(CorpsRow(second));
-		Scenes.Click(army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>());
-		// Its officer picked through its officer panel too: the reserve's one colonel or above.
-		Scenes.Click(army.divisionNew.statsState.officerPanel);
-		select = army.divisionNew.officerState.GetComponentInChildren<UI.Shared.SelectOfficer.RootController>();
-		Scenes.Click(select.GetComponentsInChildren<MonoBehaviour>().Single(row => row.GetType().Name == "ReserveElement" && Officer(row).LastName == "Meredith"));
-		Scenes.Click(Scenes.Field<Button>(select, "applyButton"));
-		Scenes.Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
+		// Its officer the reserve's one colonel or above.
+		NewDivision(second, "Meredith");
 		Assert.Equal("Meredith", second.divisions.Single().officer.LastName);
 		Scenes.Click(CorpsRow(first));
 		Drop(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(b => b.Brigade.ID == moved), CorpsRow(second));

@@ -27,13 +27,17 @@ public class CampaignCourseTests : EngineTest
 		Scenes.WaitForLoad(() => BattleUIController.instance != null);
 	}
 
-	/// <summary>Puts the corps into the deploy page's first slot, starts, begins the battle with the units where their
-	/// area placed them, and zooms in on them.</summary>
+	/// <summary>Puts each corps into the deploy page's slot of the same place (the first into the first), starts, begins
+	/// the battle with the units where their area placed them, and zooms in on them.</summary>
 	internal static UnitModel[] Deploy()
 	{
 		UI.Battle.Deploy.RootController deploy = BattleUIController.instance.pages.deploy;
-		Scenes.Click(deploy.corpsPanel.GetComponentsInChildren<UI.Battle.Deploy.CorpsPanel.CorpsElement>().Single());
-		Scenes.Click(deploy.mapPanel.GetComponentsInChildren<UI.Battle.Deploy.MapPanel.SlotElement>()[0]);
+		UI.Battle.Deploy.CorpsPanel.CorpsElement[] corps = deploy.corpsPanel.GetComponentsInChildren<UI.Battle.Deploy.CorpsPanel.CorpsElement>();
+		for (int i = 0; i < corps.Length; i++)
+		{
+			Scenes.Click(corps[i]);
+			Scenes.Click(deploy.mapPanel.GetComponentsInChildren<UI.Battle.Deploy.MapPanel.SlotElement>()[i]);
+		}
 		Scenes.Click(Scenes.Field<Button>(deploy, "startButton"));
 		Frames(30);
 		Scenes.Click(BattleUIController.instance.pages.general.startBattleButton);

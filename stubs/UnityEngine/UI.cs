@@ -1579,50 +1579,100 @@ namespace UnityEngine.UI
 	}
 
 	/// <summary>
-	/// Puts the children side by side from the left edge, each as wide as it prefers; when the row is narrower than that,
-	/// every child gives up the same share of the width it has above its minimum. Heights are left to the children.
+	/// Lays the children out one after another along its axis, each as long as it prefers; when the group is shorter
+	/// than that, every child gives up the same share of the length it has above its minimum. Across the axis the sizes
+	/// are left to the children, and the group needs the largest of theirs.
 	/// </summary>
-	public class HorizontalLayoutGroup : LayoutGroup
+	public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
+	{
+		protected void CalcAlongAxis(int axis, bool isVertical)
+		{
+			bool along = axis == (isVertical ? 1 : 0);
+			float min = 0f, preferred = 0f;
+			foreach (RectTransform child in Children())
+			{
+				float childMin = LayoutUtility.GetMinSize(child, axis), childPreferred = LayoutUtility.GetPreferredSize(child, axis);
+				min = along ? min + childMin : Mathf.Max(min, childMin);
+				preferred = along ? preferred + childPreferred : Mathf.Max(preferred, childPreferred);
+			}
+			neededMin[axis] = min;
+			neededPreferred[axis] = preferred;
+		}
+
+		/// <summary>Along the axis the children go from the left edge rightwards, or from the top edge downwards.</summary>
+		protected void SetChildrenAlongAxis(int axis, bool isVertical)
+		{
+			if (axis != (isVertical ? 1 : 0))
+			{
+				return;
+			}
+			float extra = neededPreferred[axis] - neededMin[axis];
+			float length = axis == 0 ? rectTransform.rect.width : rectTransform.rect.height;
+			float share = extra > 0f ? Mathf.Clamp01((length - neededMin[axis]) / extra) : 1f;
+			float edge = axis == 0 ? 0f : 1f;
+			float start = 0f;
+			foreach (RectTransform child in Children())
+			{
+				float min = LayoutUtility.GetMinSize(child, axis);
+				float size = min + (LayoutUtility.GetPreferredSize(child, axis) - min) * share;
+				Vector2 anchorMin = child.anchorMin, anchorMax = child.anchorMax, sizeDelta = child.sizeDelta, position = child.anchoredPosition;
+				anchorMin[axis] = anchorMax[axis] = edge;
+				sizeDelta[axis] = size;
+				position[axis] = axis == 0 ? start + size * child.pivot.x : -(start + size * (1f - child.pivot.y));
+				child.anchorMin = anchorMin;
+				child.anchorMax = anchorMax;
+				child.sizeDelta = sizeDelta;
+				child.anchoredPosition = position;
+				start += size;
+			}
+		}
+	}
+
+	/// <summary>Puts the children side by side from the left edge.</summary>
+	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
 	{
 		public override void CalculateLayoutInputHorizontal()
 		{
-			neededMin.x = neededPreferred.x = 0f;
-			foreach (RectTransform child in Children())
-			{
-				neededMin.x += LayoutUtility.GetMinSize(child, 0);
-				neededPreferred.x += LayoutUtility.GetPreferredSize(child, 0);
-			}
+			CalcAlongAxis(0, false);
 		}
 
 		public override void CalculateLayoutInputVertical()
 		{
-			neededMin.y = neededPreferred.y = 0f;
-			foreach (RectTransform child in Children())
-			{
-				neededMin.y = Mathf.Max(neededMin.y, LayoutUtility.GetMinSize(child, 1));
-				neededPreferred.y = Mathf.Max(neededPreferred.y, LayoutUtility.GetPreferredSize(child, 1));
-			}
+			CalcAlongAxis(1, false);
 		}
 
 		public override void SetLayoutHorizontal()
 		{
-			float extra = neededPreferred.x - neededMin.x;
-			float share = extra > 0f ? Mathf.Clamp01((rectTransform.rect.width - neededMin.x) / extra) : 1f;
-			float left = 0f;
-			foreach (RectTransform child in Children())
-			{
-				float min = LayoutUtility.GetMinSize(child, 0);
-				float width = min + (LayoutUtility.GetPreferredSize(child, 0) - min) * share;
-				child.anchorMin = new Vector2(0f, child.anchorMin.y);
-				child.anchorMax = new Vector2(0f, child.anchorMax.y);
-				child.sizeDelta = new Vector2(width, child.sizeDelta.y);
-				child.anchoredPosition = new Vector2(left + width * child.pivot.x, child.anchoredPosition.y);
-				left += width;
-			}
+			SetChildrenAlongAxis(0, false);
 		}
 
 		public override void SetLayoutVertical()
 		{
+			SetChildrenAlongAxis(1, false);
+		}
+	}
+
+	/// <summary>Puts the children one under another from the top edge.</summary>
+	public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+	{
+		public override void CalculateLayoutInputHorizontal()
+		{
+			CalcAlongAxis(0, true);
+		}
+
+		public override void CalculateLayoutInputVertical()
+		{
+			CalcAlongAxis(1, true);
+		}
+
+		public override void SetLayoutHorizontal()
+		{
+			SetChildrenAlongAxis(0, true);
+		}
+
+		public override void SetLayoutVertical()
+		{
+			SetChildrenAlongAxis(1, true);
 		}
 	}
 }
