@@ -85,15 +85,20 @@ public class CampTests : EngineTest
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
-	/// <summary>Moves the mouse onto the part over two frames and rests it there for two seconds: the camp's text hint
-	/// shows; its text.</summary>
-	internal static string Hint(Component part)
+	/// <summary>Moves the mouse onto the part over two frames and rests it there for two seconds.</summary>
+	internal static void Rest(Component part)
 	{
 		Vector3 centre = Scenes.Point(part);
 		Input.SetMousePosition(centre + Vector3.left);
 		Frames(1);
 		Input.SetMousePosition(centre);
 		Frames(120);
+	}
+
+	/// <summary>Rests the mouse on the part: the camp's text hint shows; its text.</summary>
+	internal static string Hint(Component part)
+	{
+		Rest(part);
 		MouseHint.TextHint hint = Camp.mouseHint.textHint;
 		Assert.True(hint.gameObject.activeInHierarchy);
 		return Scenes.Field<Text>(hint, "description").text;
@@ -150,6 +155,13 @@ public class CampTests : EngineTest
 		Scenes.Click(normal.Find("OnBackClick"));
 		Assert.False(menu.gameObject.activeSelf);
 
+		// A brigade and the corps renamed from their headers keep their names through a save.
+		BrigadeModelInitData brigade = Player.GetBrigade("NorthBrigade1");
+		Scenes.Click(BrigadeRow(brigade));
+		Rename(Scenes.Field<Button>(Camp.pages.army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.Header>(), "renameButton"), "Iron Brigade");
+		Scenes.Click(CorpsRow(ArmyOrderController.instance.PlayerCorps.Single()));
+		Rename(Scenes.Field<Button>(Camp.pages.army.corpsInfo.header, "renameButton"), "Army of the Potomac");
+
 		// A save under a name, loaded back from the menu's load list: Load refuses until the row is picked.
 		CampaignStartTests.Press(KeyCode.Escape);
 		Scenes.Click(normal.Find("OnSaveClick"));
@@ -173,7 +185,24 @@ public class CampTests : EngineTest
 		Scenes.WaitForLoad(() => Camp != null && Camp != before);
 		Assert.NotSame(before, Camp);
 		Assert.Equal("North", CampaignController.instance.CampSettings.name);
+		Assert.Equal("Iron Brigade", Player.GetBrigade(brigade.ID).name);
+		Assert.Equal("Army of the Potomac", ArmyOrderController.instance.PlayerCorps.Single().CorpsName);
 		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	/// <summary>Clicks the header's rename button, types the name into the name field that it focuses and clicks away.</summary>
+	static void Rename(Button rename, string name)
+	{
+		Scenes.Click(rename);
+		InputField field = rename.transform.parent.GetComponentInChildren<InputField>();
+		Assert.True(field.isFocused);
+		field.text = name;
+		Scenes.Click(Vector3.zero);
+	}
+
+	static UI.Camp2D.Army.CorpsContent.BrigadeElement BrigadeRow(BrigadeModelInitData brigade)
+	{
+		return Row<UI.Camp2D.Army.CorpsContent.BrigadeElement>(Camp.pages.army.corpsContent, e => e.Brigade == brigade);
 	}
 
 	[Fact]
@@ -326,6 +355,123 @@ public class CampTests : EngineTest
 		Assert.Equal(gold - 2 * 300, Player.Gold);
 		// The reserve's officer leads it.
 		Assert.Same(cadet, created.Officer);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
+	public void TheBrigadesCancelsLeaveItsSoldiersWeaponAndOfficerAsTheyWere()
+	{
+		ToOwnBattleCamp();
+		UI.Camp2D.Army.BrigadeInfo.RootController info = Camp.pages.army.brigadeInfo;
+		BrigadeModelInitData brigade = Player.GetBrigade("NorthBrigade1");
+		int hp = brigade.IntHP, recruits = Player.Recruits, gold = Player.Gold;
+		WeaponTemplate weapon = brigade.weaponTemplate;
+		GOAP.UnitOfficer officer = brigade.Officer;
+		Scenes.Click(BrigadeRow(brigade));
+		Button cancel = Scenes.Field<Button>(info.statsState.upgradePanel, "cancelButton");
+		Assert.False(cancel.gameObject.activeSelf);
+		Scenes.Field<Slider>(info.statsState.soldiersPanel, "soldiersSlider").value += 100;
+		Assert.True(cancel.gameObject.activeSelf);
+		Scenes.Click(cancel);
+		Assert.Equal(hp, info.brigade.IntHP);
+		Assert.False(cancel.gameObject.activeSelf);
+
+		// A weapon and an officer picked, then Cancel: back to the stats.
+		Scenes.Click(info.statsState.weaponPanel);
+		Scenes.Click(info.weaponState.GetComponentsInChildren<UI.Camp2D.Army.BrigadeInfo.WeaponState.StockWeaponElement>().First());
+		Scenes.Click(info.weaponState.transform.Find("OnCancelClick"));
+		Assert.True(info.statsState.gameObject.activeSelf);
+		Scenes.Click(info.statsState.officerPanel);
+		var select = info.officerState.GetComponentInChildren<UI.Shared.SelectOfficer.RootController>();
+		Scenes.Click(select.GetComponentsInChildren<MonoBehaviour>().First(row => row.GetType().Name == "AcademyElement"));
+		Scenes.Click(select.transform.Find("OnCancelClick"));
+		Assert.True(info.statsState.gameObject.activeSelf);
+		Assert.Equal(hp, brigade.IntHP);
+		Assert.Same(weapon, brigade.weaponTemplate);
+		Assert.Same(officer, brigade.Officer);
+		Assert.Equal(recruits, Player.Recruits);
+		Assert.Equal(gold, Player.Gold);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
+	public void TheNewCorpsDivisionAndBrigadeCancelsCreateNothing()
+	{
+		ToOwnBattleCamp();
+		UI.Camp2D.Army.RootController army = Camp.pages.army;
+		CorpsController corps = ArmyOrderController.instance.PlayerCorps.Single();
+		int gold = Player.Gold, recruits = Player.Recruits;
+		Scenes.Click(army.corpsList.GetComponentInChildren<UI.Camp2D.Army.CorpsList.NewElement>());
+		Scenes.Click(Scenes.Field<Component>(army.corpsNew, "statsState").transform.Find("OnCancelClick"));
+		Assert.False(army.corpsNew.gameObject.activeSelf);
+		Assert.Single(ArmyOrderController.instance.PlayerCorps);
+		Scenes.Click(CorpsRow(corps));
+		Scenes.Click(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>().Last());
+		Scenes.Click(army.divisionNew.statsState.transform.Find("OnCancelClick"));
+		Assert.False(army.divisionNew.gameObject.activeSelf);
+		Assert.Single(corps.divisions);
+		Assert.Equal(gold, Player.Gold);
+
+		// A new division has room for a brigade: the new brigade's weapon list and stats each go back a step.
+		Scenes.Click(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>().Last());
+		Scenes.Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
+		Scenes.Click(army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.NewBrigade.NormalState>());
+		var kind = army.brigadeNew.GetComponentInChildren<UI.Camp2D.Army.BrigadeNew.KindState.RootController>();
+		Scenes.Click(kind.transform.Find("OnInfantryClick"));
+		Scenes.Click(army.brigadeNew.statsState.weaponPanel);
+		Scenes.Click(army.brigadeNew.weaponState.transform.Find("OnCancelClick"));
+		Assert.True(army.brigadeNew.statsState.gameObject.activeSelf);
+		Scenes.Click(army.brigadeNew.statsState.transform.Find("OnCancelClick"));
+		Assert.True(kind.gameObject.activeSelf);
+		Assert.Empty(corps.divisions[1].units);
+		Assert.Equal(recruits, Player.Recruits);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
+	public void TheCorpsSupplyTakesGoldUpToItsWagonsCapAndGivesItBack()
+	{
+		ToOwnBattleCamp();
+		var supply = Camp.pages.army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.SupplyElement>();
+		Text value = Scenes.Field<Text>(supply, "value");
+		Assert.Equal("0", value.text);
+		// The wagon holds 1000 at most, all the camp's gold: a second click finds neither room nor gold.
+		Scenes.Click(supply.transform.Find("IncreaseMoney"));
+		Scenes.Click(supply.transform.Find("IncreaseMoney"));
+		Assert.Equal("1000", value.text);
+		Assert.Equal(0, Player.Gold);
+		Scenes.Click(supply.transform.Find("DecreaseMoney"));
+		Scenes.Click(supply.transform.Find("DecreaseMoney"));
+		Assert.Equal("0", value.text);
+		Assert.Equal(1000, Player.Gold);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
+	public void TheLockedTileTheProgressBarsTheSkillsAndTheDifficultyShowTheirHints()
+	{
+		ToOwnBattleCamp();
+		UI.Camp2D.Army.RootController army = Camp.pages.army;
+		// The division is full: its new brigade's tile is locked.
+		Assert.Equal("Increase organization skill", Hint(army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.NewBrigade.LockedState>()));
+		// The brigade has no officer: the adviser speaks of it, and his panel is closed. Its officer is picked from the reserve.
+		BrigadeModelInitData brigade = Player.GetBrigade("NorthBrigade1");
+		Scenes.Click(BrigadeRow(brigade));
+		RunUntil(() => AdviceManagerCamp.instance.blocker.activeSelf, 20);
+		Scenes.Click(Camp.adviceElements.Single().GetComponentInChildren<Button>());
+		Scenes.Click(army.brigadeInfo.statsState.officerPanel);
+		var select = army.brigadeInfo.officerState.GetComponentInChildren<UI.Shared.SelectOfficer.RootController>();
+		Scenes.Click(select.GetComponentsInChildren<MonoBehaviour>().First(row => row.GetType().Name == "ReserveElement"));
+		Scenes.Click(Scenes.Field<Button>(select, "applyButton"));
+		Assert.StartsWith("<size=14>Experience to next level:", Hint(Scenes.Field<Image>(army.brigadeInfo.statsState.perkPanel, "starProgress")));
+		Assert.Contains(brigade.Officer.LastName + "\n\nExperience to next rank", Hint(Scenes.Field<Image>(army.brigadeInfo.statsState.officerPanel, "officerProgress")));
+		Assert.Equal("Difficulty: Brigadier General", Hint(Camp.staticContent.timePanel.difficultyLevel));
+
+		Open(EPage.Career);
+		var stats = Camp.pages.career.GetComponentInChildren<UI.Camp2D.Career.CommanderStats>();
+		string[] hints = new[] { "politics", "economy", "medicine", "training", "organization", "logistics", "reconnaissance" }.Select(skill => Hint(Scenes.Field<UI.Camp2D.Career.StatElement>(stats, skill))).ToArray();
+		Assert.All(hints, hint => Assert.StartsWith("Next level:", hint));
+		Assert.Equal(7, hints.Distinct().Count());
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 

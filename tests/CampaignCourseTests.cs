@@ -151,6 +151,12 @@ public class CampaignCourseTests : EngineTest
 		UI.Camp2D.Career.BattleElement played = Camp.pages.career.GetComponentsInChildren<UI.Camp2D.Career.BattleElement>().Single();
 		Assert.Equal("Bull Run: Union army", Scenes.Field<Text>(played, "battleName").text);
 		Assert.True(Scenes.Field<GameObject>(played, "defeatGO").activeSelf);
+		// Its hint tells the battle's date; the commander's Medal of Merit shows as a ribbon, its hint the medal.
+		CampTests.Rest(played);
+		Assert.Equal("21 JULY 1861", Scenes.Field<Text>(Scenes.Field<UI.Camp2D.Career.BattleElementHint>(played, "hint"), "lblDate").text);
+		CampTests.Rest(Camp.pages.career.GetComponentsInChildren<UI.Camp2D.Career.RibbonElement>().Single());
+		Assert.True(Camp.mouseHint.medalHint.gameObject.activeInHierarchy);
+		Assert.Equal("Medal of Merit", Camp.mouseHint.medalHint.headerText.text);
 		// So does the history of a brigade that fought it.
 		CampTests.Open(Camp2DUIController.EPage.Army);
 		UI.Camp2D.Army.RootController army = Camp.pages.army;

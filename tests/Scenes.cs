@@ -633,16 +633,28 @@ public static class Scenes
 		var newBrigade = (UI.Camp2D.Army.CorpsContent.NewBrigade.RootController)Part(typeof(UI.Camp2D.Army.CorpsContent.NewBrigade.RootController), division.transform, 3);
 		Field<GameObject>(newBrigade, "normalState").AddComponent<UI.Camp2D.Army.CorpsContent.NewBrigade.NormalState>();
 		Field<GameObject>(newBrigade, "normalState").AddComponent<Image>();
+		Field<GameObject>(newBrigade, "lockedState").AddComponent<UI.Camp2D.Army.CorpsContent.NewBrigade.LockedState>();
+		Field<GameObject>(newBrigade, "lockedState").AddComponent<Image>();
 		Rows(army.corpsContent, "divisionPrefab", -900, 150, 600);
 		Rows(division, "brigadePrefab", 0, 0, 100);
 		newBrigade.gameObject.AddComponent<LayoutElement>().preferredWidth = 100;
 		division.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>(true).gameObject.AddComponent<LayoutElement>().preferredWidth = 100;
 		typeof(UI.Camp2D.Army.CorpsContent.DivisionElement).GetField("createBrigade", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(division, newBrigade);
+		var supply = army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.SupplyElement>(true);
+		supply.transform.localPosition = new Vector3(300, 150, 0);
+		Button(supply, supply.DecreaseMoney, -200, 0);
+		Button(supply, supply.IncreaseMoney, 200, 0);
+		Rename(army.corpsInfo.header, army.corpsInfo.header.OnRenameClick, army.corpsInfo.header.OnNameChanged);
+		Field<Button>(army.corpsInfo.statsState.upgradePanel, "cancelButton").onClick.AddListener(army.corpsInfo.statsState.OnCancelClick);
+		Field<Button>(army.corpsInfo.statsState.upgradePanel, "cancelButton").transform.localPosition = new Vector3(300, -300, 0);
 		UI.Camp2D.Army.BrigadeNew.StatsState.RootController newStats = army.brigadeNew.statsState;
 		Field<Slider>(newStats.soldiersPanel, "soldiersSlider").onValueChanged.AddListener(value => newStats.soldiersPanel.UpdateSoldiersText());
 		Field<Button>(newStats.createPanel, "createButton").onClick.AddListener(newStats.OnCreateClick);
 		Field<Button>(newStats.createPanel, "createButton").transform.localPosition = new Vector3(0, -300, 0);
 		newStats.weaponPanel.transform.localPosition = new Vector3(-150, 250, 0);
+		Button(newStats, newStats.OnCancelClick, 300, -300);
+		var newHeader = army.brigadeNew.GetComponentInChildren<UI.Camp2D.Army.BrigadeNew.Header>(true);
+		Rename(newHeader, newHeader.OnRenameClick, newHeader.OnNameChanged);
 		var kind = Field<UI.Camp2D.Army.BrigadeNew.KindState.RootController>(army.brigadeNew, "kindState");
 		UnityAction[] kinds = { kind.OnInfantryClick, kind.OnCavalryClick, kind.OnArtilleryClick, kind.OnSkirmisherClick };
 		for (int i = 0; i < kinds.Length; i++)
@@ -655,12 +667,17 @@ public static class Scenes
 		Rows(army.brigadeNew.weaponState, "weaponPrefab", -300, 250);
 		Field<Button>(army.brigadeNew.weaponState, "applyButton").onClick.AddListener(army.brigadeNew.weaponState.OnApplyClick);
 		Field<Button>(army.brigadeNew.weaponState, "applyButton").transform.localPosition = new Vector3(300, -300, 0);
+		Button(army.brigadeNew.weaponState, army.brigadeNew.weaponState.OnCancelClick, 0, -300);
 		Field<Button>(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.CreatePanel>(true), "createButton").onClick.AddListener(army.corpsNew.OnCreateClick);
 		Field<Button>(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.CreatePanel>(true), "createButton").transform.localPosition = new Vector3(0, -300, 0);
 		Part(typeof(UI.Camp2D.Army.CorpsNew.StatsState.OfficerPanel), Field<Component>(army.corpsNew, "statsState").transform).transform.localPosition = new Vector3(150, 250, 0);
+		Button(Field<Component>(army.corpsNew, "statsState"), army.corpsNew.OnCancelClick, 300, -300);
+		var corpsNewHeader = army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.Header>(true);
+		Rename(corpsNewHeader, corpsNewHeader.OnRenameClick, corpsNewHeader.OnNameChanged);
 		Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(true), "createButton").onClick.AddListener(army.divisionNew.OnCreateClick);
 		Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(true), "createButton").transform.localPosition = new Vector3(0, -300, 0);
 		army.divisionNew.statsState.officerPanel.transform.localPosition = new Vector3(150, 250, 0);
+		Button(army.divisionNew.statsState, army.divisionNew.OnCancelClick, 300, -300);
 		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.StatsState.WeaponPanel>(true).gameObject.AddComponent<MouseOver>();
 		UI.Camp2D.Army.BrigadeInfo.StatsState.RootController brigadeStats = army.brigadeInfo.statsState;
 		UI.Camp2D.Army.BrigadeInfo.StatsState.SoldiersPanel soldiers = brigadeStats.soldiersPanel;
@@ -670,18 +687,31 @@ public static class Scenes
 		veteran.onValueChanged.AddListener(on => { rookie.isOn = !on; soldiers.OnLevelChange(); });
 		Field<Button>(brigadeStats.upgradePanel, "applyButton").onClick.AddListener(brigadeStats.OnApplyClick);
 		Field<Button>(brigadeStats.upgradePanel, "applyButton").transform.localPosition = new Vector3(0, -300, 0);
+		Field<Button>(brigadeStats.upgradePanel, "cancelButton").onClick.AddListener(brigadeStats.OnCancelClick);
+		Field<Button>(brigadeStats.upgradePanel, "cancelButton").transform.localPosition = new Vector3(300, -300, 0);
+		Image star = Field<Image>(brigadeStats.perkPanel, "starProgress");
+		star.gameObject.AddComponent<UI.Camp2D.Army.BrigadeInfo.StatsState.UnitProgressToolTip>();
+		star.transform.localPosition = new Vector3(0, 60, 0);
+		((RectTransform)star.transform).sizeDelta = new Vector2(100, 10);
 		brigadeStats.weaponPanel.transform.localPosition = new Vector3(-150, 250, 0);
-		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.StatsState.OfficerPanel>(true).transform.localPosition = new Vector3(150, 250, 0);
+		var officer = army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.StatsState.OfficerPanel>(true);
+		officer.transform.localPosition = new Vector3(150, 250, 0);
+		Image progress = Field<Image>(officer, "officerProgress");
+		progress.gameObject.AddComponent<OfficerProgressToolip>().officerPanel = officer;
+		progress.transform.localPosition = new Vector3(0, -60, 0);
+		((RectTransform)progress.transform).sizeDelta = new Vector2(100, 10);
 		var brigadeHeader = army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.Header>(true);
 		Field<Button>(brigadeHeader, "deleteButon").transform.localPosition = new Vector3(0, 400, 0);
 		Field<Button>(brigadeHeader, "deleteButon").onClick.AddListener(brigadeHeader.OnDismissClick);
 		Button(brigadeHeader, brigadeHeader.OnStatsClick, 300, 400);
+		Rename(brigadeHeader, brigadeHeader.OnRenameClick, brigadeHeader.OnNameChanged);
 		var dismiss = army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.DismissConfirmation>(true);
 		Button(dismiss, dismiss.OnOkClick, -150, -150);
 		Button(dismiss, dismiss.OnCancelClick, 150, -150);
 		Template<UI.Camp2D.Army.BrigadeInfo.WeaponState.StockWeaponElement>(army.brigadeInfo.weaponState, "weaponPrefab");
 		Rows(army.brigadeInfo.weaponState, "weaponPrefab", -300, 250);
 		Field<Button>(army.brigadeInfo.weaponState, "applyButton").transform.localPosition = new Vector3(300, -300, 0);
+		Button(army.brigadeInfo.weaponState, army.brigadeInfo.weaponState.OnCancelClick, 0, -300);
 		Template<UI.Camp2D.Army.BrigadeInfo.InfoState.BattleElement>(Field<Component>(army.brigadeInfo, "infoState"), "battleElement");
 		Field<Button>(army.brigadeInfo.weaponState, "applyButton").onClick.AddListener(army.brigadeInfo.weaponState.OnApplyClick);
 		foreach (MonoBehaviour state in army.GetComponentsInChildren<MonoBehaviour>(true))
@@ -697,6 +727,7 @@ public static class Scenes
 				apply.interactable = false;
 				apply.transform.localPosition = new Vector3(300, -300, 0);
 				apply.onClick.AddListener(select.OnApplyClick);
+				Button(select, select.OnCancelClick, 0, -300);
 			}
 		}
 		UI.Camp2D.Armory.RootController armory = pages.armory = CampPage<UI.Camp2D.Armory.RootController>(root);
@@ -727,18 +758,31 @@ public static class Scenes
 		Field<Button>(barracks.actioPanel, "sellBuyButton").onClick.AddListener(barracks.actioPanel.OnSellBuyClick);
 		pages.career = CampPage<UI.Camp2D.Career.RootController>(root);
 		Template<UI.Camp2D.Career.BattleElement>(pages.career.GetComponentInChildren<UI.Camp2D.Career.BattleStats>(true), "elementPrefab");
+		Rows(pages.career.GetComponentInChildren<UI.Camp2D.Career.BattleStats>(true), "elementPrefab", -600, 350, 200);
+		var ribbons = (UI.Camp2D.Career.RibbonPanel)Part(typeof(UI.Camp2D.Career.RibbonPanel), pages.career.transform);
+		Template<UI.Camp2D.Career.RibbonElement>(ribbons, "ribbonPrefab");
+		Rows(ribbons, "ribbonPrefab", -600, 220);
 		var stats = pages.career.GetComponentInChildren<UI.Camp2D.Career.CommanderStats>(true);
 		string[] skills = { "Politics", "Economy", "Medicine", "Training", "Organization", "Logistics", "Reconnaissance" };
+		Type[] hints = { typeof(PoliticHint), typeof(EconomicsHint), typeof(MedicineHint), typeof(TrainingHint), typeof(ArmyHint), typeof(LogisticsHint), typeof(ReconHint) };
 		foreach (string skill in skills)
 		{
 			var element = Field<UI.Camp2D.Career.StatElement>(stats, skill.ToLower());
 			element.transform.localPosition = new Vector3(-600 + Array.IndexOf(skills, skill) * 200, 0, 0);
 			Field<Button>(element, "decButton").transform.localPosition = new Vector3(0, -120, 0);
+			Wire(element.gameObject.AddComponent(hints[Array.IndexOf(skills, skill)]), element.transform);
 			Field<Button>(element, "incButton").onClick.AddListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), stats, "Inc" + skill));
 			Field<Button>(element, "decButton").onClick.AddListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), stats, "Dec" + skill));
 		}
 		Field<Button>(stats, "applyButton").onClick.AddListener(stats.OnApplyClick);
 		Field<Button>(stats, "applyButton").transform.localPosition = new Vector3(0, -300, 0);
+		// The commander's values in a row below the skills.
+		Text[] values = Array.FindAll(stats.GetComponentsInChildren<Text>(true), text => text.transform.parent == stats.transform);
+		for (int i = 0; i < values.Length; i++)
+		{
+			values[i].transform.localPosition = new Vector3(-585 + i * 130, -200, 0);
+			values[i].rectTransform.sizeDelta = new Vector2(120, 40);
+		}
 		pages.map = CampPage<UI.Camp2D.Map.RootController>(root);
 		foreach (UI.Camp2D.Map.CurrentBattleInfo.StandardReward reward in pages.map.GetComponentsInChildren<UI.Camp2D.Map.CurrentBattleInfo.StandardReward>(true))
 		{
@@ -793,6 +837,9 @@ public static class Scenes
 			time.rankNorth[i] = Resources.Load<Sprite>("GUI/Ranks/North" + i);
 			time.rankSouth[i] = Resources.Load<Sprite>("GUI/Ranks/South" + i);
 		}
+		time.difficultyLevel.gameObject.AddComponent<DifficultyHint>();
+		time.difficultyLevel.transform.localPosition = new Vector3(-900, 510, 0);
+		time.difficultyLevel.rectTransform.sizeDelta = new Vector2(60, 60);
 		// The adviser: its advices, each shown by the part of the camp that it speaks of, in the advice panel above a
 		// blocker; the panel's close button hides it.
 		var advicer = new GameObject("AdviceManagerCamp");
@@ -888,6 +935,30 @@ public static class Scenes
 			button.interactable = i < 3;
 		}
 		Button(load, load.OnBackClick, -400, -300);
+	}
+
+	/// <summary>A unit's name in the header: its input field on the name's own object (which the rename selects), the rename
+	/// button (the header's own, or one named after its handler) left of it, and the edit's end renaming the unit.</summary>
+	static void Rename(Component header, UnityAction click, UnityAction changed)
+	{
+		Button rename = (Button)header.GetType().GetField("renameButton", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(header);
+		if (rename == null)
+		{
+			rename = Button(header, click, 0, 0);
+		}
+		else
+		{
+			rename.onClick.AddListener(click);
+		}
+		var name = header.GetComponentInChildren<UI.Camp2D.Army.UnitNameInput>(true);
+		UnityEngine.Object.DestroyImmediate(Field<InputField>(name, "inputField").gameObject);
+		name.gameObject.AddComponent<Image>();
+		InputField input = name.gameObject.AddComponent<InputField>();
+		Wire(input, name.transform);
+		typeof(UI.Camp2D.Army.UnitNameInput).GetField("inputField", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(name, input);
+		Event(name, "onChanged").AddListener(changed);
+		name.transform.localPosition = new Vector3(-200, 400, 0);
+		rename.transform.localPosition = new Vector3(-400, 400, 0);
 	}
 
 	/// <summary>A mouse hint of the camp (hidden): the controller shows its own rectangle at the mouse, it takes no clicks, and
