@@ -11,8 +11,8 @@ using Xunit;
 public class BattleRunTests : EngineTest
 {
 	/// <summary>Chooses Shiloh on normal from the main menu, as the Union or the side whose button is named, and starts the
-	/// battle from the deploy page.</summary>
-	internal static void StartShiloh(string sideButton = "northButton")
+	/// battle from the deploy page (or stays there).</summary>
+	internal static void StartShiloh(string sideButton = "northButton", bool start = true)
 	{
 		MainMenuUIController menu = Scenes.BootToMainMenu();
 		Scenes.Click(menu.rightPanel.contentGO.transform.Find("HistoricalBattle"));
@@ -22,7 +22,10 @@ public class BattleRunTests : EngineTest
 		Scenes.Click(Scenes.Field<Button>(menu.pages.chooseSideBasic, sideButton));
 		Scenes.Click(menu.pages.chooseDifficultyBasic.transform.Find("OnNormalClick"));
 		Scenes.WaitForLoad(() => BattleUIController.instance != null);
-		Scenes.Click(BattleUIController.instance.pages.deploy.transform.Find("Start"));
+		if (start)
+		{
+			Scenes.Click(BattleUIController.instance.pages.deploy.transform.Find("Start"));
+		}
 	}
 
 	static UnitModel[] Units()

@@ -85,16 +85,16 @@ public class CampTests : EngineTest
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
-	/// <summary>Moves the mouse onto the part over two frames and rests it there for two seconds: the camp's text hint
-	/// shows; its text.</summary>
-	internal static string Hint(Component part)
+	/// <summary>Moves the mouse onto the part over two frames and rests it there for two seconds: the hint given (the camp's
+	/// text hint by default) shows; its text.</summary>
+	internal static string Hint(Component part, Component hint = null)
 	{
 		Vector3 centre = Scenes.Point(part);
 		Input.SetMousePosition(centre + Vector3.left);
 		Frames(1);
 		Input.SetMousePosition(centre);
 		Frames(120);
-		MouseHint.TextHint hint = Camp.mouseHint.textHint;
+		hint = hint ?? Camp.mouseHint.textHint;
 		Assert.True(hint.gameObject.activeInHierarchy);
 		return Scenes.Field<Text>(hint, "description").text;
 	}
