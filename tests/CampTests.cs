@@ -95,11 +95,11 @@ public class CampTests : EngineTest
 		Frames(120);
 	}
 
-	/// <summary>Rests the mouse on the part: the camp's text hint shows; its text.</summary>
-	internal static string Hint(Component part)
+	/// <summary>Rests the mouse on the part: the hint given (the camp's text hint by default) shows; its text.</summary>
+	internal static string Hint(Component part, Component hint = null)
 	{
 		Rest(part);
-		MouseHint.TextHint hint = Camp.mouseHint.textHint;
+		hint = hint ?? Camp.mouseHint.textHint;
 		Assert.True(hint.gameObject.activeInHierarchy);
 		return Scenes.Field<Text>(hint, "description").text;
 	}
