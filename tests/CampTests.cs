@@ -233,7 +233,7 @@ public class CampTests : EngineTest
 		ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current) { pointerDrag = dragged.gameObject }, ExecuteEvents.dropHandler);
 	}
 
-	static GOAP.UnitOfficer Officer(MonoBehaviour row)
+	internal static GOAP.UnitOfficer Officer(MonoBehaviour row)
 	{
 		return (GOAP.UnitOfficer)row.GetType().GetProperty("Officer").GetValue(row);
 	}

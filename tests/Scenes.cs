@@ -699,6 +699,7 @@ public static class Scenes
 				apply.onClick.AddListener(select.OnApplyClick);
 			}
 		}
+		ArmyPerks(army);
 		UI.Camp2D.Armory.RootController armory = pages.armory = CampPage<UI.Camp2D.Armory.RootController>(root);
 		Template<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, "weaponPrefab");
 		Template<UI.Camp2D.Armory.StockWeaponElement>(armory.armoryPanel, "weaponPrefab");
@@ -835,6 +836,67 @@ public static class Scenes
 		ui.menu.transform.SetParent(root.transform, false);
 		root.SetActive(true);
 		return ui;
+	}
+
+	/// <summary>
+	/// The army page's perks: the brigade's and the corps' perk panels, each with its perk window, a group of the brigade's
+	/// window with a star for each tier up to its own, one of the corps' with the rank that opens it; and above the corps'
+	/// perks, its commander's panel and its totals.
+	/// </summary>
+	static void ArmyPerks(UI.Camp2D.Army.RootController army)
+	{
+		UI.Camp2D.Army.BrigadeInfo.StatsState.RootController brigade = army.brigadeInfo.statsState;
+		Component[] tiers = Perks(brigade.perkPanel, brigade.selectPerkWnd, typeof(UI.Camp2D.Army.BrigadeInfo.StatsState.SelectPerkElement), brigade.selectPerkWnd.OnAssignClick);
+		for (int i = 0; i < tiers.Length; i++)
+		{
+			var group = (UI.Camp2D.Army.BrigadeInfo.StatsState.SelectPerkGroup)tiers[i];
+			group.stars = new Image[i + 1];
+			for (int star = 0; star <= i; star++)
+			{
+				group.stars[star] = Rect("Star" + star, group.transform, new Vector2(-80 - star * 40, 0), new Vector2(30, 30)).AddComponent<Image>();
+			}
+		}
+		UI.Camp2D.Army.CorpsInfo.StatsState.RootController corps = army.corpsInfo.statsState;
+		tiers = Perks(corps.perkPanel, corps.selectPerkWnd, typeof(UI.Camp2D.Army.CorpsInfo.StatsState.SelectPerkElement), corps.selectPerkWnd.OnAssignClick);
+		for (int i = 0; i < tiers.Length; i++)
+		{
+			typeof(UI.Camp2D.Army.CorpsInfo.StatsState.SelectPerkGroup).GetField("rank", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(tiers[i], Config.gameSettings.officer.minRank.corps + i);
+			Field<Image>(tiers[i], "rankImg").transform.localPosition = new Vector3(-100, 0, 0);
+		}
+		Part(typeof(UI.Camp2D.Army.CorpsInfo.StatsState.OfficerPanel), corps.transform).transform.localPosition = new Vector3(150, 250, 0);
+		Part(typeof(UI.Camp2D.Army.CorpsInfo.StatsState.StatsPanel), corps.transform).transform.localPosition = new Vector3(-150, 250, 0);
+	}
+
+	/// <summary>
+	/// A perk panel's three slots side by side, and below it its perk window (hidden): a group a tier, one under another,
+	/// each with its row of perks (the template hidden, its copies side by side), and Assign under them. Returns the groups.
+	/// </summary>
+	static Component[] Perks(Component panel, Component window, Type element, UnityAction assign)
+	{
+		FieldInfo slots = panel.GetType().GetField("elements", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+		FieldInfo groups = window.GetType().GetField("groups", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+		Array slot = Array.CreateInstance(slots.FieldType.GetElementType(), 3);
+		var group = (Component[])Array.CreateInstance(groups.FieldType.GetElementType(), 3);
+		panel.transform.localPosition = new Vector3(-300, 100, 0);
+		window.transform.localPosition = new Vector3(-400, -200, 0);
+		for (int i = 0; i < 3; i++)
+		{
+			Component part = Part(slots.FieldType.GetElementType(), panel.transform, 2);
+			part.transform.localPosition = new Vector3(-100 + i * 100, 0, 0);
+			slot.SetValue(part, i);
+			group[i] = Part(groups.FieldType.GetElementType(), window.transform, 2);
+			Component perk = Part(element, Rect("Perks", group[i].transform, Vector2.zero, new Vector2(100, 100)).transform, 2);
+			perk.gameObject.SetActive(false);
+			group[i].GetType().GetField("elementPrefab", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(group[i], perk.transform);
+			Rows(group[i], "elementPrefab", 0, 100 - i * 100, 100);
+		}
+		slots.SetValue(panel, slot);
+		groups.SetValue(window, group);
+		Button button = Field<Button>(window, "assignButton");
+		button.transform.localPosition = new Vector3(0, -200, 0);
+		button.onClick.AddListener(assign);
+		window.gameObject.SetActive(false);
+		return group;
 	}
 
 	/// <summary>
