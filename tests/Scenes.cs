@@ -67,11 +67,12 @@ public static class Scenes
 		}
 	}
 
-	/// <summary>The boot scene: the analytics object that GameLoader keeps, and GameLoader, for a new start of the program (its once-a-session flags down, the game's plain singletons empty).</summary>
+	/// <summary>The boot scene: the analytics object that GameLoader keeps, and GameLoader, for a new start of the program (its once-a-session flags down, the game's random table read from its start, the game's plain singletons empty).</summary>
 	public static void GameLoader()
 	{
 		typeof(global::GameLoader).GetField("inited", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 		typeof(LevelManager).GetField("destroyInProgress", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+		typeof(RandomHelper).GetField("_randomInd", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0);
 		foreach (Type type in typeof(global::GameLoader).Assembly.GetTypes())
 		{
 			FieldInfo instance = type.IsGenericTypeDefinition ? null : type.GetField("instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.DeclaredOnly);

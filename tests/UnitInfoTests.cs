@@ -20,13 +20,17 @@ public class UnitInfoTests : EngineTest
 		return panel.transform.Find(path).GetComponent<Text>().text;
 	}
 
-	[Fact]
-	public void TheSelectedUnitShowsItsMenLossesMoraleAmmunitionAndOfficerAndTheFullInfoItsRankBarsPerksAndWeapon()
+	/// <summary>The seed of the battle's chances: with 8 the division's officer is wounded in the charge, with 2 killed.</summary>
+	[Theory]
+	[InlineData(8, "WoundedOfficer")]
+	[InlineData(2, "DeadOfficer")]
+	public void TheSelectedUnitShowsItsMenLossesMoraleAmmunitionAndOfficerAndTheFullInfoItsRankBarsPerksAndWeapon(int seed, string status)
 	{
+		Random.InitState(seed);
 		BattleRunTests.StartShiloh();
 		Frames(10);
 		UnitModel north = Unit("NorthFirstDivision"), cavalry = Unit("NorthFirstCavalry");
-		// The division charges the Confederates; in the melee its officer may be wounded or killed.
+		// The division charges the Confederates; in the melee its officer falls.
 		CampaignCourseTests.Select(north);
 		Scenes.Click(Object.FindObjectsOfType<BaseHud>().First(hud => hud.Unit == Unit("SouthFirstDivision")).transform.position, 1);
 		Scenes.Click(BattleUIController.instance.pages.general.unitActionsPanel.actionButtons.chargeButton);
@@ -44,9 +48,10 @@ public class UnitInfoTests : EngineTest
 		Assert.Equal((int)(Mathf.Clamp01(north.morale) * 100f) + "%", Text(panel, "shortInfoPanel/moraleText"));
 		Assert.Equal((int)(Mathf.Clamp01(north.Condition) * 100f) + "%", Text(panel, "shortInfoPanel/conditionText"));
 		Assert.Equal(north.ammunitionCurrentCost / north.ammunitionTotalCost, panel.transform.Find("shortInfoPanel/ammunitionProgress").GetComponent<Image>().fillAmount);
-		bool fallen = north.officer.wounded || north.officer.dead;
-		Assert.Equal(north.officer.wounded ? ScriptLocalization.Get("Battle/General/UnitInfo/Short/WoundedOfficer") : north.officer.dead ? ScriptLocalization.Get("Battle/General/UnitInfo/Short/DeadOfficer") : "", Text(panel, "shortInfoPanel/officer/txtStatus"));
-		Assert.Equal(new[] { fallen, !fallen }, new[] { "curtain", "rank" }.Select(part => panel.transform.Find("shortInfoPanel/officer/" + part).gameObject.activeSelf));
+		Assert.Equal(status == "WoundedOfficer", north.officer.wounded);
+		Assert.Equal(status == "DeadOfficer", north.officer.dead);
+		Assert.Equal(ScriptLocalization.Get("Battle/General/UnitInfo/Short/" + status), Text(panel, "shortInfoPanel/officer/txtStatus"));
+		Assert.Equal(new[] { true, false }, new[] { "curtain", "rank" }.Select(part => panel.transform.Find("shortInfoPanel/officer/" + part).gameObject.activeSelf));
 
 		Scenes.Click(panel.transform.Find("fullInfoButton"));
 		Assert.True(full.gameObject.activeSelf);

@@ -2,13 +2,22 @@
 namespace UnityEngine
 {
 	/// <summary>
-	/// Global random source. It starts from a time-based seed. The sequence is System.Random's,
-	/// not Unity's.
+	/// Global random source. It starts from a time-based seed, or from the one InitState gives. The sequence is
+	/// System.Random's, not Unity's.
 	/// </summary>
 	public static class Random
 	{
 		static readonly object sync = new object();
 		static System.Random generator = new System.Random();
+
+		/// <summary>Starts the sequence anew from the seed: the same seed gives the same numbers.</summary>
+		public static void InitState(int seed)
+		{
+			lock (sync)
+			{
+				generator = new System.Random(seed);
+			}
+		}
 
 		/// <summary>A float in 0..1, both ends included.</summary>
 		public static float value
