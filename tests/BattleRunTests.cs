@@ -25,9 +25,18 @@ public class BattleRunTests : EngineTest
 		Scenes.Click(BattleUIController.instance.pages.deploy.transform.Find("Start"));
 	}
 
-	static UnitModel[] Units()
+	internal static UnitModel[] Units()
 	{
 		return UnitManager.instance.units.Take(UnitManager.instance.unitsCount).ToArray();
+	}
+
+	/// <summary>Charges the unit at the target: its flag clicked, the target's aimed at with the right button, then the
+	/// actions panel's charge.</summary>
+	internal static void Charge(UnitModel unit, UnitModel target)
+	{
+		Scenes.Click(Object.FindObjectsOfType<BaseHud>().First(hud => hud.Unit == unit));
+		Scenes.Click(Object.FindObjectsOfType<BaseHud>().First(hud => hud.Unit == target).transform.position, 1);
+		Scenes.Click(BattleUIController.instance.pages.general.unitActionsPanel.actionButtons.chargeButton);
 	}
 
 	[Fact]
@@ -75,10 +84,7 @@ public class BattleRunTests : EngineTest
 		UnitModel north = Units().Single(unit => unit.strID == "NorthFirstDivision"), south = Units().Single(unit => unit.strID == "SouthFirstDivision");
 		float northMelee = north.currentData.melee, southMelee = south.currentData.melee;
 		Frames(10);
-		Scenes.Click(Object.FindObjectsOfType<BaseHud>().First(hud => hud.Unit == north));
-		// Aimed at the Confederate division with the right button, then the charge from the actions panel.
-		Scenes.Click(Object.FindObjectsOfType<BaseHud>().First(hud => hud.Unit == south).transform.position, 1);
-		Scenes.Click(BattleUIController.instance.pages.general.unitActionsPanel.actionButtons.chargeButton);
+		Charge(north, south);
 		Frames(1);
 		Assert.True(north.flags[Flag.CHARGING]);
 		Assert.Same(south, north.Target);
@@ -209,23 +215,6 @@ public class BattleRunTests : EngineTest
 		Assert.Equal(new System.DateTime(1862, 4, 6, 6, 0, 0), BattleLogic.instance.BattleTime);
 		Assert.True(Scenes.Field<GameObject>(window, "defeatGO").activeSelf);
 		Assert.False(Scenes.Field<GameObject>(window, "winGO").activeSelf);
-		// The Units tab lists the units of both sides at once.
-		ESide[] Listed() => window.GetComponentsInChildren<UI.Battle.Window.BattleEnd.Units.UnitElement>().Select(row => row.Side).Distinct().OrderBy(side => side).ToArray();
-		Assert.Equal(new[] { ESide.South, ESide.North }, Listed());
-		// Each of its toggles takes its own click; a side's toggle lists that side's units alone.
-		Transform tab = window.transform.Find("unitsTab");
-		foreach (string name in new[] { "anyToggle", "southToggle", "northToggle", "infantryToggle", "skirmishToggle", "artilleryToggle", "cavalryToggle" })
-		{
-			var toggle = tab.Find(name).GetComponent<Toggle>();
-			bool on = toggle.isOn;
-			Scenes.Click(toggle);
-			Assert.NotEqual(on, toggle.isOn);
-			if (name == "southToggle")
-			{
-				Assert.Equal(new[] { ESide.South }, Listed());
-			}
-		}
-		Assert.Equal(new[] { ESide.North }, Listed());
 		Assert.DoesNotContain("Exception", log.ToString());
 
 		Scenes.Click(window.transform.Find("Close"));

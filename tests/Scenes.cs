@@ -520,7 +520,7 @@ public static class Scenes
 	/// A UI part: a child object with the component, whose serialized references are filled as the scene fills them:
 	/// with the component above it that has the type, else a new child object holding it (objects, controls and
 	/// texts down to the seventh level of the scene, counted from the depth given, a list row's counted as a page's);
-	/// events and arrays are made empty; a selection mark is hidden.
+	/// events and arrays are made empty; a selection mark is hidden; a toggle is in no group.
 	/// </summary>
 	public static Component Part(Type type, Transform parent, int depth = 0)
 	{
@@ -559,7 +559,7 @@ public static class Scenes
 				{
 					f.SetValue(c, Rect(f.Name, parent, Vector2.zero, new Vector2(100, 100)).transform);
 				}
-				else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform))
+				else if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform) && type != typeof(ToggleGroup))
 				{
 					Component above = null;
 					for (Transform up = parent; up != null && above == null; up = up.parent)

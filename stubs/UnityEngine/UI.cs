@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's UI system: graphics (Text, Image, RawImage) that build their vertices in the canvas
-// update, selectables whose events fire (Button, Toggle, Slider, InputField, Dropdown), ScrollRect and the layout system.
+// update, selectables whose events fire (Button, Toggle and its group, Slider, InputField, Dropdown), ScrollRect and the layout
+// system.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -744,7 +745,10 @@ namespace UnityEngine.UI
 		}
 	}
 
-	/// <summary>An on/off switch: a left click on it, while it is active and interactable, flips isOn; each change of isOn fires onValueChanged.</summary>
+	/// <summary>
+	/// An on/off switch: a left click on it, while it is active and interactable, flips isOn; each change of isOn fires
+	/// onValueChanged. In an active group, a toggle that comes on turns the group's others off, and the one on stays on.
+	/// </summary>
 	public class Toggle : Selectable, IPointerClickHandler
 	{
 		[Serializable]
@@ -755,6 +759,7 @@ namespace UnityEngine.UI
 		public ToggleEvent onValueChanged = new ToggleEvent();
 
 		[SerializeField] bool m_IsOn;
+		[SerializeField] ToggleGroup m_Group;
 
 		public bool isOn
 		{
@@ -764,9 +769,36 @@ namespace UnityEngine.UI
 				if (m_IsOn != value)
 				{
 					m_IsOn = value;
-					onValueChanged.Invoke(value);
+					if (m_Group != null && m_Group.isActiveAndEnabled && IsActive() && (m_IsOn || !m_Group.AnyTogglesOn()))
+					{
+						m_IsOn = true;
+						m_Group.NotifyToggleOn(this);
+					}
+					onValueChanged.Invoke(m_IsOn);
 				}
 			}
+		}
+
+		protected override void OnEnable()
+		{
+			base.OnEnable();
+			if (m_Group != null)
+			{
+				m_Group.RegisterToggle(this);
+				if (m_IsOn)
+				{
+					m_Group.NotifyToggleOn(this);
+				}
+			}
+		}
+
+		protected override void OnDisable()
+		{
+			if (m_Group != null)
+			{
+				m_Group.UnregisterToggle(this);
+			}
+			base.OnDisable();
 		}
 
 		public void OnPointerClick(PointerEventData eventData)
@@ -775,6 +807,41 @@ namespace UnityEngine.UI
 			{
 				isOn = !m_IsOn;
 			}
+		}
+	}
+
+	/// <summary>The enabled toggles that name it as their group, of which at most one is on.</summary>
+	public class ToggleGroup : UIBehaviour
+	{
+		readonly List<Toggle> toggles = new List<Toggle>();
+
+		internal void RegisterToggle(Toggle toggle)
+		{
+			if (!toggles.Contains(toggle))
+			{
+				toggles.Add(toggle);
+			}
+		}
+
+		internal void UnregisterToggle(Toggle toggle)
+		{
+			toggles.Remove(toggle);
+		}
+
+		internal void NotifyToggleOn(Toggle toggle)
+		{
+			foreach (Toggle other in toggles.ToArray())
+			{
+				if (other != toggle)
+				{
+					other.isOn = false;
+				}
+			}
+		}
+
+		internal bool AnyTogglesOn()
+		{
+			return toggles.Exists(toggle => toggle.isOn);
 		}
 	}
 

@@ -1,0 +1,131 @@
+using System;
+using System.Linq;
+using GOAP;
+using UI.Battle.Window.BattleEnd;
+using UI.Battle.Window.BattleEnd.Officers;
+using UI.Battle.Window.BattleEnd.Units;
+using UI.Shared.BattleProgress;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The battle-end window of Shiloh as the Union, by clicks: its Units tab's filters, its column headers, and
+/// its officers and goals tabs.</summary>
+public class BattleEndTests : EngineTest
+{
+	/// <summary>Runs the battle to its end, where the battle-end window opens.</summary>
+	static Transform BattleEnd()
+	{
+		RunUntil(() => BattleUIController.instance.windowsController.CurrentWindow != null, 1000);
+		return Assert.IsType<UI.Battle.Window.BattleEnd.RootController>(BattleUIController.instance.windowsController.CurrentWindow).transform;
+	}
+
+	/// <summary>Opens the officers tab: each row shows its officer's one state, and the toggle of each state hides the
+	/// rows of that state alone and shows them again. Gives the rows.</summary>
+	static OfficerElement[] AssertOfficersTab(Transform window)
+	{
+		Scenes.Click(window.Find("tabs/officers"));
+		Transform tab = window.Find("officersTab");
+		Assert.True(tab.gameObject.activeInHierarchy);
+		Assert.False(window.Find("unitsTab").gameObject.activeSelf);
+		OfficerElement[] rows = tab.GetComponentsInChildren<OfficerElement>();
+		Assert.NotEmpty(rows);
+		string State(OfficerElement row) => row.officer.dead ? "dead" : row.officer.wounded ? "wounded" : "promouted";
+		foreach (OfficerElement row in rows)
+		{
+			Assert.Equal(new[] { State(row) }, new[] { "wounded", "dead", "promouted" }.Where(state => row.transform.Find(state + "GO").gameObject.activeSelf));
+		}
+		foreach (string state in new[] { "wounded", "dead", "promouted" })
+		{
+			Scenes.Click(tab.Find(state + "Toggle"));
+			Assert.Equal(rows.Where(row => State(row) != state), tab.GetComponentsInChildren<OfficerElement>());
+			Scenes.Click(tab.Find(state + "Toggle"));
+			Assert.Equal(rows, tab.GetComponentsInChildren<OfficerElement>());
+		}
+		return rows;
+	}
+
+	/// <summary>Clicks the column's header twice: the tab's rows stand in the column's order, then in the reverse order,
+	/// as the header's arrow shows.</summary>
+	static void AssertSorts<T>(Transform tab, string column, Comparison<T> compare) where T : Component
+	{
+		Transform header = tab.Find("sorting/" + column + "Sorting");
+		foreach (var (direction, sign) in new[] { (SortingHeader.EDirection.Positive, 1), (SortingHeader.EDirection.Negative, -1) })
+		{
+			Scenes.Click(header);
+			Assert.Equal(direction, header.GetComponent<SortingHeader>().Direction);
+			T[] rows = tab.GetComponentsInChildren<T>();
+			Assert.All(rows.Zip(rows.Skip(1)), pair => Assert.True(sign * compare(pair.First, pair.Second) <= 0, column));
+		}
+	}
+
+	[Fact]
+	public void TheUnitsTabListsOneSideOrBothAndHidesAKindTheOfficersTabListsThePromotedOfficerAndTheGoalsTabTheBattlesGoal()
+	{
+		BattleRunTests.StartShiloh();
+		Transform window = BattleEnd();
+		Transform tab = window.Find("unitsTab");
+		UnitElement[] Listed() => tab.GetComponentsInChildren<UnitElement>();
+		ESide[] both = { ESide.South, ESide.North };
+		Assert.Equal(both, Listed().Select(row => row.Side).Distinct().OrderBy(side => side));
+		// One side's toggle at a time is on: a click on another lists that side alone, and All, clicked again, stays on.
+		foreach (var (toggle, sides) in new[] { ("northToggle", new[] { ESide.North }), ("southToggle", new[] { ESide.South }), ("anyToggle", both), ("anyToggle", both) })
+		{
+			Scenes.Click(tab.Find(toggle));
+			Assert.True(tab.Find(toggle).GetComponent<Toggle>().isOn);
+			Assert.Equal(sides, Listed().Select(row => row.Side).Distinct().OrderBy(side => side));
+		}
+		foreach (EUnitKind kind in new[] { EUnitKind.Infantry, EUnitKind.Skirmish, EUnitKind.Artillery, EUnitKind.Cavalry })
+		{
+			int count = Listed().Length, shown = Listed().Count(row => row.Kind == kind);
+			Scenes.Click(tab.Find(kind.ToString().ToLower() + "Toggle"));
+			Assert.Equal(count - shown, Listed().Length);
+			Assert.DoesNotContain(Listed(), row => row.Kind == kind);
+			Scenes.Click(tab.Find(kind.ToString().ToLower() + "Toggle"));
+			Assert.Equal(shown, Listed().Count(row => row.Kind == kind));
+		}
+
+		// The division's officer, out of the fight, is promoted.
+		Assert.Contains(AssertOfficersTab(window), row => row.officer.Rank != row.oldRank);
+		Scenes.Click(window.Find("tabs/goals"));
+		Frames(1);
+		Assert.False(window.Find("officersTab").gameObject.activeSelf);
+		MissionManager.Goal goal = BattleLogic.instance.missionManager.battleObjectives.Single(objective => !objective.IsHidden);
+		GoalGroup group = Assert.Single(window.Find("goalsTab").GetComponentsInChildren<GoalGroup>());
+		Assert.Equal("VICTORY", Scenes.Field<Text>(group, "type").text);
+		Assert.Same(Scenes.Field<Sprite[]>(group, "states")[0], Scenes.Field<Image>(group, "status").sprite);
+		GoalElement row = Assert.Single(group.GetComponentsInChildren<GoalElement>());
+		Assert.Equal(goal.orObjectives.Single().Message.ToUpper(), Scenes.Field<Text>(row, "description").text);
+		Assert.Same(Scenes.Field<Sprite[]>(row, "state")[0], Scenes.Field<Image>(row, "status").sprite);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
+	public void EachColumnHeaderSortsItsColumnBothWaysAndAfterTheDivisionsChargeTheOfficersTabListsItsWoundedOfficer()
+	{
+		BattleRunTests.StartShiloh();
+		Frames(10);
+		UnitModel[] units = BattleRunTests.Units();
+		UnitModel division = units.Single(unit => unit.strID == "NorthFirstDivision");
+		// Random takes no seed: the officer's chances are made sure, so that the division's officer is wounded in the melee.
+		UnitPreference.instance.officerDamagedProbability = 1f;
+		UnitPreference.instance.officerKilledProbability = 0f;
+		BattleRunTests.Charge(division, units.Single(unit => unit.strID == "SouthFirstDivision"));
+		Transform window = BattleEnd();
+		Transform tab = window.Find("unitsTab");
+		AssertSorts<UnitElement>(tab, "name", (a, b) => string.Compare(a.BrigadeName, b.BrigadeName));
+		AssertSorts<UnitElement>(tab, "soldiers", (a, b) => a.CurrentSoldiers.CompareTo(b.CurrentSoldiers));
+		AssertSorts<UnitElement>(tab, "kills", (a, b) => a.Kills.CompareTo(b.Kills));
+		AssertSorts<UnitElement>(tab, "losses", (a, b) => a.Losses.CompareTo(b.Losses));
+		Scenes.Click(window.Find("tabs/goods"));
+		tab = window.Find("goodsTab");
+		// The muskets that the division's brigades lost are saved.
+		Assert.True(tab.GetComponentsInChildren<UI.Battle.Window.BattleEnd.Goods.Element>().Length > 1);
+		AssertSorts<UI.Battle.Window.BattleEnd.Goods.Element>(tab, "name", (a, b) => string.Compare(a.ElementName, b.ElementName));
+		AssertSorts<UI.Battle.Window.BattleEnd.Goods.Element>(tab, "rescued", (a, b) => a.Rescued.CompareTo(b.Rescued));
+		AssertSorts<UI.Battle.Window.BattleEnd.Goods.Element>(tab, "captured", (a, b) => a.Captured.CompareTo(b.Captured));
+
+		Assert.Contains(AssertOfficersTab(window), row => row.officer == division.officer && row.officer.wounded);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+}
