@@ -100,16 +100,17 @@ public class BattleEndTests : EngineTest
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
-	[Fact]
-	public void EachColumnHeaderSortsItsColumnBothWaysAndAfterTheDivisionsChargeTheOfficersTabListsItsWoundedOfficer()
+	/// <summary>The seed of the battle's chances: with 1 the division's officer is wounded in the melee, with 2 killed.</summary>
+	[Theory]
+	[InlineData(1, false)]
+	[InlineData(2, true)]
+	public void EachColumnHeaderSortsItsColumnBothWaysAndAfterTheDivisionsChargeTheOfficersTabListsItsWoundedOrKilledOfficer(int seed, bool killed)
 	{
+		UnityEngine.Random.InitState(seed);
 		BattleRunTests.StartShiloh();
 		Frames(10);
 		UnitModel[] units = BattleRunTests.Units();
 		UnitModel division = units.Single(unit => unit.strID == "NorthFirstDivision");
-		// Random takes no seed: the officer's chances are made sure, so that the division's officer is wounded in the melee.
-		UnitPreference.instance.officerDamagedProbability = 1f;
-		UnitPreference.instance.officerKilledProbability = 0f;
 		BattleRunTests.Charge(division, units.Single(unit => unit.strID == "SouthFirstDivision"));
 		Transform window = BattleEnd();
 		Transform tab = window.Find("unitsTab");
@@ -125,7 +126,7 @@ public class BattleEndTests : EngineTest
 		AssertSorts<UI.Battle.Window.BattleEnd.Goods.Element>(tab, "rescued", (a, b) => a.Rescued.CompareTo(b.Rescued));
 		AssertSorts<UI.Battle.Window.BattleEnd.Goods.Element>(tab, "captured", (a, b) => a.Captured.CompareTo(b.Captured));
 
-		Assert.Contains(AssertOfficersTab(window), row => row.officer == division.officer && row.officer.wounded);
+		Assert.Contains(AssertOfficersTab(window), row => row.officer == division.officer && (killed ? row.officer.dead : row.officer.wounded && !row.officer.dead));
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 }
