@@ -37,7 +37,7 @@ public class BattleRunTests : EngineTest
 	/// actions panel's charge.</summary>
 	internal static void Charge(UnitModel unit, UnitModel target)
 	{
-		Scenes.Click(Object.FindObjectsOfType<BaseHud>().First(hud => hud.Unit == unit));
+		CampaignCourseTests.Select(unit);
 		Scenes.Click(Object.FindObjectsOfType<BaseHud>().First(hud => hud.Unit == target).transform.position, 1);
 		Scenes.Click(BattleUIController.instance.pages.general.unitActionsPanel.actionButtons.chargeButton);
 	}

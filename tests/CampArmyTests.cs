@@ -10,14 +10,6 @@ public class CampArmyTests : EngineTest
 {
 	static Camp2DUIController Camp => Camp2DUIController.instance;
 
-	/// <summary>Picks the reserve's officer of the name in the officer state's list and applies.</summary>
-	static void PickOfficer(Component state, string lastName)
-	{
-		var select = state.GetComponentInChildren<UI.Shared.SelectOfficer.RootController>();
-		Scenes.Click(select.GetComponentsInChildren<MonoBehaviour>().Single(row => row.GetType().Name == "ReserveElement" && CampTests.Officer(row).LastName == lastName));
-		Scenes.Click(Scenes.Field<Button>(select, "applyButton"));
-	}
-
 	static Sprite Icon(Component slot)
 	{
 		return Scenes.Field<Image>(slot, "perkImg").overrideSprite;
@@ -47,7 +39,7 @@ public class CampArmyTests : EngineTest
 		Assert.False(slots[1].gameObject.activeSelf);
 		// Led by the reserve's lieutenant colonel, the battery rises to the second level: its next perk waits in the second group.
 		Scenes.Click(stats.officerPanel);
-		PickOfficer(army.brigadeInfo.officerState, "Brooks");
+		CampTests.PickOfficer(army.brigadeInfo.officerState, "Brooks");
 		Assert.Equal(2, battery.level);
 		Scenes.Click(slots[1]);
 		BrigadePerks.SelectPerkWnd window = stats.selectPerkWnd;
@@ -74,7 +66,7 @@ public class CampArmyTests : EngineTest
 		Assert.Same(corps.Commander.officer.corpsSkills.Single().image, Icon(corpsSlots[0]));
 		Scenes.Click(commander);
 		Assert.True(army.corpsInfo.officerState.gameObject.activeInHierarchy);
-		PickOfficer(army.corpsInfo.officerState, "Cutler");
+		CampTests.PickOfficer(army.corpsInfo.officerState, "Cutler");
 		Assert.Contains("CUTLER", Scenes.Field<Text>(commander, "officerName").text);
 		Scenes.Click(corpsSlots[0]);
 		var groups = Scenes.Field<CorpsPerks.SelectPerkGroup[]>(corpsStats.selectPerkWnd, "groups");

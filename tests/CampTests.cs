@@ -262,13 +262,13 @@ public class CampTests : EngineTest
 		ExecuteEvents.Execute(target.gameObject, new PointerEventData(EventSystem.current) { pointerDrag = dragged.gameObject }, ExecuteEvents.dropHandler);
 	}
 
-	internal static GOAP.UnitOfficer Officer(MonoBehaviour row)
+	static GOAP.UnitOfficer Officer(MonoBehaviour row)
 	{
 		return (GOAP.UnitOfficer)row.GetType().GetProperty("Officer").GetValue(row);
 	}
 
 	/// <summary>Picks the reserve officer of that name in the officer list under the state: its Apply refuses until a row is picked.</summary>
-	static void PickOfficer(Component state, string lastName)
+	internal static void PickOfficer(Component state, string lastName)
 	{
 		var select = state.GetComponentInChildren<UI.Shared.SelectOfficer.RootController>();
 		Button pick = Scenes.Field<Button>(select, "applyButton");

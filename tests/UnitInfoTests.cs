@@ -12,7 +12,7 @@ public class UnitInfoTests : EngineTest
 {
 	static UnitModel Unit(string strID)
 	{
-		return UnitManager.instance.units.Take(UnitManager.instance.unitsCount).Single(unit => unit.strID == strID);
+		return BattleRunTests.Units().Single(unit => unit.strID == strID);
 	}
 
 	static string Text(Component panel, string path)
@@ -31,9 +31,7 @@ public class UnitInfoTests : EngineTest
 		Frames(10);
 		UnitModel north = Unit("NorthFirstDivision"), cavalry = Unit("NorthFirstCavalry");
 		// The division charges the Confederates; in the melee its officer falls.
-		CampaignCourseTests.Select(north);
-		Scenes.Click(Object.FindObjectsOfType<BaseHud>().First(hud => hud.Unit == Unit("SouthFirstDivision")).transform.position, 1);
-		Scenes.Click(BattleUIController.instance.pages.general.unitActionsPanel.actionButtons.chargeButton);
+		BattleRunTests.Charge(north, Unit("SouthFirstDivision"));
 		RunUntil(() => north.officer.wounded || north.officer.dead, 400);
 		Scenes.Click(BattleUIController.instance.pages.general.rightBottomPanel.transform.Find("speed0Button"));
 		Frames(1);
@@ -80,20 +78,19 @@ public class UnitInfoTests : EngineTest
 	{
 		BattleRunTests.StartShiloh();
 		RunUntil(() => false, 8);
-		UnitModel[] Units() => UnitManager.instance.units.Take(UnitManager.instance.unitsCount).ToArray();
-		int Strength(ESide side) => Units().Where(unit => unit.side == side && unit.hp > 0 && !unit.flags[(int)EUnitState.Retreating]).Sum(unit => unit.Kind == EUnitKind.Artillery ? unit.WeaponCount : unit.IntHP);
+		int Strength(ESide side) => BattleRunTests.Units().Where(unit => unit.side == side && unit.hp > 0 && !unit.flags[(int)EUnitState.Retreating]).Sum(unit => unit.Kind == EUnitKind.Artillery ? unit.WeaponCount : unit.IntHP);
 		float Share() => Strength(ESide.North) / (float)(Strength(ESide.North) + Strength(ESide.South));
 		UI.Battle.General.RootController general = BattleUIController.instance.pages.general;
 		var bar = general.topPanel.GetComponentInChildren<UI.Battle.General.TopPanel.ProgressHud>();
 		Image filler = Scenes.Field<Image>(bar, "filler");
 		float start = filler.fillAmount;
 		Assert.Equal(Share(), start, 3);
-		int men = Units().Where(unit => unit.side == ESide.North && unit.Kind != EUnitKind.Artillery).Sum(unit => unit.IntHP);
+		int men = BattleRunTests.Units().Where(unit => unit.side == ESide.North && unit.Kind != EUnitKind.Artillery).Sum(unit => unit.IntHP);
 		Assert.StartsWith("Union:\n Soldiers: " + men + "/" + men, CampTests.Hint(bar, Scenes.Field<MouseHint.TextHint>(bar, "hint")));
 		Assert.Contains(UserControlsController.currentConfig.missionInfo.ToString(), CampTests.Hint(general.topPanel.transform.Find("battleProgressButton"), BattleUIController.instance.mouseHint.textHint));
 
 		// The Confederates attack; the bar follows each side's men and guns as they fall.
-		RunUntil(() => new[] { ESide.North, ESide.South }.All(side => Units().Any(unit => unit.side == side && unit.hp < unit.MaxHP - 50)), 300);
+		RunUntil(() => new[] { ESide.North, ESide.South }.All(side => BattleRunTests.Units().Any(unit => unit.side == side && unit.hp < unit.MaxHP - 50)), 300);
 		Assert.InRange(filler.fillAmount, Share() - 0.01f, Share() + 0.01f);
 		Assert.NotEqual(start, filler.fillAmount, 2);
 
