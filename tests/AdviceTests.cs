@@ -48,7 +48,7 @@ public class AdviceTests : EngineTest
 		Assert.Null(Shown(0));
 		Wait(15);
 		// The general's advice is not posted again; the Stone Bridge's is, once a brigade comes near it.
-		CampaignCourseTests.Select(army.Single(unit => unit.strID == "NorthBrigade1"));
+		CampaignCourseTests.Select(army.Single(unit => unit.strID == "NorthBrigade2"));
 		CampaignCourseTests.MoveTo(new Vector3(-230, 0, -80));
 		CampaignCourseTests.Select(general);
 		shown = Shown(100);

@@ -14,11 +14,11 @@ public class CampTests : EngineTest
 	static Camp2DUIController Camp => Camp2DUIController.instance;
 	static PlayerController Player => PlayerController.instance;
 
-	/// <summary>From the main menu into an own battle's camp on the North side.</summary>
-	internal static void ToOwnBattleCamp()
+	/// <summary>From the main menu into an own battle's camp on the North side, its scenario's or (OnCustomClick) the custom one.</summary>
+	internal static void ToOwnBattleCamp(string scenario = "OnScenarioClick")
 	{
 		CampaignStartTests.ChooseOwnBattle();
-		Scenes.Click(CampaignStartTests.Menu.pages.chooseCustomScenario.transform.Find("OnScenarioClick"));
+		Scenes.Click(CampaignStartTests.Menu.pages.chooseCustomScenario.transform.Find(scenario));
 		Frames(120);
 	}
 
@@ -300,6 +300,21 @@ public class CampTests : EngineTest
 		Scenes.Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
 	}
 
+	/// <summary>Creates a brigade of that kind (its kind button's name) in the shown corps' first division with the first
+	/// new-brigade tile, its weapon picked from the list and the soldiers' slider at that value.</summary>
+	internal static void NewBrigade(string kind, string weapon, int soldiers)
+	{
+		UI.Camp2D.Army.RootController army = Camp.pages.army;
+		Scenes.Click(army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.NewBrigade.NormalState>());
+		Scenes.Click(army.brigadeNew.GetComponentInChildren<UI.Camp2D.Army.BrigadeNew.KindState.RootController>().transform.Find(kind).GetComponent<Button>());
+		Scenes.Field<Slider>(army.brigadeNew.statsState.soldiersPanel, "soldiersSlider").value = soldiers;
+		Scenes.Click(army.brigadeNew.statsState.weaponPanel);
+		UI.Camp2D.Army.BrigadeNew.WeaponState.RootController weapons = army.brigadeNew.weaponState;
+		Scenes.Click(Row<UI.Camp2D.Army.BrigadeNew.WeaponState.StockWeaponElement>(weapons, e => e.Weapon.name == weapon));
+		Scenes.Click(Scenes.Field<Button>(weapons, "applyButton"));
+		Scenes.Click(Scenes.Field<Button>(army.brigadeNew.statsState.createPanel, "createButton"));
+	}
+
 	[Fact]
 	public void TheArmyPageCreatesACorpsAddsADivisionAndABrigadeMovesAndDisbandsThem()
 	{
@@ -355,16 +370,9 @@ public class CampTests : EngineTest
 		Assert.Same(cadet, Player.GetReserveOfficer(cadet.id));
 
 		// A new battery of two guns for the empty division, its rifled guns bought from the shop.
-		Scenes.Click(army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.NewBrigade.NormalState>());
-		Scenes.Click(army.brigadeNew.GetComponentInChildren<UI.Camp2D.Army.BrigadeNew.KindState.RootController>().transform.Find("OnArtilleryClick").GetComponent<Button>());
-		Scenes.Field<Slider>(army.brigadeNew.statsState.soldiersPanel, "soldiersSlider").value = 2;
-		Scenes.Click(army.brigadeNew.statsState.weaponPanel);
-		UI.Camp2D.Army.BrigadeNew.WeaponState.RootController weapons = army.brigadeNew.weaponState;
-		Scenes.Click(Row<UI.Camp2D.Army.BrigadeNew.WeaponState.StockWeaponElement>(weapons, e => e.Weapon.name == "RifledGun"));
-		Scenes.Click(Scenes.Field<Button>(weapons, "applyButton"));
 		recruits = Player.Recruits;
 		int gold = Player.Gold;
-		Scenes.Click(Scenes.Field<Button>(army.brigadeNew.statsState.createPanel, "createButton"));
+		NewBrigade("OnArtilleryClick", "RifledGun", 2);
 		BrigadeModelInitData created = Player.GetBrigade(second.divisions[0].units.Single());
 		Assert.Equal("RifledGun", created.weaponTemplate.name);
 		Assert.Equal(40, created.IntHP);

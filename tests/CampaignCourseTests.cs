@@ -47,10 +47,14 @@ public class CampaignCourseTests : EngineTest
 		return UnitManager.instance.units.Take(UnitManager.instance.unitsCount).Where(unit => unit.side == RuntimeVars.playerSide).ToArray();
 	}
 
-	/// <summary>Picks the unit by its flag.</summary>
+	/// <summary>Picks the unit by its flag, once the flag has come up to it: a flag trails its unit at 20 a second of game time,
+	/// so one that its area placed in a rear row is still on its way.</summary>
 	internal static void Select(UnitModel unit)
 	{
-		Scenes.Click(Object.FindObjectsOfType<BaseHud>().Single(hud => hud.Unit == unit));
+		BaseHud flag = Object.FindObjectsOfType<BaseHud>().Single(hud => hud.Unit == unit);
+		var flagPosition = typeof(BaseHud).GetField("lastFlag3DPos", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+		RunUntil(() => Vector2.Distance(((Vector3)flagPosition.GetValue(flag)).ConvertPos(), unit.rect.center) < 5f, 100);
+		Scenes.Click(flag);
 		Assert.Equal(new[] { unit }, GameInputController.instance.selectedUnits);
 	}
 
@@ -58,7 +62,8 @@ public class CampaignCourseTests : EngineTest
 	/// battle. Closing the battle-end window leads on to the camp.</summary>
 	internal static void RetreatToTheEnd()
 	{
-		foreach (UnitModel unit in Deploy())
+		// The rear rows go first, so that no one retreats over a flag still to be picked.
+		foreach (UnitModel unit in Deploy().OrderByDescending(unit => Mathf.Abs(unit.Position.z)))
 		{
 			Select(unit);
 			CampaignStartTests.Press(UserControlsController.currentConfig.retreat);

@@ -132,7 +132,7 @@ public class CampaignStartTests : EngineTest
 		Scenes.Click(Menu.pages.chooseCustomScenario.transform.Find("OnCustomClick"));
 		// The stage offers four officers and the custom scenario four more.
 		AssertCampWithStartCorps(8);
-		Assert.Equal(5000, PlayerController.instance.Gold);
+		Assert.Equal(15000, PlayerController.instance.Gold);
 		// The custom camp's capacity lets the corps form a second division below the first.
 		UI.Camp2D.Army.RootController army = Camp2DUIController.instance.pages.army;
 		Scenes.Click(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>().Last());

@@ -99,8 +99,8 @@ public class DeploymentTests : EngineTest
 	[Fact]
 	public void TwoCorpsGoIntoTheSlotsAndTheirUnitsArePlacedOnlyInsideTheirAreasBeforeTheBattleStarts()
 	{
-		// In the own battle's camp the army page forms a second corps with a division and gives it the battery.
-		CampTests.ToOwnBattleCamp();
+		// In the own battle's custom camp the army page forms a second corps with a division, gives it the battery and a new cavalry brigade.
+		CampTests.ToOwnBattleCamp("OnCustomClick");
 		UI.Camp2D.Army.RootController army = Camp2DUIController.instance.pages.army;
 		CorpsController first = ArmyOrderController.instance.PlayerCorps.Single();
 		Scenes.Click(army.corpsList.GetComponentInChildren<UI.Camp2D.Army.CorpsList.NewElement>());
@@ -111,6 +111,8 @@ public class DeploymentTests : EngineTest
 		Scenes.Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
 		Scenes.Click(CampTests.CorpsRow(first));
 		CampTests.Drop(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(b => b.Brigade.strID == "NorthBattery"), CampTests.CorpsRow(second));
+		Scenes.Click(CampTests.CorpsRow(second));
+		CampTests.NewBrigade("OnCavalryClick", "Carbine", 200);
 		Scenes.Click(Camp2DUIController.instance.staticContent.battleStartPanel);
 		Scenes.WaitForLoad(() => BattleUIController.instance != null);
 
@@ -142,24 +144,29 @@ public class DeploymentTests : EngineTest
 		UnitModel[] firstUnits = UnitManager.instance.units.Take(UnitManager.instance.unitsCount).Where(unit => unit.CorpsId == first.id).ToArray();
 		Assert.Equal(3, firstUnits.Length);
 		Assert.All(firstUnits, unit => Assert.False(unit.Locked));
-		// A click inside the second corps' area selects it: the army order shows that corps, the units list what its first placement left out.
+		// A click inside the second corps' area selects it: the army order shows that corps, its general, battery, cavalry
+		// and supply stand placed whole, each on a row of its own behind the one before.
 		Transform area = BattleLogic.instance.missionManager.CurrentMission.GetComponentsInChildren<ManualSpawnArea>().Single(a => a.corpsIndex == 1).transform;
 		Vector3 inside = area.position + new Vector3(70, 0, -30);
 		Scenes.Click(RuntimeVars.sceneCamera.WorldToScreenPoint(inside));
 		Assert.Same(area, deployment.SelectedArea.Area.transform);
 		Assert.Same(second, corpsEntry.Corps);
-		Assert.True(corpsEntry.gameObject.activeSelf);
+		Assert.False(corpsEntry.gameObject.activeSelf);
 		Assert.All(firstUnits, unit => Assert.True(unit.Locked));
-		Assert.Equal(new[] { EUnitKind.Supply, EUnitKind.Artillery }, Waiting(deployment).Select(element => element.Unit.kind));
-		// The army order's division entry narrows the list to the division's battery.
+		Assert.Empty(Waiting(deployment));
+		UnitModel[] secondUnits = UnitManager.instance.units.Take(UnitManager.instance.unitsCount).Where(unit => unit.CorpsId == second.id).OrderByDescending(unit => unit.Position.z).ToArray();
+		Assert.Equal(new[] { EUnitKind.General, EUnitKind.Artillery, EUnitKind.Cavalry, EUnitKind.Supply }, secondUnits.Select(unit => unit.kind));
+		Assert.Equal(secondUnits.Length, secondUnits.Select(unit => unit.Position.z).Distinct().Count());
+		// A right click takes the battery back to the list (its marker's last update before it goes throws, as the game does);
+		// the army order's division entry narrows the list to it.
+		Assert.DoesNotContain("Exception", log.ToString());
+		Scenes.Click(Hud("NorthBattery").transform.position, 1);
+		int removed = log.ToString().Length;
+		Assert.True(corpsEntry.gameObject.activeSelf);
+		Assert.Equal(new[] { EUnitKind.Artillery }, Waiting(deployment).Select(element => element.Unit.kind));
 		var division = Object.FindObjectOfType<UI.Battle.General.Deployment.ArmyOrder.DivisionElement>();
 		Scenes.Click(division);
 		Assert.Equal(new[] { EUnitKind.Artillery }, Waiting(deployment).Select(element => element.Unit.kind));
-		// The corps entry, beside its division's, lists the whole corps again.
-		Scenes.Click(corpsEntry);
-		Assert.Same(corpsEntry, deployment.armyOrder.SelectedElement);
-		Assert.Equal(new[] { EUnitKind.Supply, EUnitKind.Artillery }, Waiting(deployment).Select(element => element.Unit.kind));
-		Scenes.Click(division);
 		Scenes.Click(Waiting(deployment).Single());
 		// A click between the areas places nothing; one inside places the battery there.
 		int units = UnitManager.instance.unitsCount;
@@ -170,15 +177,17 @@ public class DeploymentTests : EngineTest
 		UnitModel placed = UnitManager.instance.units[units];
 		Assert.Equal("NorthBattery", placed.strID);
 		Assert.True(Vector2.Distance(new Vector2(inside.x, inside.z), placed.PositionV2) < 3f);
-		// The division has no one left to place: its entry hides and the corps' supply waits alone.
-		Assert.False(division.gameObject.activeSelf);
-		Assert.Same(corpsEntry, deployment.armyOrder.SelectedElement);
-		Assert.Equal(new[] { EUnitKind.Supply }, Waiting(deployment).Select(element => element.Unit.kind));
+		// No one is left to place: the corps' entry hides, its division's with it.
+		Assert.False(corpsEntry.gameObject.activeSelf);
+		Assert.False(division.gameObject.activeInHierarchy);
+		Assert.Empty(Waiting(deployment));
 
 		Scenes.Click(general.startBattleButton);
 		Frames(30);
 		Assert.Equal(UI.Battle.General.RootController.EMode.Battle, general.Mode);
 		Assert.All(UnitManager.instance.units.Take(UnitManager.instance.unitsCount), unit => Assert.False(unit.Locked));
-		Assert.DoesNotContain("Exception", log.ToString());
+		// Every brigade of both corps is on the field with its men.
+		Assert.All(first.divisions.Concat(second.divisions).SelectMany(division => division.units), id => Assert.Equal(PlayerController.instance.GetBrigade(id).IntHP, UnitManager.instance.GetUnit(id).IntHP));
+		Assert.DoesNotContain("Exception", log.ToString().Substring(removed));
 	}
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using GOAP;
 using UnityEngine;
@@ -54,6 +55,18 @@ public class MissionTests : EngineTest
 		Assert.DoesNotContain("Exception", loaded);
 	}
 
+	static Dictionary<string, (ESide Side, float Score)> Points()
+	{
+		return MapPoint.ObjectivesManager.instance.activePoints.ToDictionary(point => point.name, point => (point.Side, point.Score));
+	}
+
+	/// <summary>The points are those, each held by the side and with the score it had, within the tolerance.</summary>
+	static void AssertPoints(Dictionary<string, (ESide Side, float Score)> points, IEnumerable<MapPoint.ObjectivePoint> now, float tolerance)
+	{
+		Assert.Equal(points.Keys.OrderBy(name => name), now.Select(point => point.name).OrderBy(name => name));
+		Assert.All(now, point => { Assert.Equal(points[point.name].Side, point.Side); Assert.Equal(points[point.name].Score, point.Score, tolerance); });
+	}
+
 	/// <summary>Picks the unit by its flag and right-clicks the enemy's flag: the unit goes for it.</summary>
 	static void Attack(UnitModel unit, UnitModel enemy)
 	{
@@ -88,7 +101,7 @@ public class MissionTests : EngineTest
 		float unionHp = union.hp;
 		uint[] unionBrigades = union.brigades.Select(brigade => brigade.id).ToArray();
 		bool[] unionOfficer = { union.officer.dead, union.officer.wounded };
-		var points = MapPoint.ObjectivesManager.instance.activePoints.ToDictionary(point => point.name, point => (point.Side, point.Score));
+		var points = Points();
 		Scenes.Click(BattleUI.windows.missionFinished);
 		Scenes.WaitForLoad(() => BattleUI != null && BattleUI.CurrentPage == BattleUIController.EPage.Deploy);
 
@@ -100,20 +113,24 @@ public class MissionTests : EngineTest
 		Assert.Equal(wounded, PlayerController.instance.ReserveOfficers.Any(reserve => reserve.id == officer.id));
 		Assert.All(hp, unit => Assert.Equal(unit.Value, MultiDayController.instance.GetUnit(unit.Key).initData.hp));
 		Assert.Equal(unionHp, unionBrigades.Sum(id => MultiDayController.instance.GetUnit(id).initData.hp), 0.01f);
+		// The points stand the next morning as the first day left them.
+		AssertPoints(points, Object.FindObjectsOfType<MapPoint.ObjectivePoint>(), 0.01f);
 		UnitModel[] day2 = CampaignCourseTests.Deploy();
 		UnitOfficer unionDay2 = UnitManager.instance.units.Take(UnitManager.instance.unitsCount).First(unit => unionBrigades.Contains(unit.id)).Division.officer;
 		Assert.Equal(unionOfficer, new[] { unionDay2.dead, unionDay2.wounded });
 		Assert.InRange(BattleLogic.instance.BattleTime, new System.DateTime(1861, 7, 22, 6, 0, 0), new System.DateTime(1861, 7, 22, 6, 1, 0));
-		Assert.Equal(hp.Keys.OrderBy(id => id), day2.Select(unit => unit.id).OrderBy(id => id));
+		// The corps' supply, empty on the first day and left in the camp, comes out on the second with the night's stock.
+		Assert.Equal(hp.Keys.OrderBy(id => id), day2.Where(unit => unit.kind != EUnitKind.Supply).Select(unit => unit.id).OrderBy(id => id));
 		Assert.DoesNotContain("Exception", log.ToString().Substring(morning));
 
+		points = Points();
 		string loaded = SaveAndLoad("campaignButton");
 		Assert.Equal(1, BattleLogic.instance.missionManager.CurrentMissionIndex);
 		Assert.Equal(new System.DateTime(1861, 7, 22), BattleLogic.instance.BattleTime.Date);
-		Assert.All(UnitManager.instance.units.Take(UnitManager.instance.unitsCount).Where(unit => unit.side == ESide.South), unit => Assert.True(unit.hp <= hp[unit.id]));
-		// The points stand the next morning as the first day left them, and the save loads them so (but for a few frames of capture).
-		Assert.Equal(points.Keys.OrderBy(name => name), MapPoint.ObjectivesManager.instance.activePoints.Select(point => point.name).OrderBy(name => name));
-		Assert.All(MapPoint.ObjectivesManager.instance.activePoints, point => { Assert.Equal(points[point.name].Side, point.Side); Assert.Equal(points[point.name].Score, point.Score, 1f); });
+		Assert.All(UnitManager.instance.units.Take(UnitManager.instance.unitsCount).Where(unit => unit.side == ESide.South && unit.kind != EUnitKind.Supply), unit => Assert.True(unit.hp <= hp[unit.id]));
+		// The save loads the points as they stood, but for the capture by the South's rear rows near Centreville in the frames
+		// between this look and the save.
+		AssertPoints(points, MapPoint.ObjectivesManager.instance.activePoints, 3f);
 		Assert.DoesNotContain("Exception", loaded);
 	}
 }
