@@ -128,23 +128,33 @@ public class CampTests : EngineTest
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
+	/// <summary>From the main menu into an own battle's camp, opens the camp menu with Escape and its save page: the save list
+	/// and its new save's name field.</summary>
+	static UI.Shared.SaveGame.RootController SavePage(out InputField name)
+	{
+		ToOwnBattleCamp();
+		CampaignStartTests.Press(KeyCode.Escape);
+		Scenes.Click(Camp.menu.normalState.transform.Find("OnSaveClick"));
+		var save = Camp.menu.saveState.GetComponentInChildren<UI.Shared.SaveGame.RootController>();
+		name = Scenes.Field<InputField>(Scenes.Field<UI.Shared.SaveGame.NewElement>(save, "newElement"), "nameInput");
+		return save;
+	}
+
 	[Fact]
 	public void TheCampMenuRefusesAnEmptySaveNameOpensTheOptionsSavesAndLoadsTheSaveBack()
 	{
-		ToOwnBattleCamp();
+		UI.Shared.SaveGame.RootController save = SavePage(out InputField name);
 		UI.Camp2D.Menu.RootController menu = Camp.menu;
 		Transform normal = menu.normalState.transform;
-		CampaignStartTests.Press(KeyCode.Escape);
-		Scenes.Click(normal.Find("OnSaveClick"));
-		var save = menu.saveState.GetComponent<UI.Shared.SaveGame.RootController>();
-		InputField name = Scenes.Field<InputField>(Scenes.Field<UI.Shared.SaveGame.NewElement>(save, "newElement"), "nameInput");
 		Assert.Equal("North camp", name.text);
 		name.text = "";
 		Assert.False(save.saveButton.interactable);
 		Scenes.Click(save.saveButton);
 		Assert.False(Directory.Exists(RuntimeVars.savedGameFolder));
 
-		// Escape leaves the save list and the menu; Escape opens it again, and the options.
+		// Escape leaves the save list for the menu's buttons, Escape the menu; Escape opens it again, and the options.
+		CampaignStartTests.Press(KeyCode.Escape);
+		Assert.Equal(UI.Camp2D.Menu.RootController.EState.Normal, menu.State);
 		CampaignStartTests.Press(KeyCode.Escape);
 		Assert.False(menu.gameObject.activeSelf);
 		CampaignStartTests.Press(KeyCode.Escape);
@@ -168,7 +178,6 @@ public class CampTests : EngineTest
 		name.text = "Before Bull Run";
 		Scenes.Click(save.saveButton);
 		Frames(120);
-		CampaignStartTests.Press(KeyCode.Escape);
 		Scenes.Click(normal.Find("OnLoadClick"));
 		var load = menu.loadState.GetComponentInChildren<UI.Shared.LoadGame.RootController>();
 		Scenes.Click(Scenes.Field<Button>(load, "customButton"));
@@ -187,6 +196,57 @@ public class CampTests : EngineTest
 		Assert.Equal("North", CampaignController.instance.CampSettings.name);
 		Assert.Equal("Iron Brigade", Player.GetBrigade(brigade.ID).name);
 		Assert.Equal("Army of the Potomac", ArmyOrderController.instance.PlayerCorps.Single().CorpsName);
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
+	public void TheCampMenusSavePageShowsASaveAsARowOverwritesAPickedRowDeletesItOnOkAndGoesBackToTheMenusButtons()
+	{
+		UI.Shared.SaveGame.RootController save = SavePage(out InputField name);
+		UI.Camp2D.Menu.RootController menu = Camp.menu;
+		Transform normal = menu.normalState.transform;
+		BugReporterTests.Type(name, "Before Bull Run");
+		Scenes.Click(save.saveButton);
+		// The saved notification leads back to the menu's buttons.
+		Frames(120);
+		Assert.True(menu.normalState.gameObject.activeInHierarchy);
+		Scenes.Click(normal.Find("OnSaveClick"));
+		string folder = RuntimeVars.savedGameFolder + RuntimeVars.startMode;
+		string[] files = Directory.GetFiles(folder);
+		UI.Shared.SaveGame.SlotElement row = save.GetComponentsInChildren<UI.Shared.SaveGame.SlotElement>().Single();
+		Assert.Equal("Before Bull Run", Scenes.Field<Text>(row, "slotNameText").text);
+
+		// The picked row is overwritten on Ok: one file, not two.
+		Scenes.Click(row);
+		Scenes.Click(save.saveButton);
+		Assert.Contains("Before Bull Run", Scenes.Field<Text>(Camp.windowsController.CurrentWindow, "message").text);
+		Scenes.Click(Camp.windowsController.CurrentWindow.transform.Find("Ok"));
+		Assert.True(Scenes.Field<UI.Shared.SaveGame.Notification>(save, "notification").gameObject.activeSelf);
+		Assert.Equal(files, Directory.GetFiles(folder));
+		Frames(120);
+		Scenes.Click(normal.Find("OnSaveClick"));
+		row = save.GetComponentsInChildren<UI.Shared.SaveGame.SlotElement>().Single();
+
+		// Delete asks: Cancel keeps the save, Ok deletes it.
+		Button delete = Scenes.Field<Button>(save, "deleteButton");
+		Assert.False(delete.interactable);
+		Scenes.Click(row);
+		Scenes.Click(delete);
+		Scenes.Click(Camp.windowsController.CurrentWindow.transform.Find("Cancel"));
+		Assert.Equal(files, Directory.GetFiles(folder));
+		Scenes.Click(delete);
+		Scenes.Click(Camp.windowsController.CurrentWindow.transform.Find("Ok"));
+		Assert.Empty(Directory.GetFiles(folder));
+		Assert.Empty(save.GetComponentsInChildren<UI.Shared.SaveGame.SlotElement>());
+
+		// Back returns to the menu's buttons, and so opens the menu again.
+		Scenes.Click(save.transform.Find("OnBackClick"));
+		Assert.True(menu.normalState.gameObject.activeInHierarchy);
+		Assert.False(save.gameObject.activeInHierarchy);
+		Scenes.Click(normal.Find("OnBackClick"));
+		CampaignStartTests.Press(KeyCode.Escape);
+		Assert.True(menu.normalState.gameObject.activeInHierarchy);
+		Assert.False(save.gameObject.activeInHierarchy);
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 

@@ -189,9 +189,9 @@ public class CampaignStartTests : EngineTest
 		var save = campMenu.saveState.GetComponentInChildren<UI.Shared.SaveGame.RootController>();
 		BugReporterTests.Type(Scenes.Field<InputField>(Scenes.Field<UI.Shared.SaveGame.NewElement>(save, "newElement"), "nameInput"), "Before Bull Run");
 		Scenes.Click(save.saveButton);
-		// The saved message closes the menu.
+		// The saved message leads back to the menu's buttons.
 		Frames(120);
-		Assert.False(campMenu.gameObject.activeSelf);
+		Assert.Equal(UI.Camp2D.Menu.RootController.EState.Normal, campMenu.State);
 		ExitCamp();
 
 		ClickMenu("Load");

@@ -996,8 +996,9 @@ public static class Scenes
 
 	/// <summary>
 	/// The camp menu (hidden): its normal panel's buttons one under another, its save, load and options panels, each
-	/// panel's Back to the normal one. The save panel holds the save list itself, which shows and hides the menu as it
-	/// opens and closes, and its saved notification (hidden).
+	/// panel's Back to the normal one. The save panel (hidden) holds the save list, which shows and hides the panel as it
+	/// opens and closes: the new save's name field and the saved rows side by side, Save, Delete (off until a saved row is
+	/// picked) and Back apart below them, and its saved notification (hidden).
 	/// </summary>
 	static void CampMenu(UI.Camp2D.Menu.RootController menu)
 	{
@@ -1007,19 +1008,32 @@ public static class Scenes
 		{
 			Button(normal, clicks[i], -600, 160 - i * 80);
 		}
-		var save = menu.saveState.gameObject.AddComponent<UI.Shared.SaveGame.RootController>();
-		Wire(save, save.transform, 2);
+		var save = (UI.Shared.SaveGame.RootController)Part(typeof(UI.Shared.SaveGame.RootController), menu.saveState.transform, 2);
 		Event(save, "OnBack").AddListener(menu.saveState.OnBackClick);
 		Field<UI.Shared.SaveGame.Notification>(save, "notification").gameObject.SetActive(false);
+		ScrollRect saves = Field<ScrollRect>(save, "scroll");
+		saves.content.sizeDelta = new Vector2(800, 100);
+		saves.content.gameObject.AddComponent<HorizontalLayoutGroup>();
+		var slot = Field<UI.Shared.SaveGame.NewElement>(save, "newElement");
+		slot.transform.SetParent(saves.content, false);
 		Template<UI.Shared.SaveGame.SlotElement>(save, "slotPrefab");
+		foreach (Component row in new Component[] { slot, Field<RectTransform>(save, "slotPrefab") })
+		{
+			row.gameObject.AddComponent<Image>();
+			row.gameObject.AddComponent<LayoutElement>().preferredWidth = 200;
+		}
 		save.saveButton.transform.localPosition = new Vector3(300, -300, 0);
 		save.saveButton.onClick.AddListener(save.OnSaveClick);
-		var slot = Field<UI.Shared.SaveGame.NewElement>(save, "newElement");
+		Button delete = Field<Button>(save, "deleteButton");
+		delete.transform.localPosition = new Vector3(0, -300, 0);
+		delete.onClick.AddListener(save.OnDeleteClick);
+		delete.interactable = false;
+		Button(save, save.OnBackClick, -300, -300);
 		Field<InputField>(slot, "nameInput").onValueChanged.AddListener(text => slot.OnNameChanged());
 		Field<InputField>(slot, "nameInput").onEndEdit.AddListener(text => slot.OnEndEdit());
 		LoadGame(menu.loadState.transform, menu.loadState.OnBackClick, 2);
 		Event(Options(menu.optionsState.transform), "OnCancel").AddListener(menu.optionsState.OnBackClick);
-		foreach (Component state in new Component[] { menu.normalState, menu.loadState, menu.optionsState, menu })
+		foreach (Component state in new Component[] { menu.normalState, menu.saveState, menu.loadState, menu.optionsState, menu })
 		{
 			state.gameObject.SetActive(false);
 		}

@@ -7,8 +7,9 @@ namespace UI.Camp2D.Menu.Save
 	{
 		public void		Show()
 		{
-			// Re-initialised on every entry so the list reflects saves made since the last visit.
-			GetComponentInChildren<UI.Shared.SaveGame.RootController>().Init();
+			// Re-initialised on every entry so the list reflects saves made since the last visit; the list is
+			// hidden since it last closed, and Init shows it again.
+			GetComponentInChildren<UI.Shared.SaveGame.RootController>(true).Init();
 		}
 
 		public void OnBackClick()
