@@ -4,8 +4,10 @@ using UnityEngine.UI;
 using Xunit;
 using BrigadePerks = UI.Camp2D.Army.BrigadeInfo.StatsState;
 using CorpsPerks = UI.Camp2D.Army.CorpsInfo.StatsState;
+using Tiles = UI.Camp2D.Army.CorpsContent;
 
-/// <summary>The army page's perks and the corps' stats page, in an own battle's camp and in a campaign's camp after Bull Run.</summary>
+/// <summary>The army page's perks and the corps' stats page, in an own battle's camp and in a campaign's camp after Bull Run; the
+/// corps' tiles and the officer rows, each taking its own click.</summary>
 public class CampArmyTests : EngineTest
 {
 	static Camp2DUIController Camp => Camp2DUIController.instance;
@@ -76,5 +78,56 @@ public class CampArmyTests : EngineTest
 		Assert.Equal(new[] { corpsPerk.Perk }, corps.Commander.officer.corpsSkills);
 		Assert.Same(corpsPerk.Perk.image, Icon(corpsSlots[0]));
 		Assert.DoesNotContain("Exception", log.ToString().Substring(log.ToString().IndexOf("Camp2DUIController")));
+	}
+
+	[Fact]
+	public void EveryOfficerRowAndEveryTileOfTheCorpsDivisionsTakeTheirOwnClickWithTheBrigadesOrTheCorpsPerksShown()
+	{
+		CampTests.ToOwnBattleCamp();
+		UI.Camp2D.Army.RootController army = Camp.pages.army;
+		Tiles.RootController content = army.corpsContent;
+		CorpsController corps = ArmyOrderController.instance.PlayerCorps.Single();
+		// A new division: each officer row clicked at its left part is picked, and the last one leads it.
+		Scenes.Click(content.GetComponentsInChildren<Tiles.DivisionHeader>().Last());
+		Scenes.Click(army.divisionNew.statsState.officerPanel);
+		var select = army.divisionNew.officerState.GetComponentInChildren<UI.Shared.SelectOfficer.RootController>();
+		MonoBehaviour[] rows = select.GetComponentsInChildren<MonoBehaviour>().Where(row => row is iSelectable).ToArray();
+		Assert.Equal(2, rows.Length);
+		foreach (MonoBehaviour row in rows)
+		{
+			Scenes.Click(Scenes.Point(row, 0.25f));
+			Assert.True(((iSelectable)row).Selected);
+		}
+		Scenes.Click(Scenes.Field<Button>(select, "applyButton"));
+		Scenes.Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
+		// The brigades moved into it as far as it has room: its fourth tile is where the perk slots are.
+		foreach (Tiles.BrigadeElement brigade in content.GetComponentsInChildren<Tiles.BrigadeElement>())
+		{
+			CampTests.Drop(brigade, content.GetComponentsInChildren<Tiles.DivisionElement>()[1]);
+		}
+		Frames(1);
+		// The adviser speaks of a brigade without an officer, and his panel is closed.
+		Scenes.Click(content.GetComponentsInChildren<Tiles.BrigadeElement>().First(brigade => brigade.Brigade.Officer == null));
+		RunUntil(() => AdviceManagerCamp.instance.blocker.activeSelf, 20);
+		Scenes.Click(Camp.adviceElements.Single().GetComponentInChildren<Button>());
+
+		// Each tile clicked after a brigade's or the corps' page is shown: the locked new brigade shows its hint.
+		Component[] tiles = content.GetComponentsInChildren<MonoBehaviour>().Where(tile => tile is Tiles.BrigadeElement || tile is Tiles.DivisionHeader || tile is Tiles.NewBrigade.NormalState || tile is Tiles.NewBrigade.LockedState).ToArray();
+		Assert.Equal(8, tiles.Length);
+		foreach (Component shown in new Component[] { content.GetComponentsInChildren<Tiles.BrigadeElement>().Last(), CampTests.CorpsRow(corps) })
+		{
+			foreach (Component tile in tiles)
+			{
+				Scenes.Click(shown);
+				if (tile is Tiles.NewBrigade.LockedState)
+				{
+					Assert.Equal("Increase organization skill", CampTests.Hint(tile));
+					continue;
+				}
+				Scenes.Click(tile);
+				Assert.Same(tile.GetComponentInParent<Tiles.iSelectableElement>(), content.SelectedElement);
+			}
+		}
+		Assert.DoesNotContain("Exception", log.ToString());
 	}
 }

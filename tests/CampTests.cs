@@ -85,13 +85,13 @@ public class CampTests : EngineTest
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
-	/// <summary>Moves the mouse onto the part over two frames and rests it there for two seconds.</summary>
-	internal static void Rest(Component part)
+	/// <summary>Moves the mouse onto the part (its middle, or the fraction of its width given) over two frames and rests it there for two seconds.</summary>
+	internal static void Rest(Component part, float x = 0.5f)
 	{
-		Vector3 centre = Scenes.Point(part);
-		Input.SetMousePosition(centre + Vector3.left);
+		Vector3 point = Scenes.Point(part, x);
+		Input.SetMousePosition(point + Vector3.left);
 		Frames(1);
-		Input.SetMousePosition(centre);
+		Input.SetMousePosition(point);
 		Frames(120);
 	}
 

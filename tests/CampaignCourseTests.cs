@@ -155,9 +155,14 @@ public class CampaignCourseTests : EngineTest
 		UI.Camp2D.Career.BattleElement played = Camp.pages.career.GetComponentsInChildren<UI.Camp2D.Career.BattleElement>().Single();
 		Assert.Equal("Bull Run: Union army", Scenes.Field<Text>(played, "battleName").text);
 		Assert.True(Scenes.Field<GameObject>(played, "defeatGO").activeSelf);
-		// Its hint tells the battle's date; the commander's Medal of Merit shows as a ribbon, its hint the medal.
-		CampTests.Rest(played);
-		Assert.Equal("21 JULY 1861", Scenes.Field<Text>(Scenes.Field<UI.Camp2D.Career.BattleElementHint>(played, "hint"), "lblDate").text);
+		// Its hint, over the row's whole width, tells the battle's date; the commander's Medal of Merit shows as a ribbon, its hint the medal.
+		var hint = Scenes.Field<UI.Camp2D.Career.BattleElementHint>(played, "hint");
+		foreach (float x in new[] { 0.02f, 0.5f, 0.98f })
+		{
+			CampTests.Rest(played, x);
+			Assert.True(hint.gameObject.activeInHierarchy);
+		}
+		Assert.Equal("21 JULY 1861", Scenes.Field<Text>(hint, "lblDate").text);
 		CampTests.Rest(Camp.pages.career.GetComponentsInChildren<UI.Camp2D.Career.RibbonElement>().Single());
 		Assert.True(Camp.mouseHint.medalHint.gameObject.activeInHierarchy);
 		Assert.Equal("Medal of Merit", Camp.mouseHint.medalHint.headerText.text);

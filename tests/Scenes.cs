@@ -766,6 +766,7 @@ public static class Scenes
 				Template(typeof(UI.Shared.SelectOfficer.RootController).Assembly.GetType("UI.Shared.SelectOfficer.AcademyElement"), select, "academyOfficerPrefab");
 				Rows(select, "reserveOfficerPrefab", -300, 250);
 				Rows(select, "academyOfficerPrefab", -300, 250);
+				Field<Component>(select, "currentOfficerPanel").transform.localPosition = new Vector3(-200, 0, 0);
 				Button apply = Field<Button>(select, "applyButton");
 				apply.interactable = false;
 				apply.transform.localPosition = new Vector3(300, -300, 0);
@@ -801,8 +802,10 @@ public static class Scenes
 		Field<Button>(barracks.actioPanel, "sellBuyButton").transform.localPosition = new Vector3(0, -150, 0);
 		Field<Button>(barracks.actioPanel, "sellBuyButton").onClick.AddListener(barracks.actioPanel.OnSellBuyClick);
 		pages.career = CampPage<UI.Camp2D.Career.RootController>(root);
-		Template<UI.Camp2D.Career.BattleElement>(pages.career.GetComponentInChildren<UI.Camp2D.Career.BattleStats>(true), "elementPrefab");
-		Rows(pages.career.GetComponentInChildren<UI.Camp2D.Career.BattleStats>(true), "elementPrefab", -600, 350, 200);
+		var battles = pages.career.GetComponentInChildren<UI.Camp2D.Career.BattleStats>(true);
+		Template<UI.Camp2D.Career.BattleElement>(battles, "elementPrefab");
+		Field<Transform>(battles, "elementPrefab").gameObject.AddComponent<Image>();
+		Rows(battles, "elementPrefab", -600, 350, 200);
 		var ribbons = (UI.Camp2D.Career.RibbonPanel)Part(typeof(UI.Camp2D.Career.RibbonPanel), pages.career.transform);
 		Template<UI.Camp2D.Career.RibbonElement>(ribbons, "ribbonPrefab");
 		Rows(ribbons, "ribbonPrefab", -600, 220);
@@ -972,7 +975,7 @@ public static class Scenes
 		FieldInfo groups = window.GetType().GetField("groups", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
 		Array slot = Array.CreateInstance(slots.FieldType.GetElementType(), 3);
 		var group = (Component[])Array.CreateInstance(groups.FieldType.GetElementType(), 3);
-		panel.transform.localPosition = new Vector3(-300, 100, 0);
+		panel.transform.localPosition = new Vector3(-300, 30, 0);
 		window.transform.localPosition = new Vector3(-400, -200, 0);
 		for (int i = 0; i < 3; i++)
 		{
