@@ -24,6 +24,24 @@ public class BattleScreenTests : EngineTest
 		Scenes.Click(choice);
 	}
 
+	/// <summary>Asserts that no two of the objects' rectangles overlap on the screen.</summary>
+	internal static void AssertApart(params Component[] spots)
+	{
+		Rect[] rects = spots.Select(spot =>
+		{
+			var corners = new Vector3[4];
+			((RectTransform)spot.transform).GetWorldCorners(corners);
+			return new Rect(corners[0].x, corners[0].y, corners[2].x - corners[0].x, corners[2].y - corners[0].y);
+		}).ToArray();
+		for (int i = 0; i < rects.Length; i++)
+		{
+			for (int j = i + 1; j < rects.Length; j++)
+			{
+				Assert.False(rects[i].xMin < rects[j].xMax && rects[j].xMin < rects[i].xMax && rects[i].yMin < rects[j].yMax && rects[j].yMin < rects[i].yMax, spots[i].name + " and " + spots[j].name + " share a spot");
+			}
+		}
+	}
+
 	[Fact]
 	public void RestartFromTheBattleMenuAsksAndStartsTheBattleAgainOnItsDeployPage()
 	{
@@ -187,6 +205,16 @@ public class BattleScreenTests : EngineTest
 		Scenes.Click(buttons.manualAIButton);
 		Assert.Null(GOAP.AI.CommanderManager.instance.GetCommander(division.Division.id));
 		Assert.Same(Config.gameSettings.ai.playerDefender, choose(ai.defendButton));
+
+		// The units strip shows each unit's tile beside the others, and a tile's click selects its unit alone.
+		var tiles = order.GetComponentsInChildren<UI.Battle.General.ArmyOrder.UnitElement>();
+		Assert.Equal(units.Count(unit => unit.DisplayInUnitsList), tiles.Length);
+		AssertApart(tiles);
+		foreach (var tile in tiles)
+		{
+			Scenes.Click(tile);
+			Assert.Equal(new[] { Scenes.Field<UnitModel>(tile, "unit") }, GameInputController.instance.selectedUnits);
+		}
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
