@@ -112,6 +112,9 @@ public class UnitInfoTests : EngineTest
 		// The Confederates' brigades by division, each with its men.
 		Assert.Equal(new[] { "Unassigned brigades", "1st" }, details.GetComponentsInChildren<UI.Battle.Deploy.ReconPanel.DivisionElement>().Select(row => Scenes.Field<Text>(row, "divisionName").text));
 		Assert.Equal(2, details.GetComponentsInChildren<Text>().Count(text => text.text == "1500 Soldiers"));
+		// Each division's and brigade's line, and each text of a line, stands apart; so do the five totals.
+		BattleScreenTests.AssertApart(details.GetComponentsInChildren<Text>());
+		BattleScreenTests.AssertApart(recon.transform.Find("BaseInfo").GetComponentsInChildren<Text>());
 		Scenes.Click(recon.transform.Find("DetailsButton"));
 		Assert.False(details.activeSelf);
 		Assert.DoesNotContain("Exception", log.ToString());
