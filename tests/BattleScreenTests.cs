@@ -80,6 +80,15 @@ public class BattleScreenTests : EngineTest
 			Frames(120);
 		}
 		Assert.Equal(2, Directory.GetFiles(RuntimeVars.savedGameFolder + "HistoricalBattle").Length);
+		// Opened again, the page shows the new-save entry above the two saved rows, apart from them.
+		Scenes.Click(menu.normalState.transform.Find("saveButton/button"));
+		var page = menu.saveState.GetComponentInChildren<UI.Shared.SaveGame.RootController>();
+		var entry = Scenes.Field<UI.Shared.SaveGame.NewElement>(page, "newElement");
+		var saved = page.GetComponentsInChildren<UI.Shared.SaveGame.SlotElement>();
+		Assert.Equal(2, saved.Length);
+		AssertApart(saved.Append<Component>(entry).ToArray());
+		Assert.All(saved, row => Assert.True(Scenes.Point(row).y < Scenes.Point(entry).y));
+		Scenes.Click(page.transform.Find("backButton"));
 
 		Scenes.Click(menu.normalState.transform.Find("optionsButton"));
 		var options = menu.optionsState.GetComponentInChildren<UI.Shared.Options.RootController>();
