@@ -10,7 +10,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>The battle-end window of Shiloh as the Union, by clicks: its Units tab's filters, its column headers, and
-/// its officers and goals tabs.</summary>
+/// its officers, stats and goals tabs, each row in a place of its own.</summary>
 public class BattleEndTests : EngineTest
 {
 	/// <summary>Runs the battle to its end, where the battle-end window opens.</summary>
@@ -18,6 +18,36 @@ public class BattleEndTests : EngineTest
 	{
 		RunUntil(() => BattleUIController.instance.windowsController.CurrentWindow != null, 1000);
 		return Assert.IsType<UI.Battle.Window.BattleEnd.RootController>(BattleUIController.instance.windowsController.CurrentWindow).transform;
+	}
+
+	/// <summary>No two of the parts share a spot: their rectangles on the screen do not overlap.</summary>
+	static void AssertApart(params Component[] parts)
+	{
+		var areas = parts.Select(part =>
+		{
+			var corners = new Vector3[4];
+			((RectTransform)part.transform).GetWorldCorners(corners);
+			return (part, min: corners[0], max: corners[2]);
+		}).ToArray();
+		foreach (var a in areas)
+		{
+			foreach (var b in areas.Where(b => b.part != a.part))
+			{
+				Assert.False(a.min.x < b.max.x && b.min.x < a.max.x && a.min.y < b.max.y && b.min.y < a.max.y, a.part.name + " on " + b.part.name);
+			}
+		}
+	}
+
+	/// <summary>Each figure of the rows (the child named after its column and the suffix) stands under its column's header.</summary>
+	static void AssertUnderHeaders(Transform tab, Component[] rows, string suffix, params string[] columns)
+	{
+		foreach (Component row in rows)
+		{
+			foreach (string column in columns)
+			{
+				Assert.Equal(Scenes.Point(tab.Find("sorting/" + column + "Sorting")).x, Scenes.Point(row.transform.Find(column + suffix)).x);
+			}
+		}
 	}
 
 	/// <summary>Opens the officers tab: each row shows its officer's one state, and the toggle of each state hides the
@@ -30,6 +60,7 @@ public class BattleEndTests : EngineTest
 		Assert.False(window.Find("unitsTab").gameObject.activeSelf);
 		OfficerElement[] rows = tab.GetComponentsInChildren<OfficerElement>();
 		Assert.NotEmpty(rows);
+		AssertApart(rows);
 		string State(OfficerElement row) => row.officer.dead ? "dead" : row.officer.wounded ? "wounded" : "promouted";
 		foreach (OfficerElement row in rows)
 		{
@@ -45,8 +76,8 @@ public class BattleEndTests : EngineTest
 		return rows;
 	}
 
-	/// <summary>Clicks the column's header twice: the tab's rows stand in the column's order, then in the reverse order,
-	/// as the header's arrow shows.</summary>
+	/// <summary>Clicks the column's header twice: the tab's rows stand one under another in the column's order, then in
+	/// the reverse order, as the header's arrow shows.</summary>
 	static void AssertSorts<T>(Transform tab, string column, Comparison<T> compare) where T : Component
 	{
 		Transform header = tab.Find("sorting/" + column + "Sorting");
@@ -54,7 +85,8 @@ public class BattleEndTests : EngineTest
 		{
 			Scenes.Click(header);
 			Assert.Equal(direction, header.GetComponent<SortingHeader>().Direction);
-			T[] rows = tab.GetComponentsInChildren<T>();
+			T[] rows = tab.GetComponentsInChildren<T>().OrderByDescending(row => Scenes.Point(row).y).ToArray();
+			AssertApart(rows);
 			Assert.All(rows.Zip(rows.Skip(1)), pair => Assert.True(sign * compare(pair.First, pair.Second) <= 0, column));
 		}
 	}
@@ -68,6 +100,9 @@ public class BattleEndTests : EngineTest
 		UnitElement[] Listed() => tab.GetComponentsInChildren<UnitElement>();
 		ESide[] both = { ESide.South, ESide.North };
 		Assert.Equal(both, Listed().Select(row => row.Side).Distinct().OrderBy(side => side));
+		AssertApart(Listed());
+		AssertUnderHeaders(tab, Listed(), "ValueText", "name", "soldiers", "kills", "losses");
+		float[] Tops() => Listed().Select(row => Scenes.Point(row).y).OrderByDescending(y => y).ToArray();
 		// One side's toggle at a time is on: a click on another lists that side alone, and All, clicked again, stays on.
 		foreach (var (toggle, sides) in new[] { ("northToggle", new[] { ESide.North }), ("southToggle", new[] { ESide.South }), ("anyToggle", both), ("anyToggle", both) })
 		{
@@ -78,8 +113,11 @@ public class BattleEndTests : EngineTest
 		foreach (EUnitKind kind in new[] { EUnitKind.Infantry, EUnitKind.Skirmish, EUnitKind.Artillery, EUnitKind.Cavalry })
 		{
 			int count = Listed().Length, shown = Listed().Count(row => row.Kind == kind);
+			float[] tops = Tops();
 			Scenes.Click(tab.Find(kind.ToString().ToLower() + "Toggle"));
 			Assert.Equal(count - shown, Listed().Length);
+			// The rows left close up from the top.
+			Assert.Equal(tops.Take(count - shown), Tops());
 			Assert.DoesNotContain(Listed(), row => row.Kind == kind);
 			Scenes.Click(tab.Find(kind.ToString().ToLower() + "Toggle"));
 			Assert.Equal(shown, Listed().Count(row => row.Kind == kind));
@@ -87,9 +125,22 @@ public class BattleEndTests : EngineTest
 
 		// The division's officer, out of the fight, is promoted.
 		Assert.Contains(AssertOfficersTab(window), row => row.officer.Rank != row.oldRank);
+
+		// The stats tab shows each side's generals one under another, and each side's figures on its own side.
+		Scenes.Click(window.Find("tabs/stats"));
+		Transform stats = window.Find("statsTab");
+		foreach (ESide side in both)
+		{
+			Component[] shown = stats.Find("generals/" + side.ToString().ToLower() + "Generals").Cast<Transform>().Where(general => general.gameObject.activeInHierarchy).ToArray();
+			Assert.Equal(CampaignController.instance.CurrentBattle.stats.units.OfType<GeneralModelInitData>().Count(general => general.Side == side), shown.Length);
+			AssertApart(shown);
+		}
+		Text[] figures = stats.Find("strength").GetComponentsInChildren<Text>().Concat(stats.Find("casualtiesAndLosses").GetComponentsInChildren<Text>()).ToArray();
+		AssertApart(figures);
+		Assert.All(figures, figure => Assert.Equal(figure.name.StartsWith("north"), Scenes.Point(figure).x < Scenes.Point(stats).x));
 		Scenes.Click(window.Find("tabs/goals"));
 		Frames(1);
-		Assert.False(window.Find("officersTab").gameObject.activeSelf);
+		Assert.False(window.Find("statsTab").gameObject.activeSelf);
 		MissionManager.Goal goal = BattleLogic.instance.missionManager.battleObjectives.Single(objective => !objective.IsHidden);
 		GoalGroup group = Assert.Single(window.Find("goalsTab").GetComponentsInChildren<GoalGroup>());
 		Assert.Equal("VICTORY", Scenes.Field<Text>(group, "type").text);
@@ -122,6 +173,7 @@ public class BattleEndTests : EngineTest
 		tab = window.Find("goodsTab");
 		// The muskets that the division's brigades lost are saved.
 		Assert.True(tab.GetComponentsInChildren<UI.Battle.Window.BattleEnd.Goods.Element>().Length > 1);
+		AssertUnderHeaders(tab, tab.GetComponentsInChildren<UI.Battle.Window.BattleEnd.Goods.Element>(), "Text", "name", "rescued", "captured");
 		AssertSorts<UI.Battle.Window.BattleEnd.Goods.Element>(tab, "name", (a, b) => string.Compare(a.ElementName, b.ElementName));
 		AssertSorts<UI.Battle.Window.BattleEnd.Goods.Element>(tab, "rescued", (a, b) => a.Rescued.CompareTo(b.Rescued));
 		AssertSorts<UI.Battle.Window.BattleEnd.Goods.Element>(tab, "captured", (a, b) => a.Captured.CompareTo(b.Captured));

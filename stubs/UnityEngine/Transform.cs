@@ -150,8 +150,13 @@ namespace UnityEngine
 				return;
 			}
 			List<Transform> list = parentTransform.children;
+			int old = list.IndexOf(this);
 			list.Remove(this);
 			list.Insert(Mathf.Clamp(index, 0, list.Count), this);
+			if (list.IndexOf(this) != old)
+			{
+				parentTransform.gameObject.SendMessage("OnTransformChildrenChanged", SendMessageOptions.DontRequireReceiver);
+			}
 		}
 
 		public void SetAsLastSibling()

@@ -1643,6 +1643,12 @@ namespace UnityEngine.UI
 			LayoutRebuilder.MarkLayoutForRebuild(rectTransform);
 			base.OnDisable();
 		}
+
+		/// <summary>A change of the children's order lays them out anew.</summary>
+		protected virtual void OnTransformChildrenChanged()
+		{
+			LayoutRebuilder.MarkLayoutForRebuild(rectTransform);
+		}
 	}
 
 	/// <summary>
