@@ -10,8 +10,8 @@ public class MissionTests : EngineTest
 	static BattleUIController BattleUI => BattleUIController.instance;
 
 	/// <summary>Saves the battle from the battle menu, leaves for the main menu and loads the save from its tab of the load
-	/// page; gives the log from the load on.</summary>
-	string SaveAndLoad(string tab)
+	/// page; gives the test's log from the load on.</summary>
+	internal static string SaveAndLoad(string tab, System.IO.StringWriter log)
 	{
 		int saved = log.ToString().Length;
 		CampaignStartTests.Press(KeyCode.Escape);
@@ -48,7 +48,7 @@ public class MissionTests : EngineTest
 		Assert.True(content == null);
 		Assert.Equal(UI.Battle.General.RootController.EMode.Battle, BattleUI.pages.general.Mode);
 
-		string loaded = SaveAndLoad("historicalButton");
+		string loaded = SaveAndLoad("historicalButton", log);
 		Assert.Equal(BattleUIController.EPage.General, BattleUI.CurrentPage);
 		Assert.DoesNotContain(BattleLogic.instance.missionManager.CurrentMission.GetComponentsInChildren<CutSceneContent>(true), scene => scene.gameObject.activeInHierarchy);
 		Assert.DoesNotContain("Exception", loaded);
@@ -107,7 +107,7 @@ public class MissionTests : EngineTest
 		Assert.Equal(hp.Keys.OrderBy(id => id), day2.Select(unit => unit.id).OrderBy(id => id));
 		Assert.DoesNotContain("Exception", log.ToString().Substring(morning));
 
-		string loaded = SaveAndLoad("campaignButton");
+		string loaded = SaveAndLoad("campaignButton", log);
 		Assert.Equal(1, BattleLogic.instance.missionManager.CurrentMissionIndex);
 		Assert.Equal(new System.DateTime(1861, 7, 22), BattleLogic.instance.BattleTime.Date);
 		Assert.All(UnitManager.instance.units.Take(UnitManager.instance.unitsCount).Where(unit => unit.side == ESide.South), unit => Assert.True(unit.hp <= hp[unit.id]));
