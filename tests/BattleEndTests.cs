@@ -20,24 +20,6 @@ public class BattleEndTests : EngineTest
 		return Assert.IsType<UI.Battle.Window.BattleEnd.RootController>(BattleUIController.instance.windowsController.CurrentWindow).transform;
 	}
 
-	/// <summary>No two of the parts share a spot: their rectangles on the screen do not overlap.</summary>
-	static void AssertApart(params Component[] parts)
-	{
-		var areas = parts.Select(part =>
-		{
-			var corners = new Vector3[4];
-			((RectTransform)part.transform).GetWorldCorners(corners);
-			return (part, min: corners[0], max: corners[2]);
-		}).ToArray();
-		foreach (var a in areas)
-		{
-			foreach (var b in areas.Where(b => b.part != a.part))
-			{
-				Assert.False(a.min.x < b.max.x && b.min.x < a.max.x && a.min.y < b.max.y && b.min.y < a.max.y, a.part.name + " on " + b.part.name);
-			}
-		}
-	}
-
 	/// <summary>Each figure of the rows (the child named after its column and the suffix) stands under its column's header.</summary>
 	static void AssertUnderHeaders(Transform tab, Component[] rows, string suffix, params string[] columns)
 	{
@@ -60,7 +42,7 @@ public class BattleEndTests : EngineTest
 		Assert.False(window.Find("unitsTab").gameObject.activeSelf);
 		OfficerElement[] rows = tab.GetComponentsInChildren<OfficerElement>();
 		Assert.NotEmpty(rows);
-		AssertApart(rows);
+		BattleScreenTests.AssertApart(rows);
 		string State(OfficerElement row) => row.officer.dead ? "dead" : row.officer.wounded ? "wounded" : "promouted";
 		foreach (OfficerElement row in rows)
 		{
@@ -86,7 +68,7 @@ public class BattleEndTests : EngineTest
 			Scenes.Click(header);
 			Assert.Equal(direction, header.GetComponent<SortingHeader>().Direction);
 			T[] rows = tab.GetComponentsInChildren<T>().OrderByDescending(row => Scenes.Point(row).y).ToArray();
-			AssertApart(rows);
+			BattleScreenTests.AssertApart(rows);
 			Assert.All(rows.Zip(rows.Skip(1)), pair => Assert.True(sign * compare(pair.First, pair.Second) <= 0, column));
 		}
 	}
@@ -100,7 +82,7 @@ public class BattleEndTests : EngineTest
 		UnitElement[] Listed() => tab.GetComponentsInChildren<UnitElement>();
 		ESide[] both = { ESide.South, ESide.North };
 		Assert.Equal(both, Listed().Select(row => row.Side).Distinct().OrderBy(side => side));
-		AssertApart(Listed());
+		BattleScreenTests.AssertApart(Listed());
 		AssertUnderHeaders(tab, Listed(), "ValueText", "name", "soldiers", "kills", "losses");
 		float[] Tops() => Listed().Select(row => Scenes.Point(row).y).OrderByDescending(y => y).ToArray();
 		// One side's toggle at a time is on: a click on another lists that side alone, and All, clicked again, stays on.
@@ -133,10 +115,10 @@ public class BattleEndTests : EngineTest
 		{
 			Component[] shown = stats.Find("generals/" + side.ToString().ToLower() + "Generals").Cast<Transform>().Where(general => general.gameObject.activeInHierarchy).ToArray();
 			Assert.Equal(CampaignController.instance.CurrentBattle.stats.units.OfType<GeneralModelInitData>().Count(general => general.Side == side), shown.Length);
-			AssertApart(shown);
+			BattleScreenTests.AssertApart(shown);
 		}
 		Text[] figures = stats.Find("strength").GetComponentsInChildren<Text>().Concat(stats.Find("casualtiesAndLosses").GetComponentsInChildren<Text>()).ToArray();
-		AssertApart(figures);
+		BattleScreenTests.AssertApart(figures);
 		Assert.All(figures, figure => Assert.Equal(figure.name.StartsWith("north"), Scenes.Point(figure).x < Scenes.Point(stats).x));
 		Scenes.Click(window.Find("tabs/goals"));
 		Frames(1);
