@@ -24,6 +24,24 @@ public class BattleScreenTests : EngineTest
 		Scenes.Click(choice);
 	}
 
+	/// <summary>Asserts that no two of the objects' rectangles overlap on the screen.</summary>
+	internal static void AssertApart(params Component[] spots)
+	{
+		Rect[] rects = spots.Select(spot =>
+		{
+			var corners = new Vector3[4];
+			((RectTransform)spot.transform).GetWorldCorners(corners);
+			return new Rect(corners[0].x, corners[0].y, corners[2].x - corners[0].x, corners[2].y - corners[0].y);
+		}).ToArray();
+		for (int i = 0; i < rects.Length; i++)
+		{
+			for (int j = i + 1; j < rects.Length; j++)
+			{
+				Assert.False(rects[i].xMin < rects[j].xMax && rects[j].xMin < rects[i].xMax && rects[i].yMin < rects[j].yMax && rects[j].yMin < rects[i].yMax, spots[i].name + " and " + spots[j].name + " share a spot");
+			}
+		}
+	}
+
 	[Fact]
 	public void RestartFromTheBattleMenuAsksAndStartsTheBattleAgainOnItsDeployPage()
 	{
@@ -62,6 +80,15 @@ public class BattleScreenTests : EngineTest
 			Frames(120);
 		}
 		Assert.Equal(2, Directory.GetFiles(RuntimeVars.savedGameFolder + "HistoricalBattle").Length);
+		// Opened again, the page shows the new-save entry above the two saved rows, apart from them.
+		Scenes.Click(menu.normalState.transform.Find("saveButton/button"));
+		var page = menu.saveState.GetComponentInChildren<UI.Shared.SaveGame.RootController>();
+		var entry = Scenes.Field<UI.Shared.SaveGame.NewElement>(page, "newElement");
+		var saved = page.GetComponentsInChildren<UI.Shared.SaveGame.SlotElement>();
+		Assert.Equal(2, saved.Length);
+		AssertApart(saved.Append<Component>(entry).ToArray());
+		Assert.All(saved, row => Assert.True(Scenes.Point(row).y < Scenes.Point(entry).y));
+		Scenes.Click(page.transform.Find("backButton"));
 
 		Scenes.Click(menu.normalState.transform.Find("optionsButton"));
 		var options = menu.optionsState.GetComponentInChildren<UI.Shared.Options.RootController>();
@@ -187,6 +214,16 @@ public class BattleScreenTests : EngineTest
 		Scenes.Click(buttons.manualAIButton);
 		Assert.Null(GOAP.AI.CommanderManager.instance.GetCommander(division.Division.id));
 		Assert.Same(Config.gameSettings.ai.playerDefender, choose(ai.defendButton));
+
+		// The units strip shows each unit's tile beside the others, and a tile's click selects its unit alone.
+		var tiles = order.GetComponentsInChildren<UI.Battle.General.ArmyOrder.UnitElement>();
+		Assert.Equal(units.Count(unit => unit.DisplayInUnitsList), tiles.Length);
+		AssertApart(tiles);
+		foreach (var tile in tiles)
+		{
+			Scenes.Click(tile);
+			Assert.Equal(new[] { Scenes.Field<UnitModel>(tile, "unit") }, GameInputController.instance.selectedUnits);
+		}
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
