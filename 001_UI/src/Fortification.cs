@@ -216,6 +216,7 @@ public class Fortification : MonoBehaviour, IPointerDownHandler {
         if (frameDamage + d > data.hp) {
             d = data.hp - frameDamage;
         }
+        frameDamage += d;
     }
 
     /// <summary>
