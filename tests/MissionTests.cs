@@ -79,6 +79,8 @@ public class MissionTests : EngineTest
 	{
 		CampaignCourseTests.NewCampaign(side: ESide.South);
 		UnitModel[] army = CampaignCourseTests.Deploy();
+		// The corps' area holds every brigade of its division, the battery in its row behind the infantry.
+		Assert.Subset(army.Select(unit => unit.id).ToHashSet(), ArmyOrderController.instance.PlayerCorps.Single().divisions.SelectMany(division => division.units).ToHashSet());
 		// The brigades charge the Union division: the division's officer may fall or be wounded in the melee.
 		UnitModel enemy = UnitManager.instance.units.Take(UnitManager.instance.unitsCount).Single(unit => unit.strID == "NorthFirstDivision");
 		foreach (UnitModel brigade in army.Where(unit => unit.kind == EUnitKind.Infantry))
