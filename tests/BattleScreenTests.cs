@@ -11,7 +11,7 @@ using Xunit;
 /// battle too) and the AI button.</summary>
 public class BattleScreenTests : EngineTest
 {
-	static void ConfirmOk()
+	internal static void ConfirmOk()
 	{
 		Scenes.Click(Object.FindObjectOfType<UI.Shared.Window.Confirmation.RootController>().transform.Find("Ok"));
 	}
