@@ -1000,8 +1000,8 @@ public static class Scenes
 	/// <summary>
 	/// The camp menu (hidden): its normal panel's buttons one under another, its save, load and options panels, each
 	/// panel's Back to the normal one. The save panel (hidden) holds the save list, which shows and hides the panel as it
-	/// opens and closes: the new save's name field and the saved rows side by side, Save, Delete (off until a saved row is
-	/// picked) and Back apart below them, and its saved notification (hidden).
+	/// opens and closes: the new save's name field above the saved rows, which stand side by side, Save, Delete (off until a
+	/// saved row is picked) and Back apart below them, and its saved notification (hidden).
 	/// </summary>
 	static void CampMenu(UI.Camp2D.Menu.RootController menu)
 	{
@@ -1017,14 +1017,13 @@ public static class Scenes
 		ScrollRect saves = Field<ScrollRect>(save, "scroll");
 		saves.content.sizeDelta = new Vector2(800, 100);
 		saves.content.gameObject.AddComponent<HorizontalLayoutGroup>();
-		var slot = Field<UI.Shared.SaveGame.NewElement>(save, "newElement");
-		slot.transform.SetParent(saves.content, false);
 		Template<UI.Shared.SaveGame.SlotElement>(save, "slotPrefab");
-		foreach (Component row in new Component[] { slot, Field<RectTransform>(save, "slotPrefab") })
-		{
-			row.gameObject.AddComponent<Image>();
-			row.gameObject.AddComponent<LayoutElement>().preferredWidth = 200;
-		}
+		Field<RectTransform>(save, "slotPrefab").gameObject.AddComponent<Image>();
+		Field<RectTransform>(save, "slotPrefab").gameObject.AddComponent<LayoutElement>().preferredWidth = 200;
+		var slot = Field<UI.Shared.SaveGame.NewElement>(save, "newElement");
+		slot.gameObject.AddComponent<Image>();
+		((RectTransform)slot.transform).sizeDelta = new Vector2(200, 100);
+		slot.transform.localPosition = new Vector3(0, 150, 0);
 		save.saveButton.transform.localPosition = new Vector3(300, -300, 0);
 		save.saveButton.onClick.AddListener(save.OnSaveClick);
 		Button delete = Field<Button>(save, "deleteButton");
