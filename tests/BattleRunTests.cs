@@ -208,6 +208,45 @@ public class BattleRunTests : EngineTest
 	}
 
 	[Fact]
+	public void ABattleSavedWhileTheUnionGeneralLivesWithNoDotsLeftLoadsFromTheBattleMenuWithHimOnTheField()
+	{
+		StartShiloh(start: false);
+		Random.InitState(1);
+		Scenes.Click(BattleUIController.instance.pages.deploy.transform.Find("Start"));
+		Frames(10);
+		// Sent up to the Confederate division, the general is shot down to his last men: no dot is left of him.
+		UnitModel general = Units().Single(unit => unit.strID == "NorthFirstCorpsGeneral");
+		CampaignCourseTests.Select(general);
+		CampaignCourseTests.MoveTo(Units().Single(unit => unit.strID == "SouthFirstDivision").position + new Vector3(0f, 0f, -60f));
+		RunUntil(() => general.aliveDots == 0, 200);
+		Assert.Equal(0, general.aliveDots);
+		Assert.True(general.hp > 0f);
+		float hp = general.hp;
+
+		UI.Battle.Menu.RootController menu = BattleUIController.instance.windows.menu;
+		CampaignStartTests.Press(KeyCode.Escape);
+		Scenes.Click(menu.normalState.transform.Find("saveButton/button"));
+		Scenes.Click(menu.saveState.GetComponentInChildren<UI.Shared.SaveGame.RootController>().saveButton);
+		Frames(120);
+		Assert.DoesNotContain("Exception", log.ToString());
+		Scenes.Click(menu.normalState.transform.Find("loadButton"));
+		var load = menu.loadState.GetComponentInChildren<UI.Shared.LoadGame.RootController>();
+		Scenes.Click(Scenes.Field<Button>(load, "historicalButton"));
+		Scenes.Click(load.GetComponentsInChildren<UI.Shared.LoadGame.SlotElement>().Single());
+		BattleUIController battle = BattleUIController.instance;
+		Scenes.Click(Scenes.Field<Button>(load, "loadButton"));
+		BattleScreenTests.ConfirmOk();
+		Scenes.WaitForLoad(() => BattleUIController.instance != null && BattleUIController.instance != battle && BattleUIController.instance.CurrentPage == BattleUIController.EPage.General);
+
+		int loaded = log.ToString().Length;
+		general = Units().Single(unit => unit.strID == "NorthFirstCorpsGeneral");
+		Assert.Equal(hp, general.hp, 0.01f);
+		Assert.Equal(0, general.aliveDots);
+		Frames(10);
+		Assert.DoesNotContain("Exception", log.ToString().Substring(loaded));
+	}
+
+	[Fact]
 	public void TheChurchNotTakenByTheEndOfTheDayIsADefeatAndTheBattleEndWindowLeadsBackToTheMainMenu()
 	{
 		StartShiloh();

@@ -89,17 +89,23 @@ namespace UnityEngine
 
 		public static int RoundToInt(float f)
 		{
-			return (int)Math.Round(f);
+			return ToInt(Math.Round(f));
 		}
 
 		public static int FloorToInt(float f)
 		{
-			return (int)Math.Floor(f);
+			return ToInt(Math.Floor(f));
 		}
 
 		public static int CeilToInt(float f)
 		{
-			return (int)Math.Ceiling(f);
+			return ToInt(Math.Ceiling(f));
+		}
+
+		/// <summary>Converts as the engine's player does on x86-64: NaN and values outside int's range give int.MinValue.</summary>
+		static int ToInt(double d)
+		{
+			return d >= -2147483648.0 && d < 2147483648.0 ? (int)d : int.MinValue;
 		}
 
 		public static float Clamp(float value, float min, float max)
