@@ -24,15 +24,18 @@ public class BattleScreenTests : EngineTest
 		Scenes.Click(choice);
 	}
 
+	/// <summary>The object's rectangle on the screen.</summary>
+	static Rect Spot(Component part)
+	{
+		var corners = new Vector3[4];
+		((RectTransform)part.transform).GetWorldCorners(corners);
+		return new Rect(corners[0].x, corners[0].y, corners[2].x - corners[0].x, corners[2].y - corners[0].y);
+	}
+
 	/// <summary>Asserts that no two of the objects' rectangles overlap on the screen.</summary>
 	internal static void AssertApart(params Component[] spots)
 	{
-		Rect[] rects = spots.Select(spot =>
-		{
-			var corners = new Vector3[4];
-			((RectTransform)spot.transform).GetWorldCorners(corners);
-			return new Rect(corners[0].x, corners[0].y, corners[2].x - corners[0].x, corners[2].y - corners[0].y);
-		}).ToArray();
+		Rect[] rects = spots.Select(Spot).ToArray();
 		for (int i = 0; i < rects.Length; i++)
 		{
 			for (int j = i + 1; j < rects.Length; j++)
@@ -215,14 +218,17 @@ public class BattleScreenTests : EngineTest
 		Assert.Null(GOAP.AI.CommanderManager.instance.GetCommander(division.Division.id));
 		Assert.Same(Config.gameSettings.ai.playerDefender, choose(ai.defendButton));
 
-		// The units strip shows each unit's tile beside the others, and a tile's click selects its unit alone.
+		// The units strip shows each unit's tile beside the others, and a tile's click anywhere on it selects its unit alone.
 		var tiles = order.GetComponentsInChildren<UI.Battle.General.ArmyOrder.UnitElement>();
 		Assert.Equal(units.Count(unit => unit.DisplayInUnitsList), tiles.Length);
 		AssertApart(tiles);
 		foreach (var tile in tiles)
 		{
-			Scenes.Click(tile);
-			Assert.Equal(new[] { Scenes.Field<UnitModel>(tile, "unit") }, GameInputController.instance.selectedUnits);
+			foreach (float x in new[] { 0.05f, 0.5f, 0.95f })
+			{
+				Scenes.Click(Scenes.Point(tile, x));
+				Assert.Equal(new[] { Scenes.Field<UnitModel>(tile, "unit") }, GameInputController.instance.selectedUnits);
+			}
 		}
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
@@ -261,33 +267,73 @@ public class BattleScreenTests : EngineTest
 	[Fact]
 	public void InAnOwnBattleWithTwoCorpsEachCorpsRowAndDivisionEntryOfTheArmyOrderSelectsItsOwnUnits()
 	{
-		CampTests.ToOwnBattleCamp();
+		// In the custom camp the first corps' three brigades go one into each of three divisions, and a second corps holds two
+		// divisions, each with a new battery. Each new division is made from its corps' row, shown anew from the other corps'
+		// row (a brigade's drop leaves the rows as they were).
+		CampTests.ToOwnBattleCamp("OnCustomClick");
+		UI.Camp2D.Army.RootController army = Camp2DUIController.instance.pages.army;
+		UI.Camp2D.Army.CorpsContent.RootController content = army.corpsContent;
+		void NewDivision(CorpsController corps, CorpsController other)
+		{
+			Scenes.Click(CampTests.CorpsRow(other));
+			Scenes.Click(CampTests.CorpsRow(corps));
+			Scenes.Click(content.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>().Last());
+			Scenes.Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
+		}
+		void MoveLastBrigade(int division)
+		{
+			var divisions = content.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.DivisionElement>();
+			CampTests.Drop(divisions[0].GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Last(), divisions[division]);
+		}
 		CorpsController first = ArmyOrderController.instance.PlayerCorps.Single();
-		CorpsController second = CampTests.NewCorps("Cutler");
-		CampTests.NewDivision(second, "Meredith");
-		Scenes.Click(CampTests.CorpsRow(first));
-		CampTests.Drop(Camp2DUIController.instance.pages.army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>(), CampTests.CorpsRow(second));
+		Scenes.Click(army.corpsList.GetComponentInChildren<UI.Camp2D.Army.CorpsList.NewElement>());
+		Scenes.Click(Scenes.Field<Button>(army.corpsNew.GetComponentInChildren<UI.Camp2D.Army.CorpsNew.StatsState.CreatePanel>(), "createButton"));
+		CorpsController second = ArmyOrderController.instance.PlayerCorps[1];
+		for (int i = 1; i < 3; i++)
+		{
+			NewDivision(first, second);
+			MoveLastBrigade(i);
+		}
+		NewDivision(second, first);
+		CampTests.NewBrigade("OnArtilleryClick", "SmoothboreGun");
+		CampTests.NewBrigade("OnArtilleryClick", "SmoothboreGun");
+		NewDivision(second, first);
+		MoveLastBrigade(1);
+		Assert.Equal(new[] { 3, 2 }, new[] { first, second }.Select(corps => corps.divisions.Count(division => division.units.Count == 1)));
 		Scenes.Click(Camp2DUIController.instance.staticContent.battleStartPanel);
 		Scenes.WaitForLoad(() => BattleUIController.instance != null);
 		UnitModel[] units = CampaignCourseTests.Deploy();
 		var rows = BattleUIController.instance.pages.general.armyOrder.GetComponentsInChildren<UI.Battle.General.ArmyOrder.CorpsElement>();
 		var headers = rows.Select(row => row.GetComponentInChildren<UI.Battle.General.ArmyOrder.CorpsHeader>()).ToArray();
-		var divisions = rows.Select(row => row.GetComponentInChildren<UI.Battle.General.ArmyOrder.DivisionElement>()).ToArray();
+		var entries = rows.Select(row => row.GetComponentsInChildren<UI.Battle.General.ArmyOrder.DivisionElement>()).ToArray();
 		Assert.Equal(new[] { first, second }, headers.Select(header => header.Corps));
-		// The second division under the AI shows its marker within its entry, off the first's.
-		Scenes.Click(divisions[1]);
+		Assert.Equal(new[] { 3, 2 }, entries.Select(row => row.Length));
+		// The middle division under the AI shows its marker; each entry's number and marker lie within it, off the others.
+		Scenes.Click(entries[0][1]);
 		ChooseAi(BattleUIController.instance.pages.general.unitActionsPanel.actionButtons.aiButton.attackButton);
-		Assert.True(divisions[1].aiMarker.gameObject.activeInHierarchy);
-		void Selects(Component entry, System.Func<UnitModel, bool> own)
+		Assert.True(entries[0][1].aiMarker.gameObject.activeInHierarchy);
+		bool Within(Component part, Component whole)
 		{
-			Scenes.Click(entry);
+			Rect inner = Spot(part), outer = Spot(whole);
+			return inner.xMin >= outer.xMin && inner.xMax <= outer.xMax && inner.yMin >= outer.yMin && inner.yMax <= outer.yMax;
+		}
+		Assert.All(entries.SelectMany(row => row), entry => Assert.True(Within(entry.numberText, entry) && Within(entry.aiMarker, entry)));
+		void Selects(Vector3 point, System.Func<UnitModel, bool> own)
+		{
+			Scenes.Click(point);
 			Assert.Equal(units.Where(own).OrderBy(unit => unit.id), GameInputController.instance.selectedUnits.OrderBy(unit => unit.id));
 		}
 		for (int i = 0; i < rows.Length; i++)
 		{
 			CorpsController corps = headers[i].Corps;
-			Selects(headers[i], unit => unit.id == corps.id || corps.divisions.Contains(unit.Division));
-			Selects(divisions[i], unit => unit.Division == divisions[i].Division);
+			Selects(Scenes.Point(headers[i]), unit => unit.id == corps.id || corps.divisions.Contains(unit.Division));
+			foreach (UI.Battle.General.ArmyOrder.DivisionElement entry in entries[i])
+			{
+				foreach (float x in new[] { 0.05f, 0.5f, 0.95f })
+				{
+					Selects(Scenes.Point(entry, x), unit => unit.Division == entry.Division);
+				}
+			}
 		}
 		Assert.DoesNotContain("Exception", log.ToString());
 	}

@@ -87,19 +87,33 @@ public class CampArmyTests : EngineTest
 		UI.Camp2D.Army.RootController army = Camp.pages.army;
 		Tiles.RootController content = army.corpsContent;
 		CorpsController corps = ArmyOrderController.instance.PlayerCorps.Single();
-		// A new division: each officer row clicked at its left part is picked, and the last one leads it.
+		// A new division: each officer row clicked at its right end, then at its left, is picked, and the last one leads it.
 		Scenes.Click(content.GetComponentsInChildren<Tiles.DivisionHeader>().Last());
 		Scenes.Click(army.divisionNew.statsState.officerPanel);
 		var select = army.divisionNew.officerState.GetComponentInChildren<UI.Shared.SelectOfficer.RootController>();
 		MonoBehaviour[] rows = select.GetComponentsInChildren<MonoBehaviour>().Where(row => row is iSelectable).ToArray();
 		Assert.Equal(2, rows.Length);
-		foreach (MonoBehaviour row in rows)
+		foreach (float x in new[] { 0.98f, 0.02f })
 		{
-			Scenes.Click(Scenes.Point(row, 0.25f));
-			Assert.True(((iSelectable)row).Selected);
+			foreach (MonoBehaviour row in rows)
+			{
+				Scenes.Click(Scenes.Point(row, x));
+				Assert.True(((iSelectable)row).Selected);
+			}
 		}
 		Scenes.Click(Scenes.Field<Button>(select, "applyButton"));
 		Scenes.Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
+		// The first division's page: its officer panel, apart from its stats, gives the command to the reserve's other officer
+		// and the division's own goes back to the reserve.
+		GOAP.UnitOfficer commander = corps.divisions[0].officer;
+		string other = new[] { "Reynolds", "Cutler" }.Single(name => name != corps.divisions[1].officer.LastName);
+		Scenes.Click(content.GetComponentsInChildren<Tiles.DivisionHeader>().First());
+		Component officer = Scenes.Field<Component>(army.divisionInfo.statsState, "officerPanel");
+		BattleScreenTests.AssertApart(officer, Scenes.Field<Component>(army.divisionInfo.statsState, "statsPanel"));
+		Scenes.Click(Scenes.Point(officer, 0.1f, 0.1f));
+		CampTests.PickOfficer(army.divisionInfo.officerState, other);
+		Assert.Equal(other, corps.divisions[0].officer.LastName);
+		Assert.Same(commander, PlayerController.instance.GetReserveOfficer(commander.id));
 		// The brigades moved into it as far as it has room: its fourth tile is where the perk slots are.
 		foreach (Tiles.BrigadeElement brigade in content.GetComponentsInChildren<Tiles.BrigadeElement>())
 		{

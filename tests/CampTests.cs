@@ -360,14 +360,20 @@ public class CampTests : EngineTest
 		Scenes.Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
 	}
 
-	/// <summary>Creates a brigade of that kind (its kind button's name) in the shown corps' first division with the first
-	/// new-brigade tile, its weapon picked from the list and the soldiers' slider at that value.</summary>
-	internal static void NewBrigade(string kind, string weapon, int soldiers)
+	/// <summary>Creates the smallest brigade of that kind (its kind button's name) in the shown corps' first division with the
+	/// first new-brigade tile, its weapon picked from the list: the soldiers' slider takes a click anywhere along it, the last
+	/// at its left end.</summary>
+	internal static void NewBrigade(string kind, string weapon)
 	{
 		UI.Camp2D.Army.RootController army = Camp.pages.army;
 		Scenes.Click(army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.NewBrigade.NormalState>());
 		Scenes.Click(army.brigadeNew.GetComponentInChildren<UI.Camp2D.Army.BrigadeNew.KindState.RootController>().transform.Find(kind).GetComponent<Button>());
-		Scenes.Field<Slider>(army.brigadeNew.statsState.soldiersPanel, "soldiersSlider").value = soldiers;
+		Slider soldiers = Scenes.Field<Slider>(army.brigadeNew.statsState.soldiersPanel, "soldiersSlider");
+		foreach (float x in new[] { 0.9f, 0.5f, 0.1f, 0f })
+		{
+			Scenes.Click(Scenes.Point(soldiers, x));
+			Assert.Equal(Mathf.Lerp(soldiers.minValue, soldiers.maxValue, x), soldiers.value, 0.01f);
+		}
 		Scenes.Click(army.brigadeNew.statsState.weaponPanel);
 		UI.Camp2D.Army.BrigadeNew.WeaponState.RootController weapons = army.brigadeNew.weaponState;
 		Scenes.Click(Row<UI.Camp2D.Army.BrigadeNew.WeaponState.StockWeaponElement>(weapons, e => e.Weapon.name == weapon));
@@ -394,8 +400,8 @@ public class CampTests : EngineTest
 		Assert.Contains(moved, first.divisions[0].units);
 
 		// Its officer the reserve's one colonel or above.
-		NewDivision(second, "Meredith");
-		Assert.Equal("Meredith", second.divisions.Single().officer.LastName);
+		NewDivision(second, "Reynolds");
+		Assert.Equal("Reynolds", second.divisions.Single().officer.LastName);
 		Scenes.Click(CorpsRow(first));
 		Drop(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(b => b.Brigade.ID == moved), CorpsRow(second));
 		Assert.Equal(new[] { moved }, second.divisions[0].units);
@@ -432,7 +438,7 @@ public class CampTests : EngineTest
 		// A new battery of two guns for the empty division, its rifled guns bought from the shop.
 		recruits = Player.Recruits;
 		int gold = Player.Gold;
-		NewBrigade("OnArtilleryClick", "RifledGun", 2);
+		NewBrigade("OnArtilleryClick", "RifledGun");
 		BrigadeModelInitData created = Player.GetBrigade(second.divisions[0].units.Single());
 		Assert.Equal("RifledGun", created.weaponTemplate.name);
 		Assert.Equal(40, created.IntHP);

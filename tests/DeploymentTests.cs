@@ -112,7 +112,7 @@ public class DeploymentTests : EngineTest
 		Scenes.Click(CampTests.CorpsRow(first));
 		CampTests.Drop(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(b => b.Brigade.strID == "NorthBattery"), CampTests.CorpsRow(second));
 		Scenes.Click(CampTests.CorpsRow(second));
-		CampTests.NewBrigade("OnCavalryClick", "Carbine", 200);
+		CampTests.NewBrigade("OnCavalryClick", "Carbine");
 		Scenes.Click(Camp2DUIController.instance.staticContent.battleStartPanel);
 		Scenes.WaitForLoad(() => BattleUIController.instance != null);
 

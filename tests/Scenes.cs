@@ -692,9 +692,16 @@ public static class Scenes
 		Field<Button>(army.corpsInfo.statsState.upgradePanel, "cancelButton").transform.localPosition = new Vector3(300, -300, 0);
 		UI.Camp2D.Army.BrigadeNew.StatsState.RootController newStats = army.brigadeNew.statsState;
 		Field<Slider>(newStats.soldiersPanel, "soldiersSlider").onValueChanged.AddListener(value => newStats.soldiersPanel.UpdateSoldiersText());
+		foreach (string button in new[] { "decButton", "incButton" })
+		{
+			var rect = (RectTransform)Field<Button>(newStats.soldiersPanel, button).transform;
+			rect.sizeDelta = new Vector2(40, 40);
+			rect.localPosition = new Vector3(button == "decButton" ? -80 : 80, 0, 0);
+		}
 		Field<Button>(newStats.createPanel, "createButton").onClick.AddListener(newStats.OnCreateClick);
 		Field<Button>(newStats.createPanel, "createButton").transform.localPosition = new Vector3(0, -300, 0);
 		newStats.weaponPanel.transform.localPosition = new Vector3(-150, 250, 0);
+		newStats.officerPanel.transform.localPosition = new Vector3(150, 250, 0);
 		Button(newStats, newStats.OnCancelClick, 300, -300);
 		var newHeader = army.brigadeNew.GetComponentInChildren<UI.Camp2D.Army.BrigadeNew.Header>(true);
 		Rename(newHeader, newHeader.OnRenameClick, newHeader.OnNameChanged);
@@ -720,6 +727,8 @@ public static class Scenes
 		Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(true), "createButton").onClick.AddListener(army.divisionNew.OnCreateClick);
 		Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(true), "createButton").transform.localPosition = new Vector3(0, -300, 0);
 		army.divisionNew.statsState.officerPanel.transform.localPosition = new Vector3(150, 250, 0);
+		Field<Component>(army.divisionInfo.statsState, "officerPanel").transform.localPosition = new Vector3(150, 250, 0);
+		Field<Component>(army.divisionInfo.statsState, "statsPanel").transform.localPosition = new Vector3(-150, 250, 0);
 		Button(army.divisionNew.statsState, army.divisionNew.OnCancelClick, 300, -300);
 		army.brigadeInfo.GetComponentInChildren<UI.Camp2D.Army.BrigadeInfo.StatsState.WeaponPanel>(true).gameObject.AddComponent<MouseOver>();
 		UI.Camp2D.Army.BrigadeInfo.StatsState.RootController brigadeStats = army.brigadeInfo.statsState;
@@ -766,6 +775,8 @@ public static class Scenes
 				Template(typeof(UI.Shared.SelectOfficer.RootController).Assembly.GetType("UI.Shared.SelectOfficer.AcademyElement"), select, "academyOfficerPrefab");
 				Rows(select, "reserveOfficerPrefab", -300, 250);
 				Rows(select, "academyOfficerPrefab", -300, 250);
+				Field<RectTransform>(select, "reserveOfficerPrefab").gameObject.AddComponent<Image>();
+				Field<RectTransform>(select, "academyOfficerPrefab").gameObject.AddComponent<Image>();
 				Field<Component>(select, "currentOfficerPanel").transform.localPosition = new Vector3(-200, 0, 0);
 				Button apply = Field<Button>(select, "applyButton");
 				apply.interactable = false;

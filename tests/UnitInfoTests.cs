@@ -100,7 +100,7 @@ public class UnitInfoTests : EngineTest
 	}
 
 	[Fact]
-	public void TheReconDetailsOpenAndCloseOnTheDeployPage()
+	public void TheReconDetailsOpenAndCloseOnTheDeployPageWhoseTotalsStandApart()
 	{
 		BattleRunTests.StartShiloh(start: false);
 		Frames(5);
@@ -115,6 +115,11 @@ public class UnitInfoTests : EngineTest
 		// Each division's and brigade's line, and each text of a line, stands apart; so do the five totals.
 		BattleScreenTests.AssertApart(details.GetComponentsInChildren<Text>());
 		BattleScreenTests.AssertApart(recon.transform.Find("BaseInfo").GetComponentsInChildren<Text>());
+		// The army panel's five totals stand apart as well, each with its figure.
+		Text[] army = BattleUIController.instance.pages.deploy.GetComponentInChildren<UI.Battle.Deploy.ArmyPanel.RootController>().transform.Find("BaseInfo").GetComponentsInChildren<Text>();
+		Assert.Equal(5, army.Length);
+		Assert.All(army, total => Assert.NotEmpty(total.text));
+		BattleScreenTests.AssertApart(army);
 		Scenes.Click(recon.transform.Find("DetailsButton"));
 		Assert.False(details.activeSelf);
 		Assert.DoesNotContain("Exception", log.ToString());
