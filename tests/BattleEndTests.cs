@@ -133,6 +133,40 @@ public class BattleEndTests : EngineTest
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
+	/// <summary>The Confederate guns' volley, its last tenth of a second of aiming run at five thousand frames a second, draws
+	/// its muzzle flash and then its hits; each effect is removed once its frames have played, and the battle runs on to its
+	/// end, where the battle-end window opens.</summary>
+	[Fact]
+	public void AVolleysShotAndHitsAreDrawnAndRemovedAndTheBattleRunsOnToItsEnd()
+	{
+		UnityEngine.Random.InitState(1);
+		BattleRunTests.StartShiloh();
+		UnitModel guns = BattleRunTests.Units().Single(unit => unit.side == ESide.South && unit.kind == EUnitKind.Artillery);
+		RunUntil(() => guns.flags[(int)EUnitState.Reloading] && guns.ReloadTime > guns.ReloadDuration - 2f, 400);
+		for (int i = 0; i < 1000 && (guns.flags[(int)EUnitState.Reloading] || !guns.isAiming || guns.aimingTime < guns.aimingDuration - 0.1f); i++)
+		{
+			Frames(1);
+		}
+		EffectsRenderer effects = EffectsRenderer.instance;
+		var drawn = new System.Collections.Generic.HashSet<GameObject>();
+		for (int i = 0; i < 4000 && (drawn.Count < 2 || drawn.Any(effect => effect.activeSelf)); i++)
+		{
+			if (effects.Artillery.rendererID < 0)
+			{
+				FrameLoop.Step(0.0002f);
+				continue;
+			}
+			Frames(1);
+			drawn.UnionWith(UnityEngine.Object.FindObjectsOfType<MeshFilter>().Where(mesh => mesh.name.StartsWith("Effects_") && mesh.gameObject.activeSelf).Select(mesh => mesh.gameObject));
+		}
+		Assert.True(effects.Artillery.rendererID >= 0);
+		Assert.Contains(new[] { effects.artHitAnimationSolid, effects.artHitAnimationCanister, effects.artHitAnimationShell, effects.artHitAnimationWater }, hit => hit.rendererID >= 0);
+		Assert.True(drawn.Count >= 2);
+		BattleEnd();
+		Assert.All(drawn, effect => Assert.False(effect.activeSelf));
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
 	/// <summary>The seed of the battle's chances: with 1 the division's officer is wounded in the melee, with 2 killed.</summary>
 	[Theory]
 	[InlineData(1, false)]

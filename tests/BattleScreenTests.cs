@@ -79,7 +79,15 @@ public class BattleScreenTests : EngineTest
 			Scenes.Click(menu.normalState.transform.Find("saveButton/button"));
 			var save = menu.saveState.GetComponentInChildren<UI.Shared.SaveGame.RootController>();
 			Scenes.Click(Scenes.Field<InputField>(Scenes.Field<UI.Shared.SaveGame.NewElement>(save, "newElement"), "nameInput"));
-			Scenes.Click(save.saveButton);
+			// The second save by Enter in the name field.
+			if (i == 0)
+			{
+				Scenes.Click(save.saveButton);
+			}
+			else
+			{
+				CampaignStartTests.Press(KeyCode.Return);
+			}
 			Frames(120);
 		}
 		Assert.Equal(2, Directory.GetFiles(RuntimeVars.savedGameFolder + "HistoricalBattle").Length);

@@ -188,7 +188,8 @@ public class CampaignStartTests : EngineTest
 		Scenes.Click(campMenu.normalState.transform.Find("OnSaveClick"));
 		var save = campMenu.saveState.GetComponentInChildren<UI.Shared.SaveGame.RootController>();
 		BugReporterTests.Type(Scenes.Field<InputField>(Scenes.Field<UI.Shared.SaveGame.NewElement>(save, "newElement"), "nameInput"), "Before Bull Run");
-		Scenes.Click(save.saveButton);
+		// Enter in the name field saves, as the Save button does.
+		Press(KeyCode.Return);
 		// The saved message leads back to the menu's buttons.
 		Frames(120);
 		Assert.Equal(UI.Camp2D.Menu.RootController.EState.Normal, campMenu.State);

@@ -99,7 +99,8 @@ public class DeploymentTests : EngineTest
 	[Fact]
 	public void TwoCorpsGoIntoTheSlotsAndTheirUnitsArePlacedOnlyInsideTheirAreasBeforeTheBattleStarts()
 	{
-		// In the own battle's custom camp the army page forms a second corps with a division, gives it the battery and a new cavalry brigade.
+		// In the own battle's custom camp the army page forms a second corps with a division, gives it the battery and a new cavalry brigade,
+		// which goes into the corps' second division.
 		CampTests.ToOwnBattleCamp("OnCustomClick");
 		UI.Camp2D.Army.RootController army = Camp2DUIController.instance.pages.army;
 		CorpsController first = ArmyOrderController.instance.PlayerCorps.Single();
@@ -113,6 +114,13 @@ public class DeploymentTests : EngineTest
 		CampTests.Drop(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(b => b.Brigade.strID == "NorthBattery"), CampTests.CorpsRow(second));
 		Scenes.Click(CampTests.CorpsRow(second));
 		CampTests.NewBrigade("OnCavalryClick", "Carbine");
+		Scenes.Click(army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>().Last());
+		Scenes.Click(Scenes.Field<Button>(army.divisionNew.GetComponentInChildren<UI.Camp2D.Army.DivisionNew.StatsState.CreatePanel>(), "createButton"));
+		Scenes.Click(CampTests.CorpsRow(first));
+		Scenes.Click(CampTests.CorpsRow(second));
+		var divisions = army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.DivisionElement>();
+		CampTests.Drop(divisions[0].GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Last(), divisions[1]);
+		Assert.Equal(2, second.divisions.Count(division => division.units.Count == 1));
 		Scenes.Click(Camp2DUIController.instance.staticContent.battleStartPanel);
 		Scenes.WaitForLoad(() => BattleUIController.instance != null);
 
@@ -157,29 +165,43 @@ public class DeploymentTests : EngineTest
 		UnitModel[] secondUnits = UnitManager.instance.units.Take(UnitManager.instance.unitsCount).Where(unit => unit.CorpsId == second.id).OrderByDescending(unit => unit.Position.z).ToArray();
 		Assert.Equal(new[] { EUnitKind.General, EUnitKind.Artillery, EUnitKind.Cavalry, EUnitKind.Supply }, secondUnits.Select(unit => unit.kind));
 		Assert.Equal(secondUnits.Length, secondUnits.Select(unit => unit.Position.z).Distinct().Count());
-		// A right click takes the battery back to the list (its marker's last update before it goes throws, as the game does);
-		// the army order's division entry narrows the list to it.
+		// Right clicks take the battery and the cavalry back to the list (a marker's last update before it goes throws, as the
+		// game does); the army order's entry of each one's division, clicked near either end, narrows the list to it.
 		Assert.DoesNotContain("Exception", log.ToString());
+		string cavalry = secondUnits.Single(unit => unit.kind == EUnitKind.Cavalry).strID;
 		Scenes.Click(Hud("NorthBattery").transform.position, 1);
+		Scenes.Click(Hud(cavalry).transform.position, 1);
 		int removed = log.ToString().Length;
 		Assert.True(corpsEntry.gameObject.activeSelf);
-		Assert.Equal(new[] { EUnitKind.Artillery }, Waiting(deployment).Select(element => element.Unit.kind));
-		var division = Object.FindObjectOfType<UI.Battle.General.Deployment.ArmyOrder.DivisionElement>();
-		Scenes.Click(division);
-		Assert.Equal(new[] { EUnitKind.Artillery }, Waiting(deployment).Select(element => element.Unit.kind));
-		Scenes.Click(Waiting(deployment).Single());
-		// A click between the areas places nothing; one inside places the battery there.
+		Assert.Equal(new[] { EUnitKind.Cavalry, EUnitKind.Artillery }, Waiting(deployment).Select(element => element.Unit.kind).OrderBy(kind => kind));
+		var entries = corpsEntry.GetComponentsInChildren<UI.Battle.General.Deployment.ArmyOrder.DivisionElement>();
+		Assert.Equal(second.divisions.Where(division => division.units.Count == 1), entries.Select(entry => entry.Division));
+		foreach (var entry in entries)
+		{
+			foreach (float x in new[] { 0.05f, 0.95f })
+			{
+				Scenes.Click(Scenes.Point(entry, x));
+				Assert.Same(entry, deployment.armyOrder.SelectedElement);
+				Assert.Equal(entry.Division.units, Waiting(deployment).Select(element => element.Unit.ID));
+			}
+		}
+		// A click between the areas places nothing; one inside places the battery there, and the cavalry behind it.
 		int units = UnitManager.instance.unitsCount;
-		Scenes.Click(RuntimeVars.sceneCamera.WorldToScreenPoint(Vector3.zero));
-		Assert.Equal(units, UnitManager.instance.unitsCount);
-		Scenes.Click(RuntimeVars.sceneCamera.WorldToScreenPoint(inside));
-		Assert.Equal(units + 1, UnitManager.instance.unitsCount);
-		UnitModel placed = UnitManager.instance.units[units];
-		Assert.Equal("NorthBattery", placed.strID);
-		Assert.True(Vector2.Distance(new Vector2(inside.x, inside.z), placed.PositionV2) < 3f);
-		// No one is left to place: the corps' entry hides, its division's with it.
+		foreach (var (entry, point) in entries.Zip(new[] { inside, inside + new Vector3(0, 0, -60) }))
+		{
+			Scenes.Click(entry);
+			Scenes.Click(Waiting(deployment).Single());
+			Scenes.Click(RuntimeVars.sceneCamera.WorldToScreenPoint(Vector3.zero));
+			Assert.Equal(units, UnitManager.instance.unitsCount);
+			Scenes.Click(RuntimeVars.sceneCamera.WorldToScreenPoint(point));
+			Assert.Equal(units + 1, UnitManager.instance.unitsCount);
+			UnitModel placed = UnitManager.instance.units[units++];
+			Assert.Equal(entry.Division.units.Single(), placed.id);
+			Assert.True(Vector2.Distance(new Vector2(point.x, point.z), placed.PositionV2) < 3f);
+		}
+		// No one is left to place: the corps' entry hides, its divisions' with it.
 		Assert.False(corpsEntry.gameObject.activeSelf);
-		Assert.False(division.gameObject.activeInHierarchy);
+		Assert.All(entries, entry => Assert.False(entry.gameObject.activeInHierarchy));
 		Assert.Empty(Waiting(deployment));
 
 		Scenes.Click(general.startBattleButton);

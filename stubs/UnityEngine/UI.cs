@@ -1023,7 +1023,8 @@ namespace UnityEngine.UI
 		}
 	}
 
-	/// <summary>A text field. Setting text fires onValueChanged; selecting it activates it, and deselecting or DeactivateInputField fires onEndEdit.</summary>
+	/// <summary>A text field. Setting text fires onValueChanged; selecting it activates it, and deselecting, DeactivateInputField or
+	/// Return or Enter pressed while it is active fires onEndEdit.</summary>
 	public class InputField : Selectable, IPointerClickHandler
 	{
 		public enum ContentType
@@ -1128,6 +1129,14 @@ namespace UnityEngine.UI
 			}
 			m_AllowInput = false;
 			m_OnEndEdit.Invoke(m_Text);
+		}
+
+		void Update()
+		{
+			if (m_AllowInput && (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter)))
+			{
+				DeactivateInputField();
+			}
 		}
 
 		public override void OnSelect(BaseEventData eventData)
