@@ -81,6 +81,28 @@ public class CampArmyTests : EngineTest
 	}
 
 	[Fact]
+	public void EachOfTheCustomCampsOfficerRowsIsPickedByAClickNearItsEdgesAndCorners()
+	{
+		// A brigade's officer picker lists the custom camp's reserve and academy, eight rows or more, side by side.
+		CampTests.ToOwnBattleCamp("OnCustomClick");
+		UI.Camp2D.Army.RootController army = Camp.pages.army;
+		Scenes.Click(army.corpsContent.GetComponentsInChildren<Tiles.BrigadeElement>().First());
+		Scenes.Click(army.brigadeInfo.statsState.officerPanel);
+		var select = army.brigadeInfo.officerState.GetComponentInChildren<UI.Shared.SelectOfficer.RootController>();
+		MonoBehaviour[] rows = select.GetComponentsInChildren<MonoBehaviour>().Where(row => row is iSelectable).ToArray();
+		Assert.True(rows.Length >= 8);
+		foreach (var (x, y) in new[] { (0.97f, 0.5f), (0.97f, 0.97f), (0.03f, 0.03f) })
+		{
+			foreach (MonoBehaviour row in rows)
+			{
+				Scenes.Click(Scenes.Point(row, x, y));
+				Assert.True(((iSelectable)row).Selected);
+			}
+		}
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	[Fact]
 	public void EveryOfficerRowAndEveryTileOfTheCorpsDivisionsTakeTheirOwnClickWithTheBrigadesOrTheCorpsPerksShown()
 	{
 		CampTests.ToOwnBattleCamp();

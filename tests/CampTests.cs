@@ -288,26 +288,38 @@ public class CampTests : EngineTest
 		Scenes.Click(Camp.windowsController.CurrentWindow.transform.Find("Ok"));
 		Assert.Null(Player.GetReserveOfficer(cadet.id));
 
-		// Recruits, then veterans for gold, fill a brigade of the army page.
+		// Recruits, then veterans for gold, fill a brigade of the army page: the soldiers' slider clicked, then its inc button;
+		// Apply charges the costs shown.
 		Open(EPage.Army);
 		BrigadeModelInitData brigade = Player.GetBrigade("NorthBrigade1");
 		Scenes.Click(Camp.pages.army.corpsContent.GetComponentsInChildren<UI.Camp2D.Army.CorpsContent.BrigadeElement>().Single(e => e.Brigade == brigade));
 		UI.Camp2D.Army.BrigadeInfo.StatsState.RootController stats = Camp.pages.army.brigadeInfo.statsState;
 		Slider soldiers = Scenes.Field<Slider>(stats.soldiersPanel, "soldiersSlider");
 		Button apply = Scenes.Field<Button>(stats.upgradePanel, "applyButton");
-		int recruits = Player.Recruits, gold = Player.Gold;
-		soldiers.value = 1200 / brigade.weaponTemplate.cannonRequiredStaff;
-		Scenes.Click(apply);
-		Assert.Equal(1200, brigade.IntHP);
-		Assert.Equal(recruits - 200, Player.Recruits);
-		Assert.Equal(gold, Player.Gold);
-		Scenes.Field<Toggle>(stats.soldiersPanel, "veteranToggle").isOn = true;
-		soldiers.value = 1300 / brigade.weaponTemplate.cannonRequiredStaff;
-		int cost = stats.upgradePanel.VeteranCost;
-		Scenes.Click(apply);
-		Assert.Equal(1300, brigade.IntHP);
-		Assert.True(cost > 0);
-		Assert.Equal(gold - cost, Player.Gold);
+		Text goldCost = Scenes.Field<Text>(stats.upgradePanel, "createCostGold"), recruitsCost = Scenes.Field<Text>(stats.upgradePanel, "createCostRecruits");
+		foreach (string level in new[] { "rookieToggle", "veteranToggle" })
+		{
+			int recruits = Player.Recruits, gold = Player.Gold, hp = brigade.IntHP;
+			Toggle toggle = Scenes.Field<Toggle>(stats.soldiersPanel, level);
+			if (!toggle.isOn)
+			{
+				Scenes.Click(toggle);
+			}
+			Assert.True(toggle.isOn);
+			Scenes.Click(Scenes.Point(soldiers, 0.2f));
+			float value = Mathf.Round(Mathf.Lerp(soldiers.minValue, soldiers.maxValue, 0.2f));
+			Assert.Equal(value, soldiers.value);
+			Scenes.Click(Scenes.Field<Button>(stats.soldiersPanel, "incButton"));
+			Assert.Equal(value + 1, soldiers.value);
+			int men = (int)soldiers.value * brigade.weaponTemplate.cannonRequiredStaff - hp;
+			Assert.Equal(men.ToString(), recruitsCost.text);
+			int cost = int.Parse(goldCost.text);
+			Assert.Equal(level == "veteranToggle", cost > 0);
+			Scenes.Click(apply);
+			Assert.Equal(hp + men, brigade.IntHP);
+			Assert.Equal(recruits - men, Player.Recruits);
+			Assert.Equal(gold - cost, Player.Gold);
+		}
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
@@ -361,19 +373,38 @@ public class CampTests : EngineTest
 	}
 
 	/// <summary>Creates the smallest brigade of that kind (its kind button's name) in the shown corps' first division with the
-	/// first new-brigade tile, its weapon picked from the list: the soldiers' slider takes a click anywhere along it, the last
-	/// at its left end.</summary>
-	internal static void NewBrigade(string kind, string weapon)
+	/// first new-brigade tile, its weapon picked from the list: the soldiers' slider takes a click anywhere along it, giving a
+	/// whole count, and (with steps) its dec and inc buttons step it; the last click is at its left end.</summary>
+	internal static void NewBrigade(string kind, string weapon, bool steps = false)
 	{
 		UI.Camp2D.Army.RootController army = Camp.pages.army;
 		Scenes.Click(army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.NewBrigade.NormalState>());
 		Scenes.Click(army.brigadeNew.GetComponentInChildren<UI.Camp2D.Army.BrigadeNew.KindState.RootController>().transform.Find(kind).GetComponent<Button>());
-		Slider soldiers = Scenes.Field<Slider>(army.brigadeNew.statsState.soldiersPanel, "soldiersSlider");
-		foreach (float x in new[] { 0.9f, 0.5f, 0.1f, 0f })
+		UI.Camp2D.Army.BrigadeNew.StatsState.SoldiersPanel panel = army.brigadeNew.statsState.soldiersPanel;
+		Slider soldiers = Scenes.Field<Slider>(panel, "soldiersSlider");
+		foreach (float x in new[] { 0.9f, 0.5f, 0.1f, 0.4f })
 		{
 			Scenes.Click(Scenes.Point(soldiers, x));
-			Assert.Equal(Mathf.Lerp(soldiers.minValue, soldiers.maxValue, x), soldiers.value, 0.01f);
+			Assert.Equal(Mathf.Round(Mathf.Lerp(soldiers.minValue, soldiers.maxValue, x)), soldiers.value);
 		}
+		if (steps)
+		{
+			// Its dec and inc buttons step the count by one, and inc held for a second goes on stepping.
+			float value = soldiers.value;
+			Button inc = Scenes.Field<Button>(panel, "incButton");
+			Scenes.Click(inc);
+			Scenes.Click(inc);
+			Scenes.Click(Scenes.Field<Button>(panel, "decButton"));
+			Assert.Equal(value + 1, soldiers.value);
+			Input.SetMousePosition(Scenes.Point(inc));
+			Input.SetMouseButton(0, true);
+			Frames(60);
+			Input.SetMouseButton(0, false);
+			Frames(1);
+			Assert.True(soldiers.value > value + 3);
+		}
+		Scenes.Click(Scenes.Point(soldiers, 0f));
+		Assert.Equal(soldiers.minValue, soldiers.value);
 		Scenes.Click(army.brigadeNew.statsState.weaponPanel);
 		UI.Camp2D.Army.BrigadeNew.WeaponState.RootController weapons = army.brigadeNew.weaponState;
 		Scenes.Click(Row<UI.Camp2D.Army.BrigadeNew.WeaponState.StockWeaponElement>(weapons, e => e.Weapon.name == weapon));
@@ -438,7 +469,7 @@ public class CampTests : EngineTest
 		// A new battery of two guns for the empty division, its rifled guns bought from the shop.
 		recruits = Player.Recruits;
 		int gold = Player.Gold;
-		NewBrigade("OnArtilleryClick", "RifledGun");
+		NewBrigade("OnArtilleryClick", "RifledGun", true);
 		BrigadeModelInitData created = Player.GetBrigade(second.divisions[0].units.Single());
 		Assert.Equal("RifledGun", created.weaponTemplate.name);
 		Assert.Equal(40, created.IntHP);
@@ -461,7 +492,7 @@ public class CampTests : EngineTest
 		Scenes.Click(BrigadeRow(brigade));
 		Button cancel = Scenes.Field<Button>(info.statsState.upgradePanel, "cancelButton");
 		Assert.False(cancel.gameObject.activeSelf);
-		Scenes.Field<Slider>(info.statsState.soldiersPanel, "soldiersSlider").value += 100;
+		Scenes.Click(Scenes.Point(Scenes.Field<Slider>(info.statsState.soldiersPanel, "soldiersSlider"), 0.5f));
 		Assert.True(cancel.gameObject.activeSelf);
 		Scenes.Click(cancel);
 		Assert.Equal(hp, info.brigade.IntHP);

@@ -231,6 +231,9 @@ public class CampaignCourseTests : EngineTest
 		Assert.True(shop.gameObject.activeInHierarchy);
 		UI.Camp2D.Army.FameShop.Element[] offers = shop.GetComponentsInChildren<UI.Camp2D.Army.FameShop.Element>();
 		Assert.Equal(new[] { "10", "15", "20" }, offers.Select(offer => Offer<Text>(offer, "costText").text).OrderBy(cost => cost));
+		// The officer offered is none of the reserve's.
+		var officer = (OfficerTemplate)Offer<Campaign.ReputationShopItem>(offers.OfType<UI.Camp2D.Army.FameShop.OfficerElement>().Single(), "item").asset;
+		Assert.DoesNotContain(PlayerController.instance.ReserveOfficers, held => held.LastName == officer.lastname);
 		// Twenty reputation stays with the commander: only the offer for ten can be had.
 		UI.Camp2D.Army.FameShop.Element gold = offers.OfType<UI.Camp2D.Army.FameShop.GoldElement>().Single();
 		UI.Camp2D.Army.FameShop.Element men = offers.OfType<UI.Camp2D.Army.FameShop.RecruitsElement>().Single();

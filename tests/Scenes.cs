@@ -692,12 +692,7 @@ public static class Scenes
 		Field<Button>(army.corpsInfo.statsState.upgradePanel, "cancelButton").transform.localPosition = new Vector3(300, -300, 0);
 		UI.Camp2D.Army.BrigadeNew.StatsState.RootController newStats = army.brigadeNew.statsState;
 		Field<Slider>(newStats.soldiersPanel, "soldiersSlider").onValueChanged.AddListener(value => newStats.soldiersPanel.UpdateSoldiersText());
-		foreach (string button in new[] { "decButton", "incButton" })
-		{
-			var rect = (RectTransform)Field<Button>(newStats.soldiersPanel, button).transform;
-			rect.sizeDelta = new Vector2(40, 40);
-			rect.localPosition = new Vector3(button == "decButton" ? -80 : 80, 0, 0);
-		}
+		SoldiersSlider(newStats.soldiersPanel, 0, 0);
 		Field<Button>(newStats.createPanel, "createButton").onClick.AddListener(newStats.OnCreateClick);
 		Field<Button>(newStats.createPanel, "createButton").transform.localPosition = new Vector3(0, -300, 0);
 		newStats.weaponPanel.transform.localPosition = new Vector3(-150, 250, 0);
@@ -737,6 +732,17 @@ public static class Scenes
 		Toggle rookie = Field<Toggle>(soldiers, "rookieToggle"), veteran = Field<Toggle>(soldiers, "veteranToggle");
 		rookie.onValueChanged.AddListener(on => { veteran.isOn = !on; soldiers.OnLevelChange(); });
 		veteran.onValueChanged.AddListener(on => { rookie.isOn = !on; soldiers.OnLevelChange(); });
+		SoldiersSlider(soldiers, -300, -180);
+		Place(soldiers, "rookieToggle", -50, -80, 80, 40);
+		Place(soldiers, "veteranToggle", 50, -80, 80, 40);
+		Place(soldiers, "soldiersCountText", -60, 65, 80, 20);
+		Place(soldiers, "maxCountText", 60, 65, 80, 20);
+		Place(soldiers, "soldiersLabel", 0, 90, 200, 20);
+		Place(soldiers, "kindImage", 0, 130, 40, 40);
+		brigadeStats.statsPanel.transform.localPosition = new Vector3(150, 0, 0);
+		Place(brigadeStats.upgradePanel, "createCostGold", -100, -200, 100, 40);
+		Place(brigadeStats.upgradePanel, "horseIcon", 0, -200, 40, 40);
+		Place(brigadeStats.upgradePanel, "createCostRecruits", 100, -200, 100, 40);
 		Field<Button>(brigadeStats.upgradePanel, "applyButton").onClick.AddListener(brigadeStats.OnApplyClick);
 		Field<Button>(brigadeStats.upgradePanel, "applyButton").transform.localPosition = new Vector3(0, -300, 0);
 		Field<Button>(brigadeStats.upgradePanel, "cancelButton").onClick.AddListener(brigadeStats.OnCancelClick);
@@ -773,8 +779,8 @@ public static class Scenes
 				var select = (UI.Shared.SelectOfficer.RootController)Part(typeof(UI.Shared.SelectOfficer.RootController), state.transform, 2);
 				Template(typeof(UI.Shared.SelectOfficer.RootController).Assembly.GetType("UI.Shared.SelectOfficer.ReserveElement"), select, "reserveOfficerPrefab");
 				Template(typeof(UI.Shared.SelectOfficer.RootController).Assembly.GetType("UI.Shared.SelectOfficer.AcademyElement"), select, "academyOfficerPrefab");
-				Rows(select, "reserveOfficerPrefab", -300, 250);
-				Rows(select, "academyOfficerPrefab", -300, 250);
+				Rows(select, "reserveOfficerPrefab", -800, 250);
+				Rows(select, "academyOfficerPrefab", -800, 250);
 				Field<RectTransform>(select, "reserveOfficerPrefab").gameObject.AddComponent<Image>();
 				Field<RectTransform>(select, "academyOfficerPrefab").gameObject.AddComponent<Image>();
 				Field<Component>(select, "currentOfficerPanel").transform.localPosition = new Vector3(-200, 0, 0);
@@ -1113,18 +1119,44 @@ public static class Scenes
 		return hint;
 	}
 
-	/// <summary>Sets the list at the place given and lays its rows (copies of the template in the field), each as wide as given, side by side from there.</summary>
+	/// <summary>Sets the list at the place given and lays its rows (copies of the template in the field), each as wide as given
+	/// whatever their number, side by side from there.</summary>
 	static void Rows(Component list, string template, float x, float y, float width = 120)
 	{
 		list.transform.localPosition = new Vector3(x, y, 0);
 		Transform row = Field<Transform>(list, template);
-		row.gameObject.AddComponent<LayoutElement>().preferredWidth = width;
+		LayoutElement size = row.gameObject.AddComponent<LayoutElement>();
+		size.minWidth = size.preferredWidth = width;
 		var rows = (RectTransform)row.parent;
 		if (rows.GetComponent<HorizontalLayoutGroup>() == null)
 		{
 			rows.gameObject.AddComponent<HorizontalLayoutGroup>();
 			rows.pivot = new Vector2(0, 0.5f);
 			rows.sizeDelta = new Vector2(6 * width, 100);
+		}
+	}
+
+	/// <summary>Sets the panel's part in the field at the place given, of the size given.</summary>
+	static void Place(Component panel, string field, float x, float y, float width, float height)
+	{
+		var rect = (RectTransform)Field<Component>(panel, field).transform;
+		rect.localPosition = new Vector3(x, y, 0);
+		rect.sizeDelta = new Vector2(width, height);
+	}
+
+	/// <summary>A brigade page's soldiers panel at the place given: its slider counts whole guns (a battery's) or soldiers, and
+	/// its dec and inc buttons, either side of it, step the slider down and up by one, a hold repeating.</summary>
+	static void SoldiersSlider(Component panel, float x, float y)
+	{
+		panel.transform.localPosition = new Vector3(x, y, 0);
+		Slider slider = Field<Slider>(panel, "soldiersSlider");
+		slider.wholeNumbers = true;
+		foreach (string button in new[] { "decButton", "incButton" })
+		{
+			Place(panel, button, button == "decButton" ? -80 : 80, 0, 40, 40);
+			var step = Field<Button>(panel, button).gameObject.AddComponent<UI.Element.SliderButton>();
+			typeof(UI.Element.SliderButton).GetField("slider", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(step, slider);
+			typeof(UI.Element.SliderButton).GetField("deltaValue", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(step, button == "decButton" ? -1f : 1f);
 		}
 	}
 

@@ -846,7 +846,7 @@ namespace UnityEngine.UI
 	}
 
 	/// <summary>
-	/// A value kept between minValue and maxValue; each change fires onValueChanged. A left press or drag on the slider,
+	/// A value kept between minValue and maxValue, and whole where wholeNumbers is set; each change fires onValueChanged. A left press or drag on the slider,
 	/// while it is interactable, sets the value from where the pointer is along the slider's width, minValue at its left.
 	/// </summary>
 	public class Slider : Selectable, IDragHandler
@@ -859,6 +859,7 @@ namespace UnityEngine.UI
 		[SerializeField] float m_MinValue;
 		[SerializeField] float m_MaxValue = 1f;
 		[SerializeField] float m_Value;
+		[SerializeField] bool m_WholeNumbers;
 		[SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
 		public SliderEvent onValueChanged
@@ -886,12 +887,27 @@ namespace UnityEngine.UI
 			}
 		}
 
+		/// <summary>Whether the value is rounded to a whole number, after it is clamped to the range.</summary>
+		public bool wholeNumbers
+		{
+			get { return m_WholeNumbers; }
+			set
+			{
+				m_WholeNumbers = value;
+				this.value = m_Value;
+			}
+		}
+
 		public float value
 		{
 			get { return m_Value; }
 			set
 			{
 				float inRange = Mathf.Clamp(value, m_MinValue, m_MaxValue);
+				if (m_WholeNumbers)
+				{
+					inRange = Mathf.Round(inRange);
+				}
 				if (inRange != m_Value)
 				{
 					m_Value = inRange;
