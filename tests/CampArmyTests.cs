@@ -81,6 +81,33 @@ public class CampArmyTests : EngineTest
 	}
 
 	[Fact]
+	public void ADivisionOfSixBrigadesInTheCampaignsCampGivesItsTilesAndTheNextDivisionsHeaderEachItsOwnClicksAtTheirEdges()
+	{
+		// After Bull Run the commander's organization lets a division hold eight brigades: three more are raised by clicks.
+		CampaignCourseTests.NewCampaign();
+		CampaignCourseTests.RetreatToTheEnd();
+		CampaignCourseTests.TakeRewards();
+		CampTests.NewBrigade("OnInfantryClick", "SmoothboreMusket");
+		CampTests.NewBrigade("OnArtilleryClick", "SmoothboreGun");
+		CampTests.NewBrigade("OnArtilleryClick", "SmoothboreGun");
+		Tiles.RootController content = Camp.pages.army.corpsContent;
+		Assert.Equal(6, content.GetComponentInChildren<Tiles.DivisionElement>().Division.units.Count);
+		Component[] tiles = content.GetComponentsInChildren<MonoBehaviour>().Where(tile => tile is Tiles.BrigadeElement || tile is Tiles.DivisionHeader || tile is Tiles.NewBrigade.NormalState).ToArray();
+		Assert.Equal(9, tiles.Length);
+		foreach (var (x, y) in new[] { (0.03f, 0.5f), (0.97f, 0.5f), (0.5f, 0.03f), (0.5f, 0.97f) })
+		{
+			foreach (Component tile in tiles)
+			{
+				Vector3 point = Scenes.Point(tile, x, y);
+				Assert.InRange(point.x, 0f, Screen.width);
+				Scenes.Click(point);
+				Assert.Same(tile.GetComponentInParent<Tiles.iSelectableElement>(), content.SelectedElement);
+			}
+		}
+		Assert.DoesNotContain("Exception", log.ToString().Substring(log.ToString().IndexOf("Camp2DUIController")));
+	}
+
+	[Fact]
 	public void EachOfTheCustomCampsOfficerRowsIsPickedByAClickNearItsEdgesAndCorners()
 	{
 		// A brigade's officer picker lists the custom camp's reserve and academy, eight rows or more, side by side.

@@ -53,12 +53,17 @@ public class CampTests : EngineTest
 		Assert.Equal(inShop - 30, Player.GetShopCount(smoothbore));
 		Scenes.Click(armory.artilleryButton);
 		Scenes.Click(Row<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, e => e.Weapon.template.name == "RifledGun"));
-		// Three rifled guns at 300 cost more than the 700 left.
+		// Three rifled guns at 300 cost more than the 700 left: the cost shows in the disabled colour.
+		Text cost = Scenes.Field<Text>(armory.actioPanel, "costText");
 		count.value = 3;
 		Assert.False(trade.interactable);
+		Assert.Equal(Scenes.Field<Color>(armory.actioPanel, "disabledTextColor"), cost.color);
 		Scenes.Click(trade);
 		Assert.Equal(700, Player.Gold);
 		count.value = 2;
+		Assert.Equal(Scenes.Field<Color>(armory.actioPanel, "normalTextColor"), cost.color);
+		Assert.NotEqual(Scenes.Field<Color>(armory.actioPanel, "disabledTextColor"), cost.color);
+		Assert.Equal(1f, cost.color.a);
 		Scenes.Click(trade);
 		Assert.Equal(100, Player.Gold);
 
@@ -320,6 +325,11 @@ public class CampTests : EngineTest
 			Assert.Equal(recruits - men, Player.Recruits);
 			Assert.Equal(gold - cost, Player.Gold);
 		}
+		// The veterans' choice, applied, is the page's choice at its next opening.
+		Scenes.Click(Camp.pages.army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>());
+		Scenes.Click(BrigadeRow(brigade));
+		Assert.True(Scenes.Field<Toggle>(stats.soldiersPanel, "veteranToggle").isOn);
+		Assert.False(Scenes.Field<Toggle>(stats.soldiersPanel, "rookieToggle").isOn);
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 

@@ -215,7 +215,7 @@ public class CampaignCourseTests : EngineTest
 	}
 
 	[Fact]
-	public void BullRunWonRaisesTheReputationThatTheFameShopTradesForItsOffersAboveTheReputationKept()
+	public void BullRunWonRaisesTheReputationThatBuysTheFameShopsOfficerAboveTheReputationKept()
 	{
 		NewCampaign();
 		TakeThePointToTheEnd();
@@ -224,32 +224,35 @@ public class CampaignCourseTests : EngineTest
 		Assert.Equal("10", Scenes.Field<Text>(reward, "reputationText").text);
 		TakeRewards();
 		Assert.Equal(30, PlayerController.instance.Reputation);
-		int recruits = PlayerController.instance.Recruits;
 
 		UI.Camp2D.Army.FameShop.RootController shop = Camp.pages.army.fameShop;
 		Scenes.Click(Scenes.Field<Button>(Camp.staticContent.resPanel, "fameShopButton"));
 		Assert.True(shop.gameObject.activeInHierarchy);
+		Frames(1);
+		Assert.Equal("20", Scenes.Field<Text>(shop, "shopFreeReputation").text);
 		UI.Camp2D.Army.FameShop.Element[] offers = shop.GetComponentsInChildren<UI.Camp2D.Army.FameShop.Element>();
 		Assert.Equal(new[] { "10", "15", "20" }, offers.Select(offer => Offer<Text>(offer, "costText").text).OrderBy(cost => cost));
-		// The officer offered is none of the reserve's.
-		var officer = (OfficerTemplate)Offer<Campaign.ReputationShopItem>(offers.OfType<UI.Camp2D.Army.FameShop.OfficerElement>().Single(), "item").asset;
-		Assert.DoesNotContain(PlayerController.instance.ReserveOfficers, held => held.LastName == officer.lastname);
-		// Twenty reputation stays with the commander: only the offer for ten can be had.
+		Assert.All(offers, offer => Assert.False(Offer<GameObject>(offer, "disableGo").activeSelf));
+		// The officer offered, none of the reserve's, is picked by a click at its row's side edge and ordered.
+		UI.Camp2D.Army.FameShop.Element officer = offers.OfType<UI.Camp2D.Army.FameShop.OfficerElement>().Single();
+		var template = (OfficerTemplate)Offer<Campaign.ReputationShopItem>(officer, "item").asset;
+		Assert.DoesNotContain(PlayerController.instance.ReserveOfficers, held => held.LastName == template.lastname);
+		Button order = Scenes.Field<Button>(shop, "orderButton");
+		Scenes.Click(Scenes.Point(officer, 0.03f));
+		Assert.Same(officer, shop.SelectedElement);
+		Scenes.Click(order);
+		Assert.Equal(10, PlayerController.instance.Reputation);
+		Assert.Equal("0", Scenes.Field<Text>(shop, "shopFreeReputation").text);
+		Assert.Contains(PlayerController.instance.ReserveOfficers, held => held.LastName == template.lastname);
+		Assert.False(officer.gameObject.activeSelf);
+
+		// Ten reputation stays with the commander: the offers left can't be had.
 		UI.Camp2D.Army.FameShop.Element gold = offers.OfType<UI.Camp2D.Army.FameShop.GoldElement>().Single();
-		UI.Camp2D.Army.FameShop.Element men = offers.OfType<UI.Camp2D.Army.FameShop.RecruitsElement>().Single();
 		Assert.True(Offer<GameObject>(gold, "disableGo").activeSelf);
+		Assert.True(Offer<GameObject>(offers.OfType<UI.Camp2D.Army.FameShop.RecruitsElement>().Single(), "disableGo").activeSelf);
 		Scenes.Click(gold);
 		Assert.Null(shop.SelectedElement);
-		Button order = Scenes.Field<Button>(shop, "orderButton");
 		Assert.False(order.interactable);
-		Assert.False(Offer<GameObject>(men, "disableGo").activeSelf);
-		Scenes.Click(men);
-		Assert.True(order.interactable);
-		Scenes.Click(order);
-
-		Assert.Equal(20, PlayerController.instance.Reputation);
-		Assert.Equal(recruits + 400, PlayerController.instance.Recruits);
-		Assert.False(men.gameObject.activeSelf);
 		Assert.Equal(2, CampaignController.instance.CurrentStage.reputationShopItems.Count);
 	}
 

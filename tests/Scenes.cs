@@ -563,7 +563,8 @@ public static class Scenes
 	/// A UI part: a child object with the component, whose serialized references are filled as the scene fills them:
 	/// with the component above it that has the type, else a new child object holding it (objects, controls and
 	/// texts down to the seventh level of the scene, counted from the depth given, a list row's counted as a page's);
-	/// events and arrays are made empty; a selection mark is hidden; a toggle is in no group.
+	/// events and arrays are made empty; a selection mark is hidden; a toggle is in no group; the colours that the camp's
+	/// panels give their texts and images by the state shown (<see cref="Colors"/>) are set.
 	/// </summary>
 	public static Component Part(Type type, Transform parent, int depth = 0)
 	{
@@ -577,6 +578,17 @@ public static class Scenes
 		return c;
 	}
 
+	/// <summary>The camp's state colours by their field's name: the normal ones opaque white, the others plainly apart.</summary>
+	static readonly Dictionary<string, Color> Colors = new Dictionary<string, Color>
+	{
+		{ "normalTextColor", new Color(1f, 1f, 1f) },
+		{ "disabledTextColor", new Color(0.9f, 0.2f, 0.2f) },
+		{ "availableColor", new Color(1f, 1f, 1f) },
+		{ "assignedColor", new Color(1f, 0.8f, 0.2f) },
+		{ "disabledColor", new Color(0.5f, 0.5f, 0.5f) },
+		{ "blockedColor", new Color(0.25f, 0.25f, 0.25f) },
+	};
+
 	static void Wire(Component c, Transform parent, int depth = 0)
 	{
 		for (Transform t = depth == 0 ? parent : null; t != null; t = t.parent)
@@ -587,6 +599,11 @@ public static class Scenes
 		{
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{
+				if (f.FieldType == typeof(Color) && Colors.TryGetValue(f.Name, out Color color))
+				{
+					f.SetValue(c, color);
+					continue;
+				}
 				if (!(f.IsPublic || f.IsDefined(typeof(SerializeField))) || f.IsDefined(typeof(NonSerializedAttribute)) || f.GetValue(c) != null)
 				{
 					continue;
@@ -669,7 +686,8 @@ public static class Scenes
 			Rows(army.fameShop, offer.ToLower() + "ElementPrefab", 200, 0);
 		}
 		Field<Button>(army.fameShop, "orderButton").onClick.AddListener(army.fameShop.OnOrderClick);
-		Field<Button>(army.fameShop, "orderButton").transform.localPosition = new Vector3(0, -300, 0);
+		Field<Button>(army.fameShop, "orderButton").transform.localPosition = new Vector3(0, -350, 0);
+		Place(army.fameShop, "shopFreeReputation", 0, 100, 100, 40);
 		Template<UI.Camp2D.Army.CorpsContent.DivisionElement>(army.corpsContent, "divisionPrefab");
 		var division = army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionElement>(true);
 		Template<UI.Camp2D.Army.CorpsContent.BrigadeElement>(division, "brigadePrefab");
@@ -679,10 +697,26 @@ public static class Scenes
 		Field<GameObject>(newBrigade, "lockedState").AddComponent<UI.Camp2D.Army.CorpsContent.NewBrigade.LockedState>();
 		Field<GameObject>(newBrigade, "lockedState").AddComponent<Image>();
 		Rows(army.corpsContent, "divisionPrefab", -900, 150, 600);
+		// The corps' divisions share the screen's width: 600 each while they fit, all narrower alike past that.
+		Field<Transform>(army.corpsContent, "divisionPrefab").GetComponent<LayoutElement>().minWidth = 0;
+		((RectTransform)Field<Transform>(army.corpsContent, "divisionPrefab").parent).sizeDelta = new Vector2(1800, 100);
 		Rows(division, "brigadePrefab", 0, 0, 100);
-		newBrigade.gameObject.AddComponent<LayoutElement>().preferredWidth = 100;
-		division.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>(true).gameObject.AddComponent<LayoutElement>().preferredWidth = 100;
+		// A division's brigades, its header and its new brigade share its width likewise: 100 each while they fit, each one's
+		// parts across its whole width.
+		foreach (Component tile in new Component[] { Field<Transform>(division, "brigadePrefab"), newBrigade, division.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>(true) })
+		{
+			LayoutElement size = tile.GetComponent<LayoutElement>() ?? tile.gameObject.AddComponent<LayoutElement>();
+			size.minWidth = 0;
+			size.preferredWidth = 100;
+			foreach (RectTransform part in tile.transform)
+			{
+				part.anchorMin = new Vector2(0, part.anchorMin.y);
+				part.anchorMax = new Vector2(1, part.anchorMax.y);
+				part.sizeDelta = new Vector2(0, part.sizeDelta.y);
+			}
+		}
 		typeof(UI.Camp2D.Army.CorpsContent.DivisionElement).GetField("createBrigade", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(division, newBrigade);
+		Place(Field<Component>(army.corpsContent, "header"), "corpsName", 0, 70, 100, 20);
 		var supply = army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.SupplyElement>(true);
 		supply.transform.localPosition = new Vector3(300, 150, 0);
 		Button(supply, supply.DecreaseMoney, -200, 0);
@@ -710,6 +744,7 @@ public static class Scenes
 		}
 		Template<UI.Camp2D.Army.BrigadeNew.WeaponState.StockWeaponElement>(army.brigadeNew.weaponState, "weaponPrefab");
 		Rows(army.brigadeNew.weaponState, "weaponPrefab", -300, 250);
+		WeaponParts(army.brigadeNew.weaponState);
 		Field<Button>(army.brigadeNew.weaponState, "applyButton").onClick.AddListener(army.brigadeNew.weaponState.OnApplyClick);
 		Field<Button>(army.brigadeNew.weaponState, "applyButton").transform.localPosition = new Vector3(300, -300, 0);
 		Button(army.brigadeNew.weaponState, army.brigadeNew.weaponState.OnCancelClick, 0, -300);
@@ -730,8 +765,8 @@ public static class Scenes
 		UI.Camp2D.Army.BrigadeInfo.StatsState.SoldiersPanel soldiers = brigadeStats.soldiersPanel;
 		Field<Slider>(soldiers, "soldiersSlider").onValueChanged.AddListener(value => soldiers.UpdateSoldiersText());
 		Toggle rookie = Field<Toggle>(soldiers, "rookieToggle"), veteran = Field<Toggle>(soldiers, "veteranToggle");
-		rookie.onValueChanged.AddListener(on => { veteran.isOn = !on; soldiers.OnLevelChange(); });
-		veteran.onValueChanged.AddListener(on => { rookie.isOn = !on; soldiers.OnLevelChange(); });
+		rookie.onValueChanged.AddListener(on => { veteran.isOn = !on; soldiers.OnLevelChange(); soldiers.SetRookie(); });
+		veteran.onValueChanged.AddListener(on => { rookie.isOn = !on; soldiers.OnLevelChange(); soldiers.SetRookie(); });
 		SoldiersSlider(soldiers, -300, -180);
 		Place(soldiers, "rookieToggle", -50, -80, 80, 40);
 		Place(soldiers, "veteranToggle", 50, -80, 80, 40);
@@ -768,6 +803,7 @@ public static class Scenes
 		Button(dismiss, dismiss.OnCancelClick, 150, -150);
 		Template<UI.Camp2D.Army.BrigadeInfo.WeaponState.StockWeaponElement>(army.brigadeInfo.weaponState, "weaponPrefab");
 		Rows(army.brigadeInfo.weaponState, "weaponPrefab", -300, 250);
+		WeaponParts(army.brigadeInfo.weaponState);
 		Field<Button>(army.brigadeInfo.weaponState, "applyButton").transform.localPosition = new Vector3(300, -300, 0);
 		Button(army.brigadeInfo.weaponState, army.brigadeInfo.weaponState.OnCancelClick, 0, -300);
 		Template<UI.Camp2D.Army.BrigadeInfo.InfoState.BattleElement>(Field<Component>(army.brigadeInfo, "infoState"), "battleElement");
@@ -779,10 +815,8 @@ public static class Scenes
 				var select = (UI.Shared.SelectOfficer.RootController)Part(typeof(UI.Shared.SelectOfficer.RootController), state.transform, 2);
 				Template(typeof(UI.Shared.SelectOfficer.RootController).Assembly.GetType("UI.Shared.SelectOfficer.ReserveElement"), select, "reserveOfficerPrefab");
 				Template(typeof(UI.Shared.SelectOfficer.RootController).Assembly.GetType("UI.Shared.SelectOfficer.AcademyElement"), select, "academyOfficerPrefab");
-				Rows(select, "reserveOfficerPrefab", -800, 250);
-				Rows(select, "academyOfficerPrefab", -800, 250);
-				Field<RectTransform>(select, "reserveOfficerPrefab").gameObject.AddComponent<Image>();
-				Field<RectTransform>(select, "academyOfficerPrefab").gameObject.AddComponent<Image>();
+				Rows(select, "reserveOfficerPrefab", -800, 0);
+				Rows(select, "academyOfficerPrefab", -800, 0);
 				Field<Component>(select, "currentOfficerPanel").transform.localPosition = new Vector3(-200, 0, 0);
 				Button apply = Field<Button>(select, "applyButton");
 				apply.interactable = false;
@@ -799,6 +833,14 @@ public static class Scenes
 		Rows(armory.armoryPanel, "weaponPrefab", -800, -150);
 		armory.actioPanel.transform.localPosition = new Vector3(400, 0, 0);
 		Field<Button>(armory.actioPanel, "sellBuyButton").transform.localPosition = new Vector3(0, -150, 0);
+		// Its weapon, the count with the slider between dec and inc, the cost and the trade's name one under another above the button.
+		string[] parts = { "weaponNameText", "weaponTypeText", "countText", "countSlider", "costText", "sellBuyText" };
+		for (int i = 0; i < parts.Length; i++)
+		{
+			Place(armory.actioPanel, parts[i], 0, 160 - i * 40, 200, 30);
+		}
+		Place(armory.actioPanel, "decButton", -140, 40, 40, 40);
+		Place(armory.actioPanel, "incButton", 140, 40, 40, 40);
 		Field<Slider>(armory.actioPanel, "countSlider").onValueChanged.AddListener(value => armory.actioPanel.UpdateCount());
 		Field<Button>(armory.actioPanel, "sellBuyButton").onClick.AddListener(armory.actioPanel.OnSellBuyClick);
 		armory.infantryButton.onClick.AddListener(armory.OnInfantryClick);
@@ -821,7 +863,6 @@ public static class Scenes
 		pages.career = CampPage<UI.Camp2D.Career.RootController>(root);
 		var battles = pages.career.GetComponentInChildren<UI.Camp2D.Career.BattleStats>(true);
 		Template<UI.Camp2D.Career.BattleElement>(battles, "elementPrefab");
-		Field<Transform>(battles, "elementPrefab").gameObject.AddComponent<Image>();
 		Rows(battles, "elementPrefab", -600, 350, 200);
 		var ribbons = (UI.Camp2D.Career.RibbonPanel)Part(typeof(UI.Camp2D.Career.RibbonPanel), pages.career.transform);
 		Template<UI.Camp2D.Career.RibbonElement>(ribbons, "ribbonPrefab");
@@ -834,6 +875,7 @@ public static class Scenes
 			var element = Field<UI.Camp2D.Career.StatElement>(stats, skill.ToLower());
 			element.transform.localPosition = new Vector3(-600 + Array.IndexOf(skills, skill) * 200, 0, 0);
 			Field<Button>(element, "decButton").transform.localPosition = new Vector3(0, -120, 0);
+			Place(element, "valueText", 0, 80, 100, 30);
 			Wire(element.gameObject.AddComponent(hints[Array.IndexOf(skills, skill)]), element.transform);
 			Field<Button>(element, "incButton").onClick.AddListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), stats, "Inc" + skill));
 			Field<Button>(element, "decButton").onClick.AddListener((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), stats, "Dec" + skill));
@@ -889,7 +931,8 @@ public static class Scenes
 		{
 			var header = (UI.Camp2D.StaticContent.PageHeaderButton)Part(typeof(UI.Camp2D.StaticContent.PageHeaderButton), ui.staticContent.transform);
 			header.name = page.ToString();
-			header.transform.localPosition = new Vector3(-300 + (int)page * 200, 480, 0);
+			header.transform.localPosition = new Vector3(-300 + (int)page * 200, 500, 0);
+			((RectTransform)header.transform).sizeDelta = new Vector2(180, 60);
 			header.gameObject.AddComponent<Image>();
 			typeof(UI.Camp2D.StaticContent.PageHeaderButton).GetField("page", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(header, page);
 		}
@@ -902,8 +945,8 @@ public static class Scenes
 			time.rankSouth[i] = Resources.Load<Sprite>("GUI/Ranks/South" + i);
 		}
 		time.difficultyLevel.gameObject.AddComponent<DifficultyHint>();
-		time.difficultyLevel.transform.localPosition = new Vector3(-900, 510, 0);
-		time.difficultyLevel.rectTransform.sizeDelta = new Vector2(60, 60);
+		time.difficultyLevel.transform.localPosition = new Vector3(-935, 510, 0);
+		time.difficultyLevel.rectTransform.sizeDelta = new Vector2(40, 40);
 		// The adviser: its advices, each shown by the part of the camp that it speaks of, in the advice panel above a
 		// blocker; the panel's close button hides it.
 		var advicer = new GameObject("AdviceManagerCamp");
@@ -1120,13 +1163,17 @@ public static class Scenes
 	}
 
 	/// <summary>Sets the list at the place given and lays its rows (copies of the template in the field), each as wide as given
-	/// whatever their number, side by side from there.</summary>
+	/// whatever their number and taking the pointer over its whole width, side by side from there.</summary>
 	static void Rows(Component list, string template, float x, float y, float width = 120)
 	{
 		list.transform.localPosition = new Vector3(x, y, 0);
 		Transform row = Field<Transform>(list, template);
 		LayoutElement size = row.gameObject.AddComponent<LayoutElement>();
 		size.minWidth = size.preferredWidth = width;
+		if (row.GetComponent<Graphic>() == null)
+		{
+			row.gameObject.AddComponent<Image>();
+		}
 		var rows = (RectTransform)row.parent;
 		if (rows.GetComponent<HorizontalLayoutGroup>() == null)
 		{
@@ -1142,6 +1189,15 @@ public static class Scenes
 		var rect = (RectTransform)Field<Component>(panel, field).transform;
 		rect.localPosition = new Vector3(x, y, 0);
 		rect.sizeDelta = new Vector2(width, height);
+	}
+
+	/// <summary>A brigade page's weapon list: the current weapon's panel, the count and the cost side by side below its rows,
+	/// under the corps' tiles.</summary>
+	static void WeaponParts(Component weapons)
+	{
+		Place(weapons, "currentWeaponPanel", -150, -220, 100, 80);
+		Place(weapons, "weaponCount", 0, -220, 100, 40);
+		Place(weapons, "weaponCost", 150, -220, 100, 40);
 	}
 
 	/// <summary>A brigade page's soldiers panel at the place given: its slider counts whole guns (a battery's) or soldiers, and
