@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using GOAP;
 using UI.Battle.Window.BattleEnd;
@@ -133,44 +134,77 @@ public class BattleEndTests : EngineTest
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
-	/// <summary>The Confederate guns' volley, its last tenth of a second of aiming run at five thousand frames a second, draws
-	/// its muzzle flash and then its hits; each effect is removed once its frames have played, and the battle runs on to its
-	/// end, where the battle-end window opens.</summary>
+	/// <summary>At sixty frames a second the Union guns, ordered back, draw the Confederate guns' shells: a volley's muzzle
+	/// flashes come over several frames; each drawn effect moves on through its clip by one frame's game time a frame, so
+	/// that it holds each clip frame for its frame time; each shell's hit comes when its trail arrives, give or take the
+	/// shell's scatter. Each effect is removed once its frames have played, and the battle runs on to its end, where the
+	/// battle-end window opens.</summary>
 	[Fact]
 	public void AVolleysShotAndHitsAreDrawnAndRemovedAndTheBattleRunsOnToItsEnd()
 	{
 		UnityEngine.Random.InitState(1);
 		BattleRunTests.StartShiloh();
-		UnitModel guns = BattleRunTests.Units().Single(unit => unit.side == ESide.South && unit.kind == EUnitKind.Artillery);
-		RunUntil(() => guns.flags[(int)EUnitState.Reloading] && guns.ReloadTime > guns.ReloadDuration - 2f, 400);
-		for (int i = 0; i < 1000 && (guns.flags[(int)EUnitState.Reloading] || !guns.isAiming || guns.aimingTime < guns.aimingDuration - 0.1f); i++)
-		{
-			Frames(1);
-		}
+		Frames(10);
+		UnitModel guns = BattleRunTests.Units().Single(unit => unit.side == ESide.North && unit.kind == EUnitKind.Artillery);
+		UnitModel enemyGuns = BattleRunTests.Units().Single(unit => unit.side == ESide.South && unit.kind == EUnitKind.Artillery);
+		CampaignCourseTests.Select(guns);
+		CampaignCourseTests.MoveTo(guns.Position + (guns.Position - enemyGuns.Position).normalized * 200f);
 		EffectsRenderer effects = EffectsRenderer.instance;
-		var drawn = new System.Collections.Generic.HashSet<GameObject>();
-		for (int i = 0; i < 4000 && (drawn.Count < 2 || drawn.Any(effect => effect.activeSelf)); i++)
+		IEnumerable<object> Listed(object owner, string items, string count) => Scenes.Field<Array>(owner, items).Cast<object>().Take(Scenes.Field<int>(owner, count));
+		EffectRenderer Of(EntityTextureAnimation animation) => animation.rendererID < 0 ? null : Scenes.Field<EffectRenderer[]>(effects, "renderers")[animation.rendererID];
+		var drawn = new HashSet<GameObject>();
+		var arrivals = new Dictionary<Vector3, float>();
+		var shown = new Dictionary<object, int>();
+		var flashTimes = new HashSet<float>();
+		var flying = new HashSet<object>();
+		var hitsAfterArrival = new List<float>();
+		while (RuntimeVars.time < 60f)
 		{
-			if (effects.Artillery.rendererID < 0)
-			{
-				FrameLoop.Step(0.0002f);
-				continue;
-			}
 			Frames(1);
 			drawn.UnionWith(UnityEngine.Object.FindObjectsOfType<MeshFilter>().Where(mesh => mesh.name.StartsWith("Effects_") && mesh.gameObject.activeSelf).Select(mesh => mesh.gameObject));
+			foreach (object trail in Listed(TrailsRenderer.instance, "trails", "trailsCount"))
+			{
+				float length = Scenes.Field<float>(trail, "maxDist");
+				arrivals[Scenes.Field<Vector3>(trail, "sp1") + Scenes.Field<Vector3>(trail, "forward") * length] = Scenes.Field<float>(trail, "startTime") + length / Scenes.Field<float>(trail, "speed");
+			}
+			var listed = new Dictionary<object, int>();
+			foreach (EffectRenderer renderer in Scenes.Field<EffectRenderer[]>(effects, "renderers").Take(Scenes.Field<int>(effects, "renderersCount")))
+			{
+				foreach (object effect in Listed(renderer, "effects", "effectsCount"))
+				{
+					listed[effect] = shown.GetValueOrDefault(effect) + 1;
+					Assert.Equal(listed[effect] * RuntimeVars.deltaTime, Scenes.Field<int>(effect, "frameIndex") * Scenes.Field<float>(effect, "frameTime") + Scenes.Field<float>(effect, "nextFrameTime"), 4);
+					if (renderer == Of(effects.Artillery))
+					{
+						flashTimes.Add(RuntimeVars.time);
+					}
+				}
+			}
+			shown = listed;
+			if (Of(effects.artHitAnimationShell) != null)
+			{
+				var stillFlying = Listed(Of(effects.artHitAnimationShell), "delayedEffects", "delayedEffectsCount").Select(hit => Scenes.Field<object>(hit, "eData")).ToHashSet();
+				foreach (object hit in flying.Except(stillFlying))
+				{
+					Vector3 at = Scenes.Field<Vector3>(hit, "basePos");
+					hitsAfterArrival.Add(RuntimeVars.time - arrivals.Single(arrival => Vector3.Distance(arrival.Key, at) < 0.01f).Value);
+				}
+				flying = stillFlying;
+			}
 		}
-		Assert.True(effects.Artillery.rendererID >= 0);
-		Assert.Contains(new[] { effects.artHitAnimationSolid, effects.artHitAnimationCanister, effects.artHitAnimationShell, effects.artHitAnimationWater }, hit => hit.rendererID >= 0);
-		Assert.True(drawn.Count >= 2);
+		Assert.True(flashTimes.Count > 1 && drawn.Count > 1);
+		Assert.NotEmpty(hitsAfterArrival);
+		float scatter = effects.shellHitsMaxMissDistance / effects.artShellTrailsSpeed + RuntimeVars.deltaTime;
+		Assert.All(hitsAfterArrival, late => Assert.InRange(late, -scatter, scatter));
 		BattleEnd();
 		Assert.All(drawn, effect => Assert.False(effect.activeSelf));
 		Assert.DoesNotContain("Exception", log.ToString());
 	}
 
-	/// <summary>The seed of the battle's chances: with 1 the division's officer is wounded in the melee, with 2 killed.</summary>
+	/// <summary>The seed of the battle's chances: with 2 the division's officer is wounded in the melee, with 1 killed.</summary>
 	[Theory]
-	[InlineData(1, false)]
-	[InlineData(2, true)]
+	[InlineData(2, false)]
+	[InlineData(1, true)]
 	public void EachColumnHeaderSortsItsColumnBothWaysAndAfterTheDivisionsChargeTheOfficersTabListsItsWoundedOrKilledOfficer(int seed, bool killed)
 	{
 		UnityEngine.Random.InitState(seed);

@@ -56,7 +56,8 @@ public class DeploymentTests : EngineTest
 		var ground = new Vector3(-50, 0, -60);
 		float infantryFrom = Vector3.Distance(infantry.Position, ground), cavalryFrom = Vector3.Distance(cavalry.Position, ground);
 		Scenes.Click(RuntimeVars.sceneCamera.WorldToScreenPoint(ground), 1);
-		Frames(100);
+		// On its way the cavalry halts to aim and fire a volley at the Confederate cavalry.
+		Frames(200);
 		Assert.True(Vector3.Distance(infantry.Position, ground) < infantryFrom - 1f);
 		Assert.True(Vector3.Distance(cavalry.Position, ground) < cavalryFrom - 1f);
 

@@ -20,10 +20,10 @@ public class UnitInfoTests : EngineTest
 		return panel.transform.Find(path).GetComponent<Text>().text;
 	}
 
-	/// <summary>The seed of the battle's chances: with 8 the division's officer is wounded in the charge, with 2 killed.</summary>
+	/// <summary>The seed of the battle's chances: with 8 the division's officer is wounded in the charge, with 1 killed.</summary>
 	[Theory]
 	[InlineData(8, "WoundedOfficer")]
-	[InlineData(2, "DeadOfficer")]
+	[InlineData(1, "DeadOfficer")]
 	public void TheSelectedUnitShowsItsMenLossesMoraleAmmunitionAndOfficerAndTheFullInfoItsRankBarsPerksAndWeapon(int seed, string status)
 	{
 		Random.InitState(seed);

@@ -8,7 +8,8 @@
 //   "components": [ { "type": "Namespace.TypeName", "fields": { ... } }, ... ], "children": [ GO, ... ] }.
 //   Every GameObject has a Transform; listing "UnityEngine.Transform" or "UnityEngine.RectTransform" sets its fields
 //   (m_LocalPosition, m_LocalRotation, m_LocalScale; m_AnchorMin, m_AnchorMax, m_SizeDelta, m_Pivot, m_AnchoredPosition).
-//   The root is named after the file unless it gives a name.
+//   The root is named after the file unless it gives a name. A Behaviour's "m_Enabled": false leaves it disabled, as the
+//   editor's unticked box does: it is awoken with its GameObject but gets no OnEnable, Start or Update until enabled.
 // - any other file (<path>.txt, .bytes, .csv, .xml, ..., or a .json that is neither of the above): a TextAsset of its
 //   text or bytes.
 // Field values: numbers, strings and booleans as such; enums by name ("A, B" for flags) or number; vectors, colours,
