@@ -137,8 +137,8 @@ public class BattleEndTests : EngineTest
 	/// <summary>At sixty frames a second the Union guns, ordered back, draw the Confederate guns' shells: a volley's muzzle
 	/// flashes come over several frames; each drawn effect moves on through its clip by one frame's game time a frame, so
 	/// that it holds each clip frame for its frame time; each shell's hit comes when its trail arrives, give or take the
-	/// shell's scatter. Each effect is removed once its frames have played, and the battle runs on to its end, where the
-	/// battle-end window opens.</summary>
+	/// shell's scatter, with the guns' hit sound playing. Each effect and sound is removed once played, and the battle runs on
+	/// to its end, where the battle-end window opens.</summary>
 	[Fact]
 	public void AVolleysShotAndHitsAreDrawnAndRemovedAndTheBattleRunsOnToItsEnd()
 	{
@@ -158,6 +158,7 @@ public class BattleEndTests : EngineTest
 		var flashTimes = new HashSet<float>();
 		var flying = new HashSet<object>();
 		var hitsAfterArrival = new List<float>();
+		var heard = new HashSet<GameObject>();
 		while (RuntimeVars.time < 60f)
 		{
 			Frames(1);
@@ -188,12 +189,17 @@ public class BattleEndTests : EngineTest
 				{
 					Vector3 at = Scenes.Field<Vector3>(hit, "basePos");
 					hitsAfterArrival.Add(RuntimeVars.time - arrivals.Single(arrival => Vector3.Distance(arrival.Key, at) < 0.01f).Value);
+					AudioSource[] sounds = UnityEngine.Object.FindObjectsOfType<AudioSource>().Where(source => source.isPlaying && source.clip.name == "ArtilleryHit").ToArray();
+					Assert.NotEmpty(sounds);
+					heard.UnionWith(sounds.Where(source => Vector3.Distance(source.transform.position, at) < 0.01f).Select(source => source.gameObject));
 				}
 				flying = stillFlying;
 			}
 		}
 		Assert.True(flashTimes.Count > 1 && drawn.Count > 1);
 		Assert.NotEmpty(hitsAfterArrival);
+		Assert.NotEmpty(heard);
+		drawn.UnionWith(heard);
 		float scatter = effects.shellHitsMaxMissDistance / effects.artShellTrailsSpeed + RuntimeVars.deltaTime;
 		Assert.All(hitsAfterArrival, late => Assert.InRange(late, -scatter, scatter));
 		BattleEnd();
