@@ -135,4 +135,41 @@ public class MissionTests : EngineTest
 		AssertPoints(points, MapPoint.ObjectivesManager.instance.activePoints, 3f);
 		Assert.DoesNotContain("Exception", loaded);
 	}
+
+	/// <summary>Bull Run as the Confederates from the historical battles: the corps' supply retreats late on the first day, so that
+	/// it stands outside the field at the day's end; at the second day's Start its spawn point brings it in by a reinforcement,
+	/// and the battle goes on.</summary>
+	[Fact]
+	public void BullRunsSecondDayStartsWithAUnitThatStoodOutsideTheFieldAtTheFirstDaysEnd()
+	{
+		MainMenuUIController menu = Scenes.BootToMainMenu();
+		Scenes.Click(menu.rightPanel.contentGO.transform.Find("HistoricalBattle"));
+		Scenes.Click(menu.pages.chooseHistoricalBattle.GetComponentsInChildren<UIPage_MainMenu_ChooseHistoricalBattle_SceneElement>()[0]);
+		Scenes.Click(Scenes.Field<Button>(menu.pages.chooseHistoricalBattle, "continueButton"));
+		Scenes.Click(Scenes.Field<Button>(menu.pages.chooseSideBasic, "southButton"));
+		Scenes.Click(menu.pages.chooseDifficultyBasic.transform.Find("OnNormalClick"));
+		Scenes.WaitForLoad(() => BattleUI != null);
+		Random.InitState(23);
+		Scenes.Click(BattleUI.pages.deploy.transform.Find("Start"));
+		UnitModel supply = BattleRunTests.Units().Single(unit => unit.side == ESide.South && unit.kind == EUnitKind.Supply);
+		RunUntil(() => BattleLogic.instance.BattleTime >= new System.DateTime(1861, 7, 21, 6, 16, 20), 400);
+		CampaignCourseTests.Select(supply);
+		CampaignStartTests.Press(UserControlsController.currentConfig.retreat);
+		RunUntil(() => BattleUI.windowsController.CurrentWindow != null, 400);
+		Assert.Same(BattleUI.windows.missionFinished, BattleUI.windowsController.CurrentWindow);
+		Assert.True(supply.IsAlive && !supply.InBounds);
+
+		Scenes.Click(BattleUI.windows.missionFinished);
+		Scenes.WaitForLoad(() => BattleUI != null && BattleUI.CurrentPage == BattleUIController.EPage.Deploy);
+		int morning = log.ToString().Length;
+		Scenes.Click(BattleUI.pages.deploy.transform.Find("Start"));
+		Frames(30);
+		Assert.Equal(BattleUIController.EPage.General, BattleUI.CurrentPage);
+		Assert.Equal(5f, BattleLogic.instance.GameSpeed);
+		// It comes back onto the field from where it stood.
+		UnitModel back = BattleRunTests.Units().Single(unit => unit.id == supply.id);
+		RunUntil(() => back.InBounds, 100);
+		Assert.True(back.InBounds);
+		Assert.DoesNotContain("Exception", log.ToString().Substring(morning));
+	}
 }
