@@ -94,6 +94,9 @@ public class CampArmyTests : EngineTest
 		Assert.Equal(6, content.GetComponentInChildren<Tiles.DivisionElement>().Division.units.Count);
 		Component[] tiles = content.GetComponentsInChildren<MonoBehaviour>().Where(tile => tile is Tiles.BrigadeElement || tile is Tiles.DivisionHeader || tile is Tiles.NewBrigade.NormalState).ToArray();
 		Assert.Equal(9, tiles.Length);
+		// The division's header stands first, then its brigades, then its new brigade.
+		Tiles.DivisionElement division = content.GetComponentInChildren<Tiles.DivisionElement>();
+		Assert.Equal(new[] { typeof(Tiles.DivisionHeader) }.Concat(Enumerable.Repeat(typeof(Tiles.BrigadeElement), 6)).Append(typeof(Tiles.NewBrigade.NormalState)), tiles.Where(tile => tile.GetComponentInParent<Tiles.DivisionElement>() == division).OrderBy(tile => tile.transform.position.x).Select(tile => tile.GetType()));
 		foreach (var (x, y) in new[] { (0.03f, 0.5f), (0.97f, 0.5f), (0.5f, 0.03f), (0.5f, 0.97f) })
 		{
 			foreach (Component tile in tiles)

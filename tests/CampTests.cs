@@ -53,14 +53,22 @@ public class CampTests : EngineTest
 		Assert.Equal(inShop - 30, Player.GetShopCount(smoothbore));
 		Scenes.Click(armory.artilleryButton);
 		Scenes.Click(Row<UI.Camp2D.Armory.ShopWeaponElement>(armory.shopPanel, e => e.Weapon.template.name == "RifledGun"));
-		// Three rifled guns at 300 cost more than the 700 left: the cost shows in the disabled colour.
+		// The count by + and −: three rifled guns at 300 cost more than the 700 left, and the cost shows in the disabled colour.
 		Text cost = Scenes.Field<Text>(armory.actioPanel, "costText");
-		count.value = 3;
+		Button inc = Scenes.Field<Button>(armory.actioPanel, "incButton");
+		for (int i = 0; i < 4; i++)
+		{
+			Scenes.Click(inc);
+		}
+		Scenes.Click(Scenes.Field<Button>(armory.actioPanel, "decButton"));
+		Assert.Equal(3, count.value);
+		Assert.Equal(("3", "900"), (Scenes.Field<Text>(armory.actioPanel, "countText").text, cost.text));
 		Assert.False(trade.interactable);
 		Assert.Equal(Scenes.Field<Color>(armory.actioPanel, "disabledTextColor"), cost.color);
 		Scenes.Click(trade);
 		Assert.Equal(700, Player.Gold);
-		count.value = 2;
+		Scenes.Click(Scenes.Field<Button>(armory.actioPanel, "decButton"));
+		Assert.True(trade.interactable);
 		Assert.Equal(Scenes.Field<Color>(armory.actioPanel, "normalTextColor"), cost.color);
 		Assert.NotEqual(Scenes.Field<Color>(armory.actioPanel, "disabledTextColor"), cost.color);
 		Assert.Equal(1f, cost.color.a);

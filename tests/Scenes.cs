@@ -690,8 +690,11 @@ public static class Scenes
 		Place(army.fameShop, "shopFreeReputation", 0, 100, 100, 40);
 		Template<UI.Camp2D.Army.CorpsContent.DivisionElement>(army.corpsContent, "divisionPrefab");
 		var division = army.corpsContent.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionElement>(true);
+		// Its header first, then its brigades and its new brigade in a row of their own, which the division orders from its start.
+		Transform brigades = Rect("Brigades", division.transform, Vector2.zero, new Vector2(600, 100)).transform;
 		Template<UI.Camp2D.Army.CorpsContent.BrigadeElement>(division, "brigadePrefab");
-		var newBrigade = (UI.Camp2D.Army.CorpsContent.NewBrigade.RootController)Part(typeof(UI.Camp2D.Army.CorpsContent.NewBrigade.RootController), division.transform, 3);
+		Field<Transform>(division, "brigadePrefab").SetParent(brigades, false);
+		var newBrigade = (UI.Camp2D.Army.CorpsContent.NewBrigade.RootController)Part(typeof(UI.Camp2D.Army.CorpsContent.NewBrigade.RootController), brigades, 3);
 		Field<GameObject>(newBrigade, "normalState").AddComponent<UI.Camp2D.Army.CorpsContent.NewBrigade.NormalState>();
 		Field<GameObject>(newBrigade, "normalState").AddComponent<Image>();
 		Field<GameObject>(newBrigade, "lockedState").AddComponent<UI.Camp2D.Army.CorpsContent.NewBrigade.LockedState>();
@@ -701,7 +704,8 @@ public static class Scenes
 		Field<Transform>(army.corpsContent, "divisionPrefab").GetComponent<LayoutElement>().minWidth = 0;
 		((RectTransform)Field<Transform>(army.corpsContent, "divisionPrefab").parent).sizeDelta = new Vector2(1800, 100);
 		Rows(division, "brigadePrefab", 0, 0, 100);
-		// A division's brigades, its header and its new brigade share its width likewise: 100 each while they fit, each one's
+		division.gameObject.AddComponent<HorizontalLayoutGroup>();
+		// A division's header, its brigades and its new brigade share its width likewise: 100 each while they fit, each one's
 		// parts across its whole width.
 		foreach (Component tile in new Component[] { Field<Transform>(division, "brigadePrefab"), newBrigade, division.GetComponentInChildren<UI.Camp2D.Army.CorpsContent.DivisionHeader>(true) })
 		{
@@ -727,6 +731,7 @@ public static class Scenes
 		UI.Camp2D.Army.BrigadeNew.StatsState.RootController newStats = army.brigadeNew.statsState;
 		Field<Slider>(newStats.soldiersPanel, "soldiersSlider").onValueChanged.AddListener(value => newStats.soldiersPanel.UpdateSoldiersText());
 		SoldiersSlider(newStats.soldiersPanel, 0, 0);
+		Costs(newStats.createPanel);
 		Field<Button>(newStats.createPanel, "createButton").onClick.AddListener(newStats.OnCreateClick);
 		Field<Button>(newStats.createPanel, "createButton").transform.localPosition = new Vector3(0, -300, 0);
 		newStats.weaponPanel.transform.localPosition = new Vector3(-150, 250, 0);
@@ -770,14 +775,8 @@ public static class Scenes
 		SoldiersSlider(soldiers, -300, -180);
 		Place(soldiers, "rookieToggle", -50, -80, 80, 40);
 		Place(soldiers, "veteranToggle", 50, -80, 80, 40);
-		Place(soldiers, "soldiersCountText", -60, 65, 80, 20);
-		Place(soldiers, "maxCountText", 60, 65, 80, 20);
-		Place(soldiers, "soldiersLabel", 0, 90, 200, 20);
-		Place(soldiers, "kindImage", 0, 130, 40, 40);
 		brigadeStats.statsPanel.transform.localPosition = new Vector3(150, 0, 0);
-		Place(brigadeStats.upgradePanel, "createCostGold", -100, -200, 100, 40);
-		Place(brigadeStats.upgradePanel, "horseIcon", 0, -200, 40, 40);
-		Place(brigadeStats.upgradePanel, "createCostRecruits", 100, -200, 100, 40);
+		Costs(brigadeStats.upgradePanel);
 		Field<Button>(brigadeStats.upgradePanel, "applyButton").onClick.AddListener(brigadeStats.OnApplyClick);
 		Field<Button>(brigadeStats.upgradePanel, "applyButton").transform.localPosition = new Vector3(0, -300, 0);
 		Field<Button>(brigadeStats.upgradePanel, "cancelButton").onClick.AddListener(brigadeStats.OnCancelClick);
@@ -841,6 +840,7 @@ public static class Scenes
 		}
 		Place(armory.actioPanel, "decButton", -140, 40, 40, 40);
 		Place(armory.actioPanel, "incButton", 140, 40, 40, 40);
+		SliderButtons(armory.actioPanel, Field<Slider>(armory.actioPanel, "countSlider"));
 		Field<Slider>(armory.actioPanel, "countSlider").onValueChanged.AddListener(value => armory.actioPanel.UpdateCount());
 		Field<Button>(armory.actioPanel, "sellBuyButton").onClick.AddListener(armory.actioPanel.OnSellBuyClick);
 		armory.infantryButton.onClick.AddListener(armory.OnInfantryClick);
@@ -861,6 +861,9 @@ public static class Scenes
 		Field<Button>(barracks.actioPanel, "sellBuyButton").transform.localPosition = new Vector3(0, -150, 0);
 		Field<Button>(barracks.actioPanel, "sellBuyButton").onClick.AddListener(barracks.actioPanel.OnSellBuyClick);
 		pages.career = CampPage<UI.Camp2D.Career.RootController>(root);
+		var careerHeader = pages.career.GetComponentInChildren<UI.Camp2D.Career.Header>(true);
+		Place(careerHeader, "genName", -200, 440, 300, 30);
+		Place(careerHeader, "reputationValue", 100, 440, 100, 30);
 		var battles = pages.career.GetComponentInChildren<UI.Camp2D.Career.BattleStats>(true);
 		Template<UI.Camp2D.Career.BattleElement>(battles, "elementPrefab");
 		Rows(battles, "elementPrefab", -600, 350, 200);
@@ -924,6 +927,13 @@ public static class Scenes
 		CampMenu(ui.menu);
 		Field<Button>(ui.staticContent.resPanel, "fameShopButton").onClick.AddListener(ui.staticContent.resPanel.OnFameShopClick);
 		Field<Button>(ui.staticContent.resPanel, "fameShopButton").transform.localPosition = new Vector3(800, 480, 0);
+		// The gold, recruits and reputation along the bottom right, left of the mode selector.
+		Place(ui.staticContent.resPanel, "goldCountText", 350, -500, 100, 30);
+		foreach (var (counter, text, x) in new[] { ("recruits", "recruitsCountText", 460), ("reputation", "reputationValue", 570) })
+		{
+			Place(ui.staticContent.resPanel, counter, x, -500, 100, 30);
+			Place(Field<Component>(ui.staticContent.resPanel, counter), text, 0, 0, 100, 30);
+		}
 		ui.staticContent.modeSelector.gameObject.SetActive(false);
 		ui.staticContent.battleStartPanel.gameObject.SetActive(false);
 		ui.staticContent.modeSelector.transform.localPosition = ui.staticContent.battleStartPanel.transform.localPosition = new Vector3(800, -480, 0);
@@ -947,6 +957,11 @@ public static class Scenes
 		time.difficultyLevel.gameObject.AddComponent<DifficultyHint>();
 		time.difficultyLevel.transform.localPosition = new Vector3(-935, 510, 0);
 		time.difficultyLevel.rectTransform.sizeDelta = new Vector2(40, 40);
+		// The side's flag, the year, the date and the stage along the bottom left.
+		Place(time, "sideFlag", -935, -500, 40, 40);
+		Place(time, "yearText", -860, -500, 100, 30);
+		Place(time, "dayAndMonthText", -740, -500, 120, 30);
+		Place(time, "stageDescription", -520, -500, 300, 30);
 		// The adviser: its advices, each shown by the part of the camp that it speaks of, in the advice panel above a
 		// blocker; the panel's close button hides it.
 		var advicer = new GameObject("AdviceManagerCamp");
@@ -1200,16 +1215,35 @@ public static class Scenes
 		Place(weapons, "weaponCost", 150, -220, 100, 40);
 	}
 
-	/// <summary>A brigade page's soldiers panel at the place given: its slider counts whole guns (a battery's) or soldiers, and
-	/// its dec and inc buttons, either side of it, step the slider down and up by one, a hold repeating.</summary>
+	/// <summary>A brigade page's soldiers panel at the place given: its slider counts whole guns (a battery's) or soldiers, its
+	/// dec and inc buttons are either side of it, and its count, maximum, label and kind image above it.</summary>
 	static void SoldiersSlider(Component panel, float x, float y)
 	{
 		panel.transform.localPosition = new Vector3(x, y, 0);
 		Slider slider = Field<Slider>(panel, "soldiersSlider");
 		slider.wholeNumbers = true;
+		Place(panel, "decButton", -80, 0, 40, 40);
+		Place(panel, "incButton", 80, 0, 40, 40);
+		SliderButtons(panel, slider);
+		Place(panel, "soldiersCountText", -60, 65, 80, 20);
+		Place(panel, "maxCountText", 60, 65, 80, 20);
+		Place(panel, "soldiersLabel", 0, 90, 200, 20);
+		Place(panel, "kindImage", 0, 130, 40, 40);
+	}
+
+	/// <summary>A brigade page's cost in gold, the horse for a cavalry's and the cost in recruits, side by side above its button.</summary>
+	static void Costs(Component panel)
+	{
+		Place(panel, "createCostGold", -100, -200, 100, 40);
+		Place(panel, "horseIcon", 0, -200, 40, 40);
+		Place(panel, "createCostRecruits", 100, -200, 100, 40);
+	}
+
+	/// <summary>The panel's dec and inc buttons step the slider down and up by one, a hold repeating.</summary>
+	static void SliderButtons(Component panel, Slider slider)
+	{
 		foreach (string button in new[] { "decButton", "incButton" })
 		{
-			Place(panel, button, button == "decButton" ? -80 : 80, 0, 40, 40);
 			var step = Field<Button>(panel, button).gameObject.AddComponent<UI.Element.SliderButton>();
 			typeof(UI.Element.SliderButton).GetField("slider", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(step, slider);
 			typeof(UI.Element.SliderButton).GetField("deltaValue", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(step, button == "decButton" ? -1f : 1f);
