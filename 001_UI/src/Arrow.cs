@@ -451,6 +451,22 @@ public class Arrow
             index += 2;
         }
         
+        offs = normal.normalized * 6.25f;
+        vert[index] = new Vector3(p1.x - offs.x + pathOffset.x, 0, p1.y - offs.y + pathOffset.y);
+        vert[index + 1] = new Vector3(p1.x + offs.x + pathOffset.x, 0, p1.y + offs.y + pathOffset.y);
+        TerrainController.instance.AdjustHeight(ref vert[index]);
+        TerrainController.instance.AdjustHeight(ref vert[index + 1]);
+        var xLast = distances[points.Count - 1] / 20f;
+        uv[index] = new Vector2(xLast, 1f);
+        uv[index + 1] = new Vector2(xLast, 0f);
+
+        triangles[ind++] = index - 2;
+        triangles[ind++] = index;
+        triangles[ind++] = index - 1;
+        triangles[ind++] = index - 1;
+        triangles[ind++] = index;
+        triangles[ind++] = index + 1;
+
         System.Array.Clear(triangles, ind, triangles.Length - ind);
 
         normalMaterial.SetFloat("_Alpha", maxAlpha);
