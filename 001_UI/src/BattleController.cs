@@ -221,18 +221,19 @@ public class BattleController
                     // straight to oldUnits.
                     for (int j = division.units.Count - 1; j >= 0; j--)
                     {
-                        AddBrigade(division.units[j], oldUnits, tempUnits);
+                        if (((DivisionModelInitData)lastDivision.initData).Contains(division.units[j]))
+                            AddBrigade(division.units[j], oldUnits, tempUnits);
                     }
                 }
                 // For brigades already inside the previous division, only their scouts are handled
-                // here. Brigades that joined since then are added one by one.
+                // here, unless the loop above already did so. Brigades that joined since then are added one by one.
                 for (int j = division.units.Count - 1; j >= 0; j--)
                 {
                     var id = division.units[j];
                     var brigade = ((DivisionModelInitData)lastDivision.initData).GetBrigade(id);
                     if (brigade != null)
                     {
-                        if (brigade.scoutId != uint.MaxValue && !brigade.canCreateScout)
+                        if (brigade.scoutId != uint.MaxValue && !brigade.canCreateScout && (!lastDivision.isAlive || lastDivision.initData.IsCaptured))
                             AddScout(brigade.scoutId, oldUnits, newUnits);
                     }
                     else
