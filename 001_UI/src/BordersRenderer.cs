@@ -46,6 +46,7 @@ public class BordersRenderer : IDotsRenderer
         currentMesh.MarkDynamic();
         currentMesh.Clear();
         currentMesh.bounds = TerrainModifiersManager.instance.gameBounds;
+        numFiledIndexes = 0;
     }
 
     /// <summary>
