@@ -348,7 +348,9 @@ namespace BugReporter.BugReporterShared
 
                 // WriteTo copies the whole buffer regardless of Position. content is closed
                 // afterwards and cannot be reused.
-                content.WriteTo(temp.EndGetRequestStream(iar));
+                var requestStream = temp.EndGetRequestStream(iar);
+                content.WriteTo(requestStream);
+                requestStream.Close();
                 content.Close();
 
                 temp.BeginGetResponse(GetResponseAFCallback, temp);
