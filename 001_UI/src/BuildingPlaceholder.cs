@@ -39,6 +39,7 @@ public class BuildingPlaceholder : MonoBehaviour {
 
 	private Material mat;
 	private Color lastColor;
+	private Mesh sourceMesh;
 
 	[HideInInspector]
 	public float alphaClip = 0.5f;
@@ -56,6 +57,7 @@ public class BuildingPlaceholder : MonoBehaviour {
 		mat.SetFloat("_AlphaClip", alphaClip);
 		mat.mainTexture.mipMapBias = -1f;
 
+		sourceMesh = GetComponent<MeshFilter>().sharedMesh;
 		GetComponent<MeshFilter>().sharedMesh = BuildMesh();
 		MonoBehaviourSingleton<TerrainModifiersManager>.instance.AddBuilding(this);
 		MonoBehaviourSingleton<TerrainModifiersManager>.instance.ConfigureLightmapFor(mat);
@@ -174,7 +176,7 @@ public class BuildingPlaceholder : MonoBehaviour {
 			var pos = transform.position;
 
 			MeshFilter meshFilter = GetComponent<MeshFilter>();
-			var srcMesh = meshFilter.sharedMesh;
+			var srcMesh = sourceMesh != null ? sourceMesh : meshFilter.sharedMesh;
 
 			var verts = srcMesh.vertices;
 
