@@ -85,6 +85,8 @@ public class CampaignController
 				for( var i = 0; i < length; ++i )
 					medalRewards[ i ] = new CampaignSettings.MedalRewardElement( settings.medalRewardSettings[ i ] );
 			}
+			else
+				medalRewards = new CampaignSettings.MedalRewardElement[ 0 ];
 
 			// Each new campaign draws its seed from Unity's global random state.
 			randomSeed = (int)( Random.value * 2147483647f );
