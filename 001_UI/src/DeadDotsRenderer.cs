@@ -79,7 +79,7 @@ public class DeadDotsRenderer
         dotsRendererVerts[index + 1].y = resY + soldierBParams[4] * uOffset;
         dotsRendererVerts[index + 1].z = z + soldierBParams[5] * uOffset;
         dotsRendererVerts[index + 2].x = x + soldierBParams[6] * rOffset;
-        dotsRendererVerts[index + 2].y = d.altitude + soldierBParams[7] * dOffset;
+        dotsRendererVerts[index + 2].y = resY + soldierBParams[7] * dOffset;
         dotsRendererVerts[index + 2].z = z + soldierBParams[8] * dOffset;
         dotsRendererVerts[index + 3].x = x + soldierBParams[9] * lOffset;
         dotsRendererVerts[index + 3].y = resY + soldierBParams[10] * dOffset;
