@@ -153,7 +153,8 @@ public class DivisionTemplate : UnitTemplate
 		for (int i = brigades.Length - 1; i >= 0; i--)
 		{
 			BrigadeTemplate brigade = brigades[i];
-			brigade.SaveInCamp();
+			if (brigade != null)
+				brigade.SaveInCamp();
 		}
 	}
 
@@ -164,7 +165,7 @@ public class DivisionTemplate : UnitTemplate
 		for (int i = brigades.Length - 1; i >= 0; i--)
 		{
 			var brigade = brigades[i];
-			if (brigade.Contains(strID))
+			if (brigade != null && brigade.Contains(strID))
 			{
 				return true;
 			}
@@ -180,7 +181,8 @@ public class DivisionTemplate : UnitTemplate
 		for (int i = brigades.Length - 1; i >= 0; i--)
 		{
 			var brigade = brigades[i];
-			brigade.InitBattleController();
+			if (brigade != null)
+				brigade.InitBattleController();
 		}
 		uint divisionID = IDManager.instance.ReserveID(StrId);
 		ESide side = Side;
