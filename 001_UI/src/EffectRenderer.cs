@@ -15,7 +15,7 @@ public class EffectRenderer
     private EntityTextureAnimation textureAnimation;
     /// <summary>
     /// Both arrays hold pooled objects packed into [0, count). Removal swaps the last entry into
-    /// the freed slot, so order is not kept. Growth doubles the array in PlayAtPosition.
+    /// the freed slot, so order is not kept. Growth doubles the array when it is full.
     /// </summary>
     private EffectData[] effects = new EffectData[1000]; 
 	private DelayedEffectData[] delayedEffects = new DelayedEffectData[1000];
@@ -131,6 +131,8 @@ public class EffectRenderer
 
                 // The pooled EffectData lives on here; only its DelayedEffectData wrapper is
                 // released below.
+                if (effectsCount >= effects.Length)
+                    Array.Resize(ref effects, 2 * effects.Length);
                 effects[effectsCount] = effectData;
                 UpdateEffect(effectsCount);
 
