@@ -281,7 +281,7 @@ public class EnemyArmyController
 		// This is the ratio of the current army to the target size. Ratio 0.5 gives a 1.0–1.3
 		// multiplier, ratio 1 gives 0.7–1.3, and ratio 2 or more gives exactly 0.7. A smaller army
 		// therefore gets more troops.
-		var armySize = AiSize / (settings.sizeTimeline.Evaluate(currentBattleTimeline) * reinfNumberPerGame);
+		var armySize = AiSize / (settings.sizeTimeline.Evaluate(currentBattleTimeline * 100) * reinfNumberPerGame);
 		var multMin = Mathf.Max(1.3f - 0.6f * armySize, 0.7f);
 		var multMax = Mathf.Min(Mathf.Max(1.3f / armySize, 0.7f), 1.3f);
 
@@ -345,16 +345,16 @@ public class EnemyArmyController
 		var probabilityLine = new float[4];
 
 		float currentBattleTimeline = CampaignController.instance.CurrentBattleTimeline;
-		var timelineValue = settings.sizeTimeline.Evaluate(currentBattleTimeline);
+		var timelineValue = settings.sizeTimeline.Evaluate(currentBattleTimeline * 100);
 		// Demand is target divided by current, so a stat below its curve gets a larger weight.
 		var sizeDemand = timelineValue / AiSize;
 		probabilityLine[0] = settings.reinforcementCollection[0].probability * sizeDemand;
 
-		timelineValue = settings.expTimeline.Evaluate(currentBattleTimeline);
+		timelineValue = settings.expTimeline.Evaluate(currentBattleTimeline * 100);
 		var expDemand = timelineValue / AiExperience;
 		probabilityLine[1] = settings.reinforcementCollection[1].probability * expDemand;
 
-		timelineValue = settings.techTimeline.Evaluate(currentBattleTimeline);
+		timelineValue = settings.techTimeline.Evaluate(currentBattleTimeline * 100);
 		var techDemand = timelineValue / AiTech;
 		probabilityLine[2] = settings.reinforcementCollection[2].probability * techDemand;
 
