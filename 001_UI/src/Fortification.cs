@@ -450,7 +450,7 @@ public class Fortification : MonoBehaviour, IPointerDownHandler {
 
         if (renderer.sharedMaterial.HasProperty("_QueueOffset")) {
             var queueOffset = renderer.sharedMaterial.GetInt("_QueueOffset");
-            renderer.sharedMaterial.renderQueue += queueOffset;
+            renderer.sharedMaterial.renderQueue = renderer.sharedMaterial.shader.renderQueue + queueOffset;
         }
 
         // A matching texture name, compared case-insensitively, gives the block its own material
