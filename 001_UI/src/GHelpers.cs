@@ -202,7 +202,7 @@ public class GHelpers
                     return PointInPoly.PointOutside; //outside the poly
                 }
             }
-            if (ClassifyPoint(vPoint, vEdges[vEdges.Length - 1], vEdges[0]) != ESide.SideRight)
+            if (ClassifyPoint(vPoint, vEdges[vEdges.Length - 2], vEdges[0]) != ESide.SideRight)
             {
                 return PointInPoly.PointOutside; //outside the poly
             }
@@ -216,7 +216,7 @@ public class GHelpers
                     return PointInPoly.PointOutside; //outside the poly
                 }
             }
-            if (ClassifyPoint(vPoint, vEdges[vEdges.Length - 1], vEdges[0]) != ESide.SideLeft)
+            if (ClassifyPoint(vPoint, vEdges[vEdges.Length - 2], vEdges[0]) != ESide.SideLeft)
             {
                 return PointInPoly.PointOutside; //outside the poly
             }
