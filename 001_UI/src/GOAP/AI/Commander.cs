@@ -318,9 +318,9 @@ namespace GOAP.AI
 
 		private void SortAlliesRelativeToGoalTime(Goal goal)
 		{
-			Boolean intersectEnemies = true;
 			for (Int32 i = 0; i < this.alliesCount; i++)
 			{
+				Boolean intersectEnemies = true;
 				UnitModel unit = this.allies[i];
 
 				unit.aiData.currentGoalTime = this.TimeValue(unit, goal, ref intersectEnemies);
@@ -1868,7 +1868,7 @@ namespace GOAP.AI
 					continue;
 				}
 
-				Single t = (unitCenter.x - dataPosX)*dirX + (unitCenter.y - dataPosZ)*dirZ;
+				Single t = ((unitCenter.x - dataPosX)*dirX + (unitCenter.y - dataPosZ)*dirZ)/dist;
 				if (t < 0)
 				{
 					t = 0;
