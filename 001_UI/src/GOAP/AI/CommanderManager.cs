@@ -14,7 +14,7 @@ namespace GOAP.AI {
 
 
 		CommanderManager() {
-			LevelManager.objectsTracker.AddTrackedObject(instance, string.Empty);
+			LevelManager.objectsTracker.AddTrackedObject(this, string.Empty);
 			// DefaultAI reads index 0, which is the commander for the side opposite the player,
 			// created here.
 			commanders.Add(new Commander(RuntimeVars.playerSide.Opposite(), uint.MaxValue));
