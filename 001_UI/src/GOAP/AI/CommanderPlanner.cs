@@ -21,7 +21,7 @@ namespace GOAP.AI {
 
 
 		CommanderPlanner() {
-			LevelManager.objectsTracker.AddTrackedObject(instance, string.Empty);
+			LevelManager.objectsTracker.AddTrackedObject(this, string.Empty);
 		}
 		public static void Init()
 		{
