@@ -116,6 +116,7 @@ namespace GOAP.Action {
 			unit.StopAiming();
 			unit.SetState(EUnitState.Shooting, true);
 			rangeAttackState = ERangeAttackState.Shooting;
+			leftVolleyDuration = volleyDuration;
 
 			float dist = unit.Distance(rangeAttackTarget);
 			// Distance is checked against effectiveRange scaled by the canister modifier first,
