@@ -29,7 +29,7 @@ namespace GOAP
 			if (instance != null)
 				throw new Exception ("Duplicate init");
 			
-			LevelManager.objectsTracker.AddTrackedObject (instance, string.Empty);
+			LevelManager.objectsTracker.AddTrackedObject (this, string.Empty);
 		}
 
 		public static readonly PriorityHolder IdlePriority = new PriorityHolder { value = 0.0f };
