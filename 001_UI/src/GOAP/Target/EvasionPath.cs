@@ -66,9 +66,9 @@ namespace GOAP.Target
       {
         float remDist = navMeshPath.Distance;
 
-        // A path is kept only while its remaining distance is at most 100 and at most half its
-        // start length. Otherwise it is released and a new search runs this call.
-        if (remDist > 100 || remDist > navMeshPath.StartDistance * 0.5f)
+        // A path is released once its remaining distance is at most 100 and at most half its
+        // start length, and a new search runs this call.
+        if (remDist <= 100 && remDist <= navMeshPath.StartDistance * 0.5f)
         {
           navMeshPath.Release();
           navMeshPath = null;
@@ -120,7 +120,7 @@ namespace GOAP.Target
           {
             // отходим по выбранному прямому пути (linear)
             searchDirection = false;
-            dir = bestDir;
+            lastDir = dir = bestDir;
             newX = unitPosition.x + dir.x * deltaDist;
             newZ = unitPosition.z + dir.z * deltaDist;
           }
@@ -186,8 +186,8 @@ namespace GOAP.Target
               if (diff.z > 0)
                 angle = 360 - angle;
 
-              // An angle matching no ±15° sector counts as group 0, the highest priority.
-              int group = 0;
+              // An angle matching no ±15° sector counts as group 12, below every sector.
+              int group = 12;
               for (int j = 0; j < 12;j++)
               {
                 float groupCenter = unit.sortedAngles[j];
