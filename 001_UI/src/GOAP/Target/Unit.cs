@@ -181,7 +181,7 @@ namespace GOAP.Target
 
         public float Distance
         {
-            get { return leftDistance - stopDist; }
+            get { return leftDistance; }
         }
 
         public float StartDistance
