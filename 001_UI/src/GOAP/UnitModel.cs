@@ -2525,7 +2525,7 @@ namespace GOAP
                         }
                     }
                 }
-                if (this.lastRotationIndex < 0 && (!this.isSurrounded || this.lastSurroundedTimeUpdate >= RuntimeVars.time))
+                if (this.lastRotationIndex < 0 && (!this.isSurrounded || this.lastSurroundedTimeUpdate <= RuntimeVars.time))
                 {
                     // A full scan tries every detailed rotation in order and keeps the first free
                     // direction. Here the bounds check uses a 100-unit margin, stricter than the
