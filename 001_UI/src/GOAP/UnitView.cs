@@ -607,6 +607,12 @@ public class UnitView {
 			}
 		}
 
+		for (var i = data.aliveDots; i < data.renderDots; i++) {
+			if (data.dots[i].renderAlpha > 0f) {
+				amountOfVisible++;
+			}
+		}
+
 		//allocate the amount of dots we already know
 		var rendererdDots = RenderManager<UnitSprites>.instance.AllocateRender(dotsMaterialKey, amountOfVisible);
 		var verts = rendererdDots.verts;
