@@ -176,6 +176,8 @@ public class BattleScreenTests : EngineTest
 		Assert.Equal(0f, BattleLogic.instance.GameSpeed);
 		Frames(1);
 		Assert.Equal(battle.helpManager.root + "battle.html", battle.helpManager.browser.Url);
+		// A second click while the help is open keeps the speed it paused; the close gives that speed back.
+		Scenes.Click(top.Find("helpButton"));
 		Scenes.Click(battle.helpManager.transform.Find("closeButton"));
 		Assert.False(battle.helpManager.gameObject.activeInHierarchy);
 		Assert.Equal(5f, BattleLogic.instance.GameSpeed);

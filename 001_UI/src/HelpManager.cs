@@ -30,6 +30,7 @@ public class HelpManager : MonoBehaviour
 
     public void HandleLink(string link)
     {
+        bool wasOpen = gameObject.activeSelf;
         gameObject.SetActive(true);
 
         // Volumes are read before muting, so Hide restores the player's settings rather than zero.
@@ -42,7 +43,8 @@ public class HelpManager : MonoBehaviour
 
         if (BattleLogic.instance != null)
         {
-            prevSpeed = BattleLogic.instance.GameSpeed;
+            if (!wasOpen)
+                prevSpeed = BattleLogic.instance.GameSpeed;
             BattleLogic.instance.GameSpeed = 0;
         }
         Debug.Log(root + link);
