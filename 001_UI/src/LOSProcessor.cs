@@ -35,6 +35,9 @@ public class LOSProcessor {
 				case (byte)ETerrain.DenseForest: 
 					heightData[i] = (byte) UnityEngine.Mathf.Min(255, hData[i] + los.denseForestOffset); 
 					break;
+				default:
+					heightData[i] = hData[i];
+					break;
 			}
 		}
 	}
