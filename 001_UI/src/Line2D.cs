@@ -16,7 +16,7 @@ public struct Line2D
 
     public static bool IsParallel(Line2D l1, Line2D l2)
     {
-        return Mathf.Abs(l1.a * l2.b - l2.a * l1.b) < Mathf.Epsilon;
+        return Mathf.Approximately(l1.a * l2.b, l2.a * l1.b);
     }
 
     public static float Angle(Line2D l1, Line2D l2)

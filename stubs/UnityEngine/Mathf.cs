@@ -51,6 +51,12 @@ namespace UnityEngine
 			return Math.Abs(value);
 		}
 
+		/// <summary>True when a and b differ by less than a millionth of the larger, or by less than eight Epsilons.</summary>
+		public static bool Approximately(float a, float b)
+		{
+			return Abs(b - a) < Max(0.000001f * Max(Abs(a), Abs(b)), Epsilon * 8f);
+		}
+
 		public static float Min(float a, float b)
 		{
 			return a < b ? a : b;
