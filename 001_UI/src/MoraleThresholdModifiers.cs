@@ -35,7 +35,7 @@ public class MoraleThresholdModifiers : MonoBehaviour
 
     public MoraleThresholdModifiersProperties steady = new()
     {
-        efficiency = 1.5f,
+        efficiency = 1.0f,
         melee = 1.0f
     };
 
