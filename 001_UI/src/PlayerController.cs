@@ -792,6 +792,9 @@ public class PlayerController
 			{
 				var brigade = GetBrigade( brigades [it] );
 				
+				if ( brigade == null )
+					continue;
+
 				summ += brigade.startData * brigade.hp;
 				hpSumm += brigade.hp;
 			}
@@ -1031,6 +1034,9 @@ public class PlayerController
 		int index = GetWeaponIndex ( template, true );
 		var rec = data.weapons[index];
 
+		if ( rec.shopCount != PlayerController.InfinityCount && rec.shopCount < count )
+			return false;
+
 		int price = rec.BuyPrice * count;
 		// Gold is checked for the whole batch before anything changes, so a refused purchase
 		// leaves gold and counts as they were.
@@ -1039,8 +1045,10 @@ public class PlayerController
 
 		this.Gold -= price;
 
-		rec.shopCount -= count;
-		rec.stockCount += count;
+		if ( rec.shopCount != PlayerController.InfinityCount )
+			rec.shopCount -= count;
+		if ( rec.stockCount != PlayerController.InfinityCount )
+			rec.stockCount += count;
 		
 		data.weapons[index] = rec;
 		
