@@ -27,9 +27,9 @@ public class ReconHint : MonoBehaviour, IPointerEnterHandler, IPointerExitHandle
 	}
 	
 	private void Update() {
-		// Requires commanderStats assigned, even though PrepareHint accepts null. Clearing the
+		// Does nothing without commanderStats, even though PrepareHint accepts null. Clearing the
 		// flag uses up the change.
-		if (commanderStats.changed && active && hintGO != null) {
+		if (commanderStats != null && commanderStats.changed && active && hintGO != null) {
 			PrepareHint();
 			commanderStats.changed = false;
 		}
