@@ -67,8 +67,8 @@ namespace Save {
         /// </summary>
         public void Write(BinaryWriter w) {
             w.Write(VERSION);
-            w.Write((int)RuntimeVars.playerSide);
-            w.Write((int)RuntimeVars.startMode);
+            w.Write((int)playerSide);
+            w.Write((int)startMode);
             idManagerData.Write(w);
             enemyArmyControllerData.Write(w);
             campaignControllerData.Write(w);
