@@ -199,9 +199,10 @@ namespace Sound
                 }
                 float delay = this.delay[i];
                 // A slot is freed only when it has stopped and has no delayed start pending.
-                if (i < freeSourceIndex && !isPlaying && delay < 0)
+                if (i < freeSourceIndex && !isPlaying && delay < 0 && (isFading || !(isLooped && isShuffleForLooped)))
                 {
                     Cleanup(i);
+                    continue;
                 }
 
                 // A delayed slot starts once its delay has passed, measured in real time from
@@ -428,7 +429,7 @@ namespace Sound
                     }
                     else
                     {
-                        currentVolume[freeSourceIndex] = defaultVolume;
+                        currentVolume[freeSourceIndex] = 1;
                     }
                     source.volume = defaultVolume * currentVolume[freeSourceIndex] * SoundController.volumeLevel;
                     // random pitch
