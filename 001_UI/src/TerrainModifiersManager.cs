@@ -468,7 +468,7 @@ public class TerrainModifiersManager : MonoBehaviourSingleton<TerrainModifiersMa
         patches = FindObjectsOfType<TerrainPatch>();
         int patchesCount = patches.Length;
         patchIndexes = new int[GRID_COLS*GRID_COLS];
-        for (int i = 0; i < 256; i++)
+        for (int i = 0; i < GRID_COLS*GRID_COLS; i++)
         {
             patchIndexes[i] = -1;
         }
