@@ -30,6 +30,7 @@ public class TexturedDots : IDotsRenderer {
 
 	public void Reserve (int numVertsToReserv) {
 		numVerts = 0;
+		numFiledIndexes = 0;
 		try {
 			currentMesh = new Mesh ();
 			verts = new Vector3[numVertsToReserv];
