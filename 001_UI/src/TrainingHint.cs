@@ -26,9 +26,9 @@ public class TrainingHint : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
 	}
 
 	private void Update() {
-		// Requires commanderStats assigned. Clearing the shared flag uses up the change for any
+		// Only runs when commanderStats is assigned. Clearing the shared flag uses up the change for any
 		// other hint.
-		if (commanderStats.changed && active && hintGO != null) {
+		if (commanderStats != null && commanderStats.changed && active && hintGO != null) {
 			PrepareHint();
 			commanderStats.changed = false;
 		}
