@@ -37,6 +37,7 @@ public class TreeBillboard : IDotsRenderer {
 			return;
 		}
 		numVerts = 0;
+		numFiledIndexes = 0;
 		try {
 			currentMesh = new Mesh ();
 			verts = new Vector3[numVertsToReserv];
