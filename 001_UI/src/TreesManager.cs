@@ -65,7 +65,7 @@ public class TreesManager : MonoBehaviourSingleton<TreesManager>
             var terr = allTerrainPatches[ind];
             var terrMap = terr.terrainMap.GetPixels32();
             var terrTrans = terr.transform.position;
-            terrTrans /= terr.transform.lossyScale.x;
+            terrTrans /= Mathf.Abs(terr.transform.lossyScale.x);
             terrTrans -= new Vector3(500, 0, 500);
 
             var terrScale = terr.transform.localScale;
