@@ -20,10 +20,12 @@ namespace UI.Battle.Deploy.ReconPanel
             List<DivisionController> divisionsList = new List<DivisionController>(20);
             int hp = 0;
             int guns = 0;
+            int enemyUnits = 0;
             for (int i = units.Count - 1; i >= 0; i--)
             {
                 UnitModelInitData unit = units[i].initData;
                 if (unit.side == RuntimeVars.playerSide) continue;
+                enemyUnits++;
                 hp += unit.IntHP;
                 if (unit.Kind == EUnitKind.Artillery)
                     guns += unit.WeaponCount;
@@ -38,7 +40,7 @@ namespace UI.Battle.Deploy.ReconPanel
                     divisionsList.Add(division);
             }
 
-            baseInfo.Init(corpsesList.Count, divisionsList.Count, units.Count, hp, guns);
+            baseInfo.Init(corpsesList.Count, divisionsList.Count, enemyUnits, hp, guns);
             detailsInfo.Init(units);
         }
         /// <summary>
