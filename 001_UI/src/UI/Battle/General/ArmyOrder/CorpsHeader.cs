@@ -55,7 +55,7 @@ namespace UI.Battle.General.ArmyOrder
 					for (int i = 0; i < unitsCount; i++)
 					{
 						UnitModel u = units[i];
-						if (!u.IsValid || !corps.divisions[j].Contains(u.DivisionId))
+						if (!u.IsValid || u.Locked || !corps.divisions[j].Contains(u.DivisionId))
 							continue;
 
 						newSelection.Add(u);
