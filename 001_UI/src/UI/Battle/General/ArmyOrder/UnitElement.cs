@@ -78,6 +78,8 @@ namespace UI.Battle.General.ArmyOrder {
 			} else if (unit.lastFrameData.damage > 0) {
 				underAttackImage.color = Color.red;
 				underAttack.SetBool(underAttackID, true);
+			} else {
+				underAttack.SetBool(underAttackID, false);
 			}
 		}
 
