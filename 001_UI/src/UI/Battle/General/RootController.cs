@@ -91,7 +91,7 @@ namespace UI.Battle.General {
       var data = deployment.unitsList.SelectedElement.Unit;
       switch (data.kind) {
         case EUnitKind.General:
-          generalInfoPanel.gameObject.SetActive(false);
+          generalInfoPanel.gameObject.SetActive(true);
           break;
         case EUnitKind.Supply:
           supplyInfoPanel.gameObject.SetActive(true);
