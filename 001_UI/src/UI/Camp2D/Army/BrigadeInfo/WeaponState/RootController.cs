@@ -216,7 +216,7 @@ namespace UI.Camp2D.Army.BrigadeInfo.WeaponState
 			if (weaponInfo.stockCount != -1)
 			{
 				int shopLost, stockLost;
-				var savedCount = savedBrigade.WeaponCount;
+				var savedCount = newWeapon.CountForHP(savedBrigade.HP);
 				// The armoury is used first and the shop covers the rest: need 10 with 7 in stock
 				// takes 7 from stock and 3 from the shop.
 				if (weaponInfo.stockCount >= savedCount)
