@@ -29,7 +29,7 @@ namespace UI.Camp2D.Army.CorpsList
 		private void OnEnable()
 		{
 			// Opening the list selects the first corps, or nothing when the list is empty.
-			SelectedElement = corpsElements.Count <= 0 ? null : corpsElements[0];
+			SelectedElement = corpsElementCount <= 0 ? null : corpsElements[0];
 			if (selectedElement != null)
 				Camp2DUIController.instance.pages.army.corpsContent.SelectCorps();
 			UpdateNewElement();
@@ -58,7 +58,7 @@ namespace UI.Camp2D.Army.CorpsList
 		/// </summary>
 		private void UpdateNewElement()
 		{
-			if (PlayerController.instance.ArmyCapacity.corps <= corpsElements.Count)
+			if (PlayerController.instance.ArmyCapacity.corps <= corpsElementCount)
 			{
 				newElement.gameObject.SetActive(false);
 				return;
