@@ -297,6 +297,12 @@ namespace UnityEngine
 			return Quaternion.Inverse(rotation) * d;
 		}
 
+		/// <summary>Takes a world vector into local space, rotation and scale included, position left out.</summary>
+		public Vector3 InverseTransformVector(Vector3 v)
+		{
+			return worldToLocalMatrix.MultiplyVector(v);
+		}
+
 		public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
 		{
 			Quaternion q = Quaternion.Euler(eulers);

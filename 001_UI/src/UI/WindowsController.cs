@@ -65,9 +65,9 @@ namespace UI {
 			} else {
 				// center is in place
 			}
-			// The offset is measured in world space, so it is turned into the window's local
-			// direction before it moves anchoredPosition.
-			localOffset = windowRectTransform.InverseTransformDirection( localOffset );	// transform world corner delta into local space
+			// The offset is measured in world space, so it is turned into the parent's local
+			// space, scale included, before it moves anchoredPosition.
+			localOffset = this.transform.InverseTransformVector( localOffset );	// transform world corner delta into local space
 			windowRectTransform.anchoredPosition += localOffset;
 			// add to end of stack
 			windowsStack.Add(windowToPush);
