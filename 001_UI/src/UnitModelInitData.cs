@@ -704,7 +704,7 @@ public abstract class UnitModelInitData : IUnitDataProvider
         //враг захватыл юнита
         if (BattleController.instance != null) {
             var unit = BattleController.instance.GetUnit(id);
-            if (unit.isAlive == false) return null;
+            if (unit == null || unit.isAlive == false) return null;
             var result = unit.initData;
             if (result.IsCaptured) {
                 return null;
@@ -712,7 +712,7 @@ public abstract class UnitModelInitData : IUnitDataProvider
             return result;//в корпусе нас...
         } else if (MultiDayController.instance != null) {
             var unit = MultiDayController.instance.GetUnit(id);
-            if (unit.isAlive == false) return null;
+            if (unit == null || unit.isAlive == false) return null;
             var result = unit.initData;
             if (result.IsCaptured) {
                 return null;
