@@ -29,7 +29,7 @@ public class UnitRectRenderer
 
 	private UnitRectRenderer()
 	{
-		LevelManager.objectsTracker.AddTrackedObject(instance, string.Empty);
+		LevelManager.objectsTracker.AddTrackedObject(this, string.Empty);
 		mesh = new Mesh();
 		mesh.MarkDynamic();
 		var renderMaterial = new Material(Shader.Find("UltimateGenerals/UnderUnit"));
