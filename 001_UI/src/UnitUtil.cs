@@ -1214,9 +1214,10 @@ public static class UnitUtil
         float b = position.z - center.z;
         float distSqr = a * a + b * b;
         Vector2 b2 = unit.rect.size;
-        // Beyond range² plus the squared rect diagonal the rect cannot reach center, so the exact
+        // Beyond range plus half the rect diagonal the rect cannot reach center, so the exact
         // test is skipped.
-        if (distSqr > range * range + b2.x * b2.x + b2.y * b2.y)
+        float reach = range + 0.5f * Mathf.Sqrt(b2.x * b2.x + b2.y * b2.y);
+        if (distSqr > reach * reach)
         {
             return false;
         }
