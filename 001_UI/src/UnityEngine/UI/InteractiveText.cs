@@ -41,6 +41,7 @@ namespace UnityEngine.UI {
             get { return base.text; }
             set { 
                 base.text = value;
+                highlightIndex = -1;
                 Parse ();
             }
         }
@@ -85,7 +86,7 @@ namespace UnityEngine.UI {
 		/// Tries to create a new link and add it to links pool
 		/// </summary>
 		bool AppendLink () {
-			if (linkIndex >= maxLinksCount) {
+			if (linkIndex + 1 >= maxLinksCount) {
 				return false;
 			}
 			++linkIndex;
@@ -226,11 +227,12 @@ namespace UnityEngine.UI {
                                     for (int p = j + 1; p < text.Length; ++p) {
 										char hrefCurrentChar = text [p];
                                         if (hrefCurrentChar == ']') {
-											keyFinded = true;
 											j = p;
-											AppendLink ();
-											HyperlinkInfo hi = linksPool [linkIndex];
-											hi.link = sb.ToString ();
+											keyFinded = AppendLink ();
+											if (keyFinded) {
+												HyperlinkInfo hi = linksPool [linkIndex];
+												hi.link = sb.ToString ();
+											}
 											sb.Length = 0;
 											break;
                                         }
