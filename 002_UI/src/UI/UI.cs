@@ -606,7 +606,7 @@ namespace UI {
 
 		internal void Draw() {
 			// The enter-frame event goes to the stage's own listeners only and does not bubble.
-			this._stage.DispatchEvent(this._enterFrameEvent);
+			this._enterFrameEvent.ExecuteEvent(this._stage);
 			this.RenderObject(this._stage);
 			if (this._currentMaterial != null) {
 				this.RenderCache();
