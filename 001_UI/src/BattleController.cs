@@ -226,7 +226,8 @@ public class BattleController
                     }
                 }
                 // For brigades already inside the previous division, only their scouts are handled
-                // here, unless the loop above already did so. Brigades that joined since then are added one by one.
+                // here, unless the loop above already did so. Brigades that joined since then are
+                // added one by one.
                 for (int j = division.units.Count - 1; j >= 0; j--)
                 {
                     var id = division.units[j];
