@@ -117,7 +117,7 @@ public class BattleAITests : EngineTest
 		unit.id = (uint)manager.unitsCount + 1;
 		unit.index = manager.unitsCount;
 		unit.inBounds = true;
-		unit.flags[Flags.IN_FOG] = true;
+		unit.flags[(int)EUnitState.VisibleToEnemy] = true;
 		manager.units[manager.unitsCount++] = unit;
 		manager.aliveAndDeads[manager.aliveAndDeadsCount++] = unit;
 		CommanderManager.instance.AddUnit(unit);

@@ -89,13 +89,13 @@ public class BattleRunTests : EngineTest
 		Frames(10);
 		Charge(north, south);
 		Frames(1);
-		Assert.True(north.flags[Flag.CHARGING]);
+		Assert.True(north.flags[(int)EUnitState.Charging]);
 		Assert.Same(south, north.Target);
 
-		RunUntil(() => north.flags[Flag.INMELEEATTACK], 100);
+		RunUntil(() => north.flags[(int)EUnitState.MeleeCombat], 100);
 		float northHp = north.hp, southHp = south.hp;
 		RunUntil(() => false, 10);
-		Assert.True(north.flags[Flag.INMELEEATTACK] && south.flags[Flag.INMELEEATTACK]);
+		Assert.True(north.flags[(int)EUnitState.MeleeCombat] && south.flags[(int)EUnitState.MeleeCombat]);
 		Assert.True(north.hp < northHp && south.hp < southHp);
 		// Each side's melee grows only with the men it cuts down in melee.
 		Assert.True(north.currentData.melee > northMelee && south.currentData.melee > southMelee);

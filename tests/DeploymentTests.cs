@@ -62,9 +62,9 @@ public class DeploymentTests : EngineTest
 		Assert.True(Vector3.Distance(cavalry.Position, ground) < cavalryFrom - 1f);
 
 		CampaignStartTests.Press(UserControlsController.currentConfig.holdFire);
-		Assert.All(input.selectedUnits, unit => Assert.True(unit.flags[(int)EFlag.HoldFire]));
+		Assert.All(input.selectedUnits, unit => Assert.True(unit.flags[(int)EUnitState.HoldingFire]));
 		CampaignStartTests.Press(UserControlsController.currentConfig.holdFire);
-		Assert.All(input.selectedUnits, unit => Assert.False(unit.flags[(int)EFlag.HoldFire]));
+		Assert.All(input.selectedUnits, unit => Assert.False(unit.flags[(int)EUnitState.HoldingFire]));
 
 		// A line drawn with the right button forms the two up along it, side by side.
 		Vector3 from = RuntimeVars.sceneCamera.WorldToScreenPoint(new Vector3(-100, 0, -40)), to = RuntimeVars.sceneCamera.WorldToScreenPoint(new Vector3(60, 0, -40));

@@ -82,7 +82,7 @@ public class FortificationTests : EngineTest
 		{
 			RunUntil(() => false, 1);
 			Assert.Same(brigade, division.Target);
-			Assert.False(brigade.flags[Flag.INMELEEATTACK]);
+			Assert.False(brigade.flags[(int)EUnitState.MeleeCombat]);
 		}
 		return hp - brigade.hp;
 	}

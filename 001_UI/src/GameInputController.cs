@@ -172,10 +172,10 @@ public class GameInputController : MonoBehaviourSingleton<GameInputController>
 					// Idle resets the unit. The retreat flag and target are restored so a halt
 					// does not cancel a retreat or drop the target. The unit then stays halted for
 					// skirmishersHaltDelay.
-					bool retreatFlag = selectedUnits[i].flags[(int) GOAP.EFlag.Retreating];
+					bool retreatFlag = selectedUnits[i].flags[(int) EUnitState.Retreating];
 					var savedTarget = selectedUnits[i].target;
 					selectedUnits[i].Idle();
-					selectedUnits[i].flags[(int) GOAP.EFlag.Retreating] = retreatFlag;
+					selectedUnits[i].flags[(int) EUnitState.Retreating] = retreatFlag;
 					selectedUnits[i].target = savedTarget;
 					selectedUnits[i].haltTime = RuntimeVars.realtimeSinceStartup + MonoBehaviourSingleton<UnitPreference>.instance.skirmishersHaltDelay;
 				}
@@ -441,7 +441,7 @@ public class GameInputController : MonoBehaviourSingleton<GameInputController>
 	{
 		for (var i = selectedUnits.Count - 1; i >= 0; i--) {
 			var unit = selectedUnits[i];
-			if (unit.flags[(int) GOAP.EFlag.HoldFire]) {
+			if (unit.flags[(int) EUnitState.HoldingFire]) {
 				unit.CancelHoldFire();
 			} else {
 				unit.HoldFire();
@@ -845,7 +845,7 @@ public class GameInputController : MonoBehaviourSingleton<GameInputController>
 			// that.
 			if (unit != null && lastHighlightedUnit != unit)
 			{
-				if (unit.side == RuntimeVars.playerSide && !unit.flags[(int) GOAP.EFlag.Dead] && !unit.Locked)
+				if (unit.side == RuntimeVars.playerSide && !unit.flags[(int) EUnitState.Retreating] && !unit.Locked)
 				{
 					unit.FadeoutArrow();
 				}
@@ -1529,7 +1529,7 @@ public class GameInputController : MonoBehaviourSingleton<GameInputController>
 			{
 				unit.aiData.defenseFrontline.HideLine();
 				unit.aiData.defenseFrontline = null;
-				unit.flags[(int) GOAP.EFlag.NonInteractableArrow] = false;
+				unit.flags[(int) EUnitState.ReturningToPlaceholder] = false;
 			}
 		}
 	}
@@ -1561,7 +1561,7 @@ public class GameInputController : MonoBehaviourSingleton<GameInputController>
 			for (int i = 0; i < selectedUnits.Count; i++)
 			{
 				selectedUnits[i].ReleasePlaceholder();
-				selectedUnits[i].flags[(int) GOAP.EFlag.NonInteractableArrow] = false;
+				selectedUnits[i].flags[(int) EUnitState.ReturningToPlaceholder] = false;
 				selectedUnits[i].aiData.attackObjective = attackObjective;
 				selectedUnits[i].aiData.defenseFrontline = null;
 			}
@@ -2054,7 +2054,7 @@ public class GameInputController : MonoBehaviourSingleton<GameInputController>
 					FormationPlaceholder placeholder = selectionHighlight[i];
 					GOAP.UnitModel unit = placeholder.unit;
 					unit.ReleasePlaceholder();
-					unit.flags[(int) GOAP.EFlag.NonInteractableArrow] = false;
+					unit.flags[(int) EUnitState.ReturningToPlaceholder] = false;
 					unit.aiData.attackObjective = null;
 					if (unit.aiData.defenseFrontline != null)
 					{
@@ -2507,7 +2507,7 @@ public class GameInputController : MonoBehaviourSingleton<GameInputController>
 		bool isRunning = false;
 		if (unit.kind == EUnitKind.Artillery)
 		{
-			if (unit.flags[(int) GOAP.EFlag.Limbering])
+			if (unit.flags[(int) EUnitState.Limbered])
 			{
 				isRunning = true;
 			}
@@ -2668,7 +2668,7 @@ public class GameInputController : MonoBehaviourSingleton<GameInputController>
 	}
 	/// <summary>
 	/// Enemy units can be picked only in Battle mode, only while something is selected, only when
-	/// flagged AllowedToSelect, and never when skirmish-assigned. Friendly units can be picked
+	/// flagged VisibleToEnemy, and never when flagged Shutter. Friendly units can be picked
 	/// unless locked.
 	/// </summary>
 	private bool AllowedToSelect(GOAP.UnitModel unit) {
@@ -2679,10 +2679,10 @@ public class GameInputController : MonoBehaviourSingleton<GameInputController>
 			{
 				return false;
 			}
-			if (selectedUnits.Count == 0 || !unit.flags[(int) GOAP.EFlag.AllowedToSelect]) {
+			if (selectedUnits.Count == 0 || !unit.flags[(int) EUnitState.VisibleToEnemy]) {
 				return false;
 			}
-			return !unit.flags[(int) GOAP.EFlag.SkirmishAssigned];
+			return !unit.flags[(int) EUnitState.Shutter];
 		}
 		return !unit.Locked;
 	}

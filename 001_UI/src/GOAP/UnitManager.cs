@@ -564,7 +564,7 @@ namespace GOAP
 			{
 				for (int unitsCountLeft = unitsCount, unitIndex = 0; unitIndex < unitsCountLeft; ++unitIndex)
 				{
-					units[unitIndex].flags[Flag.ISPOTTED] = true;
+					units[unitIndex].flags[(int)EUnitState.VisibleToLOS] = true;
 				}
 
 				return;
@@ -724,7 +724,7 @@ namespace GOAP
 
 				if (unitModel.side != RuntimeVars.playerSide)
 				{
-					if (isModelVisible && !unitModel.flags[Flag.ISPOTTED])
+					if (isModelVisible && !unitModel.flags[(int)EUnitState.VisibleToLOS])
 					{
 						unitModel.SendBattleHudMessage("ShowSpotNotification");
 					}
@@ -732,8 +732,8 @@ namespace GOAP
 
 				// A change in spotted state marks the collider dirty, so the neighbor pass
 				// recomputes this unit against everyone.
-				unitModel.isColliderDirty |= unitModel.flags[Flag.ISPOTTED] != isModelVisible;
-				unitModel.flags[Flag.ISPOTTED] = isModelVisible;
+				unitModel.isColliderDirty |= unitModel.flags[(int)EUnitState.VisibleToLOS] != isModelVisible;
+				unitModel.flags[(int)EUnitState.VisibleToLOS] = isModelVisible;
 			}
 
 			if (MonoBehaviourSingleton<PlayerPreferences>.instance.enableFow)
@@ -786,11 +786,11 @@ namespace GOAP
 			{
 				UnitModel unit = units[index];
 
-				// Visibility history shifts one step per call: BATTLEHUD_FOE_STATE gets the
-				// previous ISMAYBEPOTTED, which gets the current ISPOTTED. ISMAYBEPOTTED can be
-				// overwritten further down with the delayed-hide result.
-				unit.flags[Flag.BATTLEHUD_FOE_STATE] = unit.flags[Flag.ISMAYBEPOTTED];
-				unit.flags[Flag.ISMAYBEPOTTED] = unit.flags[Flag.ISPOTTED];
+				// Visibility history shifts one step per call: VisibleToEnemyLastFrame gets the
+				// previous VisibleToEnemy, which gets the current VisibleToLOS. VisibleToEnemy can
+				// be overwritten further down with the delayed-hide result.
+				unit.flags[(int)EUnitState.VisibleToEnemyLastFrame] = unit.flags[(int)EUnitState.VisibleToEnemy];
+				unit.flags[(int)EUnitState.VisibleToEnemy] = unit.flags[(int)EUnitState.VisibleToLOS];
 
 				for (int dotIndex = 0; dotIndex < unit.meleeDotsCount; ++dotIndex)
 				{
@@ -805,7 +805,7 @@ namespace GOAP
 			{
 				UnitModel unitModel = units[index];
 
-				if (unitModel.index == InvalidUnitIndex || !unitModel.inBounds || unitModel.flags[Flag.GAMEOVER])
+				if (unitModel.index == InvalidUnitIndex || !unitModel.inBounds || unitModel.flags[(int)EUnitState.Shutter])
 				{
 					continue;
 				}
@@ -822,7 +822,7 @@ namespace GOAP
 					// A pair is tracked when both units are on the same side, when the enemy may
 					// be spotted, or when this unit's collider is dirty. Every other pair is
 					// dropped from the neighbor list.
-					if (unitModel.side == neighborModel.side || neighborModel.flags[Flag.ISMAYBEPOTTED] || unitModel.isColliderDirty)
+					if (unitModel.side == neighborModel.side || neighborModel.flags[(int)EUnitState.VisibleToEnemy] || unitModel.isColliderDirty)
 					{
 						if (neighborModel.IsValid)
 						{
@@ -911,15 +911,15 @@ namespace GOAP
 				int neighborsCount = unitModel.neighborsCount;
 				Neighbor[] neighborsBuffer = unitModel.neighbors;
 
-				unitModel.flags[Flag.NEAR_FOE] = false;
+				unitModel.flags[(int)EUnitState.IsEnemyNear] = false;
 
 				for (int j = 0; j < neighborsCount; ++j)
 				{
 					Neighbor neighbor = neighborsBuffer[j];
 
-					if (neighbor.isEnemy && neighbor.unit.IsValid && neighbor.unit.flags[Flag.ISPOTTED])
+					if (neighbor.isEnemy && neighbor.unit.IsValid && neighbor.unit.flags[(int)EUnitState.VisibleToLOS])
 					{
-						unitModel.flags[Flag.NEAR_FOE] |= neighbor.minDistance < MonoBehaviourSingleton<UnitPreference>.instance.nearEnemyDist;
+						unitModel.flags[(int)EUnitState.IsEnemyNear] |= neighbor.minDistance < MonoBehaviourSingleton<UnitPreference>.instance.nearEnemyDist;
 					}
 				}
 			}
@@ -931,7 +931,7 @@ namespace GOAP
 				bool isVisible = false;
 				bool delayedHide = false;
 
-				if (!unit1.IsValid || !unit1.flags[Flag.ISPOTTED])
+				if (!unit1.IsValid || !unit1.flags[(int)EUnitState.VisibleToLOS])
 				{
 					for (int index2 = 0; index2 < unitsCount; ++index2)
 					{
@@ -984,7 +984,7 @@ namespace GOAP
 						}
 					}
 
-					unit1.flags[Flag.ISVISIBLE_AI_ALLY] = false;
+					unit1.flags[(int)EUnitState.VisibleToAI] = false;
 
 					if (AdvicerManager.instance != null)
 					{
@@ -993,8 +993,8 @@ namespace GOAP
 
 					if (!isVisible && !MapPoint.Manager<MapPoint.BoostManager, MapPoint.BoostPoint, MapPoint.BoostData>.instance.IsVisible(unit1))
 					{
-						unit1.flags[Flag.ISMAYBEPOTTED] = delayedHide;
-						unit1.flags[Flag.ISVISIBLE_AI_ALLY] = delayedHide;
+						unit1.flags[(int)EUnitState.VisibleToEnemy] = delayedHide;
+						unit1.flags[(int)EUnitState.VisibleToAI] = delayedHide;
 
 						for (int index2 = 0; index2 < unitsCount; ++index2)
 						{
@@ -1030,7 +1030,7 @@ namespace GOAP
 						}
 					}
 
-					if (!unit1.flags[Flag.ISMAYBEPOTTED] && unit1.flags[Flag.BATTLEHUD_FOE_STATE])
+					if (!unit1.flags[(int)EUnitState.VisibleToEnemy] && unit1.flags[(int)EUnitState.VisibleToEnemyLastFrame])
 					{
 						unit1.invisibleTime = RuntimeVars.time;
 					}
@@ -1087,7 +1087,7 @@ namespace GOAP
 			{
 				UnitModel unit = units[index];
 
-				if (!unit.IsValid || !unit.flags[Flag.DEAD])
+				if (!unit.IsValid || !unit.flags[(int)EUnitState.Retreating])
 				{
 					continue;
 				}
@@ -1106,7 +1106,7 @@ namespace GOAP
 					// A dead-flagged unit is offered surrender only when every live unit in melee
 					// with it is an enemy. A single friendly unit in melee cancels the offer. The
 					// last enemy found is the one asked.
-					if ((neighbor.inRangeArea & ERange.InMeleeAttackArea) != 0 && !neighbor.unit.flags[Flag.DEAD] && !neighbor.unit.flags[Flag.GAMEOVER])
+					if ((neighbor.inRangeArea & ERange.InMeleeAttackArea) != 0 && !neighbor.unit.flags[(int)EUnitState.Retreating] && !neighbor.unit.flags[(int)EUnitState.Shutter])
 					{
 						if (!neighbor.isEnemy)
 						{
@@ -1219,7 +1219,7 @@ namespace GOAP
 			{
 				// This takes the same pair filter as the full update, without the dirty-collider
 				// exception.
-				if (unit.side == neighborUnit.side || neighborUnit.flags[Flag.ISMAYBEPOTTED])
+				if (unit.side == neighborUnit.side || neighborUnit.flags[(int)EUnitState.VisibleToEnemy])
 				{
 					if (unit.IsValid && neighborUnit.IsValid)
 					{
@@ -1537,7 +1537,7 @@ namespace GOAP
 				// If either unit is captured, every combat and response range is cleared. Only the
 				// melee, spotting and AI-response flags are left, and the code jumps straight to
 				// the threat check.
-				if (unit.flags[Flag.CAPTURED] || neighborUnit.flags[Flag.CAPTURED])
+				if (unit.flags[(int)EUnitState.Surrendered] || neighborUnit.flags[(int)EUnitState.Surrendered])
 				{
 					inRangeArea &= ~(ERange.InRangeAttackArea | ERange.InRangeAttackSector | ERange.InResponseArea | ERange.InThreatArea | ERange.InFallbackArea | ERange.InChargeArea | ERange.InAttackResponseArea);
 
@@ -1606,7 +1606,7 @@ namespace GOAP
 					{
 						// All other attacks
 
-						bool isMeleeBySide = unit.flags[Flag.ATTACK] || unit.flags[Flag.CHARGING];
+						bool isMeleeBySide = unit.flags[(int)EUnitState.Running] || unit.flags[(int)EUnitState.Charging];
 						
 						float maxRadiusFromCenter = !isMeleeBySide ? unit.appearance.meleeMaxRadiusStanding : unit.appearance.meleeMaxRadiusMoving;
 
@@ -1696,7 +1696,7 @@ namespace GOAP
 
 						// The neighbor's start direction is fixed only when it is not already in a
 						// melee, so it holds for the whole fight.
-						if (!neighborUnit.flags[Flag.INMELEEATTACK])
+						if (!neighborUnit.flags[(int)EUnitState.MeleeCombat])
 						{
 							// Set the meleeStartDirection once for the whole melee time. Formation dot will try to turn from this angle to target angle over some time
 							if (deltaDirAngle < 90.0f)
@@ -1745,7 +1745,7 @@ namespace GOAP
 				float fireArcAngle = unit.kind == EUnitKind.Artillery ? MonoBehaviourSingleton<UnitPreference>.instance.specialModifiers.artilleryFireArcThreshold : MonoBehaviourSingleton<UnitPreference>.instance.specialModifiers.fireArcThreshold;
 				float arcAngleToTarget = MonoBehaviourSingleton<UnitPreference>.instance.specialModifiers.targetFireArcThreshold;
 
-				if (unit.flags[Flag.FIREHOLD])
+				if (unit.flags[(int)EUnitState.HoldingFire])
 				{
 					fireArcAngle = unit.kind == EUnitKind.Artillery ? MonoBehaviourSingleton<UnitPreference>.instance.specialModifiers.holdArtilleryFireArcThreshold : MonoBehaviourSingleton<UnitPreference>.instance.specialModifiers.holdFireArcThreshold;
 					arcAngleToTarget = MonoBehaviourSingleton<UnitPreference>.instance.specialModifiers.holdTargetFireArcThreshold;
@@ -1979,17 +1979,17 @@ namespace GOAP
 					continue;
 				}
 
-				if (u.flags[Flag.DEAD])
+				if (u.flags[(int)EUnitState.Retreating])
 				{
 					continue;
 				}
 
-				if (u.flags[Flag.CAPTURED])
+				if (u.flags[(int)EUnitState.Surrendered])
 				{
 					continue;
 				}
 
-				if (!u.flags[Flag.ISMAYBEPOTTED])
+				if (!u.flags[(int)EUnitState.VisibleToEnemy])
 				{
 					continue;
 				}
@@ -2067,7 +2067,7 @@ namespace GOAP
 					continue;
 				}
 
-				if (unitModel.flags[Flag.CAPTURED])
+				if (unitModel.flags[(int)EUnitState.Surrendered])
 				{
 					continue;
 				}
@@ -2077,7 +2077,7 @@ namespace GOAP
 					continue;
 				}
 
-				if (unitModel.flags[Flag.DEAD])
+				if (unitModel.flags[(int)EUnitState.Retreating])
 				{
 					continue;
 				}
@@ -2128,12 +2128,12 @@ namespace GOAP
 					continue;
 				}
 
-				if (skipCaptive && unitModel.flags[Flag.CAPTURED])
+				if (skipCaptive && unitModel.flags[(int)EUnitState.Surrendered])
 				{
 					continue;
 				}
 
-				if (checkVisibility && !unitModel.flags[Flag.ISMAYBEPOTTED])
+				if (checkVisibility && !unitModel.flags[(int)EUnitState.VisibleToEnemy])
 				{
 					continue;
 				}
@@ -2144,7 +2144,7 @@ namespace GOAP
 					continue;
 				}
 
-				if (unitModel.flags[Flag.DEAD])
+				if (unitModel.flags[(int)EUnitState.Retreating])
 				{
 					continue;
 				}
@@ -2231,9 +2231,9 @@ namespace GOAP
 			{
 				UnitModel unit = units[index];
 
-				unit.flags[Flag.INMELEEATTACK] = false;
+				unit.flags[(int)EUnitState.MeleeCombat] = false;
 
-				if (unit.flags[Flag.CAPTURED] || unit.kind == EUnitKind.Supply)
+				if (unit.flags[(int)EUnitState.Surrendered] || unit.kind == EUnitKind.Supply)
 				{
 					continue;
 				}
@@ -2247,7 +2247,7 @@ namespace GOAP
 				{
 					Neighbor neighbor = neighborsBuffer[j];
 
-					if (neighbor.unit.flags[Flag.CAPTURED] || neighbor.unit.kind == EUnitKind.Supply)
+					if (neighbor.unit.flags[(int)EUnitState.Surrendered] || neighbor.unit.kind == EUnitKind.Supply)
 					{
 						continue;
 					}
@@ -2290,7 +2290,7 @@ namespace GOAP
 						}
 					}
 
-					unit.flags[Flag.INMELEEATTACK] = false;
+					unit.flags[(int)EUnitState.MeleeCombat] = false;
 				}
 			}
 
@@ -2450,7 +2450,7 @@ namespace GOAP
 					{
 						Neighbor neighbor = neighbors[neighboursIndex++];
 
-						if (neighbor.unit.flags[Flag.CAPTURED])
+						if (neighbor.unit.flags[(int)EUnitState.Surrendered])
 						{
 							continue;
 						}
@@ -2472,7 +2472,7 @@ namespace GOAP
 
 					unitModel.CancelHoldFire();
 
-					unitModel.flags[Flag.INMELEEATTACK] = true;
+					unitModel.flags[(int)EUnitState.MeleeCombat] = true;
 				}
 			}
 		}
@@ -2627,7 +2627,7 @@ namespace GOAP
 					continue;
 				}
 
-				if (unit2.flags[Flag.CAPTURED])
+				if (unit2.flags[(int)EUnitState.Surrendered])
 				{
 					continue;
 				}
@@ -3127,7 +3127,7 @@ namespace GOAP
 					continue;
 				}
 
-				if (u.flags[Flag.CAPTURED] || u.flags[Flag.DEAD] || !u.flags[Flag.ISMAYBEPOTTED])
+				if (u.flags[(int)EUnitState.Surrendered] || u.flags[(int)EUnitState.Retreating] || !u.flags[(int)EUnitState.VisibleToEnemy])
 				{
 					continue;
 				}
@@ -3206,12 +3206,12 @@ namespace GOAP
 			{
 				UnitModel unitModel = units[index1];
 
-				if (unitModel.side != supplyUnit.side || unitModel.flags[Flag.DEAD] || unitModel.flags[Flag.CAPTURED])
+				if (unitModel.side != supplyUnit.side || unitModel.flags[(int)EUnitState.Retreating] || unitModel.flags[(int)EUnitState.Surrendered])
 				{
 					continue;
 				}
 
-				if (!unitModel.inBounds || unitModel.flags[Flag.GAMEOVER])
+				if (!unitModel.inBounds || unitModel.flags[(int)EUnitState.Shutter])
 				{
 					continue;
 				}
@@ -3236,12 +3236,12 @@ namespace GOAP
 
 					UnitModel neighborModel = units[index2];
 
-					if (neighborModel.side != supplyUnit.side || neighborModel.flags[Flag.DEAD] || neighborModel.flags[Flag.CAPTURED])
+					if (neighborModel.side != supplyUnit.side || neighborModel.flags[(int)EUnitState.Retreating] || neighborModel.flags[(int)EUnitState.Surrendered])
 					{
 						continue;
 					}
 
-					if (!neighborModel.inBounds || neighborModel.flags[Flag.GAMEOVER])
+					if (!neighborModel.inBounds || neighborModel.flags[(int)EUnitState.Shutter])
 					{
 						continue;
 					}
@@ -3274,7 +3274,7 @@ namespace GOAP
 				{
 					int mask = NavMeshArea.UnitAreaMask;
 
-					if (supplyUnit.flags[Flag.AIR])
+					if (supplyUnit.flags[(int)EUnitState.CanCrossBorder])
 					{
 						mask |= NavMeshArea.BorderMask;
 					}
@@ -3325,7 +3325,7 @@ namespace GOAP
 			{
 				UnitModel unitModel = units[index];
 				
-				if (unitModel.side != supplyModel.side || unitModel.flags[Flag.DEAD] || unitModel.flags[Flag.CAPTURED])
+				if (unitModel.side != supplyModel.side || unitModel.flags[(int)EUnitState.Retreating] || unitModel.flags[(int)EUnitState.Surrendered])
 				{
 					continue;
 				}
@@ -3511,7 +3511,7 @@ namespace GOAP
 					continue;
 				}
 
-				if (u1.flags[Flag.DEAD] || !u1.flags[Flag.ISMAYBEPOTTED])
+				if (u1.flags[(int)EUnitState.Retreating] || !u1.flags[(int)EUnitState.VisibleToEnemy])
 				{
 					continue;
 				}
@@ -3556,7 +3556,7 @@ namespace GOAP
 					continue;
 				}
 
-				if (u1.flags[Flag.DEAD] || !u1.flags[Flag.ISMAYBEPOTTED])
+				if (u1.flags[(int)EUnitState.Retreating] || !u1.flags[(int)EUnitState.VisibleToEnemy])
 				{
 					continue;
 				}
@@ -3605,7 +3605,7 @@ namespace GOAP
 
 				// Unmerging is refused if the area overlaps another unmerging unit of the same
 				// kind, or the idle rect of one standing still.
-				if (u.flags[Flag.UNMERGING] && RotatedRect.IsIntersecting(unit.unmergeRect.points, u.unmergeRect.points))
+				if (u.flags[(int)EUnitState.Unmerging] && RotatedRect.IsIntersecting(unit.unmergeRect.points, u.unmergeRect.points))
 				{
 					return false;
 				}

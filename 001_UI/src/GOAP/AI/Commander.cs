@@ -411,7 +411,7 @@ namespace GOAP.AI
 			for (Int32 i = 0; i < this.enemiesCount; i++)
 			{
 				UnitModel unit = this.enemies[i];
-				if (unit.flags[Flags.DEAD] || unit.flags[Flags.UnderConstruction])
+				if (unit.flags[(int)EUnitState.Retreating] || unit.flags[(int)EUnitState.Shutter])
 				{
 					continue;
 				}
@@ -428,9 +428,9 @@ namespace GOAP.AI
 
 				Single altitude = unit.altitude;
 
-				// Only enemies with IN_FOG set add their strength and altitude directly. The
+				// Only enemies with VisibleToEnemy set add their strength and altitude directly. The
 				// strength of the rest enters through the error term below.
-				if (unit.flags[Flags.IN_FOG])
+				if (unit.flags[(int)EUnitState.VisibleToEnemy])
 				{
 					goal.enemiesStrength += strength;
 					goal.averageEnemiesAltitude += altitude;
@@ -474,7 +474,7 @@ namespace GOAP.AI
 
 			// A Unit goal's goalObject is always a UnitModel, which the casts here and below rely
 			// on. A dead target switches to the retreat distance factor.
-			Boolean inDefenseMode = (goal.type == EGoalType.Unit && ((UnitModel) goal.goalObject).flags[Flags.DEAD]);
+			Boolean inDefenseMode = (goal.type == EGoalType.Unit && ((UnitModel) goal.goalObject).flags[(int)EUnitState.Retreating]);
 
 			Single risk;
 			Single award;
@@ -500,11 +500,11 @@ namespace GOAP.AI
 			Boolean inSight = true;
 			if (goal.type == EGoalType.Unit)
 			{
-				inSight = ((UnitModel) goal.goalObject).flags[Flags.IN_FOG];
+				inSight = ((UnitModel) goal.goalObject).flags[(int)EUnitState.VisibleToEnemy];
 			}
 
 			// Priority is forced to zero for an own-side target with no enemy strength, for an
-			// award below the minimum, and for a unit target without IN_FOG.
+			// award below the minimum, and for a unit target without VisibleToEnemy.
 			if ((goal.enemiesStrength <= 0f && this.side == goal.goalObject.Side) ||
 			    goal.award < aiObjectiveAssaultAmountMinGoalAward || !inSight)
 			{
@@ -737,13 +737,13 @@ namespace GOAP.AI
 						}
 					}
 
-					if (potentialUnit.flags[Flags.DEAD] || potentialUnit.flags[Flags.UnderConstruction])
+					if (potentialUnit.flags[(int)EUnitState.Retreating] || potentialUnit.flags[(int)EUnitState.Shutter])
 					{
 						continue;
 					}
 
 					Goal ag = potentialUnit.aiData.assignedGoal;
-					if (ag != goal && potentialUnit.flags[Flags.Retreat])
+					if (ag != goal && potentialUnit.flags[(int)EUnitState.Skirmish])
 					{
 						continue;
 					}
@@ -752,12 +752,12 @@ namespace GOAP.AI
 				{
 					Goal assignedGoal = potentialUnit.aiData.assignedGoal;
 
-					if (potentialUnit.Locked && !potentialUnit.flags[Flags.Retreat])
+					if (potentialUnit.Locked && !potentialUnit.flags[(int)EUnitState.Skirmish])
 					{
 						continue;
 					}
 
-					if (potentialUnit.flags[Flags.DEAD] || potentialUnit.flags[Flags.UnderConstruction] ||
+					if (potentialUnit.flags[(int)EUnitState.Retreating] || potentialUnit.flags[(int)EUnitState.Shutter] ||
 					    potentialUnit.morale < this.settings.alliesMoraleThresholdToFight ||
 					    (potentialUnit.kind == EUnitKind.Artillery && goal.type == EGoalType.Objective &&
 					     goal.goalObject.Side != this.side && goal.enemiesCount == 0))
@@ -768,7 +768,7 @@ namespace GOAP.AI
 					// A unit held by another goal is taken only when it is free from that goal,
 					// not retreating, and its change cooldown has run out.
 					if (assignedGoal != null && assignedGoal != goal &&
-					    (!potentialUnitData.isUnitFreeFromGoal || potentialUnit.flags[Flags.Retreat] ||
+					    (!potentialUnitData.isUnitFreeFromGoal || potentialUnit.flags[(int)EUnitState.Skirmish] ||
 					     potentialUnitData.timeToNextGoal > 0f))
 					{
 						continue;
@@ -1255,7 +1255,7 @@ namespace GOAP.AI
 				if (needToPerformAssociation && oldGoal != null)
 				{
 					oldGoal.RemoveAlly(goalUnit);
-					if (!goalUnit.flags[Flags.Loading])
+					if (!goalUnit.flags[(int)EUnitState.Fallback])
 					{
 						goalUnit.Idle();
 					}
@@ -1565,7 +1565,7 @@ namespace GOAP.AI
 				{
 					if (UnitManager.instance.IsLocationLockedForUnit(unit, unit.initialPos))
 					{
-						if (!unit.flags[Flags.Loading] && !unit.flags[Flags.Deploying])
+						if (!unit.flags[(int)EUnitState.Fallback] && !unit.flags[(int)EUnitState.Charging])
 						{
 							if (unit.kind != EUnitKind.General && unit.kind != EUnitKind.Supply && unit.kind != EUnitKind.Artillery ||
 							    !unit.HasUnitsInArea(ERange.InThreatArea))
@@ -1728,9 +1728,9 @@ namespace GOAP.AI
 				{
 					continue;
 				}
-				// Only units with IN_FOG set count, and the unit itself is excluded.
-				if (otherUnit.flags[Flags.DEAD] || otherUnit.flags[Flags.UnderConstruction] ||
-				    !otherUnit.flags[Flags.IN_FOG])
+				// Only units with VisibleToEnemy set count, and the unit itself is excluded.
+				if (otherUnit.flags[(int)EUnitState.Retreating] || otherUnit.flags[(int)EUnitState.Shutter] ||
+				    !otherUnit.flags[(int)EUnitState.VisibleToEnemy])
 				{
 					continue;
 				}
@@ -1760,7 +1760,7 @@ namespace GOAP.AI
 			{
 				UnitModel unit = this.allies[i];
 
-				if (unit.flags[Flags.DEAD] || unit.flags[Flags.UnderConstruction])
+				if (unit.flags[(int)EUnitState.Retreating] || unit.flags[(int)EUnitState.Shutter])
 				{
 					continue;
 				}
@@ -1769,7 +1769,7 @@ namespace GOAP.AI
 				Goal assignedGoal = unitData.assignedGoal;
 
 				Boolean isThisUnitStalled = (assignedGoal == null || assignedGoal.state == EGoalState.Failed ||
-				                             unitData.isUnitFreeFromGoal) && !unit.flags[Flags.UnderConstruction];
+				                             unitData.isUnitFreeFromGoal) && !unit.flags[(int)EUnitState.Shutter];
 
 				if (!isThisUnitStalled)
 				{
@@ -1780,7 +1780,7 @@ namespace GOAP.AI
 
 				// Only units that can fall back, are not keeping position, and have no target
 				// start a manual fallback.
-				if( unit.abilProps.fallback && unit.keepPosPriority <= 0f && !unit.flags[Flags.DEAD]
+				if( unit.abilProps.fallback && unit.keepPosPriority <= 0f && !unit.flags[(int)EUnitState.Retreating]
 				    && relativeEnemyToAllyStrength > this.settings.enemiesStrengthFactorForFallBackMovement
 				    && unit.target == null
 				) {

@@ -38,7 +38,7 @@ namespace GOAP.Precondition
         /// </summary>
         private static IAction CheckRotation(UnitModel unit, UnitModel target)
         {
-            var condition = unit.flags[(int)EUnitFlags.Fire] ? PlayerRangeAttackFireRotateCancel.Create(unit, target) as ICondition : PlayerRangeAttackReloadRotateCancel.Create(unit, target);
+            var condition = unit.flags[(int)EUnitState.Reloaded] ? PlayerRangeAttackFireRotateCancel.Create(unit, target) as ICondition : PlayerRangeAttackReloadRotateCancel.Create(unit, target);
             if (condition.IsComplete())
             {
                 condition.Release();
@@ -60,8 +60,8 @@ namespace GOAP.Precondition
                 if (!unit.State(EUnitState.Reloaded))
                 {
                     // Evade only with the skirmish ability, the target in the threat area, no
-                    // Melee flag and at least one unit targeting this one.
-                    if (unit.abilProps.skirmish && unit.InArea(target, ERange.InThreatArea) && !unit.flags[(int) EUnitFlags.Melee] && unit.targetedCount > 0)
+                    // MeleeCombat flag and at least one unit targeting this one.
+                    if (unit.abilProps.skirmish && unit.InArea(target, ERange.InThreatArea) && !unit.flags[(int) EUnitState.MeleeCombat] && unit.targetedCount > 0)
                     {
                         unit.SetState(EUnitState.Oblique, true);
 
@@ -121,15 +121,15 @@ namespace GOAP.Precondition
                         return action;
                     }
 
-                    if (unit.flags[(int)EUnitFlags.IsLimbering] || unit.flags[(int)EUnitFlags.IsLimberingPosture])
+                    if (unit.flags[(int)EUnitState.Limbered] || unit.flags[(int)EUnitState.Limbering])
                     {
                         // Limbering is cleared before an idle attack is ordered.
                         unit.IsLimbering = false;
                     }
 
-                    // Melee-only units and units with LimberInUnlimber fall through and return
+                    // Melee-only units and units with Limbered fall through and return
                     // null.
-                    if (!unit.isMeleeOnly && !unit.flags[(int)EUnitFlags.LimberInUnlimber])
+                    if (!unit.isMeleeOnly && !unit.flags[(int)EUnitState.Limbered])
                     {
                         return Idle.AttackTarget(unit, target);
                     }

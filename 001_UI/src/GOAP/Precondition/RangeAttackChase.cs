@@ -59,10 +59,10 @@ namespace GOAP.Precondition
                     return Move.Create(unit, targetPath, onFinish, condition, Skirmish.Create(unit), false, EMovementMode.Default);
                 }
 
-                // Chases only while the target carries the InRangeAttackArea flag.
+                // Chases only while the target carries the VisibleToEnemy flag.
                 if (!unit.InArea(target, ERange.InRangeAttackArea
                                          | ERange.InRangeAttackSector)
-                    && target.flags[(int) EUnitFlags.InRangeAttackArea])
+                    && target.flags[(int) EUnitState.VisibleToEnemy])
                 {
                     ICondition condition;
                     // Artillery waits only for the attack sector; other kinds also stop when the
@@ -98,16 +98,16 @@ namespace GOAP.Precondition
 
                 if (unit.kind == EUnitKind.Artillery)
                 {
-                    if (unit.flags[(int)EUnitFlags.IsLimbering] || unit.flags[(int)EUnitFlags.IsLimberingPosture])
+                    if (unit.flags[(int)EUnitState.Limbered] || unit.flags[(int)EUnitState.Limbering])
                     {
                         unit.IsLimbering = false;
                     }
                 }
 
-                // Fires only with the Fire flag, the target flagged, and no friendly unit in the
+                // Fires only with the Reloaded flag, the target flagged, and no friendly unit in the
                 // line of fire.
-                if (unit.flags[(int)EUnitFlags.Fire] 
-                    && target.flags[(int)EUnitFlags.InRangeAttackArea]
+                if (unit.flags[(int)EUnitState.Reloaded] 
+                    && target.flags[(int)EUnitState.VisibleToEnemy]
                     && !unit.IsBlockedFriendlyFire(target))
                 {
                     return unit.RangeAttackAction(target);
@@ -120,9 +120,9 @@ namespace GOAP.Precondition
         private void OnChaseFinish(UnitModel unit, bool isCanceled)
         {
             // Only AI-controlled clones have limbering cleared when the chase ends.
-            if (unit.IsUnderAIControl && unit.flags[(int) EUnitFlags.Clone])
+            if (unit.IsUnderAIControl && unit.flags[(int) EUnitState.Idle])
             {
-                if (unit.flags[(int) EUnitFlags.IsLimbering] || unit.flags[(int) EUnitFlags.IsLimberingPosture])
+                if (unit.flags[(int) EUnitState.Limbered] || unit.flags[(int) EUnitState.Limbering])
                 {
                     unit.IsLimbering = false;
                 }

@@ -24,7 +24,7 @@ namespace GOAP.Precondition
             var p = ObjectsPool<RetreatPrecondition>.Allocate();
             p.unit = unit;
             // Captured at creation. For shutter units NextAction always returns null.
-            p.isShutter = unit.flags[(int)EUnitFlags.Shutter];
+            p.isShutter = unit.flags[(int)EUnitState.Shutter];
             return p;
         }
 
@@ -38,8 +38,8 @@ namespace GOAP.Precondition
                 if (!isShutter)
                 {
                     // Holds only at or below the limit and while the unit is not flagged
-                    // InRangeAttackArea.
-                    if (unit.morale <= moraleLimit && !unit.flags[(int)EUnitFlags.InRangeAttackArea])
+                    // VisibleToEnemy.
+                    if (unit.morale <= moraleLimit && !unit.flags[(int)EUnitState.VisibleToEnemy])
                     {
                         var nearestUnit = MonoBehaviourSingleton<UnitManager>.instance.AnyNearestEnemy(unit, true);
                         if (nearestUnit != null)

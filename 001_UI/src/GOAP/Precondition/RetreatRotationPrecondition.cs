@@ -59,11 +59,11 @@ namespace GOAP.Precondition
         }
 
         /// <summary>
-        /// Clears Run and Locked whether the retreat finished or was cancelled.
+        /// Clears Retreating and Locked whether the retreat finished or was cancelled.
         /// </summary>
         private void OnRetreatComplete(UnitModel unit, bool isCanceled)
         {
-            unit.flags[(int)EUnitFlags.Run] = false;
+            unit.flags[(int)EUnitState.Retreating] = false;
             unit.Locked = false;
         }
     }

@@ -29,11 +29,11 @@ namespace GOAP.Precondition
                 unit.UpdateTarget();
                 var target = unit.Target;
                 if (target != null
-                    && !target.flags[(int) EUnitFlags.IsRetreat]
+                    && !target.flags[(int) EUnitState.Surrendered]
                     && target.kind != EUnitKind.Supply)
                 {
                     bool inRange = unit.InArea(target, ERange.InRangeAttackArea);
-                    if (inRange && unit.flags[(int) EUnitFlags.Fire])
+                    if (inRange && unit.flags[(int) EUnitState.Reloaded])
                     {
                         return unit.RangeAttackAction(target);
                     }

@@ -76,7 +76,7 @@ namespace GOAP.Precondition
                         {
                             unit.UpdateTarget();
                             UnitModel target = unit.Target;
-                            if (target != null && !target.flags[(int)EFlag.Surrendered] && target.kind != EUnitKind.Supply)
+                            if (target != null && !target.flags[(int)EUnitState.Surrendered] && target.kind != EUnitKind.Supply)
                             {
                                 IAction attackAction = Idle.AttackTarget(unit, target);
                                 if (attackAction != null)
@@ -89,7 +89,7 @@ namespace GOAP.Precondition
                             if (unit.kind != EUnitKind.Artillery)
                             {
                                 // Target near SupplyCar or Surrendered unit
-                                if (target == null || (target.kind != EUnitKind.Supply && !unit.flags[(int) EFlag.Surrendered]))
+                                if (target == null || (target.kind != EUnitKind.Supply && !unit.flags[(int) EUnitState.Surrendered]))
                                 {
                                     Neighbor[] targetSupply =
                                         unit.CaptiveEnemiesInArea(ERange.InSpottingArea);
@@ -100,7 +100,7 @@ namespace GOAP.Precondition
 
                                 if (target != null)
                                 {
-                                    if (target.kind != EUnitKind.Supply && !target.flags[(int) EFlag.Surrendered])
+                                    if (target.kind != EUnitKind.Supply && !target.flags[(int) EUnitState.Surrendered])
                                     {
                                         Debug.LogError(
                                             $"Asked to captivate not Supply and not Surrendered unit {target}");

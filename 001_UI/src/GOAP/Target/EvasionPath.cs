@@ -31,7 +31,7 @@ namespace GOAP.Target
       p.lastDir = u.dir;
       // -1 means not yet set. The first Advance sets it from the unit's melee lock.
       p.meleeDirEndTime = -1;
-      p.startedInMelee = u.flags[(int)EFlag.LockedMelee];
+      p.startedInMelee = u.flags[(int)EUnitState.MeleeCombat];
       p.isDirtyPath = true;
       p.navMeshPath = null;
       p.lastDirUpdateTime = 0;
@@ -43,7 +43,7 @@ namespace GOAP.Target
     public Vector2 Advance(ref float deltaDist, ref Vector3 dir)
     {
       if (meleeDirEndTime < 0)
-        meleeDirEndTime = unit.flags[(int)EFlag.LockedMelee] ? RuntimeVars.realtimeSinceStartup + 100 : 0;
+        meleeDirEndTime = unit.flags[(int)EUnitState.MeleeCombat] ? RuntimeVars.realtimeSinceStartup + 100 : 0;
 
       Vector3 unitPosition = unit.position;
       unitPosition.y = 0;
@@ -56,7 +56,7 @@ namespace GOAP.Target
       // Once released, it stops extending for good.
       if (startedInMelee)
       {
-        if (unit.flags[(int)EFlag.LockedMelee])
+        if (unit.flags[(int)EUnitState.MeleeCombat])
           meleeDirEndTime = RuntimeVars.realtimeSinceStartup + 100;
         else
           startedInMelee = false;
@@ -90,7 +90,7 @@ namespace GOAP.Target
         TerrainController tc = TerrainController.instance;
         Vector2 startXZ = unitPosition.ConvertPos();
         int walkableMask = NavMeshArea.UnitAreaMask;
-        if (unit.flags[(int)EFlag.CanCrossBorders])
+        if (unit.flags[(int)EUnitState.CanCrossBorder])
           walkableMask |= NavMeshArea.BorderMask;
 
         bool useMeleeDirection = meleeDirEndTime > RuntimeVars.realtimeSinceStartup &&
@@ -158,7 +158,7 @@ namespace GOAP.Target
 
               float dirX = unitPosition.x + angleDir.x * deltaDist;
               float dirZ = unitPosition.z + angleDir.z * deltaDist;
-              if (!unit.flags[(int) EFlag.CanCrossBorders] &&
+              if (!unit.flags[(int) EUnitState.CanCrossBorder] &&
                   !MonoBehaviourSingleton<TerrainModifiersManager>.instance.InBounds(dirX, dirZ, 100))
               {
                 // автоматический переход границ отключен и позиция вне границ - выбираем другое направление

@@ -288,7 +288,7 @@ namespace GOAP.AI.Action
 			{
 				// An invalid or uncontrollable goal unit stops all orders and returns dt
 				// unchanged.
-				if (!unitModel.IsValid || !unitModel.flags[(int)EStatusFlags.Controllable])
+				if (!unitModel.IsValid || !unitModel.flags[(int)EUnitState.VisibleToEnemy])
 				{
 					return dt;
 				}
@@ -339,12 +339,12 @@ namespace GOAP.AI.Action
 							UnitAIData aiData = unitModel2.aiData;
 							aiData.isUnitFreeFromGoal = true;
 							aiData.timeToNextGoal = 0f;
-							// With enemies already in range, only units that are neither Shooter
-							// nor Swordsman are idled. Otherwise the unit advances with fire until
+							// With enemies already in range, only units that are neither Idle nor
+							// in MeleeCombat are idled. Otherwise the unit advances with fire until
 							// an enemy enters its range.
 							if (unitModel2.HasUnitsInArea(ERange.InRangeAttackArea, skipCaptive: true))
 							{
-                                if (!unitModel2.flags[(int)EStatusFlags.Shooter] && !unitModel2.flags[(int)EStatusFlags.Swordsman])
+                                if (!unitModel2.flags[(int)EUnitState.Idle] && !unitModel2.flags[(int)EUnitState.MeleeCombat])
                                 {
                                     moveProgress[unitModel2] = false;
 									unitModel2.Idle();
@@ -403,17 +403,17 @@ namespace GOAP.AI.Action
 						{
 							Planner.instance.Fallback(unitModel2);
 						}
-						else if (!unitModel2.flags[(int)EStatusFlags.Shooter])
+						else if (!unitModel2.flags[(int)EUnitState.Idle])
 						{
 							moveProgress[unitModel2] = false;
 							unitModel2.Idle();
 						}
 					}
-					else if (!unitModel2.flags[(int)EStatusFlags.SoftController])
+					else if (!unitModel2.flags[(int)EUnitState.Charging])
 					{
 						if (unitModel2.HasUnitsInArea(ERange.InRangeAttackArea, skipCaptive: true))
 						{
-							if (!unitModel2.flags[(int)EStatusFlags.Shooter])
+							if (!unitModel2.flags[(int)EUnitState.Idle])
 							{
 								moveProgress[unitModel2] = false;
 								unitModel2.Idle();
@@ -421,7 +421,7 @@ namespace GOAP.AI.Action
 						}
 						else if (goal.goalObject.IsUnitInAIResponseArea(unitModel2))
 						{
-							if (!unitModel2.flags[(int)EStatusFlags.Shooter])
+							if (!unitModel2.flags[(int)EUnitState.Idle])
 							{
 								moveProgress[unitModel2] = false;
 								unitModel2.Idle();

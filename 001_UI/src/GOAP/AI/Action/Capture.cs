@@ -44,7 +44,7 @@ namespace GOAP.AI.Action
                 for (var i = 0; i < localAlliesCount; i++)
                 {
                     var ally = localAllies[i];
-                    if (ally.Locked || ally.kind == EUnitKind.Artillery || ally.flags[(int) EStatusFlags.SoftController] ||
+                    if (ally.Locked || ally.kind == EUnitKind.Artillery || ally.flags[(int) EUnitState.Charging] ||
                         !goal.goalObject.IsUnitInAIResponseArea(ally))
                     {
                         continue;
@@ -67,9 +67,9 @@ namespace GOAP.AI.Action
             }
             else
             {
-                // A lone ally is idled unless it is locked, artillery or SoftController.
+                // A lone ally is idled unless it is locked, artillery or Charging.
                 var unitModel = localAllies[0];
-                if (unitModel.Locked || unitModel.kind == EUnitKind.Artillery || unitModel.flags[(int) EStatusFlags.SoftController])
+                if (unitModel.Locked || unitModel.kind == EUnitKind.Artillery || unitModel.flags[(int) EUnitState.Charging])
                 {
                     return dt;
                 }

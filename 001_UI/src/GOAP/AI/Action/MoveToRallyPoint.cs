@@ -48,7 +48,7 @@ namespace GOAP.AI.Action
 
             if (unitModel != null)
             {
-                return unitModel.IsValid && unitModel.flags[(int) EStatusFlags.Controllable] &&
+                return unitModel.IsValid && unitModel.flags[(int) EUnitState.VisibleToEnemy] &&
                        unit.side != unitModel.side && !unit.InArea(unitModel, ERange.InAttackResponseArea);
             }
 
