@@ -90,7 +90,7 @@ public class BattleAITests : EngineTest
 	InfantryModel Unit(ESide side, float x, float z, float hp, float priority = 10f)
 	{
 		var unit = (InfantryModel)RuntimeHelpers.GetUninitializedObject(typeof(InfantryModel));
-		unit.flags = new bool[39];
+		unit.flags = new bool[(int)EUnitState.MaxSize];
 		typeof(UnitModel).GetField("damagePerAttackSide").SetValue(unit, new float[6, 5]);
 		typeof(UnitModel).GetField("neighbors").SetValue(unit, new Neighbor[256]);
 		unit.currentFrameData = new UnitModel.FrameData();

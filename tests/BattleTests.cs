@@ -30,7 +30,7 @@ public class BattleTests : EngineTest
 	static T Unit<T>(float x, float z, float dirZ = 1f, float width = 40f, float depth = 20f) where T : UnitModel
 	{
 		var unit = (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
-		unit.flags = new bool[39];
+		unit.flags = new bool[(int)EUnitState.MaxSize];
 		typeof(UnitModel).GetField("damagePerAttackSide").SetValue(unit, new float[6, 5]);
 		unit.currentFrameData = new UnitModel.FrameData();
 		unit.skillData = new SkillData();
@@ -197,14 +197,14 @@ public class BattleTests : EngineTest
 		unit.condition = 0.5f;
 		var fatigue = new GOAP.Modifier.Fatigue(unit);
 
-		unit.flags[1] = true;
+		unit.flags[(int)EUnitState.Walking] = true;
 		fatigue.Update(1f);
 		Assert.Equal(0.47f, unit.condition, 4);
 		Assert.Same(preferences.fatigueModifiers.tired, fatigue.Modifiers);
 
-		unit.flags[2] = true;
-		unit.flags[3] = true;
-		unit.flags[8] = true;
+		unit.flags[(int)EUnitState.Running] = true;
+		unit.flags[(int)EUnitState.Charging] = true;
+		unit.flags[(int)EUnitState.MeleeCombat] = true;
 		unit.meleeDotsCount = 5;
 		unit.aliveDots = 20;
 		fatigue.Update(1f);

@@ -613,8 +613,8 @@ public class Reinforcement
 
     /// <summary>
     /// Dead units are skipped. An alive but invalid unit keeps the message pending. Player units
-    /// announce at once at the unit's position. Other sides announce only once the unit's flag 22
-    /// is set. Only one notification is sent.
+    /// announce at once at the unit's position. Other sides announce only once the unit's
+    /// VisibleToEnemy is set. Only one notification is sent.
     /// </summary>
     private void CheckMessage()
     {
@@ -638,7 +638,7 @@ public class Reinforcement
             }
             else
             {
-                if (unit.flags[22])
+                if (unit.flags[(int)EUnitState.VisibleToEnemy])
                 {
                     BattleUIController.instance.pages.general.notificationPanel.AddNotification(data.side, data.message, unit.PositionV2, GetNotificationImage());
                     data.checkMessage = false;

@@ -525,7 +525,7 @@ public static class UnitUtil
             }
         }
 
-        if (unit.flags[13])
+        if (unit.flags[(int)EUnitState.HoldingFire])
         {
             return true;
         }
@@ -540,7 +540,7 @@ public static class UnitUtil
             }
         }
 
-        if (target.flags[29])
+        if (target.flags[(int)EUnitState.Surrendered])
         {
             return true;
         }
@@ -562,7 +562,7 @@ public static class UnitUtil
             }
         }
 
-        if (unit.IsUnderAIControl && !unit.flags[6] && unit.kind != EUnitKind.Artillery && !unit.InArea(target, ERange.InRangeAttackArea))
+        if (unit.IsUnderAIControl && !unit.flags[(int)EUnitState.Fallback] && unit.kind != EUnitKind.Artillery && !unit.InArea(target, ERange.InRangeAttackArea))
         {
             if (HasEnemiesOnPathToTarget(unit, target, false))
             {
@@ -1273,7 +1273,7 @@ public static class UnitUtil
             UnitModel u = MonoBehaviourSingleton<GOAP.UnitManager>.instance.units[i];
             if (u.side == unit.side || (u == enemy) || u.kind == EUnitKind.General || u.kind == EUnitKind.Supply)
                 continue;
-            if (u.flags[4] || u.flags[5])
+            if (u.flags[(int)EUnitState.Retreating] || u.flags[(int)EUnitState.Shutter])
                 continue;
 
             if (unit.isMeleeOnly)
@@ -1281,7 +1281,7 @@ public static class UnitUtil
                 // Melee-only units skip artillery, units with these flags, and weaker units. With
                 // factor 0.5, own power 99 and enemy power 39, the ratio is 40 / 100 = 0.4, so
                 // that enemy is skipped. The +1 keeps zero power from dividing by zero.
-                if (u.kind == EUnitKind.Artillery || u.flags[28] || u.flags[6] || (u.MeleePower + 1f) / (unit.MeleePower + 1f) < enemyPower)
+                if (u.kind == EUnitKind.Artillery || u.flags[(int)EUnitState.WaveringFallback] || u.flags[(int)EUnitState.Fallback] || (u.MeleePower + 1f) / (unit.MeleePower + 1f) < enemyPower)
                     continue;
             }
             else if (checkAttackRange && !unit.InArea(u, ERange.InRangeAttackArea))

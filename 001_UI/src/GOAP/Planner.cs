@@ -83,7 +83,7 @@ namespace GOAP
 			unit.Target = null;
 			ICondition cond = null;
 
-			if (unit.flags[29]) {
+			if (unit.flags[(int)EUnitState.Surrendered]) {
 				Debug.Log (unit + " will move to ... (Surrendered)");
 			} else {
                 if (unit.kind != EUnitKind.General && unit.kind != EUnitKind.Supply) {
@@ -95,7 +95,7 @@ namespace GOAP
 
 			// Stays set for the whole move. The completion handler clears it whether the move
 			// finished or was cancelled.
-			unit.flags[36] = true;
+			unit.flags[(int)EUnitState.IsFireAtMove] = true;
 			
 			Move move = Move.Create (unit, target, onComplete, cond, precondition);
 			actions.Add (move);
@@ -109,7 +109,7 @@ namespace GOAP
 		
 		static void OnMovePlayerToTargetWithFireComplete (UnitModel unit, bool isCanceled)
 		{
-			unit.flags[36] = false;
+			unit.flags[(int)EUnitState.IsFireAtMove] = false;
 
 			if (unit.target != null && unit.isSelected) {
 				unit.SetArrowData (new List<Vector2> {unit.PositionV2, unit.target.PositionV2});
@@ -124,7 +124,7 @@ namespace GOAP
 			// A caller-supplied condition skips every default below, including the collision
 			// precondition.
 			if (condition == null) {
-				if (unit.flags[29]) {
+				if (unit.flags[(int)EUnitState.Surrendered]) {
 					Debug.Log (unit + " will move to ... (Surrendered)");
 				} else if (unit.kind == EUnitKind.General || unit.kind == EUnitKind.Supply) {
 					if (unit.IsUnderAIControl) {
@@ -174,7 +174,7 @@ namespace GOAP
 			}
 			
 			unit.Target = null;
-			unit.flags[30] = true;
+			unit.flags[(int)EUnitState.ReturningToPlaceholder] = true;
 
 			IPrecondition precondition = GOAP.Precondition.TakeFortification.Create (unit, fortification);
 			DummyAction action = DummyAction.Create (unit, precondition, null, true, true);
@@ -219,7 +219,7 @@ namespace GOAP
 		void OnReinforcementsMoveFinish (UnitModel unit, bool isCanceled)
 		{
 			unit.Locked = false;
-			unit.flags[31] = false;
+			unit.flags[(int)EUnitState.CanCrossBorder] = false;
 		}
 		
 		public IAction ManualChaseTarget (UnitModel unit, UnitModel target, bool restoreOnLoad)
@@ -502,7 +502,7 @@ namespace GOAP
 
 		void OnMoveToRetreatAreaComplete (UnitModel unit, bool isCanceled)
 		{
-			unit.flags[4] = false;
+			unit.flags[(int)EUnitState.Retreating] = false;
 			unit.SetState (EUnitState.CanCrossBorder, false);
 		}
 
@@ -734,9 +734,9 @@ namespace GOAP
 				float leftTime = dt;
 				
 				// These flags are reset before this frame's actions run.
-				unit.flags[1] = false;
-				unit.flags[2] = false;
-				unit.flags[26] = false;
+				unit.flags[(int)EUnitState.Walking] = false;
+				unit.flags[(int)EUnitState.Running] = false;
+				unit.flags[(int)EUnitState.TurnOnPlace] = false;
 				
 				// Scans from the bottom. The first action whose end condition holds is cancelled
 				// together with every action above it, topmost first, and all of them are removed.

@@ -1,7 +1,7 @@
 namespace GOAP
 {
     /// <summary>
-    /// Ship unit. It stays hidden from the opposing side unless flag 22 is set, takes damage only
+    /// Ship unit. It stays hidden from the opposing side unless VisibleToEnemy is set, takes damage only
     /// from artillery, cannot surrender and is detached from corps and division command.
     /// </summary>
     public sealed class ShipModel : UnitModel, IShipDataProvider, IUnitDataProvider
@@ -101,9 +101,9 @@ namespace GOAP
             if (init)
             {
                 this.renderers = base.transform.GetComponentsInChildren<UnityEngine.Renderer>();
-                // Player-side units and units with flag 22 start fully shown, and all others start
+                // Player-side units and units with VisibleToEnemy start fully shown, and all others start
                 // hidden.
-                if (this.side == RuntimeVars.playerSide || this.flags[22])
+                if (this.side == RuntimeVars.playerSide || this.flags[(int)EUnitState.VisibleToEnemy])
                 {
                     this.RenderAlpha = 1f;
                 }
@@ -129,7 +129,7 @@ namespace GOAP
         {
             // A dead ship becomes visible to everyone. The setter snaps any positive value to 1,
             // so adding deltaRealTime reveals the ship in one step, and hiding is also immediate.
-            if (this.side == RuntimeVars.playerSide || this.flags[22] || this.hp <= 0f)
+            if (this.side == RuntimeVars.playerSide || this.flags[(int)EUnitState.VisibleToEnemy] || this.hp <= 0f)
             {
                 if (this.renderAlpha < 1f)
                 {

@@ -26,28 +26,28 @@ namespace GOAP
         {
             get
             {
-                return this.flags[38];
+                return this.flags[(int)EUnitState.SupplyInfantry];
             }
             set
             {
                 // This only acts on a real change. The flag is stored before the HUD update so the
-                // check of flag 37 compares against the new state. Hold fire is shown only when
-                // both supply modes are off.
-                if (this.flags[38] != value)
+                // check of SupplyArtillery compares against the new state. Hold fire is shown only
+                // when both supply modes are off.
+                if (this.flags[(int)EUnitState.SupplyInfantry] != value)
                 {
                     this.isSupplyTargetActive = false;
-                    if (this.flags[0])
+                    if (this.flags[(int)EUnitState.Idle])
                     {
                         base.Idle();
                     }
-                    this.flags[38] = value;
+                    this.flags[(int)EUnitState.SupplyInfantry] = value;
                     UnitHud unitHud = this.hud as UnitHud;
                     if (unitHud != null)
                     {
-                        if (this.flags[38])
+                        if (this.flags[(int)EUnitState.SupplyInfantry])
                         {
                             unitHud.SupplyInfantryFlag();
-                            if (!this.flags[37])
+                            if (!this.flags[(int)EUnitState.SupplyArtillery])
                             {
                                 unitHud.CancelHoldFireFlag();
                             }
@@ -55,7 +55,7 @@ namespace GOAP
                         else
                         {
                             unitHud.CancelSupplyInfantry();
-                            if (!this.flags[37])
+                            if (!this.flags[(int)EUnitState.SupplyArtillery])
                             {
                                 unitHud.HoldFireFlag();
                             }
@@ -69,25 +69,25 @@ namespace GOAP
         {
             get
             {
-                return this.flags[37];
+                return this.flags[(int)EUnitState.SupplyArtillery];
             }
             set
             {
-                if (this.flags[37] != value)
+                if (this.flags[(int)EUnitState.SupplyArtillery] != value)
                 {
                     this.isSupplyTargetActive = false;
-                    if (this.flags[0])
+                    if (this.flags[(int)EUnitState.Idle])
                     {
                         base.Idle();
                     }
-                    this.flags[37] = value;
+                    this.flags[(int)EUnitState.SupplyArtillery] = value;
                     UnitHud unitHud = this.hud as UnitHud;
                     if (unitHud != null)
                     {
-                        if (this.flags[37])
+                        if (this.flags[(int)EUnitState.SupplyArtillery])
                         {
                             unitHud.SupplyArtilleryFlag();
-                            if (!this.flags[38])
+                            if (!this.flags[(int)EUnitState.SupplyInfantry])
                             {
                                 unitHud.CancelHoldFireFlag();
                             }
@@ -95,7 +95,7 @@ namespace GOAP
                         else
                         {
                             unitHud.CancelSupplyArtillery();
-                            if (!this.flags[38])
+                            if (!this.flags[(int)EUnitState.SupplyInfantry])
                             {
                                 unitHud.HoldFireFlag();
                             }

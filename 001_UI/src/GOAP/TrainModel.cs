@@ -105,7 +105,7 @@ namespace GOAP
                 // Renderers are collected only on init. The RenderAlpha setter requires this array
                 // to be filled first.
                 this.renderers = base.transform.GetComponentsInChildren<UnityEngine.Renderer>();
-                if (this.side == RuntimeVars.playerSide || this.flags[22])
+                if (this.side == RuntimeVars.playerSide || this.flags[(int)EUnitState.VisibleToEnemy])
                 {
                     this.RenderAlpha = 1f;
                 }
@@ -130,7 +130,7 @@ namespace GOAP
         {
             // Death is read from CurrentState, not hp. A dead train becomes visible, and the
             // setter snaps to fully shown in one step.
-            if (this.side == RuntimeVars.playerSide || this.flags[22] || this.CurrentState == ETrainState.Dead)
+            if (this.side == RuntimeVars.playerSide || this.flags[(int)EUnitState.VisibleToEnemy] || this.CurrentState == ETrainState.Dead)
             {
                 if (this.renderAlpha < 1f)
                 {

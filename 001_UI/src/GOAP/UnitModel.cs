@@ -60,13 +60,13 @@ namespace GOAP
             this.UpdateFireArc();
             // Reload time and duration both start at 100.
             this.reloadTime = (this.reloadDuration = 100f);
-            // flags[14] starts set, which keeps reload from advancing in
+            // flags[(int)EUnitState.Reloaded] starts set, which keeps reload from advancing in
             // UpdateModifiersThreadSafe.
-            this.flags[14] = true;
+            this.flags[(int)EUnitState.Reloaded] = true;
             // A unit loaded on a side other than its entity's starts marked surrendered.
             if (this.IsCaptured)
             {
-                this.flags[29] = true;
+                this.flags[(int)EUnitState.Surrendered] = true;
             }
         }
 
@@ -160,7 +160,7 @@ namespace GOAP
         /// </summary>
         internal IAction UnmergeAction()
         {
-            if (flags[32])
+            if (flags[(int)EUnitState.Unmerging])
             {
                 UnityEngine.Debug.LogError(this + "  Asking to unmerge for unmerging unit");
             }
@@ -208,12 +208,12 @@ namespace GOAP
                         unmergePoints[0] = new Vector2(position.x, position.z);
                         unmergePoints[1] = new Vector2(position.x + vector.x, position.z + vector.z);
                         Path path = Path.Create(unmergePoints, dir);
-                        // flags[21] is forced on for the move and its previous value saved;
-                        // OnUnmergeComplete restores it and clears flags[32], on completion or
+                        // flags[(int)EUnitState.Oblique] is forced on for the move and its previous value saved;
+                        // OnUnmergeComplete restores it and clears flags[(int)EUnitState.Unmerging], on completion or
                         // cancel.
-                        obliqueStateToRestore = flags[21];
-                        flags[21] = true;
-                        flags[32] = true;
+                        obliqueStateToRestore = flags[(int)EUnitState.Oblique];
+                        flags[(int)EUnitState.Oblique] = true;
+                        flags[(int)EUnitState.Unmerging] = true;
                         return GOAP.Action.Move.Create(this, path, OnUnmergeComplete, exitCollisionWithFriendsOrEnemyInAttackRange, null, false, EMovementMode.Default, EFormation.Default);
                     }
                     // The exit condition is already met, so it is released instead of being handed
@@ -257,8 +257,8 @@ namespace GOAP
 
         private static void OnUnmergeComplete(UnitModel unit, bool isCanceled)
         {
-            unit.flags[21] = unit.obliqueStateToRestore;
-            unit.flags[32] = false;
+            unit.flags[(int)EUnitState.Oblique] = unit.obliqueStateToRestore;
+            unit.flags[(int)EUnitState.Unmerging] = false;
         }
 
         /// <summary>
@@ -394,7 +394,7 @@ namespace GOAP
             {
                 this.losGrids[i] = new LOSGrid();
             }
-            this.flags[19] = (this.kind != EUnitKind.Cavalry);
+            this.flags[(int)EUnitState.Dismounted] = (this.kind != EUnitKind.Cavalry);
             this.maxSpeed = this.BaseSpeed;
             this.Direction = transform.forward;
             this.UpdateFireArc();
@@ -602,7 +602,7 @@ namespace GOAP
         {
             if (this.Kind == EUnitKind.Artillery)
             {
-                if (this.flags[17])
+                if (this.flags[(int)EUnitState.Limbered])
                 {
                     return "Limbered";
                 }
@@ -614,19 +614,19 @@ namespace GOAP
                 {
                     return "Fortified";
                 }
-                if (this.flags[2])
+                if (this.flags[(int)EUnitState.Running])
                 {
                     return "Running";
                 }
-                if (this.flags[3])
+                if (this.flags[(int)EUnitState.Charging])
                 {
                     return "Charging";
                 }
-                if (this.flags[8])
+                if (this.flags[(int)EUnitState.MeleeCombat])
                 {
                     return "In melee";
                 }
-                if (this.flags[1])
+                if (this.flags[(int)EUnitState.Walking])
                 {
                     return "Moving";
                 }
@@ -871,7 +871,7 @@ namespace GOAP
         {
             get
             {
-                return this.flags[4] || this.flags[6] || this.flags[28];
+                return this.flags[(int)EUnitState.Retreating] || this.flags[(int)EUnitState.Fallback] || this.flags[(int)EUnitState.WaveringFallback];
             }
         }
 
@@ -903,12 +903,12 @@ namespace GOAP
         {
             get
             {
-                return this.flags[18];
+                return this.flags[(int)EUnitState.Dismounting];
             }
             set
             {
                 // The setter compares against enableDismounting while the getter reports
-                // flags[18].
+                // flags[(int)EUnitState.Dismounting].
                 if (value == this.enableDismounting)
                 {
                     return;
@@ -919,10 +919,10 @@ namespace GOAP
                     // starts.
                     if (!this.IsUnderAIControl && !this.isInMove)
                     {
-                        if (this.flags[12])
+                        if (this.flags[(int)EUnitState.HoldingPosition])
                         {
                             this.CancelHoldFlag();
-                            this.flags[12] = false;
+                            this.flags[(int)EUnitState.HoldingPosition] = false;
                         }
                         this.Idle();
                     }
@@ -1033,7 +1033,7 @@ namespace GOAP
             {
                 // The cached choice is rebuilt after its expiry, when empty, or once its unit
                 // turns invalid or unspotted.
-                if (this.mostVisibleEnemyTime + 0.5f <= RuntimeVars.realtimeSinceStartup || this.mostVisibleEnemy == null || (this.mostVisibleEnemy != null && (!this.mostVisibleEnemy.unit.IsValid || !this.mostVisibleEnemy.unit.flags[22])))
+                if (this.mostVisibleEnemyTime + 0.5f <= RuntimeVars.realtimeSinceStartup || this.mostVisibleEnemy == null || (this.mostVisibleEnemy != null && (!this.mostVisibleEnemy.unit.IsValid || !this.mostVisibleEnemy.unit.flags[(int)EUnitState.VisibleToEnemy])))
                 {
                     this.mostVisibleEnemy = this.TheMostVisibleEnemy();
                     // Expiry is now plus a random 0–0.2 s, and the check above adds 0.5 s, so each
@@ -1205,8 +1205,8 @@ namespace GOAP
             get
             {
                 // index 255 (byte.MaxValue, also the field default) marks a unit that is not
-                // alive. Validity additionally needs the unit in bounds and flags[5] clear.
-                return this.index != byte.MaxValue && this.inBounds && !this.flags[5];
+                // alive. Validity additionally needs the unit in bounds and flags[(int)EUnitState.Shutter] clear.
+                return this.index != byte.MaxValue && this.inBounds && !this.flags[(int)EUnitState.Shutter];
             }
         }
 
@@ -1290,11 +1290,11 @@ namespace GOAP
         {
             get
             {
-                return this.flags[16];
+                return this.flags[(int)EUnitState.Limbering];
             }
             set
             {
-                // The setter compares against _isLimbering while the getter reports flags[16], so
+                // The setter compares against _isLimbering while the getter reports flags[(int)EUnitState.Limbering], so
                 // the two can disagree for a time.
                 if (this._isLimbering == value)
                 {
@@ -1305,10 +1305,10 @@ namespace GOAP
                 {
                     if (!this.IsUnderAIControl && !this.isInMove)
                     {
-                        if (this.flags[12])
+                        if (this.flags[(int)EUnitState.HoldingPosition])
                         {
                             this.CancelHoldFlag();
-                            this.flags[12] = false;
+                            this.flags[(int)EUnitState.HoldingPosition] = false;
                         }
                         this.Idle();
                     }
@@ -1342,10 +1342,10 @@ namespace GOAP
         public void ApplyFortification(Fortification f)
         {
             this.FortifyFlag();
-            if (!this.IsUnderAIControl && !this.isInMove && this.flags[12])
+            if (!this.IsUnderAIControl && !this.isInMove && this.flags[(int)EUnitState.HoldingPosition])
             {
                 this.CancelHoldFlag();
-                this.flags[12] = false;
+                this.flags[(int)EUnitState.HoldingPosition] = false;
             }
             this.view.StopAttackEffects();
             // Rotation must be set before Direction, which reads the yaw back from the transform.
@@ -1383,14 +1383,14 @@ namespace GOAP
         public void UpdateTarget(float targetSwitchDistanceThreshold, float targetSwitchMinDistance, float targetSwitchDelay)
         {
             UnitModel unitModel = this.target;
-            // The current target is kept only while it is valid, spotted (flags[22]) and not
-            // surrendered (flags[29]); otherwise a new one is chosen.
-            if (unitModel != null && unitModel.IsValid && unitModel.flags[22] && !unitModel.flags[29])
+            // The current target is kept only while it is valid, spotted (flags[(int)EUnitState.VisibleToEnemy]) and not
+            // surrendered (flags[(int)EUnitState.Surrendered]); otherwise a new one is chosen.
+            if (unitModel != null && unitModel.IsValid && unitModel.flags[(int)EUnitState.VisibleToEnemy] && !unitModel.flags[(int)EUnitState.Surrendered])
             {
-                // For a player-set target (flags[27]): if it was out of range when chosen it is
+                // For a player-set target (flags[(int)EUnitState.TargetSetByUser]): if it was out of range when chosen it is
                 // kept regardless. If it was in range, it is kept while it stays in both the
                 // attack sector and the attack area, and dropped once it leaves either.
-                if (this.flags[27])
+                if (this.flags[(int)EUnitState.TargetSetByUser])
                 {
                     if (!this.targetInAttackRange)
                     {
@@ -1451,7 +1451,7 @@ namespace GOAP
         public void SetPlayerTarget(UnitModel t)
         {
             this.Target = t;
-            this.flags[27] = true;
+            this.flags[(int)EUnitState.TargetSetByUser] = true;
             if (t != null)
             {
                 bool flag = this.InArea(t, ERange.InRangeAttackSector);
@@ -1487,7 +1487,7 @@ namespace GOAP
                     {
                         this.target.Selected = false;
                     }
-                    if (this.enableArrow && !this.flags[36])
+                    if (this.enableArrow && !this.flags[(int)EUnitState.IsFireAtMove])
                     {
                         this.CleanupArrow();
                     }
@@ -1513,7 +1513,7 @@ namespace GOAP
                     if (MonoBehaviourSingleton<GameInputController>.instance.selectedUnits.Count == 1 && this.side == RuntimeVars.playerSide)
                     {
                         this.target.Selected = this.isSelected;
-                        if (this.isSelected && (!this.enableArrow || !this.isAttackArrow) && !this.flags[36])
+                        if (this.isSelected && (!this.enableArrow || !this.isAttackArrow) && !this.flags[(int)EUnitState.IsFireAtMove])
                         {
                             List<Vector2> points = new List<Vector2>
                             {
@@ -1578,7 +1578,7 @@ namespace GOAP
                 {
                     num *= this.fortification.modifiers.meleeDamageFactor;
                 }
-                if (flags[3])
+                if (flags[(int)EUnitState.Charging])
                 {
                     num += skillData.chargeDamage;
                 }
@@ -1587,13 +1587,13 @@ namespace GOAP
                 // damage is added before all of these.
                 num = MonoBehaviourSingleton<UnitPreference>.instance.meleeDependency.Evaluate(actualData.melee) * num * fatigueModifier.Modifiers.melee * moraleModifier.ThresholdModifiers.melee * currentTerrainModifier.meleeDamagePenalty * entity.meleeDegradation.Evaluate(hp / Entity.createSettings.hp.max);
                 // Retreating replaces the charge and road-column factors with the retreat factor.
-                if (flags[4])
+                if (flags[(int)EUnitState.Retreating])
                 {
                     num *= MonoBehaviourSingleton<UnitPreference>.instance.specialModifiers.retreatMeleeModifier;
                 }
                 else
                 {
-                    if (flags[3])
+                    if (flags[(int)EUnitState.Charging])
                     {
                         num *= entProps.chargeMeleeModifier;
                     }
@@ -1613,7 +1613,7 @@ namespace GOAP
                 // Example: actual efficiency 7 gives 0.7 before fatigue and morale factors.
                 // Retreat and road column are mutually exclusive here.
                 float num = actualData.efficiency / 10f * fatigueModifier.Modifiers.efficiency * moraleModifier.ThresholdModifiers.efficiency;
-                if (flags[4])
+                if (flags[(int)EUnitState.Retreating])
                 {
                     num *= MonoBehaviourSingleton<UnitPreference>.instance.specialModifiers.retreatEfficiencyModifier;
                 }
@@ -1875,14 +1875,14 @@ namespace GOAP
 
         public virtual void CheckGlobalActions()
         {
-            if (this.flags[5])
+            if (this.flags[(int)EUnitState.Shutter])
             {
                 return;
             }
             // Shutter wins first: a combat unit that is not surrendered shutters when hp fraction
             // and morale are both at or below their limits, or when hp alone falls to the
             // mandatory limit.
-            if (this.kind != EUnitKind.General && this.kind != EUnitKind.Supply && !this.flags[29] && ((this.hp / this.maxHP <= this.entity.shutterHP && this.morale <= this.entity.shutterMorale) || this.hp / this.maxHP <= this.entity.mandatoryShutterHP))
+            if (this.kind != EUnitKind.General && this.kind != EUnitKind.Supply && !this.flags[(int)EUnitState.Surrendered] && ((this.hp / this.maxHP <= this.entity.shutterHP && this.morale <= this.entity.shutterMorale) || this.hp / this.maxHP <= this.entity.mandatoryShutterHP))
             {
                 this.Shutter();
                 return;
@@ -1904,7 +1904,7 @@ namespace GOAP
                 // Retreating units add no hp.
                 while (array[++num2] != null)
                 {
-                    if (!array[num2].unit.flags[4])
+                    if (!array[num2].unit.flags[(int)EUnitState.Retreating])
                     {
                         num += array[num2].unit.hp;
                     }
@@ -1914,7 +1914,7 @@ namespace GOAP
                 num2 = -1;
                 while (array2[++num2] != null)
                 {
-                    if (!array2[num2].unit.flags[4])
+                    if (!array2[num2].unit.flags[(int)EUnitState.Retreating])
                     {
                         num3 += array2[num2].unit.hp;
                     }
@@ -1939,21 +1939,21 @@ namespace GOAP
             // Supply units and surrendered units change hands when only enemies are in melee
             // reach. Surrender toggles the capture, so a captured unit reached only by its former
             // side is taken back.
-            if ((this.kind == EUnitKind.Supply || this.flags[29]) && this.CheckForcesSurrender())
+            if ((this.kind == EUnitKind.Supply || this.flags[(int)EUnitState.Surrendered]) && this.CheckForcesSurrender())
             {
                 this.Surrender();
                 return;
             }
             // Retreat needs morale at or below the entity's lower retreat limit, the retreat
             // ability, and the unit not already retreating.
-            if (!this.flags[29] && this.morale <= this.entity.retreatMorale.x && this.abilProps.retreat && !this.flags[4])
+            if (!this.flags[(int)EUnitState.Surrendered] && this.morale <= this.entity.retreatMorale.x && this.abilProps.retreat && !this.flags[(int)EUnitState.Retreating])
             {
                 this.Retreat();
                 return;
             }
             // Wavering fallback does not return, so the ammunition and fatigue notices below still
             // run this update. Only player units are locked during it.
-            if (!this.flags[4] && !this.flags[28] && this.morale <= MonoBehaviourSingleton<UnitPreference>.instance.moraleThreshold.wavering && this.HasUnitsInArea(ERange.InFallbackArea, true) && this.kind != EUnitKind.General && this.kind != EUnitKind.Supply)
+            if (!this.flags[(int)EUnitState.Retreating] && !this.flags[(int)EUnitState.WaveringFallback] && this.morale <= MonoBehaviourSingleton<UnitPreference>.instance.moraleThreshold.wavering && this.HasUnitsInArea(ERange.InFallbackArea, true) && this.kind != EUnitKind.General && this.kind != EUnitKind.Supply)
             {
                 this.Locked = (this.side == RuntimeVars.playerSide);
                 this.HideHighlights();
@@ -1981,7 +1981,7 @@ namespace GOAP
                 this.SendBattleHudMessage("ShowExhaustedNotification");
                 this.nextTimeToShowExhausted = RuntimeVars.realtimeSinceStartup + MonoBehaviourSingleton<UnitPreference>.instance.exhaustedDelay;
             }
-            if (this.flags[0] && this.NeedSkirmishAction && !this.flags[12])
+            if (this.flags[(int)EUnitState.Idle] && this.NeedSkirmishAction && !this.flags[(int)EUnitState.HoldingPosition])
             {
                 Planner.instance.Skirmish(this);
             }
@@ -1993,7 +1993,7 @@ namespace GOAP
             {
                 // A skirmish reaction needs the halt time passed, at least one unit targeting this
                 // one, the skirmish ability, this unit spotted, and an enemy in its threat area.
-                return this.haltTime < RuntimeVars.realtimeSinceStartup && this.targetedCount > 0 && this.abilProps.skirmish && this.flags[22] && this.HasUnitsInArea(ERange.InThreatArea, true);
+                return this.haltTime < RuntimeVars.realtimeSinceStartup && this.targetedCount > 0 && this.abilProps.skirmish && this.flags[(int)EUnitState.VisibleToEnemy] && this.HasUnitsInArea(ERange.InThreatArea, true);
             }
         }
 
@@ -2038,7 +2038,7 @@ namespace GOAP
 
         public void FadeoutArrow()
         {
-            if (this.flags[4])
+            if (this.flags[(int)EUnitState.Retreating])
             {
                 UnityEngine.Debug.Log(string.Concat(new object[]
                 {
@@ -2049,7 +2049,7 @@ namespace GOAP
                     " / ammunitio = ",
                     this.ammunitionCurrentCost,
                     " / surrendered = ",
-                    this.flags[29]
+                    this.flags[(int)EUnitState.Surrendered]
                 }));
             }
             // An active attack arrow is redrawn between rect centres. Any other active arrow fades
@@ -2116,8 +2116,8 @@ namespace GOAP
                         this.isSelected = false;
                         return;
                     }
-                    // A wavering unit (flags[28]) is selectable but shows no highlights.
-                    if (this.flags[28])
+                    // A wavering unit (flags[(int)EUnitState.WaveringFallback]) is selectable but shows no highlights.
+                    if (this.flags[(int)EUnitState.WaveringFallback])
                     {
                         this.HideHighlights();
                     }
@@ -2220,26 +2220,26 @@ namespace GOAP
             {
                 // Check order matters: artillery in melee and limbering states stop reload before
                 // the generic melee branch runs.
-                if (this.kind == EUnitKind.Artillery && this.flags[8])
+                if (this.kind == EUnitKind.Artillery && this.flags[(int)EUnitState.MeleeCombat])
                 {
                     return 0f;
                 }
-                if (this.flags[17] || this.flags[16])
+                if (this.flags[(int)EUnitState.Limbered] || this.flags[(int)EUnitState.Limbering])
                 {
                     return 0f;
                 }
-                if (this.flags[8])
+                if (this.flags[(int)EUnitState.MeleeCombat])
                 {
                     // In melee, reload slows by the share of dots engaged. Example: 40 alive with
                     // 10 in melee gives 0.75.
                     return 1f - (float)this.meleeDotsCount / (float)this.aliveDots;
                 }
                 // Retreating or charging stops reload entirely.
-                if (this.flags[4] || this.flags[3])
+                if (this.flags[(int)EUnitState.Retreating] || this.flags[(int)EUnitState.Charging])
                 {
                     return 0f;
                 }
-                if (this.flags[6] || this.flags[7])
+                if (this.flags[(int)EUnitState.Fallback] || this.flags[(int)EUnitState.Skirmish])
                 {
                     if (this.kind != EUnitKind.Artillery)
                     {
@@ -2266,8 +2266,8 @@ namespace GOAP
         public void StopAiming()
         {
             this.isAiming = false;
-            this.flags[11] = false;
-            this.flags[10] = false;
+            this.flags[(int)EUnitState.Aimed] = false;
+            this.flags[(int)EUnitState.Aiming] = false;
         }
 
         public void StartReload(float progress)
@@ -2284,43 +2284,43 @@ namespace GOAP
         {
             // The first matching state wins, so this order sets which sound plays when several
             // flags are set.
-            if (this.flags[4])
+            if (this.flags[(int)EUnitState.Retreating])
             {
                 return EUnitState.Retreating;
             }
-            if (this.flags[6])
+            if (this.flags[(int)EUnitState.Fallback])
             {
                 return EUnitState.Fallback;
             }
-            if (this.flags[8])
+            if (this.flags[(int)EUnitState.MeleeCombat])
             {
                 return EUnitState.MeleeCombat;
             }
-            if (this.flags[3])
+            if (this.flags[(int)EUnitState.Charging])
             {
                 return EUnitState.Charging;
             }
-            if (this.flags[2])
+            if (this.flags[(int)EUnitState.Running])
             {
                 return EUnitState.Running;
             }
-            if (this.flags[1])
+            if (this.flags[(int)EUnitState.Walking])
             {
                 return EUnitState.Walking;
             }
-            if (this.flags[15])
+            if (this.flags[(int)EUnitState.Reloading])
             {
                 return EUnitState.Reloading;
             }
-            if (this.flags[26])
+            if (this.flags[(int)EUnitState.TurnOnPlace])
             {
                 return EUnitState.TurnOnPlace;
             }
-            if (this.flags[0])
+            if (this.flags[(int)EUnitState.Idle])
             {
                 return EUnitState.Idle;
             }
-            if (this.flags[5])
+            if (this.flags[(int)EUnitState.Shutter])
             {
                 return EUnitState.Shutter;
             }
@@ -2380,9 +2380,9 @@ namespace GOAP
                 this.chargeModifier.Update(dt);
             }
             this.UpdateTerrainModifiers();
-            if (this.kind != EUnitKind.General && this.kind != EUnitKind.Supply && !this.flags[14])
+            if (this.kind != EUnitKind.General && this.kind != EUnitKind.Supply && !this.flags[(int)EUnitState.Reloaded])
             {
-                // Reload advances only while flags[14] is clear; the constructor sets it. General
+                // Reload advances only while flags[(int)EUnitState.Reloaded] is clear; the constructor sets it. General
                 // and supply units never reload.
                 float num = this.ReloadTimeFactor;
                 if (this.ammunitionCurrentCost <= 0f)
@@ -2486,8 +2486,8 @@ namespace GOAP
                 Vector3 b = this.position;
                 b.y = 0f;
                 int num = NavMeshArea.UnitAreaMask;
-                // Border navmesh areas count as walkable only while flags[31] is set.
-                if (this.flags[31])
+                // Border navmesh areas count as walkable only while flags[(int)EUnitState.CanCrossBorder] is set.
+                if (this.flags[(int)EUnitState.CanCrossBorder])
                 {
                     num |= NavMeshArea.BorderMask;
                 }
@@ -2558,8 +2558,8 @@ namespace GOAP
         public virtual void UpdateModifiers(bool init)
         {
             float rangeScaleSpeed = MonoBehaviourSingleton<UnitPreference>.instance.rangeScaleSpeed;
-            bool flag = this.flags[2] || this.flags[1];
-            // rangeScale shrinks while flags[2] or flags[1] is set and grows otherwise, then is
+            bool flag = this.flags[(int)EUnitState.Running] || this.flags[(int)EUnitState.Walking];
+            // rangeScale shrinks while flags[(int)EUnitState.Running] or flags[(int)EUnitState.Walking] is set and grows otherwise, then is
             // clamped. Example: speed 0.5 and deltaTime 0.1 give a step of ±0.05.
             this.rangeScale += (float)(flag ? -1 : 1) * rangeScaleSpeed * RuntimeVars.deltaTime;
             this.rangeScale = Mathf.Clamp(this.rangeScale, MonoBehaviourSingleton<UnitPreference>.instance.minRangeScale, MonoBehaviourSingleton<UnitPreference>.instance.maxRangeScale);
@@ -2615,7 +2615,7 @@ namespace GOAP
             this.chargeRange = this.spottingRange * this.entProps.rangeSettings.chargeRangeModifier;
             this.moraleModifier.UpdateStat();
             this.fatigueModifier.UpdateStat();
-            if (this.flags[8])
+            if (this.flags[(int)EUnitState.MeleeCombat])
             {
                 // In melee, artillery limber state follows the limbering progress: below half it
                 // is deployed, above half it is limbered.
@@ -2629,7 +2629,7 @@ namespace GOAP
                     this.IsLimbering = true;
                 }
             }
-            else if (this.IsUnderAIControl && this.flags[0] && (this.flags[17] || this.flags[16]))
+            else if (this.IsUnderAIControl && this.flags[(int)EUnitState.Idle] && (this.flags[(int)EUnitState.Limbered] || this.flags[(int)EUnitState.Limbering]))
             {
                 this.IsLimbering = false;
             }
@@ -2647,7 +2647,7 @@ namespace GOAP
             }
             if (this.requestHold)
             {
-                if (!this.flags[4] && !this.IsUnderAIControl)
+                if (!this.flags[(int)EUnitState.Retreating] && !this.IsUnderAIControl)
                 {
                     Planner.instance.HoldPosition(this, true);
                 }
@@ -2659,7 +2659,7 @@ namespace GOAP
                 {
                     // The arc is drawn for the player only on a single selection of a ranged (over
                     // 100) combat unit that is not in melee, surrendered, retreating or limbered.
-                    bool flag3 = this.isSelected && this.weapon.effectiveRange > 100f && !this.flags[8] && !this.flags[29] && !this.flags[4] && MonoBehaviourSingleton<GameInputController>.instance.selectedUnits.Count == 1 && MonoBehaviourSingleton<GameInputController>.instance.selectedUnits[0].kind != EUnitKind.General && MonoBehaviourSingleton<GameInputController>.instance.selectedUnits[0].kind != EUnitKind.Supply && !(this.flags[17] || this.flags[16]);
+                    bool flag3 = this.isSelected && this.weapon.effectiveRange > 100f && !this.flags[(int)EUnitState.MeleeCombat] && !this.flags[(int)EUnitState.Surrendered] && !this.flags[(int)EUnitState.Retreating] && MonoBehaviourSingleton<GameInputController>.instance.selectedUnits.Count == 1 && MonoBehaviourSingleton<GameInputController>.instance.selectedUnits[0].kind != EUnitKind.General && MonoBehaviourSingleton<GameInputController>.instance.selectedUnits[0].kind != EUnitKind.Supply && !(this.flags[(int)EUnitState.Limbered] || this.flags[(int)EUnitState.Limbering]);
                     if (flag3 || this.view.RenderLines)
                     {
                         Quaternion renderRotation = this.transform.rotation;
@@ -2683,9 +2683,9 @@ namespace GOAP
                 this.view.UpdateArrow(this.isAttackArrow ? 0f : this.passedDist);
             }
             bool flag4 = this.isViewEnabled;
-            // Enemy units are shown only while spotted (flags[22]). When hidden, dot alphas are
+            // Enemy units are shown only while spotted (flags[(int)EUnitState.VisibleToEnemy]). When hidden, dot alphas are
             // zeroed so no stale sprites remain.
-            this.isViewEnabled = (RuntimeVars.playerSide == this.side || this.flags[22]);
+            this.isViewEnabled = (RuntimeVars.playerSide == this.side || this.flags[(int)EUnitState.VisibleToEnemy]);
             if (flag4 != this.isViewEnabled)
             {
                 this.view.RenderDots = this.isViewEnabled;
@@ -2874,7 +2874,7 @@ namespace GOAP
         {
             get
             {
-                return this.flags[1] || this.flags[2] || this.flags[26];
+                return this.flags[(int)EUnitState.Walking] || this.flags[(int)EUnitState.Running] || this.flags[(int)EUnitState.TurnOnPlace];
             }
         }
 
@@ -3018,7 +3018,7 @@ namespace GOAP
             MonoBehaviourSingleton<GameInputController>.instance.RemoveFromSelection(this);
             this.ReleasePlaceholder();
             bool flag = this.kind == EUnitKind.Supply;
-            if (this.flags[3])
+            if (this.flags[(int)EUnitState.Charging])
             {
                 this.chargeModifier.Cancel();
             }
@@ -3029,10 +3029,10 @@ namespace GOAP
             UnityEngine.Debug.Log(this.name + " <color=yellow> will surrender</color>");
             this.Selected = false;
             this.view.RenderLines = false;
-            // Surrender flips the side and toggles flags[29], so surrendering twice returns a
+            // Surrender flips the side and toggles flags[(int)EUnitState.Surrendered], so surrendering twice returns a
             // captured unit to its original side. IsCaptured compares against the entity's side.
             this.side = ESideUtil.Opposite(this.side);
-            this.flags[29] = !this.flags[29];
+            this.flags[(int)EUnitState.Surrendered] = !this.flags[(int)EUnitState.Surrendered];
             this.AssignArmyOrder();
             CommanderManager.instance.AddUnit(this);
             this.view.UpdateSide(this.kind == EUnitKind.Supply);
@@ -3058,7 +3058,7 @@ namespace GOAP
                     }
                 }
             }
-            this.flags[8] = false;
+            this.flags[(int)EUnitState.MeleeCombat] = false;
             MonoBehaviourSingleton<UnitManager>.instance.UpdateColliders(true);
             if (this.hud != null)
             {
@@ -3074,7 +3074,7 @@ namespace GOAP
             {
                 // After capture the unit switches to Convoy formation and after release back to
                 // Line. Supply units instead get both supply flags set.
-                this.Formation = ((!this.flags[29]) ? EFormation.Line : EFormation.Convoy);
+                this.Formation = ((!this.flags[(int)EUnitState.Surrendered]) ? EFormation.Line : EFormation.Convoy);
             }
             else
             {
@@ -3084,7 +3084,7 @@ namespace GOAP
             }
             // Only an AI-controlled, non-supply unit that is now captured gets the planner's
             // surrender action; every other case just idles.
-            if (this.IsUnderAIControl && !flag && this.flags[29])
+            if (this.IsUnderAIControl && !flag && this.flags[(int)EUnitState.Surrendered])
             {
                 Planner.instance.Surrender(this);
             }
@@ -3120,16 +3120,16 @@ namespace GOAP
 
         public void CancelHoldFire()
         {
-            if (this.flags[13])
+            if (this.flags[(int)EUnitState.HoldingFire])
             {
                 this.CancelHoldFireFlag();
-                this.flags[13] = false;
+                this.flags[(int)EUnitState.HoldingFire] = false;
             }
         }
 
         public void HoldFire()
         {
-            this.flags[13] = true;
+            this.flags[(int)EUnitState.HoldingFire] = true;
             this.HoldFireFlag();
         }
 
@@ -3153,10 +3153,10 @@ namespace GOAP
 
         public void CancelHold()
         {
-            if (this.flags[12])
+            if (this.flags[(int)EUnitState.HoldingPosition])
             {
                 this.CancelHoldFlag();
-                this.flags[12] = false;
+                this.flags[(int)EUnitState.HoldingPosition] = false;
             }
         }
 
@@ -3575,7 +3575,7 @@ namespace GOAP
             get
             {
                 // Requires aiData, so it is for AI units only.
-                return !this.flags[30] && !this.flags[4] && !this.flags[6] && !this.Locked && this.morale > MonoBehaviourSingleton<UnitPreference>.instance.moraleThreshold.wavering && this.aiData.lastGoalTime < RuntimeVars.time;
+                return !this.flags[(int)EUnitState.ReturningToPlaceholder] && !this.flags[(int)EUnitState.Retreating] && !this.flags[(int)EUnitState.Fallback] && !this.Locked && this.morale > MonoBehaviourSingleton<UnitPreference>.instance.moraleThreshold.wavering && this.aiData.lastGoalTime < RuntimeVars.time;
             }
         }
 
@@ -3913,9 +3913,9 @@ namespace GOAP
             for (int i = 0; i < this.neighborsCount; i++)
             {
                 Neighbor neighbor = this.neighbors[i];
-                // Units with flags[29] set are skipped only when excludeCaptives is true; the
+                // Units with flags[(int)EUnitState.Surrendered] set are skipped only when excludeCaptives is true; the
                 // one-argument overload passes true.
-                if (excludeCaptives && neighbor.unit.flags[29])
+                if (excludeCaptives && neighbor.unit.flags[(int)EUnitState.Surrendered])
                 {
                     continue;
                 }
@@ -3942,7 +3942,7 @@ namespace GOAP
                 Neighbor neighbor = this.neighbors[i];
                 // The reverse of EnemiesInArea's filter. Only surrendered units and supply units
                 // of the other side pass.
-                if (!neighbor.unit.flags[29] && neighbor.unit.kind != EUnitKind.Supply)
+                if (!neighbor.unit.flags[(int)EUnitState.Surrendered] && neighbor.unit.kind != EUnitKind.Supply)
                 {
                     continue;
                 }
@@ -4028,7 +4028,7 @@ namespace GOAP
             for (int i = 0; i < this.neighborsCount; i++)
             {
                 Neighbor neighbor = this.neighbors[i];
-                if (skipCaptive && neighbor.unit.flags[29])
+                if (skipCaptive && neighbor.unit.flags[(int)EUnitState.Surrendered])
                 {
                     continue;
                 }
@@ -4045,7 +4045,7 @@ namespace GOAP
             for (int i = 0; i < this.neighborsCount; i++)
             {
                 Neighbor neighbor = this.neighbors[i];
-                if (skipCaptive && neighbor.unit.flags[29])
+                if (skipCaptive && neighbor.unit.flags[(int)EUnitState.Surrendered])
                 {
                     continue;
                 }
@@ -4069,9 +4069,9 @@ namespace GOAP
             for (int i = 0; i < this.neighborsCount; i++)
             {
                 Neighbor neighbor = this.neighbors[i];
-                if (!neighbor.unit.flags[29])
+                if (!neighbor.unit.flags[(int)EUnitState.Surrendered])
                 {
-                    if (!neighbor.unit.flags[4])
+                    if (!neighbor.unit.flags[(int)EUnitState.Retreating])
                     {
                         if (neighbor.unit.kind != EUnitKind.Supply)
                         {
@@ -4165,13 +4165,13 @@ namespace GOAP
                     // can be.
                     if (neighbor.unit.kind != EUnitKind.Supply || !neighbor.unit.IsUnderAIControl)
                     {
-                        if (!neighbor.unit.flags[4] && !neighbor.unit.flags[29])
+                        if (!neighbor.unit.flags[(int)EUnitState.Retreating] && !neighbor.unit.flags[(int)EUnitState.Surrendered])
                         {
-                            if (neighbor.unit.flags[22])
+                            if (neighbor.unit.flags[(int)EUnitState.VisibleToEnemy])
                             {
-                                // While flags[12] is set, only enemies inside the range-attack
+                                // While flags[(int)EUnitState.HoldingPosition] is set, only enemies inside the range-attack
                                 // sector are considered.
-                                if (!this.flags[12] || (neighbor.inRangeArea & ERange.InRangeAttackSector) != (ERange)0)
+                                if (!this.flags[(int)EUnitState.HoldingPosition] || (neighbor.inRangeArea & ERange.InRangeAttackSector) != (ERange)0)
                                 {
                                     if ((neighbor.inRangeArea & (ERange.InRangeAttackArea | ERange.InAttackResponseArea)) != (ERange)0)
                                     {
@@ -4278,7 +4278,7 @@ namespace GOAP
             for (int i = 0; i < this.neighborsCount; i++)
             {
                 Neighbor neighbor = this.neighbors[i];
-                if (!neighbor.unit.flags[4] && !neighbor.isEnemy)
+                if (!neighbor.unit.flags[(int)EUnitState.Retreating] && !neighbor.isEnemy)
                 {
                     if ((neighbor.inRangeArea & area) == area)
                     {
@@ -4527,7 +4527,7 @@ namespace GOAP
         /// <summary>
         /// One entry per EUnitState value.
         /// </summary>
-        public bool[] flags = new bool[39];
+        public bool[] flags = new bool[(int)EUnitState.MaxSize];
 
         public Vector3 bboxCenter;
 

@@ -87,9 +87,9 @@ namespace GOAP.AI {
 			int alliesCount = goal.alliesCount;
 			for(int i = alliesCount - 1; i >= 0; --i) {
 				UnitModel u = allies[i];
-				// Locked allies and allies with flag 6 or flag 3 keep their current state. All
+				// Locked allies and allies in Fallback or Charging keep their current state. All
 				// other allies are set idle.
-				if(!u.Locked && !u.flags[6] && !u.flags[3]) {
+				if(!u.Locked && !u.flags[(int)EUnitState.Fallback] && !u.flags[(int)EUnitState.Charging]) {
 					u.Idle();
 				}
 			}

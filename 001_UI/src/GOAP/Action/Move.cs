@@ -42,7 +42,7 @@ namespace GOAP.Action {
 			// would otherwise leak in.
 			Move action = ObjectsPool<Move>.Allocate();
 			action.InitAction (pc, c, u, true);
-			// flags[0] is taken over by this action and cleared. The unit goes back to Idle on
+			// flags[(int)EUnitState.Idle] is taken over by this action and cleared. The unit goes back to Idle on
 			// completion only if it was set.
 			action.restoreIdle = u.flags [0];
 			u.flags [0] = false;
@@ -62,7 +62,7 @@ namespace GOAP.Action {
 			action.flippingTime = RuntimeVars.time - MonoBehaviourSingleton<UnitPreference>.instance.flipTimeoutThreshold;
 			u.isInMove = true;
 			u.passedDist = 0.0f;
-			if ( u.flags[8] || u.flags[4] || u.flags[5] || u.flags[28] || u.flags[6] ) { 
+			if ( u.flags[(int)EUnitState.MeleeCombat] || u.flags[(int)EUnitState.Retreating] || u.flags[(int)EUnitState.Shutter] || u.flags[(int)EUnitState.WaveringFallback] || u.flags[(int)EUnitState.Fallback] ) { 
 			} else if (p.StartDirection.sqrMagnitude > 0) {
 				u.meleeStartDirection = -p.StartDirection;
 			}
@@ -82,7 +82,7 @@ namespace GOAP.Action {
 		}
 
 		/// <summary>
-		/// Only one mode modifier applies, in the order flags[4], flags[3], flags[7], flags[6],
+		/// Only one mode modifier applies, in the order flags[(int)EUnitState.Retreating], flags[(int)EUnitState.Charging], flags[(int)EUnitState.Skirmish], flags[(int)EUnitState.Fallback],
 		/// running. The group cap is applied before slope, terrain and fatigue, so those can still
 		/// push speed below the cap.
 		/// </summary>
@@ -104,13 +104,13 @@ namespace GOAP.Action {
 				speed *= MonoBehaviourSingleton<UnitPreference>.instance.specialModifiers.roadColumnSpeedModifier;
 			}
 
-			if ( unit.flags[4]) {
+			if ( unit.flags[(int)EUnitState.Retreating]) {
 				speed *= unit.kind != EUnitKind.Artillery || unit.State(EUnitState.Shutter) ? MonoBehaviourSingleton<UnitPreference>.instance.specialModifiers.retreatSpeedModifier : MonoBehaviourSingleton<UnitPreference>.instance.specialModifiers.retreatSpeedArtilleryModifier;
-			} else if (unit.flags[3]) {
+			} else if (unit.flags[(int)EUnitState.Charging]) {
 				speed *= unit.entProps.chargeSpeedModifier;
-			} else if (unit.flags[7]) {
+			} else if (unit.flags[(int)EUnitState.Skirmish]) {
 				speed *= unit.kind != EUnitKind.Artillery ? MonoBehaviourSingleton<UnitPreference>.instance.specialModifiers.skirmishSpeedModifier : MonoBehaviourSingleton<UnitPreference>.instance.specialModifiers.skirmishSpeedArtilleryModifier;
-			} else if (unit.flags[6]) {
+			} else if (unit.flags[(int)EUnitState.Fallback]) {
 				speed *= unit.kind != EUnitKind.Artillery ? MonoBehaviourSingleton<UnitPreference>.instance.specialModifiers.fallBackSpeedModifier : MonoBehaviourSingleton<UnitPreference>.instance.specialModifiers.fallBackSpeedArtilleryModifier;
 			} else if (isRunning) {
 				speed *= MonoBehaviourSingleton<UnitPreference>.instance.specialModifiers.runSpeedModifier;
@@ -125,9 +125,9 @@ namespace GOAP.Action {
 			if (unit.HasUnitsInArea(ERange.InMeleeAttackArea, false, true)) {
 				speed*=MonoBehaviourSingleton<UnitPreference>.instance.specialModifiers.meleeSpeedPenaltyFriend;
 			}
-			// The enemy melee penalty is skipped under flags[6] or flags[4]. The friendly one
+			// The enemy melee penalty is skipped under flags[(int)EUnitState.Fallback] or flags[(int)EUnitState.Retreating]. The friendly one
 			// always applies.
-			if (unit.HasUnitsInArea(ERange.InMeleeAttackArea, true, true) && !unit.flags[6] && !unit.flags[4] ) {
+			if (unit.HasUnitsInArea(ERange.InMeleeAttackArea, true, true) && !unit.flags[(int)EUnitState.Fallback] && !unit.flags[(int)EUnitState.Retreating] ) {
 				speed*=MonoBehaviourSingleton<UnitPreference>.instance.specialModifiers.meleeSpeedPenaltyEnemy;
 			}
 
@@ -180,10 +180,10 @@ namespace GOAP.Action {
 			var isRunning = false;
 
 			if (unit is ArtilleryModel) {
-				if(limberingStateChanged && ( !unit.IsUnderAIControl || unit.flags[8] || unit.flags[6]) ) {
-				} else if (!unit.flags[4] && !unit.flags[5] && !unit.flags[6] && distance - unit.moveDistToAttack > MonoBehaviourSingleton<UnitPreference>.instance.specialModifiers.limberingSwitchDistance) {
+				if(limberingStateChanged && ( !unit.IsUnderAIControl || unit.flags[(int)EUnitState.MeleeCombat] || unit.flags[(int)EUnitState.Fallback]) ) {
+				} else if (!unit.flags[(int)EUnitState.Retreating] && !unit.flags[(int)EUnitState.Shutter] && !unit.flags[(int)EUnitState.Fallback] && distance - unit.moveDistToAttack > MonoBehaviourSingleton<UnitPreference>.instance.specialModifiers.limberingSwitchDistance) {
 					isRunning = true;
-					if ( !unit.flags[17] && !unit.flags[16] ) {
+					if ( !unit.flags[(int)EUnitState.Limbered] && !unit.flags[(int)EUnitState.Limbering] ) {
 						// Starts limbering and spends the frame. Later frames return early above
 						// until limbering ends. limberingState is updated too, so this is not
 						// counted as a user change.
@@ -191,7 +191,7 @@ namespace GOAP.Action {
 						return 0.0f;
 					}
 				}
-				if ( unit.flags[17] ) {
+				if ( unit.flags[(int)EUnitState.Limbered] ) {
 					isRunning=true;
 				}
 			} else switch (movementMode) {
@@ -202,7 +202,7 @@ namespace GOAP.Action {
 					break;
 				default:
 					/* Default */
-					if ( unit.flags[6] ) {
+					if ( unit.flags[(int)EUnitState.Fallback] ) {
 					} else if (movementModeChangedByUser) {
 						isRunning = unit.movementMode == EMovementMode.Run;
 					} else if (startMovementMode != unit.movementMode) {
@@ -223,12 +223,12 @@ namespace GOAP.Action {
 					break;
 			}
 
-			if (!unit.flags[32]) {
-				var formationState = unit.flags[29] ? EFormation.RoadColumn : path.ForcedFormation;
+			if (!unit.flags[(int)EUnitState.Unmerging]) {
+				var formationState = unit.flags[(int)EUnitState.Surrendered] ? EFormation.RoadColumn : path.ForcedFormation;
 
 				if (formationState == EFormation.Default) {
 					if (formation == EFormation.Default) {
-						if (!unit.flags[6] && !unit.flags[3] && unit.abilProps.roadColumn) {
+						if (!unit.flags[(int)EUnitState.Fallback] && !unit.flags[(int)EUnitState.Charging] && unit.abilProps.roadColumn) {
 							// Player units use the raw distances. AI units scale both distances by
 							// the commander's threshold.
 							var threshold = 1.0f;
@@ -292,9 +292,9 @@ namespace GOAP.Action {
 			var cosToTargetDir=dir.x*unit.dir.x+dir.z*unit.dir.z;
 			if ( distToFly > 0.0f ) {
 				// 0.9999 is about 0.8°. Leftover time is returned only when the unit already faces
-				// the final direction, or when flags[21] is set. Example: step 2, leftover 0.5 and
+				// the final direction, or when flags[(int)EUnitState.Oblique] is set. Example: step 2, leftover 0.5 and
 				// dt 0.1 give 0.025.
-				if ( cosToTargetDir > 0.9999f || unit.flags[21] ) {
+				if ( cosToTargetDir > 0.9999f || unit.flags[(int)EUnitState.Oblique] ) {
 					if (!continuesMove) {
 						nextDt = dt * (distToFly / offsetLen);
 						pathDirty = false;
@@ -302,7 +302,7 @@ namespace GOAP.Action {
 				} else {
 					// Left facing the wrong way, the action keeps running on later frames so the
 					// unit can finish turning.
-					unit.flags[26] = true;
+					unit.flags[(int)EUnitState.TurnOnPlace] = true;
 				}
 				// Stamina grows only by the distance actually travelled this frame.
 				unit.currentData.stamina += (offsetLen - distToFly) / MonoBehaviourSingleton<UnitPreference>.instance.unitStat.movePerStamina * unit.entProps.staminaPenalty * MonoBehaviourSingleton<UnitPreference>.instance.unitStat.progressMultiplier.Evaluate(unit.currentData.stamina) * (1 + unit.SkillData.experience);
@@ -312,7 +312,7 @@ namespace GOAP.Action {
 
 			unit.Position = testPos.ConvertPos(13.0f);
 
-			if (!unit.flags[21]) {
+			if (!unit.flags[(int)EUnitState.Oblique]) {
 				if (pathDirty) {
 					// Artillery never flips. Other units flip at most once per timeout.
 					if ( cosToTargetDir < flippingThresholdCos && RuntimeVars.time - flippingTime >= MonoBehaviourSingleton<UnitPreference>.instance.flipTimeoutThreshold && unit.kind != EUnitKind.Artillery ) {
@@ -333,12 +333,12 @@ namespace GOAP.Action {
 				}
 			}
 
-			// Running takes precedence, so flags[1] is set only when walking on a path that is not
+			// Running takes precedence, so flags[(int)EUnitState.Walking] is set only when walking on a path that is not
 			// finished.
 			if (isRunning) {
-				unit.flags[2] = true;
+				unit.flags[(int)EUnitState.Running] = true;
 			} else if (pathDirty) {
-				unit.flags[1] = true;
+				unit.flags[(int)EUnitState.Walking] = true;
 			}
 
 			return nextDt;
@@ -354,7 +354,7 @@ namespace GOAP.Action {
 
 		void OnCompleteInternal(bool isCanceled)
 		{
-			// Only restores Idle if flags[0] was set when the action was created.
+			// Only restores Idle if flags[(int)EUnitState.Idle] was set when the action was created.
 			if (restoreIdle) {
 				unit.SetState (EUnitState.Idle, true);
 			}
@@ -363,7 +363,7 @@ namespace GOAP.Action {
 			unit.isInMove = false;
 
 			if (unit.kind == EUnitKind.Artillery) {
-				if (unit.flags[17] || unit.flags[16]) {
+				if (unit.flags[(int)EUnitState.Limbered] || unit.flags[(int)EUnitState.Limbering]) {
 					// Limbering is switched off only when cancelStateChange is false.
 					if (!cancelStateChange) {
 						unit.IsLimbering = false;
@@ -371,7 +371,7 @@ namespace GOAP.Action {
 				}
 			}
 
-			if (!unit.flags[29]) {
+			if (!unit.flags[(int)EUnitState.Surrendered]) {
 				unit.Formation = EFormation.Line;
 			}
 

@@ -87,8 +87,8 @@ namespace GOAP.Action {
 		}
 			
 		protected override float Process(float dt) {
-			// Until flags[11] is set, this only aims and spends the frame.
-			if ( !unit.flags[11] ) {
+			// Until flags[(int)EUnitState.Aimed] is set, this only aims and spends the frame.
+			if ( !unit.flags[(int)EUnitState.Aimed] ) {
 				unit.UpdateFireDirection(target.Position);
 				return 0.0f;
 			}
@@ -147,7 +147,7 @@ namespace GOAP.Action {
 				isFirstFrame=false;
 				unit.PlayShootingEffects(unit.Distance(target), volleyDuration, target, friendlyFireModifier);
 
-				if ( target.flags[4] ) {
+				if ( target.flags[(int)EUnitState.Retreating] ) {
 					target.AskToSurrender(unit);
 				}
 			}
@@ -212,12 +212,12 @@ namespace GOAP.Action {
 				if ( unitDist.unit == unit ||
 					unitDist.unit.kind == EUnitKind.General ||
 					unitDist.unit.kind == EUnitKind.Supply ||
-					unitDist.unit.flags[29]
+					unitDist.unit.flags[(int)EUnitState.Surrendered]
 				) {
 					continue;
 				}
 
-				if (unitDist.unit.flags[4]) {
+				if (unitDist.unit.flags[(int)EUnitState.Retreating]) {
 					unitDist.unit.AskToSurrender(unit);
 				}
 

@@ -19,11 +19,11 @@ namespace GOAP.Condition {
 
 		public static bool IsComplete(UnitModel unit, UnitModel target) {
 			// The end triggers on wavering morale, on a lost charge chance combined with low
-			// morale or condition, on an invalid target or target without flags[22], or on the
+			// morale or condition, on an invalid target or target without flags[(int)EUnitState.VisibleToEnemy], or on the
 			// same side.
 			var finished=unit.morale<=MonoBehaviourSingleton<UnitPreference>.instance.moraleThreshold.wavering
 				||!unit.IsChargeAvailable(target) && (unit.morale<=MonoBehaviourSingleton<UnitPreference>.instance.chaseMoraleThreshold || unit.condition<=MonoBehaviourSingleton<UnitPreference>.instance.chaseFatigueThreshold)
-				||(!target.IsValid || !target.flags[22]) || unit.side == target.side;
+				||(!target.IsValid || !target.flags[(int)EUnitState.VisibleToEnemy]) || unit.side == target.side;
 			if( !finished ) {
 				// For player units the charge does not end unless one of the checks above holds.
 				// AI units also stop when enemies block the path.

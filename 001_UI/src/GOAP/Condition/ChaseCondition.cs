@@ -14,7 +14,7 @@ namespace GOAP.Condition {
 		}
 
 		public bool IsComplete() {
-			var finished=!target.IsValid || !target.flags[22] || unit.side == target.side
+			var finished=!target.IsValid || !target.flags[(int)EUnitState.VisibleToEnemy] || unit.side == target.side
 				||unit.morale<MonoBehaviourSingleton<UnitPreference>.instance.chaseMoraleThreshold
 				||unit.condition<MonoBehaviourSingleton<UnitPreference>.instance.chaseFatigueThreshold;
 			if ( !finished ) {

@@ -29,8 +29,8 @@ public class Aiming
             }
         }
 
-        data.flags[11] = false;
-        data.flags[10] = true;
+        data.flags[(int)EUnitState.Aimed] = false;
+        data.flags[(int)EUnitState.Aiming] = true;
     }
 
     public void Destroy()
@@ -44,14 +44,14 @@ public class Aiming
         data.aimingTime += dt * ((!data.isAiming) ? (-1f) : 1f);
         if (data.aimingTime >= data.aimingDuration)
         {
-            data.flags[11] = true;
-            data.flags[10] = false;
+            data.flags[(int)EUnitState.Aimed] = true;
+            data.flags[(int)EUnitState.Aiming] = false;
             data.aimingTime = data.aimingDuration;
         }
         else if (data.aimingTime <= 0f)
         {
-            data.flags[11] = false;
-            data.flags[10] = false;
+            data.flags[(int)EUnitState.Aimed] = false;
+            data.flags[(int)EUnitState.Aiming] = false;
             data.aimingTime = 0f;
         }
     }

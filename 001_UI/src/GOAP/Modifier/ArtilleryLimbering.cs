@@ -12,8 +12,8 @@ public class ArtilleryLimbering
 
     public void Start()
     {
-        data.flags[17] = false;
-        data.flags[16] = true;
+        data.flags[(int)EUnitState.Limbered] = false;
+        data.flags[(int)EUnitState.Limbering] = true;
     }
 
     public void Destroy()
@@ -23,20 +23,20 @@ public class ArtilleryLimbering
 
     public void Update(float dt)
     {
-        // Runs backward while limbering is disabled; flag 16 marks in progress, 17 complete, and
+        // Runs backward while limbering is disabled; Limbering marks in progress, Limbered complete, and
         // both clear at zero.
         data.limberingTime += dt * ((!data.enableLimbering) ? (-1f) : 1f);
         if (data.limberingTime >= MonoBehaviourSingleton<UnitPreference>.instance.specialModifiers.artilleryUnloadDuration)
         {
-            data.flags[17] = true;
-            data.flags[16] = false;
+            data.flags[(int)EUnitState.Limbered] = true;
+            data.flags[(int)EUnitState.Limbering] = false;
             // Clamped so reversing starts from the full duration, not from overshoot.
             data.limberingTime = MonoBehaviourSingleton<UnitPreference>.instance.specialModifiers.artilleryUnloadDuration;
         }
         else if (data.limberingTime <= 0f)
         {
-            data.flags[17] = false;
-            data.flags[16] = false;
+            data.flags[(int)EUnitState.Limbered] = false;
+            data.flags[(int)EUnitState.Limbering] = false;
             data.limberingTime = 0f;
         }
     }

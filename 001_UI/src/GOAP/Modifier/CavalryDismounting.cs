@@ -12,8 +12,8 @@ public class CavalryDismounting
 
     public void Start()
     {
-        data.flags[19] = false;
-        data.flags[18] = true;
+        data.flags[(int)EUnitState.Dismounted] = false;
+        data.flags[(int)EUnitState.Dismounting] = true;
     }
 
     public void Destroy()
@@ -26,8 +26,8 @@ public class CavalryDismounting
         data.dismountingTime += dt * ((!data.enableDismounting) ? (-1f) : 1f);
         if (data.dismountingTime >= Config.gameSettings.unitSettings.cavalry.dismountDuration)
         {
-            data.flags[19] = true;
-            data.flags[18] = false;
+            data.flags[(int)EUnitState.Dismounted] = true;
+            data.flags[(int)EUnitState.Dismounting] = false;
             data.dismountingTime = Config.gameSettings.unitSettings.cavalry.dismountDuration;
             // Called on every Update while held at full duration, not only once on completion.
             data.UpdateDismountEntity(EUnitKind.Skirmish);
@@ -36,13 +36,13 @@ public class CavalryDismounting
         {
             // Cleanup runs only if a transition was still marked in progress, so an idle unit at
             // zero skips it.
-            if (data.flags[18])
+            if (data.flags[(int)EUnitState.Dismounting])
             {
                 data.regimentModifier.CleanupDismounted();
             }
 
-            data.flags[19] = false;
-            data.flags[18] = false;
+            data.flags[(int)EUnitState.Dismounted] = false;
+            data.flags[(int)EUnitState.Dismounting] = false;
             data.dismountingTime = 0f;
         }
     }

@@ -8,13 +8,13 @@ public class Charge
 
     public bool IsEnabled => data.chargeTime >= data.entProps.chargeCoolDown;
 
-    public bool IsCharging => data.flags[3];
+    public bool IsCharging => data.flags[(int)EUnitState.Charging];
 
     /// <summary>
     /// Outside a charge shows cooldown progress; during one, the share of charge duration left,
     /// e.g. half elapsed gives 0.5.
     /// </summary>
-    public float Recharge => Mathf.Clamp01((!data.flags[3]) ? (data.chargeTime / data.entProps.chargeCoolDown) : (1f - Mathf.Clamp01(data.chargeTime / data.entProps.chargeDuration)));
+    public float Recharge => Mathf.Clamp01((!data.flags[(int)EUnitState.Charging]) ? (data.chargeTime / data.entProps.chargeCoolDown) : (1f - Mathf.Clamp01(data.chargeTime / data.entProps.chargeDuration)));
 
     public Charge(UnitModel data)
     {
@@ -34,7 +34,7 @@ public class Charge
         // One timer serves both phases: Start and Cancel reset it, so it measures charge time,
         // then cooldown.
         data.chargeTime += dt;
-        if (data.flags[3] && data.chargeTime >= data.entProps.chargeDuration)
+        if (data.flags[(int)EUnitState.Charging] && data.chargeTime >= data.entProps.chargeDuration)
         {
             Cancel();
         }
@@ -45,7 +45,7 @@ public class Charge
         if (data.chargeTime >= data.entProps.chargeCoolDown)
         {
             data.chargeTime = 0f;
-            data.flags[3] = true;
+            data.flags[(int)EUnitState.Charging] = true;
             if (data.IsUnderAIControl)
             {
                 // Only AI-controlled units are locked; Cancel unlocks under the same condition.
@@ -56,10 +56,10 @@ public class Charge
 
     public void Cancel()
     {
-        if (data.flags[3])
+        if (data.flags[(int)EUnitState.Charging])
         {
             data.chargeTime = 0f;
-            data.flags[3] = false;
+            data.flags[(int)EUnitState.Charging] = false;
             if (data.IsUnderAIControl)
             {
                 data.Locked = false;

@@ -43,34 +43,34 @@ public class Fatigue
     {
         float num = fatigueImpacts.regeneration;
         // Melee takes precedence over charging; only one of them is added.
-        if (data.flags[8])
+        if (data.flags[(int)EUnitState.MeleeCombat])
         {
             // Weighted by the share of alive dots in melee, e.g. 5 of 20 adds a quarter of the
             // melee cost.
             num += fatigueImpacts.meleeCombat * (float)data.meleeDotsCount / (float)data.aliveDots;
         }
-        else if (data.flags[3])
+        else if (data.flags[(int)EUnitState.Charging])
         {
             num += fatigueImpacts.charging;
         }
 
-        // Flag 17, which ArtilleryLimbering sets on completion, is charged at the running rate;
+        // Limbered, which ArtilleryLimbering sets on completion, is charged at the running rate;
         // running or that flag excludes walking.
-        if (data.flags[2] || data.flags[17])
+        if (data.flags[(int)EUnitState.Running] || data.flags[(int)EUnitState.Limbered])
         {
             num += fatigueImpacts.running;
         }
-        else if (data.flags[1])
+        else if (data.flags[(int)EUnitState.Walking])
         {
             num += fatigueImpacts.walking;
         }
 
-        if (data.flags[9])
+        if (data.flags[(int)EUnitState.Shooting])
         {
             num += fatigueImpacts.shooting;
         }
 
-        if (data.flags[15])
+        if (data.flags[(int)EUnitState.Reloading])
         {
             num += fatigueImpacts.reloading;
         }

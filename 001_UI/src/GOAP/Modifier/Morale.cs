@@ -61,9 +61,9 @@ public class Morale
         float num2 = data.totalInflictedDamage - lastFrameInflictedDamage;
         if (num2 > 0f)
         {
-            // The bonus type follows whether the unit is in melee now (flag 8), not how the damage
+            // The bonus type follows whether the unit is in melee now (MeleeCombat), not how the damage
             // was dealt.
-            data.morale += num2 * ((!data.flags[8]) ? moraleImpacts.inflictedRangeDamage : moraleImpacts.inflictedMeleeDamage);
+            data.morale += num2 * ((!data.flags[(int)EUnitState.MeleeCombat]) ? moraleImpacts.inflictedRangeDamage : moraleImpacts.inflictedMeleeDamage);
             lastFrameInflictedDamage = data.totalInflictedDamage;
         }
 
@@ -79,7 +79,7 @@ public class Morale
         num6 += num5;
         num6 += MoraleCalculate(4);
         // While charging, the summed shift is scaled by the charge morale effect.
-        float num7 = ((!data.flags[3]) ? 1f : data.entProps.chargeMoraleEffect);
+        float num7 = ((!data.flags[(int)EUnitState.Charging]) ? 1f : data.entProps.chargeMoraleEffect);
         // The number-dependency curve is sampled at HP / 4000, e.g. 2000 HP samples at 0.5.
         data.morale += num6 * num7 * MonoBehaviourSingleton<UnitPreference>.instance.moraleNumberDependencyCurve.Evaluate(data.HP / 4000f);
         if (data.morale < num)

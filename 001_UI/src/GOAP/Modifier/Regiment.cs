@@ -495,28 +495,28 @@ namespace GOAP.Modifier
 			maxNewX = float.MinValue;
 			maxNewY = float.MinValue;
 			var state = EOffset.Idle;
-			bool artilleryFast = data.flags[5];
-			bool isFallingBack = data.flags[6];
-			bool isCharging = data.flags[3];
-			bool isPreparing = data.flags[9];
-			bool isAiming = data.flags[10];
-			bool isReloading = data.flags[15];
-			bool isInMelee = data.flags[8];
-			bool isRetreating = data.flags[4];
-			bool isRunning = data.flags[2];
-			bool isHurrying = data.flags[7];
-			bool isLimbering = data.flags[17] || data.flags[16];
-			bool isDismounting = data.flags[18];
-			bool meleeStance = data.flags[29];
+			bool artilleryFast = data.flags[(int)EUnitState.Shutter];
+			bool isFallingBack = data.flags[(int)EUnitState.Fallback];
+			bool isCharging = data.flags[(int)EUnitState.Charging];
+			bool isPreparing = data.flags[(int)EUnitState.Shooting];
+			bool isAiming = data.flags[(int)EUnitState.Aiming];
+			bool isReloading = data.flags[(int)EUnitState.Reloading];
+			bool isInMelee = data.flags[(int)EUnitState.MeleeCombat];
+			bool isRetreating = data.flags[(int)EUnitState.Retreating];
+			bool isRunning = data.flags[(int)EUnitState.Running];
+			bool isHurrying = data.flags[(int)EUnitState.Skirmish];
+			bool isLimbering = data.flags[(int)EUnitState.Limbered] || data.flags[(int)EUnitState.Limbering];
+			bool isDismounting = data.flags[(int)EUnitState.Dismounting];
+			bool meleeStance = data.flags[(int)EUnitState.Surrendered];
 			bool inBounds = data.inBounds;
-			bool ignoreBounds = data.flags[31];
+			bool ignoreBounds = data.flags[(int)EUnitState.CanCrossBorder];
 			var fortification = data.Fortification;
 			bool inFortification = fortification != null;
 			bool freezeMelee = (!MonoBehaviourSingleton<PlayerPreferences>.instance.freezeMeleeInFortification) ? false : inFortification;
 			float deltaTime = RuntimeVars.deltaTime;
-			// Flag 26 overrides all other states. After that, retreat beats fall back, fall back
-			// beats run or charge, and those beat flag 1.
-			if (data.flags[26])
+			// TurnOnPlace overrides all other states. After that, retreat beats fall back, fall back
+			// beats run or charge, and those beat Walking.
+			if (data.flags[(int)EUnitState.TurnOnPlace])
 			{
 				state = EOffset.Idle;
 			}
@@ -532,7 +532,7 @@ namespace GOAP.Modifier
 			{
 				state = EOffset.Run;
 			}
-			else if (data.flags[1])
+			else if (data.flags[(int)EUnitState.Walking])
 			{
 				state = EOffset.Move;
 			}
@@ -1381,7 +1381,7 @@ namespace GOAP.Modifier
 			float time = RuntimeVars.time;
 			var dot = data.dots[deadIndex];
 			dot.isAlive = false;
-			bool isLimbering = data.flags[17] || data.flags[16];
+			bool isLimbering = data.flags[(int)EUnitState.Limbered] || data.flags[(int)EUnitState.Limbering];
 			// A figure killed while running during limbering gets no corpse slide and is flagged
 			// for removal.
 			if (isLimbering && dot.animation == EAnimation.Run)

@@ -34,8 +34,8 @@ namespace GOAP.Precondition {
 
                 IAction action;
 
-                // Targets with flag 29 set, and Supply units, are not attacked.
-                if (target != null && !target.flags[29] &&
+                // Surrendered targets, and Supply units, are not attacked.
+                if (target != null && !target.flags[(int)EUnitState.Surrendered] &&
                     target.kind != EUnitKind.Supply) {
 
                     action = AttackTarget(unit, target);

@@ -35,7 +35,7 @@ namespace GOAP.Precondition {
                 unit.UpdateTarget();
                 UnitModel target = unit.Target;
 
-                if (target != null && !target.flags[29] &&
+                if (target != null && !target.flags[(int)EUnitState.Surrendered] &&
                     target.kind != EUnitKind.Supply) {
 
                     bool isInRangeAttackSector = unit.InArea(target, ERange.InRangeAttackSector);

@@ -46,7 +46,7 @@ namespace GOAP.Precondition {
 
                 IAction action;
 
-                if (target != null && !target.flags[29] &&
+                if (target != null && !target.flags[(int)EUnitState.Surrendered] &&
                     target.kind != EUnitKind.Supply) {
 
                     action = AttackTarget(unit, target);

@@ -60,7 +60,7 @@ namespace GOAP.Precondition {
 
                         IAction action;
 
-                        if (target != null && !target.flags[29] &&
+                        if (target != null && !target.flags[(int)EUnitState.Surrendered] &&
                             target.kind != EUnitKind.Supply) {
 
                             action = Idle.AttackTarget(unit, target);
@@ -82,7 +82,7 @@ namespace GOAP.Precondition {
                             }
 
                             if (target != null) {
-                                if (target.kind != EUnitKind.Supply && !target.flags[29]) {
+                                if (target.kind != EUnitKind.Supply && !target.flags[(int)EUnitState.Surrendered]) {
                                     // This only logs; the capture below still goes ahead.
                                     Debug.LogError($"Asked to captivate not Supply and not Surrendered unit {target}");
                                 }

@@ -70,7 +70,7 @@ namespace GOAP.Precondition
                         return skirmishAction;
                     }
                 
-                    if (!unit.flags[8])
+                    if (!unit.flags[(int)EUnitState.MeleeCombat])
                     {    
                         if (!unit.isMeleeOnly)
                         {
@@ -133,7 +133,7 @@ namespace GOAP.Precondition
                     Neighbor neighbor;
 
                     // RangeAttackAction при движении
-                    if (!unit.flags[8] && unit.abilProps.fireAtMove && unit.State(EUnitState.Reloaded))
+                    if (!unit.flags[(int)EUnitState.MeleeCombat] && unit.abilProps.fireAtMove && unit.State(EUnitState.Reloaded))
                     {
                         neighbor = unit.NearestEnemyInArea(ERange.InRangeAttackArea | ERange.InRangeAttackSector, true);
                         if (neighbor != null && !unit.IsBlockedFriendlyFire(neighbor.unit))
@@ -148,7 +148,7 @@ namespace GOAP.Precondition
                 
                 // Reached only from the AI branch when no other action was chosen. Ranged units
                 // wait a frame in Line formation.
-                if (!unit.flags[14] && !unit.isMeleeOnly)
+                if (!unit.flags[(int)EUnitState.Reloaded] && !unit.isMeleeOnly)
                 {
                    SetLineFormation();
                    return WaitOneFrame.Create();

@@ -71,8 +71,8 @@ namespace UI.Battle.General.ArmyOrder {
 		protected void Update() {
 			hpProgress.fillAmount = unit.HP / unit.MaxHP;
 			moraleProgress.fillAmount = unit.ammunitionCurrentCost / unit.ammunitionTotalCost;
-			// Flags 4 and 5 give a white marker. Damage taken last frame gives a red one.
-			if (unit.flags[4] || unit.flags[5]) {
+			// Retreating or Shutter gives a white marker. Damage taken last frame gives a red one.
+			if (unit.flags[(int)EUnitState.Retreating] || unit.flags[(int)EUnitState.Shutter]) {
 				underAttackImage.color = Color.white;
 				underAttack.SetBool(underAttackID, true);
 			} else if (unit.lastFrameData.damage > 0) {
