@@ -45,20 +45,5 @@ public enum EUnitState {
   /// Must stay last: its value, 39, is the number of states, so arrays sized by it cover every
   /// member.
   /// </summary>
-  MaxSize,
-  /// <summary>
-  /// Other names that callers use for the states above; they index the same flags.
-  /// </summary>
-  Active = VisibleToEnemy,
-  Aggress = Reloaded,
-  CanShoot = Reloaded,
-  InMove = IsFireAtMove,
-  IsBlockedForCharge = Charged,
-  IsBuffed = Limbering,
-  IsSafety = Retreating,
-  Limber = Limbering,
-  Mortire = Limbered,
-  Mounted = Dismounted,
-  RangedAttack = MeleeCombat,
-  Stopped = Limbered
+  MaxSize
 }

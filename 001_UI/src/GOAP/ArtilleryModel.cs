@@ -67,14 +67,14 @@ namespace GOAP
         }
 
         /// <summary>
-        /// Starts limbering at once. It marks the unit buffed and stopped, sets the timer from
+        /// Starts limbering at once. It marks the unit Limbering and Limbered, sets the timer from
         /// artilleryUnloadDuration, switches to run mode and unloads the current reload.
         /// </summary>
         public void StartInstantLimbering()
         {
             _isLimbering = true;
-            flags[(int)EUnitState.IsBuffed] = true;
-            flags[(int)EUnitState.Stopped] = true;
+            flags[(int)EUnitState.Limbering] = true;
+            flags[(int)EUnitState.Limbered] = true;
             
             limberingTime = UnitPreference.instance.specialModifiers.artilleryUnloadDuration;
             enableLimbering = true;

@@ -10,10 +10,10 @@ namespace GOAP
             // A weapon with an effective range under 100 makes the unit melee-only.
             isMeleeOnly = weapon.effectiveRange < 100;
 
-            // Kinds other than Cavalry start mounted with the dismount timer enabled.
+            // Kinds other than Cavalry start dismounted, the dismount timer full and enabled.
             if (kind != EUnitKind.Cavalry)
             {
-                flags[(int)EUnitState.Mounted] = true;
+                flags[(int)EUnitState.Dismounted] = true;
                 dismountingTime = Config.gameSettings.unitSettings.cavalry.dismountDuration;
                 enableDismounting = true;
             }

@@ -23,7 +23,7 @@ namespace GOAP.Condition
         {
             // Completes when the target is gone or no longer Active. A target that ends up on the
             // unit's own side also counts as finished.
-            return !target.IsValid || !target.flags[(int)EUnitState.Active] || unit.side == target.side;
+            return !target.IsValid || !target.flags[(int)EUnitState.VisibleToEnemy] || unit.side == target.side;
         }
     }
 }

@@ -28,7 +28,7 @@ namespace GOAP.Condition
             bool result =
                 unit.morale <= UnitPreference.instance.moraleThreshold.wavering ||
                 checkChargingState && !unit.flags[(int)EUnitState.Charging] ||
-                !enemy.IsValid || !enemy.flags[(int)EUnitState.Active] || unit.side == enemy.side;
+                !enemy.IsValid || !enemy.flags[(int)EUnitState.VisibleToEnemy] || unit.side == enemy.side;
 
             if (!result)
             {

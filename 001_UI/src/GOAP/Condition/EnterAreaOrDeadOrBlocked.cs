@@ -26,7 +26,7 @@ namespace GOAP.Condition
 
         public bool IsComplete()
         {
-            bool result = !target.IsValid || !target.flags[(int)EUnitState.Active] || unit.side == target.side ||
+            bool result = !target.IsValid || !target.flags[(int)EUnitState.VisibleToEnemy] || unit.side == target.side ||
                 unit.InArea(target, area);
 
             if (!result)

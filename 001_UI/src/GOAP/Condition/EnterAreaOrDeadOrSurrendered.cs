@@ -30,7 +30,7 @@ namespace GOAP.Condition
         /// </summary>
         public static bool IsComplete(UnitModel unit, UnitModel target)
         {
-            return !target.IsValid || !target.flags[(int)EUnitState.Active] || unit.side == target.side ||
+            return !target.IsValid || !target.flags[(int)EUnitState.VisibleToEnemy] || unit.side == target.side ||
                 target.HasUnitsInArea(ERange.InMeleeAttackArea, false) || UnitUtil.HasEnemiesOnPathToTarget(unit, target);
         }
     }

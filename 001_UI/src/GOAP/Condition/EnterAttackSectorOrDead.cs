@@ -22,7 +22,7 @@ namespace GOAP.Condition
         public bool IsComplete()
         {
             // A dead, inactive or friendly target ends the action before any range test.
-            if (!target.IsValid || !target.flags[(int)EUnitState.Active] || unit.side == target.side)
+            if (!target.IsValid || !target.flags[(int)EUnitState.VisibleToEnemy] || unit.side == target.side)
                 return true;
 
 			// The area and sector flags go to InArea as one combined mask.

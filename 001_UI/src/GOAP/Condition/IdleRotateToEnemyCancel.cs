@@ -25,7 +25,7 @@ namespace GOAP.Condition
         {
             // With checkAttackRegion, the action ends once the target is in the sector or out of
             // the range area. The melee test sits outside that group, so it always applies.
-            return !target.IsValid || !target.flags[(int)EUnitState.Active] ||
+            return !target.IsValid || !target.flags[(int)EUnitState.VisibleToEnemy] ||
                 unit.side == target.side || (checkAttackRegion && (unit.InArea(target, ERange.InRangeAttackSector) ||
                 !unit.InArea(target, ERange.InRangeAttackArea))
                 || unit.HasUnitsInArea(ERange.InMeleeAttackArea, true, true));

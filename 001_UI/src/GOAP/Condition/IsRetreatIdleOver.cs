@@ -23,7 +23,7 @@ namespace GOAP.Condition
         {
             // Morale must rise strictly above moraleLimit; equal morale does not end it. Becoming
             // Active again also ends it.
-            return unit.morale > moraleLimit || unit.flags[(int)EUnitState.Active];
+            return unit.morale > moraleLimit || unit.flags[(int)EUnitState.VisibleToEnemy];
         }
     }
 }

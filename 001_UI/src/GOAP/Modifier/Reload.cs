@@ -12,7 +12,7 @@ namespace GOAP.Modifier
 
         public void Unload()
         {
-            data.flags[(int)EUnitState.CanShoot] = false;
+            data.flags[(int)EUnitState.Reloaded] = false;
             data.flags[(int)EUnitState.Reloading] = false;
             data.reloadTime = 0f;
         }
@@ -23,7 +23,7 @@ namespace GOAP.Modifier
         /// </summary>
         public void Start(float progress, float efficiency)
         {
-            data.flags[(int)EUnitState.CanShoot] = false;
+            data.flags[(int)EUnitState.Reloaded] = false;
             data.flags[(int)EUnitState.Reloading] = true;
 
             var efficiencyMod = MonoBehaviourSingleton<UnitPreference>.instance.efficiencyDependency.Evaluate(efficiency);
@@ -50,7 +50,7 @@ namespace GOAP.Modifier
                 {
                     data.reloadTime = data.reloadDuration;
                     data.flags[(int)EUnitState.Reloading] = false;
-                    data.flags[(int)EUnitState.CanShoot] = true;
+                    data.flags[(int)EUnitState.Reloaded] = true;
                     // Ammunition reverts to solid shot after each completed reload, so the next
                     // reload gets no shell or canister modifier.
                     data.shootType = EShootType.SolidShot;

@@ -52,7 +52,7 @@ namespace GOAP.Precondition {
                 } else {
                     // The unit is marked blocked for charging even when no chase follows and null
                     // is returned.
-                    unit.flags[(int)EUnitState.IsBlockedForCharge] = true;
+                    unit.flags[(int)EUnitState.Charged] = true;
 
                     // Both thresholds are strict, so a morale or condition equal to its threshold
                     // does not chase.

@@ -36,7 +36,7 @@ namespace GOAP.Precondition {
                 // Fires only when aggression is on, the target is in both the range area and the
                 // sector, and the line of fire is not blocked by friends.
                 if (t != null &&
-                    unit.flags[(int)EUnitState.Aggress] &&
+                    unit.flags[(int)EUnitState.Reloaded] &&
                     unit.InArea(t, ERange.InRangeAttackArea) &&
                     unit.InArea(t, ERange.InRangeAttackSector) &&
                     !unit.IsBlockedFriendlyFire(t)) {
@@ -56,9 +56,9 @@ namespace GOAP.Precondition {
                     return action;
                 }
 
-                // A ranged attack already in progress is left running, and no new action is
+                // A melee combat already in progress is left running, and no new action is
                 // issued.
-                if (unit.flags[(int)EUnitState.RangedAttack]) {
+                if (unit.flags[(int)EUnitState.MeleeCombat]) {
                     return null;
                 }
 

@@ -75,10 +75,10 @@ namespace GOAP.Precondition {
                         }
 
                         // Candidates must share the general's corps and side and must not have the
-                        // IsSafety flag.
+                        // Retreating flag.
                         if (unit.Corps == corps &&
                             unit.side == general.side &&
-                            !unit.flags[(int)EUnitState.IsSafety]) {
+                            !unit.flags[(int)EUnitState.Retreating]) {
 
                             // Priority grows with morale and squared distance. Morale 0.5 at
                             // distance 10 gives 0.5 * 1000 * 100 = 50000. Zero morale gives 0,

@@ -24,8 +24,8 @@ namespace GOAP.Precondition {
 
         public IAction NextAction {
             get {
-                // A ranged attack already in progress is left running.
-                if (unit.flags[(int)EUnitState.RangedAttack]) {
+                // A melee combat already in progress is left running.
+                if (unit.flags[(int)EUnitState.MeleeCombat]) {
                     return null;
                 }
 
@@ -63,12 +63,12 @@ namespace GOAP.Precondition {
                     // Skirmishers fire only while visible to the enemy; other kinds fire whenever
                     // the checks above pass.
                     if (unit.kind != EUnitKind.Skirmish || unit.State(EUnitState.VisibleToEnemy)) {
-                        if (unit.flags[(int)EUnitState.Mortire] || unit.flags[(int)EUnitState.Limber]) {
-                            // Limbering is stopped even when Aggress is off and no attack follows.
+                        if (unit.flags[(int)EUnitState.Limbered] || unit.flags[(int)EUnitState.Limbering]) {
+                            // Limbering is stopped even when Reloaded is off and no attack follows.
                             unit.IsLimbering = false;
                         }
 
-                        if (unit.flags[(int)EUnitState.Aggress]) {
+                        if (unit.flags[(int)EUnitState.Reloaded]) {
                             return unit.RangeAttackAction(target);
                         }
                     }

@@ -43,7 +43,7 @@ namespace GOAP.Precondition {
 
                     if (isInRangeAttackSector) {
                         if (isInRangeAttackArea &&
-                            unit.flags[(int)EUnitState.Aggress] &&
+                            unit.flags[(int)EUnitState.Reloaded] &&
                             !unit.IsBlockedFriendlyFire(target)) {
 
                             // Skirmishers shoot only while visible to the enemy.
@@ -57,7 +57,7 @@ namespace GOAP.Precondition {
                     // Rotate
                     if (isInRangeAttackArea && !isInRangeAttackSector) {
                         // Player units already moving are not turned; AI units turn either way.
-                        if (!unit.flags[(int)EUnitState.InMove] || unit.IsUnderAIControl) {
+                        if (!unit.flags[(int)EUnitState.IsFireAtMove] || unit.IsUnderAIControl) {
                             var condition = IdleRotateToEnemyCancel.Create(unit, target, checkAttackRegion: true);
                             // An already satisfied rotate condition is released at once, since no
                             // Move takes it over.

@@ -31,9 +31,9 @@ namespace GOAP.Precondition {
 
         public IAction NextAction {
             get {
-                // During a ranged attack, non-artillery units switch to melee and range attack,
+                // In melee combat, non-artillery units switch to melee and range attack,
                 // and artillery gets no new action.
-                if (unit.flags[(int)EUnitState.RangedAttack]) {
+                if (unit.flags[(int)EUnitState.MeleeCombat]) {
                     if (unit.kind != EUnitKind.Artillery) {
                         return MeleeAndRangeAttack.Create(unit);
                     }
@@ -76,12 +76,12 @@ namespace GOAP.Precondition {
                     !unit.IsBlockedFriendlyFire(target)) {
 
                     if (unit.kind != EUnitKind.Skirmish || unit.State(EUnitState.VisibleToEnemy)) {
-                        // Limbering is stopped even when Aggress is off and no attack follows.
-                        if (unit.flags[(int)EUnitState.Mortire] || unit.flags[(int)EUnitState.Limber]) {
+                        // Limbering is stopped even when Reloaded is off and no attack follows.
+                        if (unit.flags[(int)EUnitState.Limbered] || unit.flags[(int)EUnitState.Limbering]) {
                             unit.IsLimbering = false;
                         }
 
-                        if (unit.flags[(int)EUnitState.Aggress]) {
+                        if (unit.flags[(int)EUnitState.Reloaded]) {
                             return unit.RangeAttackAction(target);
                         }
                     }
@@ -90,7 +90,7 @@ namespace GOAP.Precondition {
 
             // Rotate
             if (isInRangeAttackArea && !isInRangeAttackSector) {
-                // The turn is issued even without Aggress. The callback marks the collider dirty
+                // The turn is issued even without Reloaded. The callback marks the collider dirty
                 // however the move ends.
                 var targetDir = UnitDirection.Create(unit, target);
                 var condition = IdleRotateToEnemyCancel.Create(unit, target, checkAttackRegion: true);

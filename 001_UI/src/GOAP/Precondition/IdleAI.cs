@@ -52,7 +52,7 @@ namespace GOAP.Precondition {
                     }
                 } else {
                     /* ======================= A T T A C K ======================= */
-                    if (!unit.flags[(int)EUnitState.RangedAttack]) {
+                    if (!unit.flags[(int)EUnitState.MeleeCombat]) {
                         // Targeting and the captive search are skipped while a ranged attack is
                         // running.
                         unit.UpdateTarget();
@@ -98,8 +98,8 @@ namespace GOAP.Precondition {
                 }
 
                 // Melee-only units also reach this point, since their branch above does not check
-                // the ranged attack flag.
-                if (unit.flags[(int)EUnitState.RangedAttack]) {
+                // the MeleeCombat flag.
+                if (unit.flags[(int)EUnitState.MeleeCombat]) {
                     if (unit.kind != EUnitKind.Artillery) {
                         return MeleeAndRangeAttack.Create(unit);
                     } else {
