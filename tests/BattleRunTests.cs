@@ -218,7 +218,11 @@ public class BattleRunTests : EngineTest
 		UnitModel general = Units().Single(unit => unit.strID == "NorthFirstCorpsGeneral");
 		CampaignCourseTests.Select(general);
 		CampaignCourseTests.MoveTo(Units().Single(unit => unit.strID == "SouthFirstDivision").position + new Vector3(0f, 0f, -60f));
-		RunUntil(() => general.aliveDots == 0, 200);
+		// Frames of a tenth of a second: a quarter second's fire can take him from his last dot to his death at once.
+		for (int i = 0; i < 500 && general.aliveDots > 0; i++)
+		{
+			FrameLoop.Step(0.1f);
+		}
 		Assert.Equal(0, general.aliveDots);
 		Assert.True(general.hp > 0f);
 		float hp = general.hp;
