@@ -30,9 +30,9 @@ public sealed class ShipModelInitData : UnitModelInitData, IShipDataProvider
 		// Ships use the artillery kind.
 		kind = EUnitKind.Artillery;
 		entity = Entity.Load( side.ToString() + "Ship" );
-		maxDots = aliveDots = Mathf.RoundToInt( entity.viewDependency.Evaluate( hp ) );
 
 		maxHP = hp = modelConfig.hp;
+		maxDots = aliveDots = Mathf.RoundToInt( entity.viewDependency.Evaluate( hp ) );
 		inputDamageModifier = modelConfig.inputDamageModifier;
 		weaponTemplate = modelConfig.weapon;
 		position = initData.transform.position;

@@ -30,9 +30,9 @@ public sealed class TrainModelInitData : UnitModelInitData, ITrainDataProvider
 		// Trains use the artillery kind.
 		kind = EUnitKind.Artillery;
 		entity = Entity.Load( side.ToString() + "Train" );
-		maxDots = aliveDots = Mathf.RoundToInt( entity.viewDependency.Evaluate( hp ) );
 
 		maxHP = hp = modelConfig.hp;
+		maxDots = aliveDots = Mathf.RoundToInt( entity.viewDependency.Evaluate( hp ) );
 		inputDamageModifier = modelConfig.inputDamageModifier;
 		weaponTemplate = modelConfig.weapon;
 		position = initData.transform.position;
