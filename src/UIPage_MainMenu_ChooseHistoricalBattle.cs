@@ -76,8 +76,8 @@ public class UIPage_MainMenu_ChooseHistoricalBattle : UIPage_Base {
 			{
 				currentScene.Selected = true;
 				battleDescriptionText.text = currentScene.Battle.BattleDescription;
-				OnRectTransformDimensionsChange();
 				this.battleDescriptionPanel.gameObject.SetActive(true);
+				OnRectTransformDimensionsChange();
 			}
 			else
 			{
