@@ -213,4 +213,46 @@ public class DeploymentTests : EngineTest
 		Assert.All(first.divisions.Concat(second.divisions).SelectMany(division => division.units), id => Assert.Equal(PlayerController.instance.GetBrigade(id).IntHP, UnitManager.instance.GetUnit(id).IntHP));
 		Assert.DoesNotContain("Exception", log.ToString().Substring(removed));
 	}
+
+	[Fact]
+	public void TwoInfantryBrigadesTakenBackFromTheFieldWaitAsOneDivisionEntryAndArePlacedAsTheirDivision()
+	{
+		// In the own battle the scenario's corps, put into the first slot, stands placed whole; right clicks take its two infantry
+		// brigades back to the list.
+		CampTests.ToOwnBattleCamp();
+		Scenes.Click(Camp2DUIController.instance.staticContent.battleStartPanel);
+		Scenes.WaitForLoad(() => BattleUIController.instance != null);
+		UI.Battle.Deploy.RootController deploy = BattleUIController.instance.pages.deploy;
+		Scenes.Click(deploy.corpsPanel.GetComponentsInChildren<UI.Battle.Deploy.CorpsPanel.CorpsElement>().Single());
+		Scenes.Click(deploy.mapPanel.GetComponentsInChildren<UI.Battle.Deploy.MapPanel.SlotElement>()[0]);
+		Scenes.Click(Scenes.Field<Button>(deploy, "startButton"));
+		Frames(30);
+		UI.Battle.General.Deployment.RootController deployment = BattleUIController.instance.pages.general.deployment;
+		Transform area = BattleLogic.instance.missionManager.CurrentMission.GetComponentsInChildren<ManualSpawnArea>().Single(a => a.corpsIndex == 0).transform;
+		Vector3 inside = RuntimeVars.sceneCamera.WorldToScreenPoint(area.position + new Vector3(70, 0, -30));
+		Scenes.Click(inside);
+		UnitModel[] brigades = BattleRunTests.Units().Where(unit => unit.side == ESide.North && unit.kind == EUnitKind.Infantry).ToArray();
+		Assert.Equal(2, brigades.Length);
+		float men = brigades.Sum(unit => unit.hp);
+		foreach (UnitModel brigade in brigades)
+		{
+			Scenes.Click(RuntimeVars.sceneCamera.WorldToScreenPoint(brigade.Position), 1);
+		}
+		int removed = log.ToString().Length;
+		// They wait as their division's entry, selected, and not as loose brigades.
+		Assert.Empty(Waiting(deployment));
+		var division = deployment.unitsList.GetComponentsInChildren<UI.Battle.General.Deployment.UnitsList.DivisionElement>().Single();
+		Assert.Same(division.divisionUnit, deployment.unitsList.SelectedElement);
+		Assert.Equal(brigades.Select(unit => unit.strID).OrderBy(id => id), ((DivisionModelInitData)division.divisionUnit.Unit).brigades.Select(brigade => brigade.strID).OrderBy(id => id));
+		// A click inside the area places the division whole, with the men of both; the list then has no one left.
+		Scenes.Click(inside);
+		UnitModel placed = BattleRunTests.Units().Single(unit => unit.side == ESide.North && unit.kind == EUnitKind.Infantry);
+		Assert.IsType<DivisionModel>(placed);
+		Assert.Equal(men, placed.hp, 0.01f);
+		Assert.False(deployment.unitsList.gameObject.activeSelf);
+
+		Scenes.Click(BattleUIController.instance.pages.general.startBattleButton);
+		Frames(30);
+		Assert.DoesNotContain("Exception", log.ToString().Substring(removed));
+	}
 }

@@ -5,8 +5,8 @@ using UnityEngine.UI;
 namespace UI.Battle.General.Deployment.UnitsList
 {
     /// <summary>
-    /// Units list for the selected army-order entry. Brigade entries are pooled and counted by
-    /// brigadeElementsCount.
+    /// Units list for the selected army-order entry. Brigade and division entries are pooled and
+    /// counted by brigadeElementsCount and divisionElementsCount.
     /// </summary>
     public class RootController : MonoBehaviour
     {
@@ -87,11 +87,19 @@ namespace UI.Battle.General.Deployment.UnitsList
 
         private void AddDivision(DivisionModelInitData division)
         {
-            // Each brigade gets its own brigade entry.
-            for (int i = 0; i < division.brigades.Count; i++)
+            DivisionElement element;
+            if (divisionElementsCount < divisionElements.Count)
             {
-                AddBrigade(division.brigades[i]);
+                element = divisionElements[divisionElementsCount];
+                element.transform.SetSiblingIndex(brigadeElementsCount + divisionElementsCount);
             }
+            else
+            {
+                element = AddDivisionElement();
+            }
+            divisionElementsCount++;
+            element.Init(division);
+            element.gameObject.SetActive(true);
         }
 
         public ISelectableElement SelectedElement
