@@ -440,7 +440,8 @@ public class TerrainModifiersManager : MonoBehaviourSingleton<TerrainModifiersMa
 		terrainBoundsMinYExt = gameBoundsMinY + borderExtents;
 
 		// With LOS optimisation off, LOS covers the whole terrain rather than the visible area.
-		los.SetBounds(!MonoBehaviourSingleton<PlayerPreferences>.instance.losOptimization ? TerrainController.instance.WorldBounds : visibleBounds);
+		if (los != null)
+			los.SetBounds(!MonoBehaviourSingleton<PlayerPreferences>.instance.losOptimization ? TerrainController.instance.WorldBounds : visibleBounds);
 
 		TerrainController.instance.SetLevel(level);
 
@@ -842,7 +843,7 @@ public class TerrainModifiersManager : MonoBehaviourSingleton<TerrainModifiersMa
 		// texel coordinates.
 		float mapPatchCountX = terrainMapWidth / terrainBoundsWidth;
 		float mapPatchCountY = terrainMapHeight / terrainBoundsHeight;
-		float cellSizeInv = 1 / los.sizeScale;
+		float cellSizeInv = los != null ? 1 / los.sizeScale : 0f;
         float minx = terrainBoundsMinX;
         float miny = terrainBoundsMinY;
 
@@ -904,7 +905,7 @@ public class TerrainModifiersManager : MonoBehaviourSingleton<TerrainModifiersMa
 			var x2 = x1 + 1;
 			var y2 = y1 + 1;
 
-			if (!isOutside)
+			if (!isOutside && los != null)
 			{
 				// Check LOS
 				var visX = (x - los.levelBoundsMinX) * cellSizeInv;
